@@ -1,0 +1,244 @@
+using System;
+using System.Globalization;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Text;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.IO;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using WeifenLuo.WinFormsUI.Docking;
+using Workbench.Lab;
+using DocumentEditing;
+
+namespace App.Lab.PowerSystems
+{
+    /// <summary>
+    /// Code editor pane for a quick analyzer; the builder is created in ReadFile, so members that
+    /// use it assume ReadFile has already run.
+    /// </summary>
+    public class QuickAnalyzerDocument : CodeDocumentPane
+    {
+        private QuickAnalyzerBuilder builder;
+        private Label argsLabel;
+
+        public QuickAnalyzerDocument()
+        {
+            A0 = PwrsStrings.A0("Label.Analyzer");
+
+            CommandSets2 = "Qaz";
+        }
+
+        protected override void OnCreateControls(DockContent dockSite)
+        {
+            // The label is created before the base call, which may trigger layout or property
+            // callbacks that reach UpdateLabel.
+            this.argsLabel = new Label();
+
+            base.OnCreateControls(dockSite);
+
+            this.DocumentPane.SuspendLayout();
+
+            this.argsLabel.Dock = DockStyle.Fill;
+            this.argsLabel.FlatStyle = FlatStyle.System;
+
+            // The label fills the document pane and shows the analyzer's argument signature.
+            this.DocumentPane.Controls.Add(this.argsLabel);
+
+            this.DocumentPane.ResumeLayout();
+        }
+
+        /// <summary>
+        /// Compiles the analyzer into a user-chosen DLL and records it in the shared analyzer list,
+        /// updating the entry for that file if one exists.
+        /// </summary>
+        public void RegisterAnalyzer()
+        {
+            string file = AppHost.ShowOpenOrSaveDialog(this.builder.I23(), TextUtil.F33("Text.DllFiles", "*.dll"), FileAccess.Write, true);
+
+            if (file != null)
+            {
+                bool inUser = false;
+
+                // A DLL already loaded into this process cannot be overwritten, so a path match
+                // against any loaded assembly (case-insensitive) refuses the export.
+                foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    if (string.Compare(asm.Location, file, true, CultureInfo.InvariantCulture) == 0)
+                    {
+                        inUser = true;
+                        break;
+                    }
+                }
+
+                if (!inUser)
+                {
+                    this.builder.S23(file);
+
+                    // Registration only happens after a build with no errors; otherwise nothing is
+                    // written to the list.
+                    if (this.builder.BuildOptions.Errors.Count == 0)
+                    {
+                        DataAnalyzer anlz = this.builder.R23();
+
+                        if (anlz != null)
+                        {
+                            DataAnalyzerCollection col = DataAnalyzerCollection.Load();
+
+                            // Load returns null when the list file does not exist, so the first
+                            // registration is reported as an error instead of creating the file.
+                            if (col != null)
+                            {
+                                bool exists = false;
+
+                                for (int i = 0; i < col.Analyzers.Length; i++)
+                                {
+                                    DataAnalyzerInfo info = col.Analyzers[i];
+
+                                    // Paths are compared case-insensitively, so one DLL keeps a
+                                    // single entry and gets its type and name refreshed.
+                                    if (string.Compare(info.AssemblyFile, file, true, CultureInfo.InvariantCulture) == 0)
+                                    {
+                                        info.TypeName = anlz.GetType().FullName;
+                                        info.Name = this.builder.I23();
+                                        exists = true;
+                                        break;
+                                    }
+                                }
+
+                                if (!exists)
+                                {
+                                    // The list is a plain array for XML serialization, so
+                                    // appending means copying into an array one slot longer.
+                                    DataAnalyzerInfo[] newList = new DataAnalyzerInfo[col.Analyzers.Length + 1];
+                                    col.Analyzers.CopyTo(newList, 0);
+
+                                    DataAnalyzerInfo ai = new DataAnalyzerInfo();
+                                    ai.AssemblyFile = file;
+                                    ai.TypeName = anlz.GetType().FullName;
+                                    ai.Name = this.builder.I23();
+
+                                    newList[newList.Length - 1] = ai;
+
+                                    col.Analyzers = newList;
+                                }
+
+                                col.Save();
+                            }
+                            else
+                            {
+                                AppHost.ShowError(PwrsStrings.A0("Error.QazExport"));
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    AppHost.ShowError(PwrsStrings.A0("Error.InUse"));
+                }
+            }
+        }
+
+        public override void OnPropertyValueChanged()
+        {
+            base.OnPropertyValueChanged();
+            UpdateLabel();
+        }
+
+        /// <summary>
+        /// Builds two texts: the array arguments the analyzer receives, and, when an index is used,
+        /// the per-element member arguments.
+        /// </summary>
+        internal void UpdateLabel()
+        {
+            StringBuilder sbVal = new StringBuilder();
+            StringBuilder sbDesc = new StringBuilder();
+
+            bool useIndex = this.builder.K23();
+
+            sbDesc.Append(PwrsStrings.A0("Label.AnalyzerArgs"));
+            sbVal.Append(PwrsStrings.A0("Label.AnalyzerMemberArgs"));
+
+            if (useIndex)
+            {
+                sbVal.Append("index (Int32), ");
+            }
+
+            for (int i = 0; i < this.builder.M23().Length; i++)
+            {
+                ValueTypeParameter p = this.builder.M23()[i];
+
+                sbDesc.AppendFormat("{0} ({1}[]), ", p.C50(), Y0.B34(p.A50()).Name);
+
+                if (useIndex)
+                {
+                    sbVal.AppendFormat("{0} ({1}), ", p.C50(), Y0.B34(p.A50()).Name);
+                }
+            }
+
+            // Removes the trailing ", " only when there is exactly one parameter; with several,
+            // the separator after the last one stays.
+            if (this.builder.M23().Length == 1)
+            {
+                sbDesc.Remove(sbDesc.Length - 2, 2);
+
+                if (useIndex)
+                {
+                    sbVal.Remove(sbVal.Length - 2, 2);
+                }
+            }
+
+            // The second part is null when no index is used, so only the description line shows.
+            this.argsLabel.Text = string.Format("{0}\n\n{1}", sbDesc.ToString(), (useIndex ? sbVal.ToString() : null));
+        }
+
+        protected override void PopulateFragments()
+        {
+            AddObject(builder, A0, new string[] { "Declarations", "Initializer", "AnalysisInitializer", "Code" });
+            AddObject(this.builder.BuildOptions, Workbench.Lab.BuildOptions.DisplayName, new string[] { "UserCode" });
+        }
+
+        protected override void ReadFile()
+        {
+            // A missing file starts a new, empty builder, and the label is then left unchanged.
+            if (System.IO.File.Exists(FileName))
+            {
+                this.builder = QuickAnalyzerBuilder.U23(FileName);
+
+                UpdateLabel();
+            }
+            else
+            {
+                this.builder = new QuickAnalyzerBuilder();
+            }
+
+            DefineContext(new object[] {
+              new ComboItemWrapper(this.A0, builder),
+              this.builder.BuildOptions });
+
+            this.SetSelection(builder);
+
+            this.SplitDock = DockStyle.Top;
+        }
+
+        protected override void BuildCodeCustom()
+        {
+            // Passing null makes OnLoadCompiledCode run the builder's own build step.
+            OnLoadCompiledCode(null);
+        }
+
+        protected override void OnLoadCompiledCode(Assembly assembly)
+        {
+            if (assembly == null)
+            {
+                builder.S23();
+            }
+        }
+
+        public override BuildFileWriter Document
+        {
+            get { return this.builder; }
+        }
+    }
+}

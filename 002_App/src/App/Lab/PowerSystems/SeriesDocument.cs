@@ -1,0 +1,1298 @@
+using Dialogs;
+using DocumentEditing;
+using MenuReaders.Lab.Forms;
+using DorvaTix.Lab.Plots;
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Windows.Forms;
+using WeifenLuo.WinFormsUI.Docking;
+using Workbench.Lab;
+namespace App.Lab.PowerSystems
+{
+    public partial class SeriesDocument : DocumentForm, IDataView
+    {
+        public event EventHandler Sorted
+        {
+            add
+            {
+                sorted = Delegate.Combine(sorted, value) as EventHandler;
+            }
+
+            remove
+            {
+                sorted = Delegate.Remove(sorted, value) as EventHandler;
+            }
+        }
+
+        /// <summary>
+        /// Columns are shown by default.
+        /// </summary>
+        public SeriesDocument() : base()
+        {
+            showColumns = true;
+            base.InitCommandSets("DataPool,Split");
+            base.DocumentTypeName = PwrsStrings.GetString("Dpf.DocTypeName");
+        }
+
+        protected override void OnCreateControls(DockContent dockSite)
+        {
+            base.OnCreateControls(dockSite);
+            components = new Container();
+            seriesColumn = new ColumnHeader();
+            referenceColumn = new ColumnHeader();
+            orderColumn = new ColumnHeader();
+            typeColumn = new ColumnHeader();
+            lengthColumn = new ColumnHeader();
+            descriptionColumn = new ColumnHeader();
+            seriesList = new ReorderableListView(false);
+            imageList = new ImageList(components);
+            dataGrid = new DataGrid();
+            splitter = new Splitter();
+            refreshTimer = new Timer(components);
+            splitter.Dock = DockStyle.Top;
+            splitter.Height = 4;
+            seriesColumn.Text = PwrsStrings.GetString("Dpf.SeriesColumn");
+            seriesColumn.Width = 200;
+            referenceColumn.Text = PwrsStrings.GetString("Dpf.RefLabel");
+            referenceColumn.Width = 133;
+            orderColumn.Text = PwrsStrings.GetString("Dpf.OrderColumn");
+            typeColumn.Text = PwrsStrings.GetString("Dpf.TypeColumn");
+            lengthColumn.Text = PwrsStrings.GetString("Dpf.LengthColumn");
+            descriptionColumn.Text = PwrsStrings.GetString("Dpf.DescColumn");
+            descriptionColumn.Width = 200;
+            seriesList.Columns.AddRange(new ColumnHeader[] {
+                seriesColumn,
+                referenceColumn,
+                typeColumn,
+                lengthColumn,
+                orderColumn,
+                descriptionColumn});
+            seriesList.Dock = DockStyle.Top;
+            seriesList.HeaderStyle = ColumnHeaderStyle.Clickable;
+            seriesList.HideSelection = false;
+            seriesList.LabelEdit = true;
+            seriesList.Height = 174;
+            seriesList.SmallImageList = imageList;
+            seriesList.TabIndex = 3;
+            seriesList.View = View.Details;
+            seriesList.Enter += new EventHandler(this.OnListEnter);
+            seriesList.SelectedIndexChanged += new EventHandler(this.OnListSelectedIndexChanged);
+            seriesList.KeyDown += new KeyEventHandler(this.OnListKeyDown);
+            seriesList.AfterLabelEdit += new LabelEditEventHandler(this.OnListAfterLabelEdit);
+            seriesList.ColumnClick += new ColumnClickEventHandler(this.OnListColumnClick);
+            imageList.ColorDepth = ColorDepth.Depth24Bit;
+            imageList.ImageSize = new Size(16, 16);
+            imageList.TransparentColor = Color.Magenta;
+            dataGrid.CaptionVisible = false;
+            dataGrid.Dock = DockStyle.Fill;
+            dataGrid.TabIndex = 5;
+            dataGrid.Enter += new EventHandler(this.OnGridEnter);
+            refreshTimer.Enabled = false;
+            refreshTimer.Interval = 200;
+            refreshTimer.Tick += new EventHandler(this.OnRefreshTimerTick);
+            // Add order matters: the filled grid is added first, so the top-docked list and
+            // splitter take their space before the grid fills the rest.
+            dockSite.ClientSize = new Size(400, 360);
+            dockSite.Controls.Add(this.dataGrid);
+            dockSite.Controls.Add(this.splitter);
+            dockSite.Controls.Add(this.seriesList);
+            dataPool = new SeriesCollection();
+            dataPool.AddClearedHandler(this.OnPoolCleared);
+            dataPool.AddSeriesAddedHandler(this.OnSeriesAdded);
+            dataPool.AddRenamedHandler(this.OnSeriesRenamed);
+            dataPool.AddRemovedHandler(this.OnSeriesRemoved);
+            dataPool.AddDefaultReferenceHandler(this.OnDefaultReferenceChanged);
+            dataPool.AddSeriesChangedHandler(this.OnSeriesChanged);
+            dataPool.AddChangedHandler(this.OnPoolChanged);
+            Bitmap bitmap = new Bitmap(typeof(SeriesDocument), "ref.bmp");
+            imageList.Images.Add(bitmap);
+        }
+
+        protected override void OnDockStateChanged(EventArgs e)
+        {
+            base.OnDockStateChanged(e);
+            NativeMethods.RefreshListView(seriesList);
+        }
+
+        /// <summary>
+        /// The timer fires once per burst of selection changes, 200 ms after the last change.
+        /// </summary>
+        private void OnRefreshTimerTick(object sender, EventArgs e)
+        {
+            refreshTimer.Stop();
+            RefreshGrid();
+        }
+
+        private void OnPoolChanged(object sender, EventArgs e)
+        {
+            base.Modified = true;
+        }
+
+        /// <summary>
+        /// Updates the series name and the reference column of every series that uses it. After a
+        /// label edit, the edited item is selected again, because the refresh clears the list
+        /// selection.
+        /// </summary>
+        private void OnSeriesRenamed(object sender, SeriesEventArgs e)
+        {
+            SetUpdating(true);
+            string name = e.GetSeries().Name;
+            foreach (ListViewItem listViewItem in seriesList.Items)
+            {
+                DataSeries dataSeries = listViewItem.Tag as DataSeries;
+                if (e.GetSeries() == dataSeries)
+                {
+                    listViewItem.Text = name;
+                }
+                else if (e.GetSeries() == dataSeries.Reference)
+                {
+                    listViewItem.SubItems[referenceColumn.Index].Text = name;
+                }
+            }
+            RefreshGrid();
+            SetUpdating(false);
+            if (renamedItem != null)
+            {
+                seriesList.SelectedItems.Clear();
+                renamedItem.Selected = true;
+                renamedItem.Focused = true;
+                SetSelection(renamedItem.Tag);
+                renamedItem = null;
+            }
+            base.Modified = true;
+        }
+
+        /// <summary>
+        /// Moves the reference icon, image 0, to the current default reference and clears it from
+        /// the series named in the event.
+        /// </summary>
+        private void OnDefaultReferenceChanged(object sender, SeriesEventArgs e)
+        {
+            foreach (ListViewItem listViewItem in seriesList.Items)
+            {
+                DataSeries dataSeries = listViewItem.Tag as DataSeries;
+                if (e.GetSeries() == dataSeries)
+                {
+                    listViewItem.ImageIndex = -1;
+                }
+                else if (dataSeries == this.dataPool.GetDefaultReference())
+                {
+                    listViewItem.ImageIndex = 0;
+                }
+            }
+            // While updating, the context is rebuilt once by SetUpdating(false).
+            if (!updating)
+            {
+                DefineContext(dataPool);
+            }
+            base.Modified = true;
+        }
+
+        /// <summary>
+        /// Removes the list item of the removed series and clears references to it in the remaining
+        /// series, so no series points outside the pool.
+        /// </summary>
+        private void OnSeriesRemoved(object sender, SeriesEventArgs e)
+        {
+            ListViewItem listViewItem = null;
+            foreach (ListViewItem listViewItem2 in seriesList.Items)
+            {
+                DataSeries dataSeries = listViewItem2.Tag as DataSeries;
+                if (dataSeries == e.GetSeries())
+                {
+                    listViewItem = listViewItem2;
+                }
+                else if (dataSeries != null && dataSeries.Reference == e.GetSeries())
+                {
+                    dataSeries.Reference = null;
+                }
+            }
+            if (listViewItem != null)
+            {
+                seriesList.Items.Remove(listViewItem);
+            }
+            // During batch changes SetUpdating(false) renumbers the order column and rebuilds the
+            // context once.
+            if (!updating)
+            {
+                UpdateOrderColumn();
+                DefineContext(dataPool);
+            }
+            base.Modified = true;
+        }
+
+        private void OnPoolCleared(object sender, EventArgs e)
+        {
+            seriesList.Clear();
+            base.Modified = true;
+        }
+
+        private void UpdateOrderColumn()
+        {
+            foreach (ListViewItem listViewItem in seriesList.Items)
+            {
+                int num = dataPool.IndexOf(listViewItem.Tag as DataSeries);
+                listViewItem.SubItems[orderColumn.Index].Text = num.ToString();
+            }
+        }
+
+        /// <summary>
+        /// The dialog is created once and reused. Updating stays suspended while it is modal, so
+        /// pool changes made in the dialog refresh the list once when it closes.
+        /// </summary>
+        public void ShowAnalysis()
+        {
+            if (analysisForm == null)
+            {
+                analysisForm = new DataAnalysisForm();
+                analysisForm.Text = "Data Analysis - " + base.ShortFileName;
+            }
+            if (!analysisForm.Visible)
+            {
+                SetUpdating(true);
+                analysisForm.SetEditor(this);
+                analysisForm.ShowDialog();
+                SetUpdating(false);
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && this.components != null)
+            {
+                this.components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        public event EventHandler ShowRowsChanged
+        {
+            add
+            {
+                showRowsChanged = Delegate.Combine(this.showRowsChanged, value) as EventHandler;
+            }
+            remove
+            {
+                showRowsChanged = Delegate.Remove(this.showRowsChanged, value) as EventHandler;
+            }
+        }
+        /// <summary>
+        /// Changing the value rebuilds the grid and raises ShowRowsChanged. Setting the same value
+        /// does nothing.
+        /// </summary>
+        public bool ShowRows
+        {
+            get
+            {
+                return this.showRows;
+            }
+            set
+            {
+                if (value != this.showRows)
+                {
+                    this.showRows = value;
+                    RefreshGrid();
+                    if (this.showRowsChanged != null)
+                    {
+                        this.showRowsChanged(this, EventArgs.Empty);
+                    }
+                }
+            }
+        }
+
+        public event EventHandler ShowColumnsChanged
+        {
+            add
+            {
+                showColumnsChanged = Delegate.Combine(this.showColumnsChanged, value) as EventHandler;
+            }
+
+            remove
+            {
+                showColumnsChanged = Delegate.Remove(this.showColumnsChanged, value) as EventHandler;
+            }
+        }
+        /// <summary>
+        /// Changing the value rebuilds the grid and raises ShowColumnsChanged. Setting the same
+        /// value does nothing.
+        /// </summary>
+        public bool ShowColumns
+        {
+            get
+            {
+                return showColumns;
+            }
+            set
+            {
+                if (value != showColumns)
+                {
+                    showColumns = value;
+                    RefreshGrid();
+                    if (showColumnsChanged != null)
+                    {
+                        showColumnsChanged(this, EventArgs.Empty);
+                    }
+                }
+            }
+        }
+
+        public SeriesCollection DataPool
+        {
+            get
+            {
+                return this.dataPool;
+            }
+        }
+
+        protected override ContextMenu ContextMenu
+        {
+            get
+            {
+                if (this.seriesList != null)
+                {
+                    return this.seriesList.ContextMenu;
+                }
+                return null;
+            }
+            set
+            {
+                this.seriesList.ContextMenu = value;
+            }
+        }
+        /// <summary>
+        /// Loads a .dpf document directly. For a .cfg file, builds a time series in µs as the
+        /// default reference, then one numerical series per analog channel and one bit series per
+        /// digital channel, all referenced to the time series. Other extensions and missing files
+        /// leave the pool empty.
+        /// </summary>
+        protected override void ReadFile()
+        {
+            if (File.Exists(base.FileName))
+            {
+                string text = Path.GetExtension(base.FileName).ToLower(CultureInfo.InvariantCulture);
+                if (text == ".dpf")
+                {
+                    DpfFile.Read(this.FileName, this);
+                    return;
+                }
+                if (text != ".cfg")
+                {
+                    return;
+                }
+                CfgFile e = new CfgFile(FileName);
+                ProfileLoader f = new ProfileLoader(e);
+                NumericalSeries numericalSeries = new NumericalSeries(PwrsStrings.GetString("Dpf.CfgTimeLabel"), f.Time);
+                numericalSeries.Unit = "µs";
+                dataPool.Add(numericalSeries);
+                dataPool.SetDefaultReference(numericalSeries);
+                SetUpdating(true);
+                int num = e.GetAnalogCount();
+                for (int i = 0; i < num; i++)
+                {
+                    AnalogChannelInfo d = e.GetAnalogChannels()[i];
+                    NumericalSeries numericalSeries2 = new NumericalSeries(d.GetName(), f.GetValues(i));
+                    numericalSeries2.Reference = numericalSeries;
+                    numericalSeries2.Unit = d.GetUnit();
+                    // The pool throws ArgumentException on a duplicate name. The duplicate is
+                    // retried once with a suffix built from its kind and index, for example "_A3"
+                    // for analog channel 3. A second clash is not caught.
+                    try
+                    {
+                        dataPool.Add(numericalSeries2);
+                    }
+                    catch (ArgumentException)
+                    {
+                        numericalSeries2.Name = numericalSeries2.Name + "_A" + i.ToString();
+                        dataPool.Add(numericalSeries2);
+                    }
+                }
+                int num2 = e.GetDigitalCount();
+                for (int j = 0; j < num2; j++)
+                {
+                    CsvEntry g = e.GetDigitalChannels()[j];
+                    BitSeries bitSeries = new BitSeries(g.Label, f.GetFlags(j));
+                    bitSeries.Reference = numericalSeries;
+                    try
+                    {
+                        dataPool.Add(bitSeries);
+                    }
+                    catch (ArgumentException)
+                    {
+                        bitSeries.Name = bitSeries.Name + "_B" + j.ToString();
+                        dataPool.Add(bitSeries);
+                    }
+                }
+                SetUpdating(false);
+            }
+        }
+
+        protected override void OnSaved(EventArgs e)
+        {
+            base.OnSaved(e);
+            UpdateAccess();
+        }
+
+        protected override void OnOpened(EventArgs e)
+        {
+            base.OnOpened(e);
+            UpdateAccess();
+        }
+
+        /// <summary>
+        /// Documents loaded from .cfg can only be saved under a new name, because saving writes
+        /// .dpf and cannot write back the recorder format.
+        /// </summary>
+        private void UpdateAccess()
+        {
+            string text = Path.GetExtension(base.FileName).ToLower(CultureInfo.InvariantCulture);
+            if (text == ".cfg")
+            {
+                Access |= DocumentAccess.SaveAsOnly;
+            }
+        }
+
+        /// <summary>
+        /// Unbinds the grid before closing so it no longer holds the row collection.
+        /// </summary>
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            dataGrid.SetDataBinding(null, null);
+            base.OnClosing(e);
+        }
+
+        /// <summary>
+        /// When the selection comes from elsewhere, the list items are reselected to match. A
+        /// single series is wrapped in a one-element array. When the list has focus, its own
+        /// handler has already set selectedSeries.
+        /// </summary>
+        protected override void OnSelectionChanged(EventArgs e)
+        {
+            if (!seriesList.Focused)
+            {
+                DataSeries dataSeries = Selection as DataSeries;
+                selectedSeries = (Selection as DataSeries[]);
+                if (selectedSeries == null && dataSeries != null)
+                {
+                    selectedSeries = new DataSeries[] { dataSeries };
+                }
+                seriesList.BeginUpdate();
+                seriesList.SelectedItems.Clear();
+                if (selectedSeries != null)
+                {
+                    foreach (object obj in seriesList.Items)
+                    {
+                        ListViewItem listViewItem = (ListViewItem)obj;
+                        DataSeries dataSeries2 = listViewItem.Tag as DataSeries;
+                        if (dataSeries2 != null && Array.IndexOf(selectedSeries, dataSeries2) >= 0)
+                        {
+                            listViewItem.Selected = true;
+                        }
+                    }
+                    if (seriesList.SelectedItems.Count != 0)
+                    {
+                        seriesList.SelectedItems[0].Focused = true;
+                    }
+                }
+                seriesList.EndUpdate();
+            }
+            // The grid is rebuilt through the timer, so fast selection changes cause only one
+            // rebuild.
+            ScheduleRefresh();
+            base.OnSelectionChanged(e);
+        }
+
+        /// <summary>
+        /// The grid shows the selected series only when they share one reference and, when they
+        /// have one, its length. A mixed selection leaves the grid empty. When no series has a
+        /// reference, the pool default reference is used.
+        /// </summary>
+        private void RefreshGrid()
+        {
+            if (ArrayUtil.IsNullOrEmpty(selectedSeries))
+            {
+                dataGrid.SetDataBinding(null, null);
+                return;
+            }
+            bool flag = false;
+            NumericalSeries numericalSeries = null;
+            DataSeries[] array = selectedSeries;
+            foreach (DataSeries dataSeries in array)
+            {
+                // The first series sets the reference and is not length-checked. Later series
+                // without a reference are checked only by length.
+                if (numericalSeries == null)
+                {
+                    numericalSeries = dataSeries.Reference;
+                    continue;
+                }
+                if (dataSeries.Reference != null && numericalSeries != dataSeries.Reference)
+                {
+                    flag = true;
+                    break;
+                }
+                if (numericalSeries.Length != dataSeries.Length)
+                {
+                    flag = true;
+                }
+            }
+            if (flag)
+            {
+                dataGrid.SetDataBinding(null, null);
+                return;
+            }
+            if (numericalSeries == null)
+            {
+                numericalSeries = dataPool.GetDefaultReference();
+            }
+            SeriesRowCollection dataSource = new SeriesRowCollection(selectedSeries, numericalSeries, showRows, showColumns);
+            dataGrid.SetDataBinding(dataSource, null);
+        }
+
+        /// <summary>
+        /// Restarting the timer pushes the refresh back by the full interval. The null check covers
+        /// selection changes that arrive before the controls are created.
+        /// </summary>
+        private void ScheduleRefresh()
+        {
+            if (refreshTimer != null)
+            {
+                refreshTimer.Stop();
+                refreshTimer.Start();
+            }
+        }
+
+        public void SetDefaultReference()
+        {
+            if (!EditorLocked && seriesList.SelectedItems.Count == 1)
+            {
+                NumericalSeries numericalSeries = seriesList.SelectedItems[0].Tag as NumericalSeries;
+                if (numericalSeries != null)
+                {
+                    dataPool.SetDefaultReference(numericalSeries);
+                    return;
+                }
+                StatusMessage = "Default reference must be of numerical series.";
+            }
+        }
+
+        /// <summary>
+        /// A null target gets a new, untitled plot pane.
+        /// </summary>
+        private static PlotGroupPane EnsurePlotTarget(PlotGroupPane target)
+        {
+            if (target == null)
+            {
+                target = new PlotGroupPane();
+                target.OpenFile("#X", true);
+            }
+            return target;
+        }
+
+        public void PlotSelectedSeries(PlotGroupPane editor, bool isFamily)
+        {
+            PlotSeries(selectedSeries, editor, isFamily);
+        }
+
+        public void PlotSeries(DataSeries[] series, PlotGroupPane editor)
+        {
+            PlotSeries(series, editor, false);
+        }
+
+        /// <summary>
+        /// Statistics are computed on demand so sortedness is known. The plot is told which axes
+        /// are sorted.
+        /// </summary>
+        private static DataPlot CreatePlot(NumericalSeries wfmX, NumericalSeries wfmY)
+        {
+            DataPlot dataPlot = new DataPlot();
+            DataSortMode k = DataSortMode.Default;
+            if (!wfmX.HasStatistics())
+            {
+                wfmX.ComputeStatistics();
+            }
+            if (wfmX.IsSorted())
+            {
+                k |= DataSortMode.SortedX;
+            }
+            if (!wfmY.HasStatistics())
+            {
+                wfmY.ComputeStatistics();
+            }
+            if (wfmY.IsSorted())
+            {
+                k |= DataSortMode.SortedY;
+            }
+            dataPlot.SetData(wfmX.GetValues(), wfmY.GetValues(), k);
+            return dataPlot;
+        }
+        /// <summary>
+        /// Deletes only when the list has focus, so Delete typed elsewhere does not remove series.
+        /// Afterwards the item now at the first deleted index is selected, or the last item when
+        /// the deletion reached the end.
+        /// </summary>
+        public void DeleteSelectedSeries()
+        {
+            if (!EditorLocked && seriesList.Focused && seriesList.SelectedItems.Count != 0)
+            {
+                SetUpdating(true);
+                int num = seriesList.SelectedIndices[0];
+                DataSeries[] array = selectedSeries;
+                for (int i = 0; i < array.Length; i++)
+                {
+                    dataPool.Cleared(array[i]);
+                }
+                int count = seriesList.Items.Count;
+                if (num < count)
+                {
+                    seriesList.Items[num].Selected = true;
+                }
+                else if (count != 0)
+                {
+                    seriesList.Items[count - 1].Selected = true;
+                }
+                SetUpdating(false);
+            }
+        }
+
+        public void DuplicateSelection()
+        {
+            TransferSelection(this, false, true);
+        }
+        /// <summary>
+        /// Copies or moves the selected series into destination, which may be this document. A
+        /// locked destination or an empty list selection does nothing. Updating is suspended on
+        /// both documents so the list and context are rebuilt once at the end.
+        /// </summary>
+        private void TransferSelection(SeriesDocument destination, bool move, bool autoRename)
+        {
+            if (destination == null)
+            {
+                throw new ArgumentNullException("destination");
+            }
+            if (destination.EditorLocked || seriesList.SelectedItems.Count == 0)
+            {
+                return;
+            }
+            if (move)
+            {
+                SetUpdating(true);
+            }
+            destination.SetUpdating(true);
+            // A move needs an unlocked source and a different destination. A move with a locked
+            // source or onto itself falls through both branches and does nothing.
+            if (move && !EditorLocked && destination != this)
+            {
+                // The selection is copied because removing series from the pool raises removal
+                // events that can change selectedSeries.
+                DataSeries[] dataSeries = selectedSeries.Clone() as DataSeries[];
+                NumericalSeries[] array = new NumericalSeries[this.selectedSeries.Length];
+                NumericalSeries numericalSeries = null;
+                // Records for each series the reference it should keep after the move. Only a
+                // reference that is itself in the moved set is kept, because OnSeriesRemoved
+                // clears references to series leaving this pool. numericalSeries caches the last
+                // matching reference to avoid repeated searches.
+                for (int i = 0; i < dataSeries.Length; i++)
+                {
+                    NumericalSeries reference = dataSeries[i].Reference;
+                    if (reference != null)
+                    {
+                        if (reference == numericalSeries)
+                        {
+                            array[i] = numericalSeries;
+                        }
+                        else
+                        {
+                            bool flag = Array.IndexOf(dataSeries, reference) >= 0;
+                            if (flag)
+                            {
+                                array[i] = (numericalSeries = reference);
+                            }
+                        }
+                    }
+                }
+                // Series are added to destination first. Only when that is not cancelled are they
+                // removed here, and their saved references restored.
+                if (destination.ResolveNameConflicts(dataSeries) != DialogResult.Cancel)
+                {
+                    for (int j = 0; j < dataSeries.Length; j++)
+                    {
+                        DataSeries dataSeries2 = dataSeries[j];
+                        dataPool.Cleared(dataSeries2);
+                        dataSeries2.Reference = array[j];
+                    }
+                }
+            }
+            else if (!move)
+            {
+                // A copy clones each series. References are remapped to the clone of the
+                // referenced series when that series is copied too. In a duplicate within the same
+                // document an outside reference is kept as is. For a different document an outside
+                // reference is left as the clone has it.
+                DataSeries[] array2 = new DataSeries[this.selectedSeries.Length];
+                for (int k = 0; k < array2.Length; k++)
+                {
+                    DataSeries dataSeries3 = selectedSeries[k].Clone();
+                    if (autoRename)
+                    {
+                        dataSeries3.Name = dataSeries3.Name + " (1)";
+                    }
+                    array2[k] = dataSeries3;
+                }
+                NumericalSeries numericalSeries2 = null;
+                NumericalSeries reference2 = null;
+                for (int l = 0; l < array2.Length; l++)
+                {
+                    NumericalSeries reference3 = this.selectedSeries[l].Reference;
+                    if (reference3 != null)
+                    {
+                        if (reference3 == numericalSeries2)
+                        {
+                            array2[l].Reference = reference2;
+                        }
+                        else
+                        {
+                            int num = Array.IndexOf(this.selectedSeries, reference3);
+                            if (num >= 0)
+                            {
+                                numericalSeries2 = reference3;
+                                // numericalSeries2 and reference2 cache the last original
+                                // reference and its clone, so later series sharing that reference
+                                // reuse the clone.
+                                reference2 = (array2[l].Reference = (array2[num] as NumericalSeries));
+                            }
+                            else if (destination == this)
+                            {
+                                array2[l].Reference = reference3;
+                            }
+                        }
+                    }
+                }
+                destination.ResolveNameConflicts(array2);
+            }
+            if (move)
+            {
+                SetUpdating(false);
+            }
+            destination.SetUpdating(false);
+        }
+
+        /// <summary>
+        /// Adds series to this pool, asking the user what to do when names already exist. Returns
+        /// Yes when there are no conflicts or the user chooses Replace, No when the user chooses
+        /// Keep, and Cancel for a null array or a cancelled dialog. Nothing is added on Cancel.
+        /// </summary>
+        internal DialogResult ResolveNameConflicts(DataSeries[] series)
+        {
+            if (series == null)
+            {
+                return DialogResult.Cancel;
+            }
+            ArrayList arrayList = new ArrayList();
+            DataSeries[] array = new DataSeries[series.Length];
+            for (int i = 0; i < series.Length; i++)
+            {
+                // array keeps the existing conflicting series at the same index as the incoming
+                // one, so Replace removes exactly the matching old series.
+                DataSeries dataSeries = dataPool.FindOtherByName(series[i].Name, null);
+                if (dataSeries != null)
+                {
+                    arrayList.Add(dataSeries);
+                    array[i] = dataSeries;
+                }
+            }
+            DataSeries[] array2 = arrayList.ToArray(typeof(DataSeries)) as DataSeries[];
+            if (array2.Length == 0)
+            {
+                for (int j = 0; j < series.Length; j++)
+                {
+                    dataPool.Add(series[j]);
+                }
+                return DialogResult.Yes;
+            }
+            DialogResult result;
+            using (FileCloseDialog e = new FileCloseDialog())
+            {
+                e.ItemSelectionMode = SelectionMode.None;
+                DialogResult dialogResult = e.ShowItemsPrompt(array2, "Name", string.Format(PwrsStrings.GetString("Dpf.ReplacePrompt"), this.ShortFileName), PwrsStrings.GetString("Label.Replace"), PwrsStrings.GetString("Label.Keep"));
+                if (dialogResult == DialogResult.Yes)
+                {
+                    for (int k = 0; k < series.Length; k++)
+                    {
+                        if (array[k] != null)
+                        {
+                            dataPool.Cleared(array[k]);
+                        }
+                        dataPool.Add(series[k]);
+                    }
+                }
+                else if (dialogResult == DialogResult.No)
+                {
+                    // Keep gives incoming series a unique name before adding, so both the old and
+                    // the new series stay.
+                    for (int l = 0; l < series.Length; l++)
+                    {
+                        dataPool.MakeNameUnique(series[l]);
+                        dataPool.Add(series[l]);
+                    }
+                }
+                result = dialogResult;
+            }
+            return result;
+        }
+
+        public void MoveOrCopySeries(bool deleteSelection)
+        {
+            string str = PwrsStrings.GetString(deleteSelection ? "SeriesXfDlg.TitleMove" : "SeriesXfDlg.TitleCopy");
+            SeriesDocument x = SelectDestination(str, PwrsStrings.GetString("SeriesXfDlg.Prompt"));
+            if (x != null)
+            {
+                TransferSelection(x, deleteSelection, false);
+                x.ShowAndActivate();
+            }
+        }
+
+        public NumericalSeries[] CreateSeries(int length, ValueTypeParameter[] members)
+        {
+            return CreateSeries(length, members, false);
+        }
+        /// <summary>
+        /// Creates one empty series per member with the given length. Members after the first
+        /// reference the first. When temporary is false, the series are added through conflict
+        /// resolution, and the method returns null if the user cancels.
+        /// </summary>
+        private NumericalSeries[] CreateSeries(int length, ValueTypeParameter[] members, bool temporary)
+        {
+            if (!temporary)
+            {
+                SetUpdating(true);
+            }
+            NumericalSeries[] array = new NumericalSeries[members.Length];
+            for (int i = 0; i < members.Length; i++)
+            {
+                Array array2 = ArrayUtil.CreateArray(members[i].GetTypeCode(), length);
+                NumericalSeries numericalSeries = new NumericalSeries(members[i].GetName(), array2);
+                if (i != 0)
+                {
+                    numericalSeries.Reference = array[0];
+                }
+                array[i] = numericalSeries;
+            }
+            DialogResult dialogResult = DialogResult.Yes;
+            if (!temporary)
+            {
+                dialogResult = ResolveNameConflicts(array);
+                SetUpdating(false);
+            }
+            if (dialogResult == DialogResult.Cancel)
+            {
+                return null;
+            }
+            return array;
+        }
+
+        /// <summary>
+        /// The edited item is remembered so OnSeriesRenamed can select it again. A name the pool
+        /// rejects cancels the edit and keeps the old label.
+        /// </summary>
+        private void OnListAfterLabelEdit(object sender, LabelEditEventArgs e)
+        {
+            if (!e.CancelEdit && e.Label != null)
+            {
+                renamedItem = seriesList.Items[e.Item];
+                DataSeries dataSeries = renamedItem.Tag as DataSeries;
+                try
+                {
+                    if (dataSeries != null)
+                    {
+                        dataSeries.Name = e.Label;
+                    }
+                }
+                catch (ArgumentException ex)
+                {
+                    e.CancelEdit = true;
+                    AppHost.ShowWarning(ex.Message);
+                }
+            }
+        }
+
+        public void BeginRename()
+        {
+            if (!EditorLocked && seriesList.SelectedItems.Count == 1)
+            {
+                seriesList.SelectedItems[0].BeginEdit();
+            }
+        }
+
+        public bool CanMoveSelection(int direction)
+        {
+            return seriesList.CanMove(direction);
+        }
+
+        /// <summary>
+        /// Sorts by order first so that list positions match pool indices while the selection
+        /// moves. After the move, the order column is renumbered and the list is sorted again.
+        /// </summary>
+        public void MoveSelection(int direction)
+        {
+            if (seriesList.CanMove(direction))
+            {
+                SortByColumn(orderColumn.Index);
+                updating = true;
+                seriesList.MoveSelected(dataPool.GetList(), direction);
+                UpdateOrderColumn();
+                SortByColumn(orderColumn.Index);
+                updating = false;
+                base.Modified = true;
+                OnSelectionChanged(EventArgs.Empty);
+            }
+        }
+
+        public void SortByColumn(int index)
+        {
+            SortByColumn(index, this);
+        }
+        /// <summary>
+        /// Length and order hold numbers and need a numeric comparer, so that 10 sorts after 9.
+        /// Other columns compare as text.
+        /// </summary>
+        private void SortByColumn(int index, object sender)
+        {
+            if (index == lengthColumn.Index || index == orderColumn.Index)
+            {
+                seriesList.ListViewItemSorter = new IntegerItemComparer(index);
+            }
+            else
+            {
+                seriesList.ListViewItemSorter = new ColumnSortComparer(index);
+            }
+            seriesList.Sort();
+            if (sorted != null)
+            {
+                sorted(sender, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// Clicking the column already sorted reverses the order. Clicking another column sorts it
+        /// ascending.
+        /// </summary>
+        private void OnListColumnClick(object sender, ColumnClickEventArgs e)
+        {
+            ListViewItemComparerBase comparer = seriesList.ListViewItemSorter as ListViewItemComparerBase;
+            if (comparer != null && comparer.Column == e.Column)
+            {
+                comparer.ToggleOrder();
+                seriesList.Sort();
+                if (sorted != null)
+                {
+                    sorted(this.seriesList, EventArgs.Empty);
+                    return;
+                }
+            }
+            else
+            {
+                SortByColumn(e.Column, this.seriesList);
+            }
+        }
+
+        public int SortedColumn
+        {
+            get
+            {
+                ListViewItemComparerBase listViewItemComparerBase = this.seriesList.ListViewItemSorter as ListViewItemComparerBase;
+                if (listViewItemComparerBase != null)
+                {
+                    return listViewItemComparerBase.Column;
+                }
+                return -1;
+            }
+        }
+
+        /// <summary>
+        /// Only user selection in the focused list rebuilds selectedSeries. Programmatic selection
+        /// in OnSelectionChanged happens without focus and is ignored here.
+        /// </summary>
+        private void OnListSelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (seriesList.Focused)
+            {
+                selectedSeries = new DataSeries[seriesList.SelectedIndices.Count];
+                for (int i = 0; i < selectedSeries.Length; i++)
+                {
+                    selectedSeries[i] = (seriesList.SelectedItems[i].Tag as DataSeries);
+                }
+                SetSelection(selectedSeries);
+            }
+        }
+
+        private void OnListKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Delete)
+            {
+                DeleteSelectedSeries();
+                return;
+            }
+            if (e.KeyCode == Keys.A && e.Control)
+            {
+                seriesList.SelectAll();
+            }
+        }
+
+        /// <summary>
+        /// Returns the two selected series only when exactly two numerical series are selected,
+        /// otherwise null.
+        /// </summary>
+        public NumericalSeries[] GetSelectedPair()
+        {
+            if (seriesList.SelectedItems.Count == 2)
+            {
+                NumericalSeries numericalSeries = seriesList.SelectedItems[0].Tag as NumericalSeries;
+                NumericalSeries numericalSeries2 = seriesList.SelectedItems[1].Tag as NumericalSeries;
+                if (numericalSeries != null && numericalSeries2 != null)
+                {
+                    return new NumericalSeries[]
+                    {
+                        numericalSeries,
+                        numericalSeries2
+                    };
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Calls must be paired. On true, the list stops redrawing. On false, the list redraws and
+        /// is renumbered, and the context is rebuilt once for all changes made in between.
+        /// </summary>
+        internal void SetUpdating(bool value)
+        {
+            updating = value;
+            if (value)
+            {
+                seriesList.BeginUpdate();
+                return;
+            }
+            seriesList.EndUpdate();
+            UpdateOrderColumn();
+            DefineContext(dataPool);
+        }
+
+        private void OnGridEnter(object sender, EventArgs e)
+        {
+            OnFocusChanged(EventArgs.Empty);
+        }
+
+        private void OnListEnter(object sender, EventArgs e)
+        {
+            OnFocusChanged(EventArgs.Empty);
+        }
+
+        public bool IsChannelListFocused
+        {
+            get
+            {
+                return this.seriesList.Focused;
+            }
+        }
+
+        /// <summary>
+        /// Cell selection counts whenever the grid holds focus. Item selection needs the list
+        /// focused with at least one item selected.
+        /// </summary>
+        public override SelectionStatus SelectionStatus
+        {
+            get
+            {
+                SelectionStatus f = SelectionStatus.None;
+                if (this.dataGrid.ContainsFocus)
+                {
+                    f |= SelectionStatus.CellSelection;
+                }
+                if (this.seriesList.Focused && this.seriesList.SelectedItems.Count != 0)
+                {
+                    f |= SelectionStatus.ItemSelection;
+                }
+                return f;
+            }
+        }
+
+        public void ExtractRows()
+        {
+            DataSeries[] array = CollectSelectedRows();
+            if (!ArrayUtil.IsNullOrEmpty(array))
+            {
+                SeriesDocument x = SelectDestination(PwrsStrings.GetString("ExtractRowsDlg.Title"), PwrsStrings.GetString("ExtractRowsDlg.Prompt"));
+                if (x != null)
+                {
+                    Exception ex = null;
+                    try
+                    {
+                        x.ResolveNameConflicts(array);
+                        x.ShowAndActivate();
+                    }
+                    catch (InvalidCastException ex2)
+                    {
+                        ex = ex2;
+                    }
+                    catch (InvalidOperationException ex3)
+                    {
+                        ex = ex3;
+                    }
+                    if (ex != null)
+                    {
+                        AppHost.ShowError(ex.Message);
+                        return;
+                    }
+                }
+            }
+            else
+            {
+                AppHost.ShowWarning(PwrsStrings.GetString("Dpf.ErrorExtracting"));
+            }
+        }
+
+        /// <summary>
+        /// Builds new series holding only the grid rows selected in the data grid, in row order.
+        /// Returns null when the grid has no row source or no row is selected. Element 0 becomes
+        /// the reference of every later element, so the result has the same shape as the grid
+        /// source: for selected rows 2, 5 and 9 each new series has length 3 and holds source
+        /// values at those rows.
+        /// </summary>
+        private DataSeries[] CollectSelectedRows()
+        {
+            SeriesRowCollection k = this.dataGrid.DataSource as SeriesRowCollection;
+            int[] array = new int[k != null ? k.Count : 0];
+            int num = 0;
+            if (k != null)
+            {
+                for (int i = 0; i < k.Count; i++)
+                {
+                    if (this.dataGrid.IsSelected(i))
+                    {
+                        array[num] = i;
+                        num++;
+                    }
+                }
+            }
+            if (num == 0)
+            {
+                return null;
+            }
+            int[] array2 = new int[num];
+            Array.Copy(array, array2, num);
+            DataSeries[] dataSeries = k.GetSource().GetSeries();
+            if (dataSeries == null)
+            {
+                return null;
+            }
+            DataSeries[] array3 = new DataSeries[dataSeries.Length];
+            NumericalSeries numericalSeries = null;
+            // Only BitSeries and NumericalSeries are copied; any other series type leaves its slot
+            // null.
+            for (int j = 0; j < array3.Length; j++)
+            {
+                BitSeries bitSeries = dataSeries[j] as BitSeries;
+                NumericalSeries numericalSeries2 = dataSeries[j] as NumericalSeries;
+                int num2 = 0;
+                if (bitSeries != null)
+                {
+                    BitSeries bitSeries2 = new BitSeries(bitSeries.Name, new BitArray(num));
+                    bitSeries2.CopyMetadataFrom(bitSeries);
+                    for (int k2 = 0; k2 < num; k2++)
+                    {
+                        bitSeries2.Bits.Set(num2, bitSeries.Bits.Get(array2[k2]));
+                        num2++;
+                    }
+                    array3[j] = bitSeries2;
+                }
+                else if (numericalSeries2 != null)
+                {
+                    NumericalSeries numericalSeries3 = new NumericalSeries(numericalSeries2.Name, ArrayUtil.CreateArray(numericalSeries2.GetValueTypeCode(), num));
+                    numericalSeries3.CopyMetadataFrom(numericalSeries2);
+                    // Element 0 is used as the shared reference only when it is numerical.
+                    // Otherwise numericalSeries stays null and later elements get a null
+                    // reference.
+                    if (j == 0)
+                    {
+                        numericalSeries = numericalSeries3;
+                    }
+                    for (int k3 = 0; k3 < num; k3++)
+                    {
+                        numericalSeries3.GetValues().SetValue(numericalSeries2.GetValues().GetValue(array2[k3]), num2);
+                        num2++;
+                    }
+                    numericalSeries3.ComputeStatistics();
+                    array3[j] = numericalSeries3;
+                }
+                // Element 0 keeps no reference, since it is the reference for the others.
+                if (j > 0)
+                {
+                    array3[j].Reference = numericalSeries;
+                }
+            }
+            return array3;
+        }
+
+        public void PlotExtracted(PlotGroupPane editor)
+        {
+            DataSeries[] array = CollectSelectedRows();
+            if (!ArrayUtil.IsNullOrEmpty(array))
+            {
+                // Element 0 is dropped because it is the reference column of the extracted set.
+                // Only the dependent series are plotted against it. With a single element the
+                // array is empty.
+                DataSeries[] array2 = new DataSeries[array.Length - 1];
+                Array.Copy(array, 1, array2, 0, array2.Length);
+                PlotSeries(array2, editor);
+                return;
+            }
+            AppHost.ShowWarning(PwrsStrings.GetString("Dpf.ErrorExtracting"));
+        }
+
+        public DockStyle SplitDock
+        {
+            get
+            {
+                return this.splitter.Dock;
+            }
+            // Docks the list and splitter together so they stay next to each other on the chosen
+            // side.
+            set
+            {
+                DockLayoutHelper.DockControls(value, new Control[]
+                {
+                    this.seriesList,
+                    this.splitter
+                });
+            }
+        }
+        private DataSeries[] selectedSeries;
+
+        private ListViewItem renamedItem;
+
+        private SeriesCollection dataPool;
+        private Timer refreshTimer;
+        private Splitter splitter;
+        private ReorderableListView seriesList;
+        private ColumnHeader seriesColumn;
+        private ColumnHeader referenceColumn;
+        private ColumnHeader orderColumn;
+        private ColumnHeader typeColumn;
+        private ColumnHeader lengthColumn;
+        private ColumnHeader descriptionColumn;
+        private ImageList imageList;
+        private DataGrid dataGrid;
+        private IContainer components;
+        private EventHandler sorted;
+        private bool showRows;
+        private EventHandler showRowsChanged;
+        private bool showColumns;
+        private EventHandler showColumnsChanged;
+        private DataAnalysisForm analysisForm;
+        private bool updating;
+    }
+}

@@ -1,0 +1,52 @@
+using System.Windows.Forms;
+using System.IO;
+
+using Workbench.Lab;
+
+namespace Dialogs
+{
+	/// <summary>
+	/// Edit assembly references.
+	/// </summary>
+	internal class AsmRefDialog:FileListDialog
+	{
+		public AsmRefDialog()
+		{
+			// File filters
+			FileFilter=TextUtil.F33("Text.DllFiles", "*.dll")+
+				"|"+TextUtil.F33("Text.ExeFiles", "*.exe");
+
+			// The prompt
+			I0(Strings.A42("AsmRefDlg.Prompt"));
+		}
+
+		#region Overrides
+
+		protected override void LoadFolders()
+		{
+			// Added before the base entries, so the .NET folder comes first in the menu.
+			AddFolder(new FolderEntry(Strings.A42("Text.DotNetDir"),
+				AppHost.DotNetDirectory));
+			base.LoadFolders ();
+		}
+
+		protected override void BeforeAddNewFiles(string[] filenames)
+		{
+			// Base rewriting runs first; this pass sees its output.
+			base.BeforeAddNewFiles (filenames);
+
+			// Show .Net assemblies just by name
+			int count=filenames.Length;
+			for (int i=0; i<count; i++)
+			{
+				string fileName=(string) filenames[i];
+				if (PathHelper.B40(fileName, AppHost.DotNetDirectory))
+				{
+					// Only the file name is kept, e.g. "System.dll".
+					filenames[i]=Path.GetFileName(fileName);
+				}
+			}
+		}
+		#endregion	// Overrides
+	}
+}

@@ -1,0 +1,41 @@
+namespace Dialogs
+{
+	using System.Xml.Serialization;
+	using System;
+
+	/// <summary>
+	/// Serializer for the tree list data.
+	/// </summary>
+	internal sealed class TreeListDataSerializer:XmlSerializer
+	{
+		protected override XmlSerializationReader CreateReader()
+		{
+			return new BaseDialog.TreeListReader();
+		}
+
+		protected override XmlSerializationWriter CreateWriter()
+		{
+			return new BaseDialog.TreeListWriter();
+		}
+
+		public override Boolean CanDeserialize(System.Xml.XmlReader xmlReader)
+		{
+			// Only a TreeListData root element with no namespace is accepted.
+			return xmlReader.IsStartElement("TreeListData", "");
+		}
+
+		/// <summary>
+		/// The writer here is the one CreateWriter returned, so the cast holds; the same applies to
+		/// the reader below.
+		/// </summary>
+		protected override void Serialize(object objectToSerialize, XmlSerializationWriter writer)
+		{
+			((BaseDialog.TreeListWriter)writer).D10(objectToSerialize);
+		}
+
+		protected override object Deserialize(XmlSerializationReader reader)
+		{
+			return ((BaseDialog.TreeListReader)reader).D11();
+		}
+	}
+}

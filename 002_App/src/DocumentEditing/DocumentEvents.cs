@@ -1,0 +1,146 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+using Workbench.Lab.ToolPanes;
+
+namespace DocumentEditing
+{
+  /// <summary>
+  /// Manager of events of document-oriented tool panes.
+  /// </summary>
+  public sealed class DocumentEvents
+  {
+    /// <summary>
+    /// The constructor is private because all members are static.
+    /// </summary>
+    private DocumentEvents()
+    {
+    }
+
+    /// <summary>
+    /// The manager method. Add form events into events manager.
+    /// </summary>
+    /// <remarks>Adding events only for DocumentForm documents and their inheritors.</remarks>
+    internal static void Attach(DocumentForm frm)
+    {
+      // start documents events
+      ((Form)frm.DockSite).Closing += new CancelEventHandler(OnFormClosing);
+      ((Form)frm.DockSite).Closed += new EventHandler(OnFormClosed);
+
+      ((ToolPane)frm).ContextChanged += new EventHandler(OnToolPaneContextChanged);
+      // DocumentForm raises FocusChanged when the file name changes, ContextMenu when Modified
+      // changes, ContextChanged when a file is opened, SelectionActivated before saving and
+      // ViewsUpdated after saving. They are mapped here to their meaning.
+      frm.FocusChanged += new EventHandler(OnDocumentFileNameChanged);
+      frm.ContextMenu += new EventHandler(OnDocumentModifiedChanged);
+      frm.ContextChanged += new EventHandler(OnDocumentOpened);
+      frm.SelectionActivated += new EventHandler(OnDocumentSaving);
+      frm.ViewsUpdated += new EventHandler(OnDocumentSaved);
+
+      ((ToolPane)frm).ContextMenu += new EventHandler(OnToolPaneActivated);
+      ((ToolPane)frm).ViewsUpdated += new EventHandler(OnToolPaneDeactivated);
+
+      // Content attach and detach are forwarded only for CodeDocumentPane documents.
+      CodeDocumentPane pane = frm as CodeDocumentPane;
+      if (pane != null)
+      {
+        pane.BuildCompleted(new EventHandler(OnContentAttached));
+        pane.AutoBuild(new EventHandler(OnContentDetached));
+      }
+    }
+
+    /// <summary>
+    /// Every forwarder passes the original sender on, so a listener can tell which document raised
+    /// the event.
+    /// </summary>
+    public static event EventHandler ToolPaneContextChanged = null;
+
+    private static void OnToolPaneContextChanged(object sender, EventArgs e) 
+    {
+      if (ToolPaneContextChanged != null)
+        ToolPaneContextChanged(sender, e);
+    }
+
+    public static event EventHandler ToolPaneActivated = null;
+    private static void OnToolPaneActivated(object sender, EventArgs e)
+    {
+      if (ToolPaneActivated != null)
+        ToolPaneActivated(sender, e);
+    }
+
+    public static event EventHandler ToolPaneDeactivated = null;
+    private static void OnToolPaneDeactivated(object sender, EventArgs e)
+    {
+      if (ToolPaneDeactivated != null)
+        ToolPaneDeactivated(sender, e);
+    }
+
+    public static event EventHandler DocumentSaving = null;
+    private static void OnDocumentSaving(object sender, EventArgs e)
+    {
+      if (DocumentSaving != null)
+        DocumentSaving(sender, e);
+    }
+
+    public static event EventHandler DocumentSaved = null;
+    private static void OnDocumentSaved(object sender, EventArgs e)
+    {
+      if (DocumentSaved != null)
+        DocumentSaved(sender, e);
+    }
+
+    public static event EventHandler DocumentFileNameChanged = null;
+    private static void OnDocumentFileNameChanged(object sender, EventArgs e)
+    {
+      if (DocumentFileNameChanged != null)
+        DocumentFileNameChanged(sender, e);
+    }
+    
+    public static event EventHandler DocumentOpened = null;
+    private static void OnDocumentOpened(object sender, EventArgs e)
+    {
+      if (DocumentOpened != null)
+        DocumentOpened(sender, e);
+    }
+
+    /// <summary>
+    /// Listeners get the same CancelEventArgs, so setting Cancel here stops the window from
+    /// closing.
+    /// </summary>
+    public static event CancelEventHandler FormClosing = null;
+    private static void OnFormClosing(object sender, CancelEventArgs e)
+    {
+      if (FormClosing != null)
+        FormClosing(sender, e);
+    }
+
+    public static event EventHandler FormClosed = null;
+    private static void OnFormClosed(object sender, EventArgs e)
+    {
+      if (FormClosed != null)
+        FormClosed(sender, e);
+    }
+
+    public static event EventHandler DocumentModifiedChanged = null;
+    private static void OnDocumentModifiedChanged(object sender, EventArgs e)
+    {
+      if (DocumentModifiedChanged != null)
+        DocumentModifiedChanged(sender, e);
+    }
+
+    public static event EventHandler ContentAttached = null;
+    private static void OnContentAttached(object sender, EventArgs e)
+    {
+      if (ContentAttached != null)
+        ContentAttached(sender, e);
+    }
+
+    public static event EventHandler ContentDetached = null;
+    private static void OnContentDetached(object sender, EventArgs e)
+    {
+      if (ContentDetached != null)
+        ContentDetached(sender, e);
+    }
+
+  }
+}

@@ -1,0 +1,305 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Windows.Forms;
+
+using DocumentEditing;
+using MenuReaders.Lab.Forms;
+using DorvaTix.Lab.Plots;
+using DorvaTix.Lab.ToolPanes;
+using Workbench.Lab;
+
+namespace DorvaTix.Lab.Menus
+{
+	/// <summary>
+	/// WfmPlotMenus についての概要の説明です。
+	/// </summary>
+	internal class WfmPlotMenus : CommandHandler
+	{
+        #region メンバ定義
+
+        /// <summary>
+        /// メニュー ID。
+        /// </summary>
+        enum PlotCommand
+        {
+            /// <summary>
+            /// Positional like the other menus: the value is used as an index into
+            /// CommandSet.GetItems(), so the order must match the command set.
+            /// </summary>
+            CmdFileSave,
+            CmdFilePrintAll,
+            CmdEditCopy,
+            CmdEditSelectPlot,
+            CmdViewPointer,
+            CmdViewCrop,
+            CmdViewClipBlock,
+            CmdViewRangeSet40,
+            CmdEditSelectPlot2,
+            CmdViewRangeSetCH0,
+            CmdViewRangeSetCH1,
+            CmdViewRangeSetCH2,
+            CmdViewRangeSetCH3,
+            CmdViewUndoZoom,
+            CmdViewRedoZoom,
+            CmdEditGoTop,
+            CmdEditGoLast,
+            CmdEditGoNext,
+            CmdEditGoPrev,
+            CmdViewOverlayDown,
+            CmdViewOverlayUp,
+            CmdFormatSampling,
+            CmdViewRangeSet00,
+            CmdViewView2,
+        }
+        #endregion
+
+        #region フィールド 
+        /// <summary>
+        /// 対象となる WFM プロット ウィンドウ。
+        /// </summary>
+        private PlotGroupPane win;
+
+        /// <summary>
+        /// 対象となる WFM プロット ビュー。
+        /// </summary>
+        private PlotManagerPanel v;
+
+        /// <summary>
+        /// 既定のコマンドを有効化しないかどうか。
+        /// </summary>
+        private bool dontSetStatusText;
+        #endregion
+
+        /// <summary>
+        /// インターフェイスが注目を集めた時の処理。
+        /// </summary>
+        protected override void OnAttachWindow(ToolPane window)
+        {
+            // 基本機能
+            base.OnAttachWindow(window);
+
+            // イベント ハンドラを用意
+            EventHandler wfmfz = new EventHandler(OnWfmPlotViewBlockChanged);
+            // All four delegates are recreated per call; removal from the old window relies on
+            // delegate equality for the same method and target.
+            EventHandler wfmfs = new EventHandler(OnCropChanged);
+            EventHandler wfmfc = new EventHandler(OnCommandQueryStatus);
+            EventHandler wfmfe = new EventHandler(OnPlotToolChanged);
+
+            // 新しいインターフェイスを列挙
+            PlotManagerPanel wV = window as PlotManagerPanel;
+            PlotGroupPane actw = window as PlotGroupPane;
+            if( wV != null )
+            {
+                // The first PlotManagerPanel seen is kept for the handler's lifetime; later panels
+                // are not stored and its context-menu handler is never removed.
+                if(this.v == null)
+                {
+                    this.v = wV;
+                    ((ToolPane)wV).ContextMenu += wfmfc;
+                }
+                // アクティブなウィンドウを見つける
+                actw = wV.GetActivePlotGroup();
+                // Falls back to the active document when the panel reports no active plot group.
+                if(actw == null)
+                    actw = AppHost.GetActiveDocument() as PlotGroupPane;
+            }
+
+            // ウィンドウラッパーをアップデート
+            if(win != actw)
+            {
+                #region アップデートウィンドウ ラッパー
+                if(win != null) 
+                {
+                    // 古いウィンドウからハンドラを外す
+                    win.RemoveBlockAddedHandler(wfmfz);
+                    win.RemoveCropChangedHandler(wfmfs);
+                    ((ToolPane)win).ContextMenu     -= wfmfc;
+                    win.RemoveToolChangedHandler(wfmfe);
+                }
+
+                // windowを更新
+                win = actw;
+                // The old window's handlers are removed before win is replaced so events from it
+                // no longer update these commands.
+                bool c = win != null;
+
+                // 更新関連のコマンド
+                wfmfc(this, System.EventArgs.Empty);    // OnCommandQueryStatus
+                if ( c )
+                {
+                    // ズーム履歴状態の更新
+                    GetCommand( PlotCommand.CmdViewUndoZoom ).Enabled   = win.GetCanvas().GetBlockIndex() > 0;
+                    // Redo is possible only while a later zoom block exists; e.g. index 1 of 3
+                    // blocks enables both undo and redo.
+                    GetCommand( PlotCommand.CmdViewRedoZoom ).Enabled   = win.GetCanvas().GetBlockIndex() < win.GetCanvas().GetBlockCount() - 1;
+                    GetCommand( PlotCommand.CmdViewCrop ).Checked       = win.IsCropEnabled();
+
+                    // 更新関連のコマンド
+                    wfmfe(this, EventArgs.Empty);// OnPlotToolChanged
+
+                    // 対象となるウィンドウへハンドラを関連づける
+                    win.AddBlockAddedHandler(wfmfz);
+                    win.AddCropChangedHandler(wfmfs);
+                    ((ToolPane)win).ContextMenu     += wfmfc;
+                    win.AddToolChangedHandler(wfmfe);
+                }
+
+                // 既定のコマンドを有効化する
+                if(!dontSetStatusText)
+                    GetCommand(PlotCommand.CmdViewPointer).Activate();
+                #endregion
+            }
+        }
+
+        #region ユーザー インターフェイス メッセージ ハンドラ
+
+        /// <summary>
+        /// ズーム ブロックが追加された時の処理。
+        /// </summary>
+        /// <param name="sender">イベントソース。</param>
+        /// <param name="e">引数。</param>
+        private void OnWfmPlotViewBlockChanged(object sender, EventArgs e)
+        {
+            // 取り消しのみ可能にする
+            GetCommand(PlotCommand.CmdViewUndoZoom).Enabled = true;
+            // A new zoom block becomes the newest entry, so there is nothing to redo.
+            GetCommand(PlotCommand.CmdViewRedoZoom).Enabled = false;
+        }
+
+        /// <summary>
+        /// 切り抜き状態が変更された時の処理。
+        /// </summary>
+        /// <param name="sender">イベントソース。</param>
+        /// <param name="e">引数。</param>
+        private void OnCropChanged(object sender, EventArgs e)
+        {
+            GetCommand(PlotCommand.CmdViewCrop).Checked = win.IsCropEnabled();
+        }
+
+        /// <summary>
+        /// プロット ツールが変更された時の処理。
+        /// </summary>
+        /// <param name="sender">イベントソース。</param>
+        /// <param name="e">引数。</param>
+        private void OnPlotToolChanged(object sender, EventArgs e)
+        {
+            // ツール選択用のメニュー コマンドを準備
+            PlotCommand[] mfis = new PlotCommand[6] { 
+                PlotCommand.CmdEditSelectPlot2, 
+                PlotCommand.CmdViewRangeSetCH0, 
+                PlotCommand.CmdViewRangeSetCH1,
+                PlotCommand.CmdViewRangeSetCH2, 
+                PlotCommand.CmdViewRangeSetCH3, 
+                PlotCommand.CmdViewRangeSet40,
+            };
+            // すべてのチェックを解除
+            for(int i = 0; i < mfis.Length; i++)
+            {
+                // The array position must equal the PlotTool value, since win.GetActiveTool() cast
+                // to int indexes it below.
+                GetCommand(mfis[i]).Checked = false;
+            }
+
+            // 現在のツールのコマンドを更新
+            ActionItem ui = GetCommand(mfis[(int)win.GetActiveTool()]);
+            ui.Checked = true;
+
+            // ツール情報を反映
+            if(win.GetActiveTool() == PlotTool.Select || win.GetActiveTool() == PlotTool.Pan)
+            {
+                ((DocumentForm)win).ViewsUpdated = null;
+            }
+            else
+            {
+                ((DocumentForm)win).ViewsUpdated = string.Format(PlotStrings.GetString("Text.ZoomPrompt"), ui.Caption.Replace("&", ""));
+            }
+        }
+        #endregion
+
+        #region コマンド メッセージ ハンドラ
+
+        /// <summary>
+        /// コマンドの状態を更新する時の処理。
+        /// </summary>
+        /// <param name="sender">イベントソース。</param>
+        /// <param name="e">引数。</param>
+        private void OnCommandQueryStatus(object sender, EventArgs e)
+        {
+            bool isWin   = win != null;
+            GetCommand(PlotCommand.CmdEditCopy).Enabled = isWin;
+            if(v != null)
+            {
+                // NavigateItems(1) and (-1) decide whether the overlay can move up or down.
+                GetCommand(PlotCommand.CmdViewOverlayUp).Enabled   = isWin && v.NavigateItems(1);
+                GetCommand(PlotCommand.CmdViewOverlayDown).Enabled = isWin && v.NavigateItems(-1);
+            }
+
+            // プロット コマンド
+            object sel  = null;
+            if(win != null)
+                sel = ((ToolPane)win).Selection;
+            Plot2DBase plt = sel as Plot2DBase;
+            DataPlot   dat = sel as DataPlot;
+            bool pIsPlt = (plt != null);
+            GetCommand(PlotCommand.CmdEditSelectPlot).Enabled = isWin && (pIsPlt && (dat == null));
+            // View2 needs any Plot2DBase selection, while SelectPlot also requires that it is not
+            // a DataPlot.
+            GetCommand(PlotCommand.CmdViewView2).Enabled     = (!isWin) ? false : pIsPlt;
+        }
+
+        /// <summary>
+        /// WFM プロットの直前のクリップ ブロックを回復する。
+        /// </summary>
+        private void OnCommandUndoZoom()
+        {
+            int i = win.SelectPrevious();
+            GetCommand(PlotCommand.CmdViewRedoZoom).Enabled = true;
+            // SelectPrevious returns the new block index; index 0 is the oldest block, so undo
+            // turns off there.
+            GetCommand(PlotCommand.CmdViewUndoZoom).Enabled = i > 0;
+        }
+
+        /// <summary>
+        /// WFM プロットの次のクリップ ブロックをやり直す。
+        /// </summary>
+        private void OnCommandRedoZoom()
+        {
+            int i = win.SelectNext();
+            GetCommand(PlotCommand.CmdViewUndoZoom).Enabled = true;
+            // Redo stays available until the index reaches the last block (count - 1).
+            GetCommand(PlotCommand.CmdViewRedoZoom).Enabled = i < win.GetCanvas().GetBlockCount() - 1;
+        }
+
+        /// <summary>
+        /// 現在のキャンバスをメタファイルとしてクリップボードにコピーする。
+        /// </summary>
+        private void CopyCanvasToClipboard()
+        {
+            Graphics graph = AppHost.GetMainWindow().CreateGraphics();
+            IntPtr hdc = graph.GetHdc();
+            // The metafile takes its reference device context from the main window; the HDC is
+            // released only after drawing into the metafile finishes.
+            Metafile meta = new Metafile(hdc, EmfType.EmfOnly);
+            Graphics gm = Graphics.FromImage(meta);
+            win.GetCanvas().Draw(gm, SystemInformation.MenuFont);
+            gm.Dispose();
+            graph.ReleaseHdc(hdc);
+            graph.Dispose();
+            MetafileClipboard.SetData(AppHost.GetMainWindow().Handle, meta);
+        }
+
+        #endregion
+
+        /// <summary>
+        /// 指定した ID に対応するコマンドを返す。
+        /// </summary>
+        /// <param name="id">ID。</param>
+        /// <returns>コマンド。</returns>
+        private ActionItem GetCommand(PlotCommand id)
+        {
+            return CommandSet.GetItems()[(int)id];
+        }
+    }
+}

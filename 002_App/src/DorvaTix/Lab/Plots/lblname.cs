@@ -1,0 +1,29 @@
+using System.Windows.Forms;
+
+namespace DorvaTix.Lab.Plots
+{
+	/// <summary>
+	/// The internal constructor means only this assembly can create instances, and sealing stops
+	/// subclassing.
+	/// </summary>
+	public sealed class BackgroundPlot : Plot2DGeneric
+	{
+		internal BackgroundPlot()
+		{
+		}
+
+		internal void RenderBitmap(System.Drawing.Bitmap bmp)
+		{
+		}
+	}
+
+	public sealed class RenderOptions
+	{
+		internal RenderOptions()
+		{
+		}
+		internal void RenderGraphics(System.Drawing.Graphics gph)
+		{
+		}
+	}
+}

@@ -1,0 +1,139 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace MenuReaders.Lab.Forms {
+	/// <summary>
+	/// Overlays one editor per list column on the selected row; null entries leave a column
+	/// uneditable.
+	/// </summary>
+	public class ColumnEditorBinder {
+		private Control[] editors;
+		private ReorderableListView listView;
+
+		public ColumnEditorBinder(ReorderableListView owner, Control[] controls) {
+			if(owner == null) {
+				throw new ArgumentNullException("owner");
+			}
+			if(controls == null) {
+				throw new ArgumentNullException("controls");
+			}
+			// Editors are matched to columns by index, so the lengths must be equal.
+			if(controls.Length != owner.Columns.Count) {
+				throw new ArgumentException("'controls' parameter does not have the correct length.");
+			}
+			this.listView = owner;
+			this.editors = controls;
+			int a = 0;
+			for(int i = 0;i < controls.Length;i++) {
+				Control c = controls[i];
+				if(c != null) {
+					c.Parent = owner;
+					c.Visible = false;
+					if(c is TextBoxBase || c is ComboBox || c is UpDownBase) {
+						if(a < c.Height) {
+							a = c.Height;
+						}
+					}
+				}
+			}
+			this.listView.FullRowSelect = true;
+			this.listView.HideSelection = false;
+			this.listView.View = View.Details;
+			this.listView.SmallImageList = new ImageList();
+			// A 1-pixel-wide image list sets the row height to about the tallest text, combo or
+			// up-down editor, so editors fit over a row. With no such editor the height is -1.
+			this.listView.SmallImageList.ImageSize = new Size(1,a - 1);
+			this.listView.BeforeLabelEdit += new LabelEditEventHandler(this.OnBeforeLabelEdit);
+			this.listView.Click += new EventHandler(this.OnSelectionChanged);
+			this.listView.SelectedIndexChanged += new EventHandler(this.OnSelectionChanged);
+			this.listView.Scrolled += new EventHandler(this.OnListScrolled);
+		}
+
+		private void SetEditorsVisible(bool show) {
+			for(int i = 0;i < this.editors.Length;i++) {
+				Control c = this.editors[i];
+				if(c != null) {
+					c.Visible = show;
+				}
+			}
+		}
+
+		private void OnSelectionChanged(object sender,EventArgs e) {
+			// With several items selected the editors are left as they are.
+			int a = this.listView.SelectedItems.Count;
+			if(a == 1) {
+				this.PositionEditors(this.listView.SelectedItems[0]);
+				this.SetEditorsVisible(true);
+			}
+			else if(a == 0) {
+				this.SetEditorsVisible(false);
+			}
+		}
+		private void OnBeforeLabelEdit(object sender,LabelEditEventArgs e) {
+			ListViewItem a = this.listView.Items[e.Item];
+			if(a.Selected) {
+				this.PositionEditors(a);
+			}
+		}
+
+		private void OnListScrolled(object sender,EventArgs e) {
+			// Editors would drift from their row while scrolling, so they are hidden.
+			this.SetEditorsVisible(false);
+		}
+
+		private void PositionEditors(ListViewItem itm) {
+			// Editors are placed from 2 pixels right of the row's left edge, each taking its
+			// column width minus 2, and are centred vertically on the row.
+			int a = 2 + itm.Bounds.Left;
+			for(int i = 0;i < this.editors.Length;i++) {
+				Control c = this.editors[i];
+				if(c != null) {
+					int b = this.listView.Columns[i].Width - 2;
+					int d = itm.Bounds.Top - (c.Height - itm.Bounds.Height) / 2;
+					c.SetBounds(a,d,b,c.Height);
+					// Sent behind the list's other children.
+					c.SendToBack();
+				}
+				a += this.listView.Columns[i].Width;
+			}
+		}
+
+		public void SetValues(object[] values) {
+			if(values == null) {
+				throw new ArgumentNullException("values");
+			}
+			if(values.Length != this.editors.Length) {
+				throw new ArgumentException("'values' parameter does not have the correct length.");
+			}
+			this.SetEditorsVisible(false);
+			// Values are applied only when exactly one row is selected; otherwise the editors stay
+			// hidden.
+			if(this.listView.SelectedItems.Count == 1) {
+				ListViewItem a = this.listView.SelectedItems[0];
+				a.EnsureVisible();
+				this.PositionEditors(a);
+				for(int i = 0;i < this.editors.Length;i++) {
+					Control c = this.editors[i];
+					if(c != null) {
+						TextBoxBase b = c as TextBoxBase;
+						if(b != null) {
+							// Null values throw here; combo boxes get the value object itself
+							// rather than its text.
+							b.Text = values[i].ToString();
+						}
+						ComboBox d = c as ComboBox;
+						if(d != null) {
+							d.SelectedItem = values[i];
+						}
+						UpDownBase e = c as UpDownBase;
+						if(e != null) {
+							e.Text = values[i].ToString();
+						}
+						c.Visible = true;
+					}
+				}
+			}
+		}
+	}
+}

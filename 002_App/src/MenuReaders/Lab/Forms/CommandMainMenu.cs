@@ -1,0 +1,30 @@
+using System.Windows.Forms;
+
+namespace MenuReaders.Lab.Forms {
+	internal sealed partial class CommandMainMenu : MainMenu {
+		private string id;
+
+		public CommandMainMenu(MenuGroup menuSet, CommandSet2 cmdSet) {
+			this.id = menuSet.Name;
+			B38(cmdSet, this, menuSet.C41(), true);
+		}
+
+		public string Id {
+			get {
+				return this.id;
+			}
+		}
+
+		/// <summary>
+		/// Looks in the given command set first and falls back to the global lookup; null when
+		/// neither has the id.
+		/// </summary>
+		internal static ActionItem ResolveCommandSet(string id, CommandSet2 defaultSet) {
+			ActionItem a = defaultSet.GetCommandByName(id);
+			if(a == null) {
+				a = ActionItem.FindItem(id);
+			}
+			return a;
+		}
+	}
+}

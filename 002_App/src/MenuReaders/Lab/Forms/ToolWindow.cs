@@ -1,0 +1,133 @@
+using System;
+using System.Windows.Forms;
+using DocumentEditing;
+using Workbench.Lab;
+using Workbench.Lab.ToolPanes;
+using WeifenLuo.WinFormsUI.Docking;
+
+namespace MenuReaders.Lab.Forms {
+	/// <summary>
+	/// Tool window that can dock in the main dock panel, float, or open as a maximised or normal
+	/// child window of the main form.
+	/// </summary>
+	public class ToolWindow : DockContent {
+		private ToolPane creator;
+
+		internal ToolWindow(ToolPane creator) {
+			this.creator = creator;
+			base.KeyPreview = true;
+			if(this.creator.FocusChanged) {
+				base.SetStyle(ControlStyles.ResizeRedraw, true);
+			}
+		}
+
+		internal ToolPane Creator {
+			get {
+				return this.creator;
+			}
+		}
+
+		/// <summary>
+		/// Hides instead of closing when HideOnClose is set, so the window and its creator survive
+		/// for reuse.
+		/// </summary>
+		public new void Close() {
+			if(base.HideOnClose) {
+				base.Hide();
+			}
+			else {
+				base.Close();
+			}
+		}
+
+		/// <summary>
+		/// Always closes, ignoring HideOnClose.
+		/// </summary>
+		internal void CloseForm() {
+			base.Close();
+		}
+
+		internal void ShowDocked() {
+			DockPanel a = AppHost.MainWindow.L28;
+			// With system child-window document style, document windows (or new ones hinted as
+			// documents) are shown as child windows rather than dock panel content.
+			if(a.DocumentStyle == DocumentStyle.SystemMdi &&
+			   (base.DockState == DockState.Document ||
+				base.DockState == DockState.Unknown && base.ShowHint == DockState.Document)) {
+				this.ShowAsMdiChild();
+			}
+			else {
+				base.Show(a);
+			}
+			base.Select();
+		}
+
+		private void ShowAsMdiChild() {
+			MainForm a = AppHost.MainWindow;
+			bool b = a.N28();
+			a.O28(b);
+			// The maximised state is shared across child windows, so the new one follows it.
+			base.WindowState = b ? FormWindowState.Maximized : FormWindowState.Normal;
+			base.MdiParent = a;
+			base.Show();
+			// Raised by hand because showing as a child window does not go through the dock panel.
+			this.OnDockStateChanged(EventArgs.Empty);
+		}
+
+		internal void FloatWindow() {
+			if(base.Visible) {
+				base.Hide();
+			}
+			// Detaches from the dock panel before the creator builds a new host window, which is
+			// then shown as a child window.
+			base.DockState = DockState.Unknown;
+			base.DockPanel = null;
+			base.TopLevel = true;
+			ToolWindow a = this.Creator.RecreateDockSite();
+			a.ShowAsMdiChild();
+		}
+
+		internal void ShowInDockPanel(DockPanel dk, DockState ds) {
+			base.Hide();
+			base.MdiParent = null;
+			base.Show(dk, ds);
+			this.OnDockStateChanged(EventArgs.Empty);
+		}
+
+		protected override void OnClosed(EventArgs e) {
+			// Drops the creator reference so a closed window does not keep its pane alive.
+			this.creator = null;
+			base.OnClosed(e);
+		}
+
+		protected override void OnKeyDown(KeyEventArgs e) {
+			base.OnKeyDown(e);
+			// Escape moves focus back to the current document, unless this window's creator is
+			// itself a document form.
+			if(e.KeyCode == Keys.Escape) {
+				DocumentForm a = this.creator as DocumentForm;
+				DocumentForm b = AppHost.R0();
+				if(a == null && b != null) {
+					b.ShowAndActivate();
+				}
+			}
+		}
+
+		protected override void WndProc(ref Message m) {
+			// 274 is WM_SYSCOMMAND; the low four bits of WParam are masked off as the system
+			// command codes require.
+			if(m.Msg == 274 && base.IsMdiChild) {
+				int a = (int)(m.WParam) & 65520;
+				// 61488 is SC_MAXIMIZE; 61728 (SC_RESTORE) and 61472 (SC_MINIMIZE) clear the
+				// shared maximised state.
+				if(a == 61488) {
+					AppHost.MainWindow.O28(true);
+				}
+				else if(a == 61728 || a == 61472) {
+					AppHost.MainWindow.O28(false);
+				}
+			}
+			base.WndProc(ref m);
+		}
+	}
+}
