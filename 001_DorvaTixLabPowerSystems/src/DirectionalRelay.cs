@@ -26,7 +26,7 @@ namespace DorvaTix.Lab.PowerSystems
 
 		public void Analyze(int[] time, double[] voltage, double[] current)
 		{
-			ArrayUtil.CheckLengths(time, current, voltage);
+			ArrayUtil.ValidateSameLength(time, current, voltage);
 
 			int iTimeBegin = GetStartingTimeIndex(time);
 			int iTimeEnd = GetEndingTimeIndex(time);

@@ -33,7 +33,7 @@ namespace DorvaTix.Lab.PowerSystems
 		/// <param name="iC">The C-phase current, in amperes.</param>
 		public void Analyze(int[] time, double[] vA, double[] vB, double[] vC, double[] iA, double[] iB, double[] iC)
 		{
-			ArrayUtil.CheckLengths(time, iA, iB, iC, vA, vB, vC);
+			ArrayUtil.ValidateSameLength(time, iA, iB, iC, vA, vB, vC);
 
 			int iTimeBegin = GetStartingTimeIndex(time);
 			int iTimeEnd = GetEndingTimeIndex(time);
@@ -110,7 +110,7 @@ namespace DorvaTix.Lab.PowerSystems
 			{
 				// Events are merged element by element, so the log is grouped by phase rather than
 				// sorted by time.
-				foreach (DataAnalyzerEvent ev in relay.Events)
+				foreach (AnalysisEvent ev in relay.Events)
 				{
 					ReportEvent(ev.Time, key.ToString(), ev.Message);
 				}
@@ -123,7 +123,7 @@ namespace DorvaTix.Lab.PowerSystems
 
 			foreach (DirectionalRelay relay in mDirectionRelays)
 			{
-				foreach (DataAnalyzerEvent ev in relay.Events)
+				foreach (AnalysisEvent ev in relay.Events)
 				{
 					ReportEvent(ev.Time, key.ToString(), ev.Message);
 				}

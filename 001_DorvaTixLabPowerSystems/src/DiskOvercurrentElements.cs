@@ -164,7 +164,7 @@ namespace DorvaTix.Lab.PowerSystems
 	{
 		public void Analyze(int[] time, double[] rmsCurrent)
 		{
-			ArrayUtil.CheckLengths(time, rmsCurrent);
+			ArrayUtil.ValidateSameLength(time, rmsCurrent);
 			BeginAnalysis();
 			InitializeOutput(time.Length);
 

@@ -43,7 +43,7 @@ namespace DorvaTix.Lab.PowerSystems
 
         public void Analyze(int[] time, double[] current)
         {
-            ArrayUtil.CheckLengths(time, current);
+            ArrayUtil.ValidateSameLength(time, current);
 
             int iTimeBegin = GetStartingTimeIndex(time);
             int iTimeEnd = GetEndingTimeIndex(time);

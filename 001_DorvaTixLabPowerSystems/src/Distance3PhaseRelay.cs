@@ -233,7 +233,7 @@ namespace DorvaTix.Lab.PowerSystems
 
         public void Analyze(int[] time, double[] vA, double[] vB, double[] vC, double[] iA, double[] iB, double[] iC)
         {
-            ArrayUtil.CheckLengths(time, iA, iB, iC, vA, vB, vC);
+            ArrayUtil.ValidateSameLength(time, iA, iB, iC, vA, vB, vC);
             // BeginAnalysis is called here because Initialize in this class does not call it.
             BeginAnalysis();
 

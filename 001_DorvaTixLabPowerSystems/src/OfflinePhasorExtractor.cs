@@ -73,7 +73,7 @@ namespace DorvaTix.Lab.PowerSystems
 
 		public void Analyze(int[] time, double[] waveform)
 		{
-			ArrayUtil.CheckLengths(time, waveform);
+			ArrayUtil.ValidateSameLength(time, waveform);
 
 			// An empty time array throws here.
 			ReportEvent(time[0], "Phasor Extractor: Analysis started.");

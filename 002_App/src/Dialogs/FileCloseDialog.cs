@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Workbench.Lab;
-using DorvaTix.Lab.Dialogs;
+using Dialogs;
 
 namespace Dialogs
 {

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 using Workbench.Lab;
 using MenuReaders.Lab.Forms;
-using DorvaTix.Lab.Dialogs;
+using Dialogs;
 
 namespace Dialogs
 {

@@ -11,7 +11,7 @@ namespace Dialogs
         /// <summary>
         /// Items serialize as "Item" elements, the name the reader and writer use.
         /// </summary>
-        [XmlElement("Item", typeof(global::Workbench.Lab.Dialogs.TreeItem))]
+        [XmlElement("Item", typeof(global::Dialogs.TreeItem))]
         internal ArrayList Items = new ArrayList();
 
         internal TreeCategory()

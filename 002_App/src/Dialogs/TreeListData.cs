@@ -11,7 +11,7 @@ namespace Dialogs
 		/// Each &lt;Category&gt; element is read into Categories as a TreeCategory.
 		/// </summary>
 		[XmlElementAttribute("Category",
-			typeof(DorvaTix.Lab.Dialogs.TreeCategory))]
+			typeof(Dialogs.TreeCategory))]
 		internal System.Collections.ArrayList Categories =
 			new System.Collections.ArrayList();
 

@@ -43,7 +43,7 @@ namespace DocumentEditing
       // this is a base class. user must reimplement this control
       // as "public class MyDocument : DocumentEditing.DocumentForm {}"
       // so every View could create new clone of it.
-      base.FocusChanged = false;
+      base.DrawFrame = false;
     }
 
     #region Protected/virtual helper methods

@@ -5,7 +5,7 @@ using DocumentEditing;
 using Workbench.Lab;
 using MenuReaders.Lab.Forms;
 using DorvaTix.Lab.Plots;
-using DorvaTix.Lab.ToolPanes;
+using Workbench.Lab.ToolPanes;
 using App.Lab.PowerSystems;
 using DorvaTix.Lab.Menus;
 namespace Workbench.Lab

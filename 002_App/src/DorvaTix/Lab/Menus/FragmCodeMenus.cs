@@ -2,7 +2,7 @@ using System;
 
 using DocumentEditing;
 using MenuReaders.Lab.Forms;
-using DorvaTix.Lab.ToolPanes;
+using Workbench.Lab.ToolPanes;
 using Workbench.Lab;
 
 namespace DorvaTix.Lab.Menus

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 using DocumentEditing;
 using MenuReaders.Lab.Forms;
-using DorvaTix.Lab.ToolPanes;
+using Workbench.Lab.ToolPanes;
 
 namespace DorvaTix.Lab.Menus
 {

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 using DocumentEditing;
 using MenuReaders.Lab.Forms;
-using DorvaTix.Lab.ToolPanes;
+using Workbench.Lab.ToolPanes;
 using Workbench.Lab;
 
 namespace DorvaTix.Lab.Menus

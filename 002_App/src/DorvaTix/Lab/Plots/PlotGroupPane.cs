@@ -10,7 +10,7 @@ using WeifenLuo.WinFormsUI.Docking;
 using System.Reflection;
 using System.IO;
 using System.Runtime.CompilerServices;
-using DorvaTix.Lab.ToolPanes;
+using Workbench.Lab.ToolPanes;
 using MenuReaders.Lab.Forms;
 using DocumentEditing;
 using Workbench.Lab;

@@ -4,7 +4,7 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
 using Workbench.Lab;
-using DorvaTix.Lab.ToolPanes;
+using Workbench.Lab.ToolPanes;
 using MenuReaders.Lab.Forms;
 
 namespace DorvaTix.Lab.Plots

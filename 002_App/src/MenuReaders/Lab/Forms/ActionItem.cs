@@ -186,7 +186,7 @@ namespace MenuReaders.Lab.Forms
                     // as the source. Older systems get a 24-bit bitmap 6 pixels wider, painted
                     // over the menu colour.
                     bool newerSystem = Environment.OSVersion.Version.Major > 5;
-                    Image source = ImageRegistry.C47().Images[mImageIndex + value.imageOffset];
+                    Image source = ImageRegistry.SharedImageList.Images[mImageIndex + value.imageOffset];
                     if (newerSystem)
                     {
                         image = new Bitmap(
@@ -206,14 +206,14 @@ namespace MenuReaders.Lab.Forms
                     {
                         if (newerSystem)
                         {
-                            ImageRegistry.C47().Draw(g, 0, 0, mImageIndex + value.imageOffset);
+                            ImageRegistry.SharedImageList.Draw(g, 0, 0, mImageIndex + value.imageOffset);
                         }
                         else
                         {
                             // Without alpha, the menu colour is filled first so the disabled-style
                             // drawing blends into the menu background.
                             g.Clear(bkgColor);
-                            ControlPaint.DrawImageDisabled(g, ImageRegistry.C47().Images[mImageIndex + value.imageOffset], 0, 0, bkgColor);
+                            ControlPaint.DrawImageDisabled(g, ImageRegistry.SharedImageList.Images[mImageIndex + value.imageOffset], 0, 0, bkgColor);
                         }
 
                     }
@@ -259,7 +259,7 @@ namespace MenuReaders.Lab.Forms
             string[] ids = id.Split('.');
             ProviderTypeInfo reg = AppHost.N0().InnerList[ids[0]] as ProviderTypeInfo;
             if (reg != null)
-                return reg.Provider.B15().GetCommandByName(ids[1]);
+                return reg.Provider.CommandSet.GetCommandByName(ids[1]);
             return null;
         }
 

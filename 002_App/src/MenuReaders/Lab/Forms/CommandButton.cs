@@ -43,8 +43,8 @@ namespace MenuReaders.Lab.Forms
 		public CommandButton(ToolBandItem itemInfo, ActionItem cmd, CommandSet2 cs)
 		{
 			command = cmd;
-			showText = itemInfo.ShowText;
-			kind = itemInfo.Kind;
+			showText = itemInfo.IsPrimary;
+			kind = itemInfo.ItemType;
 
 			// The text "-" marks a separator and skips all other setup.
 			if (itemInfo.Text == "-")
@@ -72,7 +72,7 @@ namespace MenuReaders.Lab.Forms
 				else if (cmd != null)
 				{
 					// Every "&" is removed, which also turns "&&" into nothing.
-					text = cmd.Text.Replace("&", null);
+					text = cmd.Caption.Replace("&", null);
 				}
 
 				if (showText)
@@ -83,7 +83,7 @@ namespace MenuReaders.Lab.Forms
 				if (itemInfo.Menus != null)
 				{
 					CommandContextMenu menu = new CommandContextMenu();
-					CommandMainMenu.PopulateMenu(cs, menu, itemInfo.Menus, false);
+					CommandMainMenu.B38(cs, menu, itemInfo.Menus, false);
 					DropDownMenu = menu;
 					Style = ToolBarButtonStyle.DropDownButton;
 				}
@@ -133,7 +133,7 @@ namespace MenuReaders.Lab.Forms
 		private void OnButtonChanged(EventArgs e)
 		{
 			if (Parent != null)
-				Parent.NotifyButtonChanged(e);
+				Parent.OnButtonsVisibleChanged(e);
 		}
 
 		private void OnCommandCheckedChanged(object sender, EventArgs e)
@@ -155,12 +155,12 @@ namespace MenuReaders.Lab.Forms
 			if (fixedText)
 				return;
 
-			string text = command.Text.Replace("&", null);
+			string text = command.Caption.Replace("&", null);
 			if (showText)
 				Text = text;
 			UpdateToolTip(TextUtil.RemoveMnemonic(text));
-			if (command.ToolTipControl != null)
-				Parent.ToolTip.SetToolTip(command.ToolTipControl, ToolTipText);
+			if (command.HostControl != null)
+				Parent.ToolTip.SetToolTip(command.HostControl, ToolTipText);
 			if (showText)
 				OnButtonChanged(EventArgs.Empty);
 		}
@@ -178,7 +178,7 @@ namespace MenuReaders.Lab.Forms
 			command.VisibleChanged += new EventHandler(OnCommandVisibleChanged);
 			command.ImageIndexChanged += new EventHandler(OnCommandImageChanged);
 			if (!fixedText)
-				command.TextChanged += new EventHandler(OnCommandTextChanged);
+				command.CaptionChanged += new EventHandler(OnCommandTextChanged);
 		}
 
 		protected override void Dispose(bool disposing)

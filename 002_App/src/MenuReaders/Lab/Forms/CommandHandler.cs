@@ -52,7 +52,7 @@ namespace MenuReaders.Lab.Forms {
         #region Protected Members
 
         protected ActionItem GetCommand(int index) {
-            return commandSet.Commands()[index];
+            return commandSet.Commands[index];
         }
 
         protected ActionItem GetCommand(string name) {

@@ -6,7 +6,7 @@ namespace MenuReaders.Lab.Forms {
 
 		public CommandMainMenu(MenuGroup menuSet, CommandSet2 cmdSet) {
 			this.id = menuSet.Name;
-			B38(cmdSet, this, menuSet.C41(), true);
+			B38(cmdSet, this, menuSet.Menus, true);
 		}
 
 		public string Id {

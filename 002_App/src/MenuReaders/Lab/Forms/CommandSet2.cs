@@ -59,7 +59,7 @@ namespace MenuReaders.Lab.Forms
 		/// Gets the notification trigger of registered menu command events.
 		/// Handlers registered here are called first.
 		/// </summary>
-        internal static event N2 CommandDispatching
+        internal static event FormEventHandler CommandDispatching
         {
             add { commandDispatching += value; }
             remove { commandDispatching -= value; }
@@ -68,7 +68,7 @@ namespace MenuReaders.Lab.Forms
         /// Gets the notification trigger of registered menu command events.
         /// Handlers registered here are called last.
         /// </summary>
-        internal static event N2 GlobalCommandDispatched
+        internal static event FormEventHandler GlobalCommandDispatched
         {
             add { globalCommandDispatched += value; }
             remove { globalCommandDispatched -= value; }
@@ -94,7 +94,7 @@ namespace MenuReaders.Lab.Forms
             for (int i=0; i<mainMenus.Length; i++)
             {
                 CommandMainMenu m = mainMenus[i];
-                if (m.A38() == name)
+                if (m.Id == name)
                 {
                     return m;
                 }
@@ -104,7 +104,7 @@ namespace MenuReaders.Lab.Forms
         /// <summary>
         /// Gets the context menu that is registered at a specific index position.
         /// </summary>
-        /// <param name="index">The position index, which is not the same as the menu name (see also <see cref="CommandContextMenu.A22"/>).</param>
+        /// <param name="index">The position index, which is not the same as the menu name (see also <see cref="CommandContextMenu.Id"/>).</param>
         /// <returns>The menu instance.</returns>
         public ContextMenu GetContextMenu(int index)
         {
@@ -120,7 +120,7 @@ namespace MenuReaders.Lab.Forms
             for (int i=0; i<contextMenus.Length; i++)
             {
                 CommandContextMenu c = contextMenus[i];
-                if (c.A22() == name)
+                if (c.Id == name)
                 {
                     return c;
                 }
@@ -133,7 +133,7 @@ namespace MenuReaders.Lab.Forms
             for (int i=0; i<toolBars.Length; i++)
             {
 				ToolBarGroup c = toolBars[i];
-				if (c.A46 == name)
+				if (c.Name == name)
 				{
 					list.Add(c);
 				}
@@ -159,6 +159,57 @@ namespace MenuReaders.Lab.Forms
             // A missing name gives null from the Hashtable, and the "as" cast also gives null for
             // entries that are not ActionItem.
             return commandTable[name] as ActionItem;
+        }
+        /// <summary>
+        /// Gets the registered commands; the position of each is its <see cref="ActionItem.Index"/>.
+        /// </summary>
+        public ActionItem[] GetItems()
+        {
+            return commands;
+        }
+        internal void SetCommands(ActionItem[] value)
+        {
+            commands = (value != null) ? value : new ActionItem[0];
+        }
+        internal void SetToolBands(ToolBandInfo[] value)
+        {
+            toolBandDefs = (value != null) ? value : new ToolBandInfo[0];
+        }
+        /// <summary>
+        /// Builds the runtime tables from the definitions read from XML: the name lookup, the
+        /// owner and position of each command, and the menus and tool bars. Runs once.
+        /// </summary>
+        internal void M16()
+        {
+            if (initialized)
+            {
+                return;
+            }
+            commandTable = new Hashtable();
+            for (int i=0; i<commands.Length; i++)
+            {
+                commands[i].index = i;
+                commands[i].Group = this;
+                commandTable[commands[i].Name] = commands[i];
+            }
+            MenuGroup[] mainDefs = (mainMenuDefs != null) ? mainMenuDefs : new MenuGroup[0];
+            mainMenus = new CommandMainMenu[mainDefs.Length];
+            for (int i=0; i<mainDefs.Length; i++)
+            {
+                mainMenus[i] = new CommandMainMenu(mainDefs[i], this);
+            }
+            MenuGroup[] contextDefs = (contextMenuDefs != null) ? contextMenuDefs : new MenuGroup[0];
+            contextMenus = new CommandContextMenu[contextDefs.Length];
+            for (int i=0; i<contextDefs.Length; i++)
+            {
+                contextMenus[i] = new CommandContextMenu(contextDefs[i], this);
+            }
+            toolBars = new ToolBarGroup[toolBandDefs.Length];
+            for (int i=0; i<toolBandDefs.Length; i++)
+            {
+                toolBars[i] = new ToolBarGroup(toolBandDefs[i], this);
+            }
+            initialized = true;
         }
         internal void RaiseCommand(ActionItem cmd)
         {
@@ -217,7 +268,7 @@ namespace MenuReaders.Lab.Forms
                 {
 					// Only the tool bar buttons are disposed; the tool bar groups themselves are
 					// just dropped with the array.
-					foreach (ToolBarButton btn in toolBars[i].B46)
+					foreach (ToolBarButton btn in toolBars[i].Buttons)
 					{
 						btn.Dispose();
 					}
@@ -243,13 +294,13 @@ namespace MenuReaders.Lab.Forms
         #endregion
         #endregion
         #region Event Triggers
-        private static N2 commandDispatching;
-        private static N2 globalCommandDispatched;
-        private N2 commandInvoked;
+        private static FormEventHandler commandDispatching;
+        private static FormEventHandler globalCommandDispatched;
+        private FormEventHandler commandInvoked;
         /// <summary>
         /// Gets the notification trigger of registered menu command events.
         /// </summary>
-        public event N2 CommandInvoked
+        public event FormEventHandler CommandInvoked
         {
             add { commandInvoked += value; }
             remove { commandInvoked -= value; }
@@ -409,6 +460,17 @@ namespace MenuReaders.Lab.Forms
             set { name = value; }
         }
         /// <summary>
+        /// Gets or sets the fixed text of the item; "-" makes a separator. When empty the button
+        /// takes the caption of its command.
+        /// </summary>
+        [System.ComponentModel.DefaultValue("")]
+        [XmlAttribute]
+        public string Text
+        {
+            get { return text; }
+            set { text = value; }
+        }
+        /// <summary>
         /// Gets or sets the context name for context sensitive menu integration.
         /// </summary>
         [System.ComponentModel.DefaultValue("")]
@@ -431,7 +493,7 @@ namespace MenuReaders.Lab.Forms
         /// <summary>
         /// Gets or sets the item type.
         /// </summary>
-        [System.ComponentModel.DefaultValue(ToolBandItemType.Alphabetical)]
+        [System.ComponentModel.DefaultValue(ItemKind.Standard)]
         [XmlAttribute]
         public ItemKind ItemType
         {
@@ -452,6 +514,7 @@ namespace MenuReaders.Lab.Forms
         private MenuItemConfig[] menus = new MenuItemConfig[0];
         private string name = "";
         private string context = "";
+        private string text = "";
         private ItemKind itemType = default(ItemKind);
         #endregion Private Members
     }
@@ -561,6 +624,13 @@ namespace MenuReaders.Lab.Forms
         public ActionItem Command
         {
             get { return command; }
+        }
+        /// <summary>
+        /// Gets the command instance; its <see cref="ActionItem.Index"/> tells which command ran.
+        /// </summary>
+        public ActionItem GetItem()
+        {
+            return command;
         }
         #endregion
         #region Private Members
@@ -856,30 +926,30 @@ namespace MenuReaders.Lab.Forms
             {
                 throw new ArgumentNullException("MenuInfo");
             }
-            base.MergeOrder = mi.H40();
-            base.DefaultItem = mi.J40();
+            base.MergeOrder = mi.Level;
+            base.DefaultItem = mi.Enabled;
             if (cmd != null)
             {
                 actionItem = cmd;
-                base.Checked = actionItem.M12();
-                base.RadioCheck = mi.L40();
-                base.Enabled = actionItem.Q12();
-                base.Visible = actionItem.U12();
+                base.Checked = actionItem.Checked;
+                base.RadioCheck = mi.Checked;
+                base.Enabled = actionItem.Enabled;
+                base.Visible = actionItem.Visible;
                 if (isMainMenu)
                 {
-                    base.Shortcut = actionItem.W12();
+                    base.Shortcut = actionItem.Shortcut;
                 }
-                actionItem.K12(OnCheckedChanged);
-                actionItem.O12(OnEnabledChanged);
-                actionItem.S12(OnVisibleChanged);
+                actionItem.CheckedChanged += OnCheckedChanged;
+                actionItem.EnabledChanged += OnEnabledChanged;
+                actionItem.VisibleChanged += OnVisibleChanged;
             }
-            if (!TextUtil.B33(mi.F40()))
+            if (!TextUtil.B33(mi.Caption))
             {
-                base.Text = mi.F40();
+                base.Text = mi.Caption;
             }
             else if (cmd != null)
             {
-                string s = cmd.E12();
+                string s = cmd.Caption;
                 if (!isMainMenu)
                 {
                     // Strip shortcut description from text
@@ -897,11 +967,11 @@ namespace MenuReaders.Lab.Forms
                 {
                     base.Text = s;
                 }
-                actionItem.C12(OnNameChanged);
+                actionItem.CaptionChanged += OnNameChanged;
             }
             // The "%MdiList%" placeholder is checked last so it replaces any text set above with
             // the localized window label.
-            if (isMainMenu && mi.F40() == "%MdiList%")
+            if (isMainMenu && mi.Caption == "%MdiList%")
             {
                 base.Text = Strings.A42("Label.Window");
                 base.MdiList = true;
@@ -914,19 +984,19 @@ namespace MenuReaders.Lab.Forms
         #region Event Handlers
         private void OnVisibleChanged(object sender, EventArgs e)
         {
-            base.Visible = actionItem.U12();
+            base.Visible = actionItem.Visible;
         }
         private void OnNameChanged(object sender, EventArgs e)
         {
-            base.Text = actionItem.E12();
+            base.Text = actionItem.Caption;
         }
         private void OnEnabledChanged(object sender, EventArgs e)
         {
-            base.Enabled = actionItem.Q12();
+            base.Enabled = actionItem.Enabled;
         }
         private void OnCheckedChanged(object sender, EventArgs e)
         {
-            base.Checked = actionItem.M12();
+            base.Checked = actionItem.Checked;
         }
         #endregion Event Handlers
         #region Protected Methods
@@ -956,7 +1026,7 @@ namespace MenuReaders.Lab.Forms
         {
             base.OnDrawItem(e);
             bool command = (actionItem != null);
-            if (base.Checked || (command && actionItem.I12() >= 0))
+            if (base.Checked || (command && actionItem.ImageIndex >= 0))
             {
                 bool selected = ((e.State & (DrawItemState.Selected | DrawItemState.HotLight)) != 0);
                 Rectangle bounds = e.Bounds;
@@ -987,30 +1057,30 @@ namespace MenuReaders.Lab.Forms
                 else if (selected && (base.Enabled))
                 {
                     // Fill menu item
-                    if (command && actionItem.I12() >= 0 && SystemInformation.HighContrast == false)
+                    if (command && actionItem.ImageIndex >= 0 && SystemInformation.HighContrast == false)
                     {
                         e.Graphics.FillRectangle(selectedBrush, inflate);
                     }
                 }
                 // Draw image or checkmarks
-                if (command && actionItem.I12() >= 0)
+                if (command && actionItem.ImageIndex >= 0)
                 {
                     // The command's image index is shifted by the offset of its command set, so
                     // several sets can share one image registry.
-                    int imageIdx = actionItem.I12() + actionItem.a12().imageOffset;
+                    int imageIdx = actionItem.ImageIndex + actionItem.Group.imageOffset;
                     // Out-of-range indices are skipped rather than drawn, so a bad offset leaves
                     // the image area empty instead of throwing.
-                    if (imageIdx < ImageRegistry.C47().Images.Count && imageIdx >= 0)
+                    if (imageIdx < ImageRegistry.SharedImageList.Images.Count && imageIdx >= 0)
                     {
                         if (base.Enabled)
                         {
-                            ImageRegistry.C47().Draw(e.Graphics, x, y, imageIdx);
+                            ImageRegistry.SharedImageList.Draw(e.Graphics, x, y, imageIdx);
                         }
                         else
                         {
                             ControlPaint.DrawImageDisabled(
                                 e.Graphics,
-                                ImageRegistry.C47().Images[imageIdx],
+                                ImageRegistry.SharedImageList.Images[imageIdx],
                                 x, y,
                                 e.BackColor);
                         }
@@ -1107,13 +1177,13 @@ namespace MenuReaders.Lab.Forms
                             }
                             else if (hasCommand)
                             {
-                                miinfo.L37 = (int)mi.actionItem.Enabled;
+                                miinfo.L37 = (int)mi.actionItem.bitmapHandle;
                             }
                             count++;
                         }
                         else if (hasCommand && mi.actionItem.Checked != null)
                         {
-                            miinfo.L37 = (int)mi.actionItem.Enabled;
+                            miinfo.L37 = (int)mi.actionItem.bitmapHandle;
                             count++;
                         }
                         else

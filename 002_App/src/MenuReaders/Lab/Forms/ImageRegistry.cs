@@ -23,7 +23,7 @@ namespace MenuReaders.Lab.Forms  {
             ImageList = ImageRegistry.SharedImageList;
             // These are static events, so every instance stays referenced by CommandSet2 until the
             // handlers are removed.
-            CommandSet2.Commands += CommandSet_CommandsChanged;
+            CommandSet2.CommandDispatching += CommandSet_CommandsChanged;
             CommandSet2.GlobalCommandDispatched += CommandSet_GlobalCommandDispatched;
         }
         #region Events
@@ -85,8 +85,8 @@ namespace MenuReaders.Lab.Forms  {
             CommandButton btn = e.Button as CommandButton;
             // Activates the command before the base raises ButtonClick, so the command runs ahead
             // of other click handlers.
-            if ((btn != null && btn.B45() != null)) {
-                btn.B45().Activate();
+            if ((btn != null && btn.Command != null)) {
+                btn.Command.Activate();
             }
             base.OnButtonClick(e);
         }
@@ -182,7 +182,7 @@ namespace MenuReaders.Lab.Forms  {
             // throws InvalidCastException.
             foreach (CommandButton btn in Buttons) {
                 if (btn != null) {
-                    ActionItem cmd = btn.B45();
+                    ActionItem cmd = btn.Command;
                     Control ctl = null;
                     if ((cmd != null && btn.Type == ItemKind.DropDown)) {
                         ctl = cmd.HostControl;

@@ -45,17 +45,17 @@ namespace MenuReaders.Lab.Forms
 				string name = names[i];
 				// Every provider is checked against every context name, so one provider matching
 				// several names adds a handler for each.
-				foreach (ProviderTypeInfo provider in AppHost.CommandSets.GetProviderTypes().Values)
+				foreach (ProviderTypeInfo provider in AppHost.CommandSets.InnerList.Values)
 				{
 					if (!provider.MatchesContext(name))
 						continue;
 
-					CommandHandler handler = provider.CreateHandler();
+					CommandHandler handler = provider.Provider;
 					if (handler == null)
 						continue;
 
 					handlerList.Add(handler);
-					CommandSet2 commandSet = handler.GetCommandSet();
+					CommandSet2 commandSet = handler.CommandSet;
 
 					MainMenu mainMenu = commandSet.GetMainMenu(name);
 					if (mainMenu != null)
@@ -146,13 +146,13 @@ namespace MenuReaders.Lab.Forms
 			else
 				toolBar = tw.commandToolBar;
 
-			ImageRegistry host = toolBar.GetButtonHost();
+			ImageRegistry host = toolBar.ToolBar;
 			// Skips the rebuild when the main toolbar already shows this command UI.
 			if (isMain && commandUI == AppHost.MainWindow.ActiveCommandUI && host.Buttons.Count != 0)
 				return;
 
 			host.Visible = false;
-			host.SetUpdating(true);
+			host.ButtonsVisible = true;
 			host.Buttons.Clear();
 			foreach (Control control in host.Controls)
 				control.Visible = false;
@@ -191,7 +191,7 @@ namespace MenuReaders.Lab.Forms
 			}
 
 			host.Visible = true;
-			host.SetUpdating(false);
+			host.ButtonsVisible = false;
 			toolBar.LayoutToolBar();
 		}
 
@@ -223,7 +223,7 @@ namespace MenuReaders.Lab.Forms
 			if (handlers != null)
 			{
 				for (int i = 0; i < handlers.Length; i++)
-					handlers[i].Attach(tw);
+					handlers[i].AttachWindow(tw);
 			}
 		}
 

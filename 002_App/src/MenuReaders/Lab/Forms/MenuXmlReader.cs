@@ -136,9 +136,9 @@ namespace MenuReaders.Lab.Forms
                 result.SetCommands((global::MenuReaders.Lab.Forms.ActionItem[])(object)ShrinkArray((System.Array)(object)commandArray, commandCount, typeof(global::MenuReaders.Lab.Forms.ActionItem), true));
                 object[] mainMenuArray, contextMenuArray, toolBandArray;
                 mainMenuArray = (System.Collections.ArrayList)mainMenus != null ? (object[])((System.Collections.ArrayList)mainMenus).ToArray(typeof(global::MenuReaders.Lab.Forms.MenuGroup)) : null;
-                result.GlobalCommandDispatched = (global::MenuReaders.Lab.Forms.MenuGroup[])(object)ShrinkArray((System.Array)(object)mainMenuArray, mainMenuCount, typeof(global::MenuReaders.Lab.Forms.MenuGroup), true);
+                result.MainMenuDefs = (global::MenuReaders.Lab.Forms.MenuGroup[])(object)ShrinkArray((System.Array)(object)mainMenuArray, mainMenuCount, typeof(global::MenuReaders.Lab.Forms.MenuGroup), true);
                 contextMenuArray = (System.Collections.ArrayList)contextMenus != null ? (object[])((System.Collections.ArrayList)contextMenus).ToArray(typeof(global::MenuReaders.Lab.Forms.MenuGroup)) : null;
-                result.CommandInvoked = (global::MenuReaders.Lab.Forms.MenuGroup[])(object)ShrinkArray((System.Array)(object)contextMenuArray, contextMenuCount, typeof(global::MenuReaders.Lab.Forms.MenuGroup), true);
+                result.ContextMenuDefs = (global::MenuReaders.Lab.Forms.MenuGroup[])(object)ShrinkArray((System.Array)(object)contextMenuArray, contextMenuCount, typeof(global::MenuReaders.Lab.Forms.MenuGroup), true);
                 toolBandArray = (System.Collections.ArrayList)toolBands != null ? (object[])((System.Collections.ArrayList)toolBands).ToArray(typeof(global::MenuReaders.Lab.Forms.ToolBandInfo)) : null;
                 result.SetToolBands((global::MenuReaders.Lab.Forms.ToolBandInfo[])(object)ShrinkArray((System.Array)(object)toolBandArray, toolBandCount, typeof(global::MenuReaders.Lab.Forms.ToolBandInfo), true));
                 return result;
@@ -209,9 +209,9 @@ namespace MenuReaders.Lab.Forms
             commandItems = (System.Collections.ArrayList)commands != null ? (object[])((System.Collections.ArrayList)commands).ToArray(typeof(global::MenuReaders.Lab.Forms.ActionItem)) : null;
             result.SetCommands((global::MenuReaders.Lab.Forms.ActionItem[])(object)ShrinkArray((System.Array)(object)commandItems, commandCount, typeof(global::MenuReaders.Lab.Forms.ActionItem), true));
             mainMenuItems = (System.Collections.ArrayList)mainMenus != null ? (object[])((System.Collections.ArrayList)mainMenus).ToArray(typeof(global::MenuReaders.Lab.Forms.MenuGroup)) : null;
-            result.GlobalCommandDispatched = (global::MenuReaders.Lab.Forms.MenuGroup[])(object)ShrinkArray((System.Array)(object)mainMenuItems, mainMenuCount, typeof(global::MenuReaders.Lab.Forms.MenuGroup), true);
+            result.MainMenuDefs = (global::MenuReaders.Lab.Forms.MenuGroup[])(object)ShrinkArray((System.Array)(object)mainMenuItems, mainMenuCount, typeof(global::MenuReaders.Lab.Forms.MenuGroup), true);
             contextMenuItems = (System.Collections.ArrayList)contextMenus != null ? (object[])((System.Collections.ArrayList)contextMenus).ToArray(typeof(global::MenuReaders.Lab.Forms.MenuGroup)) : null;
-            result.CommandInvoked = (global::MenuReaders.Lab.Forms.MenuGroup[])(object)ShrinkArray((System.Array)(object)contextMenuItems, contextMenuCount, typeof(global::MenuReaders.Lab.Forms.MenuGroup), true);
+            result.ContextMenuDefs = (global::MenuReaders.Lab.Forms.MenuGroup[])(object)ShrinkArray((System.Array)(object)contextMenuItems, contextMenuCount, typeof(global::MenuReaders.Lab.Forms.MenuGroup), true);
             toolBandItems = (System.Collections.ArrayList)toolBands != null ? (object[])((System.Collections.ArrayList)toolBands).ToArray(typeof(global::MenuReaders.Lab.Forms.ToolBandInfo)) : null;
             result.SetToolBands((global::MenuReaders.Lab.Forms.ToolBandInfo[])(object)ShrinkArray((System.Array)(object)toolBandItems, toolBandCount, typeof(global::MenuReaders.Lab.Forms.ToolBandInfo), true));
             // Consumes the </CommandSet> end tag so the caller resumes after this element.
@@ -335,9 +335,9 @@ namespace MenuReaders.Lab.Forms
         /// </summary>
         private System.Windows.Forms.Shortcut ReadShortcut(string s)
         {
-            // The table is built on first use and kept in ShortcutCache.A0 for later calls. If two
+            // The table is built on first use and kept in ShortcutCache.Items for later calls. If two
             // threads get here together, each may build a table, and the last assignment is kept.
-            if (ShortcutCache.A0 == null)
+            if (ShortcutCache.Items == null)
             {
                 // The initial capacity is just a sizing hint for the number of entries added
                 // below.
@@ -494,11 +494,11 @@ namespace MenuReaders.Lab.Forms
                 h.Add("CtrlShift9", 149);
                 // The table is published only after it is complete, so another call never sees a
                 // partly filled table through A0.
-                ShortcutCache.A0 = h;
+                ShortcutCache.Items = h;
             }
             // The lookup is exact and case-sensitive. A null value skips the lookup and is
             // rejected like an unknown name.
-            object value = s != null ? ShortcutCache.A0[s] : null;
+            object value = s != null ? ShortcutCache.Items[s] : null;
             // Unlisted names throw here, before Enum.Parse would accept numeric strings or
             // comma-separated flag lists.
             if (value == null) throw CreateUnknownConstantException(s, typeof(System.Windows.Forms.Shortcut));
@@ -550,7 +550,7 @@ namespace MenuReaders.Lab.Forms
                 Reader.Skip();
                 object[] menuArray;
                 menuArray = (System.Collections.ArrayList)menus != null ? (object[])((System.Collections.ArrayList)menus).ToArray(typeof(global::MenuReaders.Lab.Forms.MenuItemConfig)) : null;
-                result.SetMenus((global::MenuReaders.Lab.Forms.MenuItemConfig[])(object)ShrinkArray((System.Array)(object)menuArray, menuCount, typeof(global::MenuReaders.Lab.Forms.MenuItemConfig), true));
+                result.Menus = (global::MenuReaders.Lab.Forms.MenuItemConfig[])(object)ShrinkArray((System.Array)(object)menuArray, menuCount, typeof(global::MenuReaders.Lab.Forms.MenuItemConfig), true);
                 return result;
             }
             Reader.ReadStartElement();
@@ -582,7 +582,7 @@ namespace MenuReaders.Lab.Forms
             object[] menuItems;
             menuItems = (System.Collections.ArrayList)menus != null ? (object[])((System.Collections.ArrayList)menus).ToArray(typeof(global::MenuReaders.Lab.Forms.MenuItemConfig)) : null;
             // The menus are passed through SetMenus only once, after all children are read.
-            result.SetMenus((global::MenuReaders.Lab.Forms.MenuItemConfig[])(object)ShrinkArray((System.Array)(object)menuItems, menuCount, typeof(global::MenuReaders.Lab.Forms.MenuItemConfig), true));
+            result.Menus = (global::MenuReaders.Lab.Forms.MenuItemConfig[])(object)ShrinkArray((System.Array)(object)menuItems, menuCount, typeof(global::MenuReaders.Lab.Forms.MenuItemConfig), true);
             ReadEndElement();
             return result;
         }
@@ -805,7 +805,7 @@ namespace MenuReaders.Lab.Forms
                 }
                 else if (!seen[2] && (object)Reader.LocalName == (object)this.textId && (object)Reader.NamespaceURI == (object)this.emptyNamespaceId)
                 {
-                    result.Caption = Reader.Value;
+                    result.Text = Reader.Value;
                     seen[2] = true;
                 }
                 else if (!seen[3] && (object)Reader.LocalName == (object)this.showTextId && (object)Reader.NamespaceURI == (object)this.emptyNamespaceId)
@@ -818,7 +818,7 @@ namespace MenuReaders.Lab.Forms
                 else if (!seen[4] && (object)Reader.LocalName == (object)this.typeId && (object)Reader.NamespaceURI == (object)this.emptyNamespaceId)
                 {
                     // Type goes through ReadItemKind, so only the three listed names are accepted.
-                    result.SetKind(ReadItemKind(Reader.Value));
+                    result.ItemType = ReadItemKind(Reader.Value);
                     seen[4] = true;
                 }
                 else if (IsXmlnsAttribute(Reader.Name))
@@ -835,7 +835,7 @@ namespace MenuReaders.Lab.Forms
                 Reader.Skip();
                 object[] menuArray;
                 menuArray = (System.Collections.ArrayList)menus != null ? (object[])((System.Collections.ArrayList)menus).ToArray(typeof(global::MenuReaders.Lab.Forms.MenuItemConfig)) : null;
-                result.SetMenus((global::MenuReaders.Lab.Forms.MenuItemConfig[])(object)ShrinkArray((System.Array)(object)menuArray, menuCount, typeof(global::MenuReaders.Lab.Forms.MenuItemConfig), true));
+                result.Menus = (global::MenuReaders.Lab.Forms.MenuItemConfig[])(object)ShrinkArray((System.Array)(object)menuArray, menuCount, typeof(global::MenuReaders.Lab.Forms.MenuItemConfig), true);
                 return result;
             }
             Reader.ReadStartElement();
@@ -866,7 +866,7 @@ namespace MenuReaders.Lab.Forms
             }
             object[] menuItems;
             menuItems = (System.Collections.ArrayList)menus != null ? (object[])((System.Collections.ArrayList)menus).ToArray(typeof(global::MenuReaders.Lab.Forms.MenuItemConfig)) : null;
-            result.SetMenus((global::MenuReaders.Lab.Forms.MenuItemConfig[])(object)ShrinkArray((System.Array)(object)menuItems, menuCount, typeof(global::MenuReaders.Lab.Forms.MenuItemConfig), true));
+            result.Menus = (global::MenuReaders.Lab.Forms.MenuItemConfig[])(object)ShrinkArray((System.Array)(object)menuItems, menuCount, typeof(global::MenuReaders.Lab.Forms.MenuItemConfig), true);
             ReadEndElement();
             return result;
         }

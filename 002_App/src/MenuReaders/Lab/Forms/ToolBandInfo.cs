@@ -34,7 +34,7 @@ namespace MenuReaders.Lab.Forms {
         /// ToolBarSide.B49. Serialization leaves out only values equal to the DefaultValue.
         /// </summary>
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        [System.ComponentModel.DefaultValueAttribute(ToolSetAlignment.None)]
+        [System.ComponentModel.DefaultValueAttribute(ToolBarSide.Normal)]
         public ToolBarSide Alignment {
             get {
                 return this.alignment;

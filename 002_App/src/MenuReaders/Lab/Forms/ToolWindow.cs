@@ -16,7 +16,7 @@ namespace MenuReaders.Lab.Forms {
 		internal ToolWindow(ToolPane creator) {
 			this.creator = creator;
 			base.KeyPreview = true;
-			if(this.creator.FocusChanged) {
+			if(this.creator.DrawFrame) {
 				base.SetStyle(ControlStyles.ResizeRedraw, true);
 			}
 		}

@@ -32,14 +32,19 @@ namespace MenuReaders.Lab.Forms
 
 	public enum ItemKind
 	{
-		Option0 = 0,
-		Option1 = 1,
-		Option2 = 2
+		Standard = 0,
+		Control = 1,
+		Label = 2,
+		Button = Standard,
+		DropDown = Control
 	}
 
 	public enum ToolBarSide
 	{
-		Option0 = 0,
-		Option1 = 1
+		Normal = 0,
+		Opposite = 1,
+		Left = Normal,
+		Right = Opposite,
+		B49 = Normal
 	}
 }

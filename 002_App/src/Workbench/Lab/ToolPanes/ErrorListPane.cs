@@ -231,7 +231,7 @@ namespace Workbench.Lab.ToolPanes
 			if (comparer != null && comparer.Column == e.Column)
 			{
 				// Reverse the traversal direction
-				comparer.Reverse();
+				comparer.ToggleSortDirection();
 			}
 			else
 			{

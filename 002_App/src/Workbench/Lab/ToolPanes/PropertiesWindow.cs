@@ -34,7 +34,7 @@ namespace Workbench.Lab.ToolPanes
 		public PropertiesWindow()
 		{
 			// Keeps focus changes from being tracked for this pane.
-			this.FocusChanged = false;
+			this.DrawFrame = false;
 		}
 
 		/// <summary>Called to create a stub DockContent-derived object for this tool window.</summary>
@@ -503,7 +503,7 @@ namespace Workbench.Lab.ToolPanes
 				if (this.feedbackUI != null)
 				{
 					this.feedbackUI.ContextChanged += selectionChanged;
-					this.feedbackUI.ContextMenu += propValChanged;
+					this.feedbackUI.SelectionChanged += propValChanged;
 					this.feedbackUI.ViewsUpdated += stateInvalid;
 				}
 			}
@@ -516,7 +516,7 @@ namespace Workbench.Lab.ToolPanes
 				if (this.feedbackUI != null)
 				{
 					this.feedbackUI.ContextChanged -= selectionChanged;
-					this.feedbackUI.ContextMenu -= propValChanged;
+					this.feedbackUI.SelectionChanged -= propValChanged;
 					this.feedbackUI.ViewsUpdated -= stateInvalid;
 				}
 			}

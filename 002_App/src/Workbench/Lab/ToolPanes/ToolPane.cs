@@ -464,6 +464,16 @@ namespace Workbench.Lab.ToolPanes {
                 return dockForm;
             }
         }
+        /// <summary>
+        /// Gets the dock site as a control; null once it is closed, so the registry can tell a
+        /// pane that must be created again.
+        /// </summary>
+        public Control GetToolControl() {
+            return dockForm;
+        }
+        public ToolWindow GetDockSite() {
+            return dockForm;
+        }
         public virtual EditFeedback EditFeedbackProvider {
             get {
                 return this;
