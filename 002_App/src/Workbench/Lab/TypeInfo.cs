@@ -133,7 +133,9 @@ namespace Workbench.Lab
                 }
                 // The resolved type is cached, so later calls go straight to
                 // Activator.CreateInstance, which also allows non-public constructors.
-                systemType = instance.GetType();
+                // A type that could not be loaded (the error is already shown) leaves it unresolved.
+                if (instance != null)
+                    systemType = instance.GetType();
                 return instance;
             }
 

@@ -80,6 +80,7 @@ namespace App.Lab.PowerSystems
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
+            LoadAnalyzers();
 
             this.Font = SystemInformation.MenuFont;
             SetButtons( 

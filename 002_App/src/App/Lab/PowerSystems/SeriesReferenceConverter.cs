@@ -37,7 +37,7 @@ namespace App.Lab.PowerSystems
                 {
                     dataSeries2 = new DataSeries[] { dataSeries };
                 }
-                ICollection values = plot.GetAnalyzer().GetOutputNames(dataSeries2); 
+                ICollection values = plot.GetAnalyzer().GetNumericalExcept(dataSeries2); 
                 return new StandardValuesCollection(values);
             }
             // Without an active SeriesDocument no choices are offered.
@@ -61,7 +61,7 @@ namespace App.Lab.PowerSystems
             }
             if(plot != null && baseSeriesName != null)
             {
-                return plot.GetAnalyzer().GetSeriesByName(baseSeriesName);
+                return plot.GetAnalyzer().FindNumericalByName(baseSeriesName);
             }
             throw new NotSupportedException();
         }

@@ -81,6 +81,18 @@ namespace MenuReaders.Lab.Forms
             }
         }
 
+        /// <summary>
+        /// Lays the strip out again after its buttons were replaced: one row high, hosted controls
+        /// placed, the more-rows arrow redrawn.
+        /// </summary>
+        internal void LayoutToolBar()
+        {
+            UpdateHeight();
+            toolBar.ResizeButtons();
+            this.PerformLayout();
+            InvalidateDropArrow();
+        }
+
         internal void UpdateHeight()
         {
             this.Height = ((int)(toolBar.ButtonSize.Height)) + 2;

@@ -42,6 +42,9 @@ namespace MenuReaders.Lab.Forms  {
 
         internal static ImageList SharedImageList {
             get {
+                if (sharedImages == null) {
+                    sharedImages = CreateSharedImages();
+                }
                 return sharedImages;
             }
         }

@@ -171,6 +171,7 @@ namespace Workbench.Lab.ToolPanes
 		private void Build(CodeDocumentPane document, bool bShowWindow)
 		{
 			// Reset state
+			errorDocument = document;
 			errorView.Items.Clear();
 			columnDescription.Text = null;
 			if (document != null)
@@ -195,6 +196,7 @@ namespace Workbench.Lab.ToolPanes
 						// before it is written.
 						ListViewItem lvi = new ListViewItem(new string[this.errorView.Columns.Count]);
 						lvi.ImageIndex = (ce.IsWarning ? 1 : 0);
+						lvi.Tag = ce;
 						lvi.SubItems[columnDescription.Index].Text = ce.ErrorText;
 						lvi.SubItems[columnFile.Index].Text = ce.FileName;
 						// Shown as "line, column"; for example, line 12, column 5 gives "12, 5".
