@@ -56,8 +56,8 @@ namespace Dialogs
             tree.BeforeLabelEdit += new System.Windows.Forms.NodeLabelEditEventHandler(OnTreeBeforeLabelEdit);
 
             this.treeToolBar = new MenuReaders.Lab.Forms.ListManagerToolBar(tree, true, true, true, false);
-            this.treeToolBar.G32(new System.EventHandler(OnTreeAddClicked));
-            this.treeToolBar.A32(new System.ComponentModel.CancelEventHandler(OnTreeRemoving));
+            this.treeToolBar.NewItem += new System.EventHandler(OnTreeAddClicked);
+            this.treeToolBar.Deleting += new System.ComponentModel.CancelEventHandler(OnTreeRemoving);
 
             this.headerLabel = new System.Windows.Forms.Label();
             this.headerLabel.Dock = System.Windows.Forms.DockStyle.Top;
@@ -77,13 +77,13 @@ namespace Dialogs
 
             var selectionToolBar = new MenuReaders.Lab.Forms.ListManagerToolBar(selectionList, false, false, true, false);
             selectionToolBar.Dock = System.Windows.Forms.DockStyle.Top;
-            selectionToolBar.C32(new System.EventHandler(OnSelectionAdded));
-            selectionToolBar.A32(new System.ComponentModel.CancelEventHandler(OnSelectionRemoving));
+            selectionToolBar.Deleted += new System.EventHandler(OnSelectionAdded);
+            selectionToolBar.Deleting += new System.ComponentModel.CancelEventHandler(OnSelectionRemoving);
 
             treecontextmenu = new System.Windows.Forms.ContextMenu();
             treecontextmenu.MenuItems.Add(Workbench.Lab.Strings.A42("TreeListDlg.NewItem"), OnNewItemClicked);
             treecontextmenu.MenuItems.Add(Workbench.Lab.Strings.A42("TreeListDlg.NewCategory"), OnNewCategoryClicked);
-            this.treeToolBar.N32(treecontextmenu);
+            this.treeToolBar.NewButtonMenu = treecontextmenu;
 
             // Layout stays suspended while the controls are added and sized, and resumes in
             // reverse order at the end.
@@ -237,7 +237,7 @@ namespace Dialogs
                     treeChanged = true;
                 }
             }
-            treeToolBar.Z32(false);
+            treeToolBar.DeleteButtonEnabled = false;
         }
 
         public string SelectionHeaderText
@@ -309,7 +309,7 @@ namespace Dialogs
             }
             if (e.Node.Checked)
             {
-                treeToolBar.X32(false);
+                treeToolBar.EditButtonEnabled = false;
             }
             // The placeholder's check box never changes the selection.
             if (!(e.Node is NewItemNode))
@@ -573,11 +573,11 @@ namespace Dialogs
             var t = tree.SelectedNode;
             // The first flag is true only for CategoryNodes and their real items, never for the
             // recent category or a placeholder. The second follows CanEdit.
-            treeToolBar.Z32(
+            treeToolBar.DeleteButtonEnabled =
                 ((t is CategoryNode) || (t.Parent is CategoryNode)) &&
                 !(t is NewItemNode) &&
-                t != recentNode);
-            treeToolBar.X32(CanEdit(t));
+                t != recentNode;
+            treeToolBar.EditButtonEnabled = CanEdit(t);
         }
 
         protected override void OnClosed(EventArgs e)

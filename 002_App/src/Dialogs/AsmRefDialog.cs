@@ -17,7 +17,7 @@ namespace Dialogs
 				"|"+TextUtil.F33("Text.ExeFiles", "*.exe");
 
 			// The prompt
-			I0(Strings.A42("AsmRefDlg.Prompt"));
+			Prompt=Strings.A42("AsmRefDlg.Prompt");
 		}
 
 		#region Overrides

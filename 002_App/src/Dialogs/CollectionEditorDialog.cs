@@ -54,7 +54,7 @@ namespace Dialogs
 			itemList.TabIndex = 10;
 			splitter.Dock = DockStyle.Left;
 			splitter.Width = 8;
-			toolBar.G32(new EventHandler(OnNewItem));
+			toolBar.NewItem += new EventHandler(OnNewItem);
 			toolBar.TabIndex = 11;
 			SuspendLayout();
 			ShowOkCancel(string.Empty);
@@ -117,7 +117,7 @@ namespace Dialogs
 		/// <summary>Overriden layout for stacking</summary>
 		protected override void OnApplyLayout() {
 			// The sizes scale with font-derived units, so the layout follows the system font.
-			itemList.Width = A0() * 20;
+			itemList.Width = BaseFontWidth * 20;
 			ComputeLayout(new Size(AppHost.MainWindow.h28() * 60, 15 * Font.Height));
 		}
 
@@ -131,7 +131,7 @@ namespace Dialogs
 			// items to the list and sets the title and prompt.
 			Type baseType = original.GetType().GetElementType();
 			Text = title;
-			I0(prompt);
+			Prompt = prompt;
 			itemType = baseType;
 
 			// The items are clones, so cancelling leaves the original objects unchanged. A null

@@ -67,16 +67,16 @@ namespace Dialogs
 			// Add the toolbar with the "Browse" button
 			folderMenu=new ContextMenu();
 			ListManagerToolBar toolBar=new ListManagerToolBar(listBox, true, false, true, false);
-			toolBar.J32(Strings.A42("Label.Browse"));
-			toolBar.N32(folderMenu);
-			toolBar.G32(new EventHandler(OnBrowse));
-			toolBar.C32(new EventHandler(OnListChanged));
+			toolBar.NewButtonText=Strings.A42("Label.Browse");
+			toolBar.NewButtonMenu=folderMenu;
+			toolBar.NewItem+=new EventHandler(OnBrowse);
+			toolBar.Deleted+=new EventHandler(OnListChanged);
 
 			Controls.Add(toolBar);
 			toolBar.SendToBack();
 
 			// Layout the controls
-			C0(new Size(45, 15));
+			ContentSize=new Size(45, 15);
 
 			OnApplyLayout();
 

@@ -10,12 +10,12 @@ namespace Dialogs
 	{
 		protected override XmlSerializationReader CreateReader()
 		{
-			return new BaseDialog.TreeListReader();
+			return new TreeListDataReader();
 		}
 
 		protected override XmlSerializationWriter CreateWriter()
 		{
-			return new BaseDialog.TreeListWriter();
+			return new TreeListDataWriter();
 		}
 
 		public override Boolean CanDeserialize(System.Xml.XmlReader xmlReader)
@@ -30,12 +30,12 @@ namespace Dialogs
 		/// </summary>
 		protected override void Serialize(object objectToSerialize, XmlSerializationWriter writer)
 		{
-			((BaseDialog.TreeListWriter)writer).D10(objectToSerialize);
+			((TreeListDataWriter)writer).WriteDocument(objectToSerialize);
 		}
 
 		protected override object Deserialize(XmlSerializationReader reader)
 		{
-			return ((BaseDialog.TreeListReader)reader).D11();
+			return ((TreeListDataReader)reader).ReadDocument();
 		}
 	}
 }

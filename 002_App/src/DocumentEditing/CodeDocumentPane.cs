@@ -15,7 +15,7 @@ namespace DocumentEditing
 	/// <summary>
 	/// Provides a base class for a code view provider.
 	/// </summary>
-	public class CodeDocumentPane : DocumentForm, IBuildableView, IZoomableView, IDataView
+	public class CodeDocumentPane : DocumentForm, IBuildableView, IZoomableView, IDataView, ITextControlHost
 	{
 		private Splitter splitter;
 		private Splitter fragmentsSplitter;
@@ -792,6 +792,26 @@ namespace DocumentEditing
 		}
 
 		/// <summary>
+		/// The title of the document, shown in the fragments view and the view menu.
+		/// </summary>
+		public string Title { get; set; }
+
+		/// <summary>
+		/// The kind of document.
+		/// </summary>
+		public string DocumentType { get; set; }
+
+		/// <summary>
+		/// Side of the document view in split mode (the fragments take the rest).
+		/// </summary>
+		[Browsable(false)]
+		public DockStyle OrientationSelect
+		{
+			get { return SplitDock; }
+			set { SplitDock = value; }
+		}
+
+		/// <summary>
 		/// The panel that hosts the document view.
 		/// </summary>
 		public Panel DocumentPane
@@ -926,6 +946,32 @@ namespace DocumentEditing
 		{
 			activeEditor = codeEditor;
 			OnFocusChanged(e);
+		}
+
+		/// <summary>
+		/// Shows the fragment whose property has the given name (the file name that build errors
+		/// of that fragment carry), switching from the document view to the fragments if needed.
+		/// </summary>
+		/// <returns>False when no fragment has that name.</returns>
+		public bool SelectFragment(string propertyName)
+		{
+			if (CurrentViewMode == ViewMode.Document)
+			{
+				CurrentViewMode = ViewMode.Fragments;
+			}
+			foreach (TreeNode mainNode in fragmentsTree.Nodes)
+			{
+				foreach (TreeNode propNode in mainNode.Nodes)
+				{
+					if (propNode.Text == propertyName)
+					{
+						fragmentsTree.SelectedNode = propNode;
+						activeEditor = codeEditor;
+						return true;
+					}
+				}
+			}
+			return false;
 		}
 
 		/// <summary>

@@ -39,9 +39,9 @@ namespace DocumentEditing {
             int i=0;
             DocumentForm[] docs=new DocumentForm[InnerList.Count];
             foreach(DocumentForm doc in InnerList) {
-                // Only documents for which both W0 and CanSave hold are collected, and they keep
+                // Only documents for which both Modified and CanSave hold are collected, and they keep
                 // list order.
-                if(doc.W0() && doc.CanSave) {
+                if(doc.Modified && doc.CanSave) {
                     docs[i]=doc;
                     i++;
                 }

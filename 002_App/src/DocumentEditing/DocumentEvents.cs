@@ -28,24 +28,24 @@ namespace DocumentEditing
       ((Form)frm.DockSite).Closed += new EventHandler(OnFormClosed);
 
       ((ToolPane)frm).ContextChanged += new EventHandler(OnToolPaneContextChanged);
-      // DocumentForm raises FocusChanged when the file name changes, ContextMenu when Modified
+      // DocumentForm raises FocusChanged when the file name changes, ModifiedChanged when Modified
       // changes, ContextChanged when a file is opened, SelectionActivated before saving and
       // ViewsUpdated after saving. They are mapped here to their meaning.
       frm.FocusChanged += new EventHandler(OnDocumentFileNameChanged);
-      frm.ContextMenu += new EventHandler(OnDocumentModifiedChanged);
+      frm.ModifiedChanged += new EventHandler(OnDocumentModifiedChanged);
       frm.ContextChanged += new EventHandler(OnDocumentOpened);
       frm.SelectionActivated += new EventHandler(OnDocumentSaving);
       frm.ViewsUpdated += new EventHandler(OnDocumentSaved);
 
-      ((ToolPane)frm).ContextMenu += new EventHandler(OnToolPaneActivated);
+      ((ToolPane)frm).SelectionChanged += new EventHandler(OnToolPaneActivated);
       ((ToolPane)frm).ViewsUpdated += new EventHandler(OnToolPaneDeactivated);
 
       // Content attach and detach are forwarded only for CodeDocumentPane documents.
       CodeDocumentPane pane = frm as CodeDocumentPane;
       if (pane != null)
       {
-        pane.BuildCompleted(new EventHandler(OnContentAttached));
-        pane.AutoBuild(new EventHandler(OnContentDetached));
+        pane.BuildCompleted += new EventHandler(OnContentAttached);
+        pane.CodeChanged += new EventHandler(OnContentDetached);
       }
     }
 

@@ -33,7 +33,7 @@ namespace DocumentEditing
     bool modified;
 
     public new event EventHandler FocusChanged;
-    public new event EventHandler ContextMenu;
+    public event EventHandler ModifiedChanged;
     public new event EventHandler ContextChanged;
     public new event EventHandler ViewsUpdated;
     public new event EventHandler SelectionActivated;
@@ -91,7 +91,7 @@ namespace DocumentEditing
         // pending flag is cleared so only the first such open is recorded.
         if (RecentListPending && File.Exists(fileName) && !asNew)
         {
-          AppHost.UserSettings.B46(fileName, true);
+          AppHost.UserSettings.AddRecentFile(fileName, true);
           RecentListPending = false;
         }
         // An "as new" open keeps the loaded content but gives the window a fresh untitled name, so
@@ -203,7 +203,7 @@ namespace DocumentEditing
     {
       if (modified)
       {
-        string ff = AppHost.FileFilters.H20(this);
+        string ff = AppHost.FileFilters.BuildEditorFilter(this);
         if (!TextUtil.B33(ff))
         {
           using (FileCloseDialog dlg = new FileCloseDialog())
@@ -250,7 +250,7 @@ namespace DocumentEditing
         // or the caller asks for a new name. Cancelling the dialog skips the save.
         if (!File.Exists(filePath) || IsWriteDenied || changeFile)
         {
-          string supFormats = AppHost.FileFilters.H20(this);
+          string supFormats = AppHost.FileFilters.BuildEditorFilter(this);
           string newFileName = null;
           newFileName = AppHost.ShowOpenOrSaveDialog(filePath, supFormats, 
             FileAccess.Write, false);
@@ -274,7 +274,7 @@ namespace DocumentEditing
           loadTime = DateTime.Now;
           HideReloadNotice();
           access &= ~DocumentAccess.IsCopy;
-          AppHost.UserSettings.B46(FileName, false);
+          AppHost.UserSettings.AddRecentFile(FileName, false);
           OnSaved(EventArgs.Empty);                    
         }
       }
@@ -349,7 +349,7 @@ namespace DocumentEditing
         dlg.DisplayMember = "EditorName";
         dlg.Prompt = Strings.A42("OpenWithDlg.Prompt");
         dlg.Text = string.Format(Strings.A42("OpenWithDlg.Title"), ShortFileName);
-        t = dlg.ChooseItem(AppHost.FileFilters.C20(filePath), null) as EditorTypeInfo;
+        t = dlg.ChooseItem(AppHost.FileFilters.GetFiltersForFile(filePath), null) as EditorTypeInfo;
       }
       if (t != null)
         try { AppHost.OpenFileWithHandler(FileName, t); }
@@ -387,8 +387,8 @@ namespace DocumentEditing
 
     protected virtual void OnModifiedChanged(EventArgs e)
     {
-      if (ContextMenu != null)
-        ContextMenu(this, e);
+      if (ModifiedChanged != null)
+        ModifiedChanged(this, e);
     }
     
     /// <summary>
@@ -472,14 +472,14 @@ namespace DocumentEditing
         // The save-format lookup is done once and cached for the life of the instance.
         if (!saveFormatsChecked)
         {
-          string ff = AppHost.FileFilters.H20(this);
+          string ff = AppHost.FileFilters.BuildEditorFilter(this);
           hasSaveFormats = !TextUtil.B33(ff);
           saveFormatsChecked = true;
         }
         // A copy is blocked only when its path is also locked. Saving is always disabled while a
         // debugger is attached.
         return (!IsCopy || !PathLocked) && !EditorLocked && 
-          !AppHost.DebuggerAttached && hasSaveFormats;
+          !System.Diagnostics.Debugger.IsAttached && hasSaveFormats;
       }
     }
     #endregion

@@ -7,7 +7,7 @@ namespace DocumentEditing
 	/// </summary>
 	public interface IDataView
 	{
-		DockStyle PreferredDockStyle
+		DockStyle OrientationSelect
 		{
 			get;
 			set;

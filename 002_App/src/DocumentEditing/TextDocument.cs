@@ -9,7 +9,7 @@ namespace DocumentEditing {
     /// <summary>
     /// Document pane that edits a text file.
     /// </summary>
-    public class TextDocument:DocumentForm,IFileBackedDocument,IDocumentView {
+    public class TextDocument:DocumentForm,FileEditor,ITextControlHost {
         HighlightingEditor text;
         EventHandler zoomChanged;
         public event EventHandler ZoomChanged {
@@ -21,7 +21,7 @@ namespace DocumentEditing {
             }
         }
         public TextDocument() {
-            N0("Text");
+            NewDocumentName="Text";
             InitCommandSets("Text,Zoom");
         }
         protected override void OnCreateControls(WeifenLuo.WinFormsUI.Docking.DockContent dockSite) {
@@ -40,27 +40,27 @@ namespace DocumentEditing {
             AppHost.ResetHighlightSettings();
         }
         protected override void ReadFile() {
-            text.LoadFile(R0());
+            text.LoadFile(FileName);
             // Only a file starting with an XML declaration switches to XML highlighting; other
             // files keep the current set.
             if(text.Text.StartsWith("<?xml version=\"")) {
-                text.T6(HighlightSet.FindByLanguage("XML"));
+                text.Highlighter=HighlightSet.FindByLanguage("XML");
                 text.RefreshHighlight();
             }
             // Loading raises TextChanged, so the modified flag is cleared after the load.
-            X0(false);
+            Modified=false;
         }
         protected override void WriteFile() {
             // Pending edits are flushed before Text is read so the saved file is complete.
             text.FlushPendingLine();
             // UTF8Encoding(true) writes a byte order mark; false overwrites the existing file
             // instead of appending.
-            using(StreamWriter writer=new StreamWriter(R0(),false,new UTF8Encoding(true))) {
+            using(StreamWriter writer=new StreamWriter(FileName,false,new UTF8Encoding(true))) {
                 writer.Write(text.Text);
             }
         }
         protected override void OnDocumentAccessChanged() {
-            text.ReadOnly=a0();
+            text.ReadOnly=EditorLocked;
         }
         protected override void Reset() {
             base.Reset();
@@ -82,15 +82,15 @@ namespace DocumentEditing {
         void TextBoxTextChanged(object sender,EventArgs e) {
             // Text changes while the editor is disabled do not mark the document modified.
             if(text.Enabled) {
-                X0(true);
+                Modified=true;
             }
         }
         void TextBoxSelectionChanged(object sender,EventArgs e) {
             if(text.SelectionLength>1) {
                 // Positions are shown 1-based; a range of two or more characters shows both ends.
-                e0(String.Format("{0}, {1} :: {2}, {3}",text.Y6()+1,text.Z6()+1,text.a6()+1,text.b6()+1));
+                StatusText=String.Format("{0}, {1} :: {2}, {3}",text.SelectionStartLine+1,text.SelectionStartCol+1,text.SelectionEndLine+1,text.SelectionEndCol+1);
             } else {
-                e0(String.Format("{0}, {1}",text.Y6()+1,text.Z6()+1));
+                StatusText=String.Format("{0}, {1}",text.SelectionStartLine+1,text.SelectionStartCol+1);
             }
         }
         /// <summary>

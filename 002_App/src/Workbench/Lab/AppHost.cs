@@ -700,14 +700,16 @@ namespace Workbench.Lab
 			// The index must be valid for the recent list or the indexer throws before the try
 			// block. A missing file is reported and then removed, which shifts the later indices
 			// down by one.
-			string file = UserSettings.A46()[index];
+			string file = UserSettings.RecentFiles[index];
 			try {
 				if (File.Exists(file)) {
+					// The reopened file moves to the top of the list.
+					DocumentForm.RecentListPending = true;
 					OpenFileWithFlags(file, openReadOnly ? DocumentAccess.ReadOnly : DocumentAccess.None);
 				} else {
 					Exception ex = new FileNotFoundException(null, file);
 					ShowError(ex.Message);
-					UserSettings.A46().RemoveAt(index);
+					UserSettings.RecentFiles.RemoveAt(index);
 				}
 			} catch (DocumentException ex) {
 				ShowError(ex.Message);
@@ -802,9 +804,9 @@ namespace Workbench.Lab
 							foreach (DocumentForm ed in OpenEditors) {
 								// The path comparison ignores case. An open match only counts when
 								// the editor's type is exactly the handler's type, not a subclass.
-								if (string.Compare(ed.R0(), fileName, true, 
+								if (string.Compare(ed.FileName, fileName, true, 
 									CultureInfo.InvariantCulture) == 0 &&
-									fh.G18() == ((object) ed).GetType()) {
+									fh.Type == ((object) ed).GetType()) {
 									// Found the file open, make it active instead
 									((ToolPane) ed).Show2();
 									fileNames[i] = null;
@@ -854,9 +856,9 @@ namespace Workbench.Lab
 			// an editor of any type.
 			if (File.Exists(fileName)) {
 				foreach (DocumentForm ed in OpenEditors) {
-					if (string.Compare(ed.R0(), fileName, true, 
+					if (string.Compare(ed.FileName, fileName, true, 
 						CultureInfo.InvariantCulture) == 0) {
-						if (fh == null || fh.G18() == ((object) ed).GetType()) {
+						if (fh == null || fh.Type == ((object) ed).GetType()) {
 							/* The file is already open: activate its editor
 							 * unless the no-activate flag is set.
 							 **/
@@ -909,7 +911,7 @@ namespace Workbench.Lab
 			if (openedEditor != null) {
 				// The flags are applied only after OpenFile, so they do not affect the loading
 				// itself.
-				openedEditor.C0 = flags;
+				openedEditor.Access = flags;
 			}
 
 			if (activeEditor != null && ((flags & DocumentAccess.NoActivate) != 0)) {

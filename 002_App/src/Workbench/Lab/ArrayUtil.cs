@@ -465,5 +465,16 @@ namespace Workbench.Lab
 
 			return bits;
 		}
+
+		/// <summary>
+		/// Packs a bit array into bytes, 8 bits per byte with the lowest bit first, as
+		/// <see cref="ReadBitArray"/> reads them.
+		/// </summary>
+		public static byte[] I4(BitArray bits)
+		{
+			byte[] bytes = new byte[(bits.Length + 7) / 8];
+			bits.CopyTo(bytes, 0);
+			return bytes;
+		}
 	}
 }

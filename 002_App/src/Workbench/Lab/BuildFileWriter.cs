@@ -27,6 +27,10 @@ namespace Workbench.Lab {
         /// </summary>
         protected virtual void RetrieveParameters() {}
         /// <summary>
+        /// Derived classes override this method to write themselves to the file.
+        /// </summary>
+        protected virtual void WriteFile(string fileName) {}
+        /// <summary>
         /// Saves the settings to a file.
         /// </summary>
         /// <param name="fileName">The file system path to save to.</param>

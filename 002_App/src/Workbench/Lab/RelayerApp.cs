@@ -28,6 +28,7 @@ namespace Workbench.Lab
             commandSets.Add("FragmCode", typeof(FragmCodeMenus), "FragmCode,FragmCodeForm");
             commandSets.Add("Plot", typeof(WfmPlotMenus), "Plot,PlotMgr");
             commandSets.Add("DataPool", typeof(DataPoolMenus), "DataPool");
+            commandSets.Add("Qaz", typeof(QazMenus), "Qaz");
 		}
 		protected override void OnRegisterToolWindows(ToolWindowRegistry toolWindows)
 		{
@@ -37,12 +38,18 @@ namespace Workbench.Lab
 		}
 		protected override void OnRegisterFileFilters(FileTypeRegistry fileFilters)
 		{
+			fileFilters.Register("DataPool",
+                "Data Pool Projects",
+                "*.dpf",
+                "Data Series Editor",
+                typeof(SeriesDocument)
+                );
 			fileFilters.Register("DpfComtradeExport",
                 "COMTRADE Configurations",
                 "*.cfg",
                 "Data Series Editor",
                 typeof(SeriesDocument),
-                FilterUse.Option1
+                FilterUse.FileOpen
                 );
 			fileFilters.Register("QuickAnalyzer",
                 "Quick Analyzer Files",
@@ -67,8 +74,8 @@ namespace Workbench.Lab
 			DataFolderName = @"dorvatix\Relayer";
 			InfoText = string.Empty;
 			AppTitle = @"Alex Doe's .NET Relayer";
-			ConsoleVisibilityChanged = true;
-			Startup += new EventHandler(Information);
+			ConsoleVisible = true;
+			Starting += new EventHandler(Information);
 			// No NOLOGO option
 			if (System.Environment.CommandLine.IndexOf(" /nologo") < 1)
 				AboutDialog.ShowAboutBox();
@@ -81,8 +88,8 @@ namespace Workbench.Lab
 			ShowStartupDialog(AppTitle);
 			// Setting TopMost and then clearing it brings the main form to the front without
 			// leaving it pinned above other windows.
-			MainForm.TopMost = true; 
-			MainForm.TopMost = false;
+			MainWindow.TopMost = true; 
+			MainWindow.TopMost = false;
 		}
 	}
 }

@@ -28,22 +28,22 @@ namespace Workbench.Lab
 			BuildOptions opts=context.Instance as BuildOptions;
 			if (opts!=null)
 			{
-				BaseDialog.NamespaceImportDialog dlg=new BaseDialog.NamespaceImportDialog();
+				TreeListDialog dlg=new TreeListDialog();
 				dlg.Text=string.Format(
 					Strings.A42("NsImportDlg.Title"),
 					context.PropertyDescriptor.DisplayName);
 
-				dlg.H13(@"data\namespaces.xml");
+				dlg.FileName=@"data\namespaces.xml";
 				dlg.Prompt=Strings.A42("NsImportDlg.Prompt");
 
-				StringCollection result=dlg.J13(
+				StringCollection result=dlg.EditEntries(
 					value as StringCollection);
 				if (dlg.DialogResult==DialogResult.OK
-					&& dlg.I13())
+					&& dlg.IsDirty)
 				{
 					context.OnComponentChanged();
 
-					AppHost.ActiveEditor.X0(true);
+					AppHost.ActiveEditor.Modified = true;
 				}
 
 				// Returned even on Cancel.
@@ -111,7 +111,7 @@ namespace Workbench.Lab
 						opts.referencesDirty=true;
 					}
 
-					AppHost.ActiveEditor.X0(true);
+					AppHost.ActiveEditor.Modified = true;
 				}
 
 				// If value was a StringCollection, this is that same instance refilled, so the

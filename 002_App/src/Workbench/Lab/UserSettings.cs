@@ -368,7 +368,7 @@ namespace Workbench.Lab
 		#region Methods
 
 		protected override System.Xml.Serialization.XmlSerializationReader CreateReader() {
-			return new UserSettingsXmlSerializationReader();
+			return new UserSettingsReader();
 		}
 
 		public override bool CanDeserialize(System.Xml.XmlReader xmlReader) {
@@ -378,7 +378,7 @@ namespace Workbench.Lab
 		}
 
 		protected override object Deserialize(System.Xml.Serialization.XmlSerializationReader reader) {
-			return (reader as UserSettingsXmlSerializationReader).Read5_UserSettings();
+			return (reader as UserSettingsReader).ReadRoot();
 		}
 
 		protected override System.Xml.Serialization.XmlSerializationWriter CreateWriter() {

@@ -15,10 +15,13 @@ namespace Workbench.Lab
 	public enum DocumentAccess
 	{
 		None = 0,
-		Option1 = 1,
-		Option2 = 2,
-		Option3 = 4,
-		Option4 = 8
+		ReadOnly = 1,
+		NoActivate = 2,
+		IsCopy = 4,
+		PathLocked = 8,
+		// A read-only document is locked for saving; a copy can only be saved under a new name.
+		EditorLocked = ReadOnly,
+		SaveAsOnly = IsCopy
 	}
 
 	public enum DocumentLayout
@@ -34,8 +37,8 @@ namespace Workbench.Lab
 	public enum FilterUse
 	{
 		None = 0,
-		Option1 = 1,
-		Option2 = 2,
-		Option3 = 3
+		FileOpen = 1,
+		OpenWith = 2,
+		All = 3
 	}
 }

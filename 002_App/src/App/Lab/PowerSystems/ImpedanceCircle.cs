@@ -38,12 +38,12 @@ namespace App.Lab.PowerSystems
             }
         }
 
-        public double PointX(double t)
+        public double X(double t)
         {
             return magnitude * Math.Cos(t) + real;
         }
 
-        public double PointY(double t)
+        public double Y(double t)
         {
             return magnitude * Math.Sin(t) + imaginary;
         }

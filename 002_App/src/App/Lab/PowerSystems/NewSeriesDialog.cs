@@ -38,7 +38,7 @@ namespace App.Lab.PowerSystems
       this.lengthLabel.Controls.Add(this.lengthUpDown);
 
       this.Text = PwrsStrings.A0("NewSeriesDlg.Title");
-      this.B0 = PwrsStrings.A0("NewSeriesDlg.Prompt");
+      this.Prompt = PwrsStrings.A0("NewSeriesDlg.Prompt");
 
       A6 = false;
 

@@ -107,7 +107,7 @@ namespace App.Lab.PowerSystems
             sortedDetermined = true;
         }
 
-        internal override int NameChanged
+        internal override int DataLength
         {
             set
             {

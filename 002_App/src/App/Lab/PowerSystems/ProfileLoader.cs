@@ -46,8 +46,8 @@ namespace App.Lab.PowerSystems
             // The total sample count is the last entry of U8 up to R8. Arrays are sized from it
             // before any data is read.
             int cfSampleCount = config.U8()[config.R8() - 1];
-            int analogChannelCount = config.J8();
-            int digitalChannelCount = config.K8();
+            int analogChannelCount = config.GetAnalogCount();
+            int digitalChannelCount = config.GetDigitalCount();
 
             time = new int[cfSampleCount];
             int currentSampleSum = 0;
@@ -139,7 +139,7 @@ namespace App.Lab.PowerSystems
                             {
                                 // The raw integer is scaled by the channel's A7. Channel j of L8
                                 // must match column 2 + j.
-                                double num = config.L8()[j].A7(int.Parse(lineFields[2 + j]));
+                                double num = config.GetAnalogChannels()[j].A7(int.Parse(lineFields[2 + j]));
                                 analogValues[j][sampleNumber] = num;
                             }
 
@@ -223,7 +223,7 @@ namespace App.Lab.PowerSystems
                                     // NaN instead of being scaled.
                                     if (num != -32768)
                                     {
-                                        double num2 = config.L8()[j].A7((int)num);
+                                        double num2 = config.GetAnalogChannels()[j].A7((int)num);
                                         analogValues[j][sampleNumber] = num2;
                                     }
                                     else

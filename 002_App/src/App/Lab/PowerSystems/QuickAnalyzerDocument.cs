@@ -25,7 +25,7 @@ namespace App.Lab.PowerSystems
 
         public QuickAnalyzerDocument()
         {
-            A0 = PwrsStrings.A0("Label.Analyzer");
+            Title = PwrsStrings.A0("Label.Analyzer");
 
             CommandSets2 = "Qaz";
         }
@@ -195,7 +195,7 @@ namespace App.Lab.PowerSystems
 
         protected override void PopulateFragments()
         {
-            AddObject(builder, A0, new string[] { "Declarations", "Initializer", "AnalysisInitializer", "Code" });
+            AddObject(builder, Title, new string[] { "Declarations", "Initializer", "AnalysisInitializer", "Code" });
             AddObject(this.builder.BuildOptions, Workbench.Lab.BuildOptions.DisplayName, new string[] { "UserCode" });
         }
 
@@ -214,7 +214,7 @@ namespace App.Lab.PowerSystems
             }
 
             DefineContext(new object[] {
-              new ComboItemWrapper(this.A0, builder),
+              new ComboItemWrapper(this.Title, builder),
               this.builder.BuildOptions });
 
             this.SetSelection(builder);

@@ -248,7 +248,7 @@ namespace App.Lab.PowerSystems
 			NumericalSeries nseries = args.Value as NumericalSeries;
 			if (nseries != null)
 			{
-				nseries.OnDisplayAttributesChanged(new EventHandler(Series_RequiresUpdate));
+				nseries.BaseTypeChanged += new EventHandler(Series_RequiresUpdate);
 			}
 
 			args.Value.AddLengthChanged(new EventHandler(Series_RequiresUpdate));
@@ -354,7 +354,7 @@ namespace App.Lab.PowerSystems
 			NumericalSeries nseries = args.Value as NumericalSeries;
 			if (nseries != null)
 			{
-				nseries.OffDisplayAttributesChanged(new EventHandler(Series_RequiresUpdate));
+				nseries.BaseTypeChanged -= new EventHandler(Series_RequiresUpdate);
 			}
 			
 			// Clearing through the property raises HelperNumeratorChanged. Null is allowed even

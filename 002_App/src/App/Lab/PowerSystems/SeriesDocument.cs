@@ -35,7 +35,7 @@ namespace App.Lab.PowerSystems
         {
             showColumns = true;
             base.InitCommandSets("DataPool,Split");
-            base.DocumentTypeName = PwrsStrings.GetString("Dpf.DocTypeName");
+            base.NewDocumentName = PwrsStrings.GetString("Dpf.DocTypeName");
         }
 
         protected override void OnCreateControls(DockContent dockSite)
@@ -64,13 +64,16 @@ namespace App.Lab.PowerSystems
             lengthColumn.Text = PwrsStrings.GetString("Dpf.LengthColumn");
             descriptionColumn.Text = PwrsStrings.GetString("Dpf.DescColumn");
             descriptionColumn.Width = 200;
+            unitColumn = new ColumnHeader();
+            unitColumn.Text = PwrsStrings.GetString("Dpf.UnitColumn");
             seriesList.Columns.AddRange(new ColumnHeader[] {
                 seriesColumn,
                 referenceColumn,
                 typeColumn,
                 lengthColumn,
                 orderColumn,
-                descriptionColumn});
+                descriptionColumn,
+                unitColumn});
             seriesList.Dock = DockStyle.Top;
             seriesList.HeaderStyle = ColumnHeaderStyle.Clickable;
             seriesList.HideSelection = false;
@@ -101,12 +104,12 @@ namespace App.Lab.PowerSystems
             dockSite.Controls.Add(this.splitter);
             dockSite.Controls.Add(this.seriesList);
             dataPool = new SeriesCollection();
-            dataPool.AddClearedHandler(this.OnPoolCleared);
-            dataPool.AddSeriesAddedHandler(this.OnSeriesAdded);
-            dataPool.AddRenamedHandler(this.OnSeriesRenamed);
-            dataPool.AddRemovedHandler(this.OnSeriesRemoved);
-            dataPool.AddDefaultReferenceHandler(this.OnDefaultReferenceChanged);
-            dataPool.AddSeriesChangedHandler(this.OnSeriesChanged);
+            dataPool.SeriesCleared += this.OnPoolCleared;
+            dataPool.SeriesInserted += this.OnSeriesAdded;
+            dataPool.SeriesNameChanged += this.OnSeriesRenamed;
+            dataPool.SeriesRemoved += this.OnSeriesRemoved;
+            dataPool.HelperNumeratorChanged += this.OnDefaultReferenceChanged;
+            dataPool.SeriesModified += this.OnSeriesChanged;
             dataPool.AddChangedHandler(this.OnPoolChanged);
             Bitmap bitmap = new Bitmap(typeof(SeriesDocument), "ref.bmp");
             imageList.Images.Add(bitmap);
@@ -140,15 +143,15 @@ namespace App.Lab.PowerSystems
         private void OnSeriesRenamed(object sender, SeriesEventArgs e)
         {
             SetUpdating(true);
-            string name = e.GetSeries().Name;
+            string name = e.Value.Name;
             foreach (ListViewItem listViewItem in seriesList.Items)
             {
                 DataSeries dataSeries = listViewItem.Tag as DataSeries;
-                if (e.GetSeries() == dataSeries)
+                if (e.Value == dataSeries)
                 {
                     listViewItem.Text = name;
                 }
-                else if (e.GetSeries() == dataSeries.Reference)
+                else if (e.Value == dataSeries.Reference)
                 {
                     listViewItem.SubItems[referenceColumn.Index].Text = name;
                 }
@@ -175,11 +178,11 @@ namespace App.Lab.PowerSystems
             foreach (ListViewItem listViewItem in seriesList.Items)
             {
                 DataSeries dataSeries = listViewItem.Tag as DataSeries;
-                if (e.GetSeries() == dataSeries)
+                if (e.Value == dataSeries)
                 {
                     listViewItem.ImageIndex = -1;
                 }
-                else if (dataSeries == this.dataPool.GetDefaultReference())
+                else if (dataSeries == this.dataPool.Selected)
                 {
                     listViewItem.ImageIndex = 0;
                 }
@@ -202,11 +205,11 @@ namespace App.Lab.PowerSystems
             foreach (ListViewItem listViewItem2 in seriesList.Items)
             {
                 DataSeries dataSeries = listViewItem2.Tag as DataSeries;
-                if (dataSeries == e.GetSeries())
+                if (dataSeries == e.Value)
                 {
                     listViewItem = listViewItem2;
                 }
-                else if (dataSeries != null && dataSeries.Reference == e.GetSeries())
+                else if (dataSeries != null && dataSeries.Reference == e.Value)
                 {
                     dataSeries.Reference = null;
                 }
@@ -388,7 +391,7 @@ namespace App.Lab.PowerSystems
                 NumericalSeries numericalSeries = new NumericalSeries(PwrsStrings.GetString("Dpf.CfgTimeLabel"), f.Time);
                 numericalSeries.Unit = "µs";
                 dataPool.Add(numericalSeries);
-                dataPool.SetDefaultReference(numericalSeries);
+                dataPool.Selected = numericalSeries;
                 SetUpdating(true);
                 int num = e.GetAnalogCount();
                 for (int i = 0; i < num; i++)
@@ -546,7 +549,7 @@ namespace App.Lab.PowerSystems
             }
             if (numericalSeries == null)
             {
-                numericalSeries = dataPool.GetDefaultReference();
+                numericalSeries = dataPool.Selected;
             }
             SeriesRowCollection dataSource = new SeriesRowCollection(selectedSeries, numericalSeries, showRows, showColumns);
             dataGrid.SetDataBinding(dataSource, null);
@@ -572,10 +575,10 @@ namespace App.Lab.PowerSystems
                 NumericalSeries numericalSeries = seriesList.SelectedItems[0].Tag as NumericalSeries;
                 if (numericalSeries != null)
                 {
-                    dataPool.SetDefaultReference(numericalSeries);
+                    dataPool.Selected = numericalSeries;
                     return;
                 }
-                StatusMessage = "Default reference must be of numerical series.";
+                StatusText = "Default reference must be of numerical series.";
             }
         }
 
@@ -610,23 +613,23 @@ namespace App.Lab.PowerSystems
         {
             DataPlot dataPlot = new DataPlot();
             DataSortMode k = DataSortMode.Default;
-            if (!wfmX.HasStatistics())
+            if (!wfmX.SortedDetermined)
             {
                 wfmX.ComputeStatistics();
             }
-            if (wfmX.IsSorted())
+            if (wfmX.Sorted)
             {
                 k |= DataSortMode.SortedX;
             }
-            if (!wfmY.HasStatistics())
+            if (!wfmY.SortedDetermined)
             {
                 wfmY.ComputeStatistics();
             }
-            if (wfmY.IsSorted())
+            if (wfmY.Sorted)
             {
                 k |= DataSortMode.SortedY;
             }
-            dataPlot.SetData(wfmX.GetValues(), wfmY.GetValues(), k);
+            dataPlot.SetData(wfmX.Data, wfmY.Data, k);
             return dataPlot;
         }
         /// <summary>
@@ -873,8 +876,8 @@ namespace App.Lab.PowerSystems
             NumericalSeries[] array = new NumericalSeries[members.Length];
             for (int i = 0; i < members.Length; i++)
             {
-                Array array2 = ArrayUtil.CreateArray(members[i].GetTypeCode(), length);
-                NumericalSeries numericalSeries = new NumericalSeries(members[i].GetName(), array2);
+                Array array2 = ArrayUtil.CreateArray(members[i].TypeCode, length);
+                NumericalSeries numericalSeries = new NumericalSeries(members[i].Name, array2);
                 if (i != 0)
                 {
                     numericalSeries.Reference = array[0];
@@ -942,7 +945,7 @@ namespace App.Lab.PowerSystems
             {
                 SortByColumn(orderColumn.Index);
                 updating = true;
-                seriesList.MoveSelected(dataPool.GetList(), direction);
+                seriesList.MoveSelected(dataPool.InternalList, direction);
                 UpdateOrderColumn();
                 SortByColumn(orderColumn.Index);
                 updating = false;
@@ -985,7 +988,7 @@ namespace App.Lab.PowerSystems
             ListViewItemComparerBase comparer = seriesList.ListViewItemSorter as ListViewItemComparerBase;
             if (comparer != null && comparer.Column == e.Column)
             {
-                comparer.ToggleOrder();
+                comparer.ToggleSortDirection();
                 seriesList.Sort();
                 if (sorted != null)
                 {
@@ -1184,7 +1187,7 @@ namespace App.Lab.PowerSystems
             }
             int[] array2 = new int[num];
             Array.Copy(array, array2, num);
-            DataSeries[] dataSeries = k.GetSource().GetSeries();
+            DataSeries[] dataSeries = k.DefaultRow.GetColumns();
             if (dataSeries == null)
             {
                 return null;
@@ -1211,7 +1214,7 @@ namespace App.Lab.PowerSystems
                 }
                 else if (numericalSeries2 != null)
                 {
-                    NumericalSeries numericalSeries3 = new NumericalSeries(numericalSeries2.Name, ArrayUtil.CreateArray(numericalSeries2.GetValueTypeCode(), num));
+                    NumericalSeries numericalSeries3 = new NumericalSeries(numericalSeries2.Name, ArrayUtil.CreateArray(numericalSeries2.BaseType, num));
                     numericalSeries3.CopyMetadataFrom(numericalSeries2);
                     // Element 0 is used as the shared reference only when it is numerical.
                     // Otherwise numericalSeries stays null and later elements get a null
@@ -1222,7 +1225,7 @@ namespace App.Lab.PowerSystems
                     }
                     for (int k3 = 0; k3 < num; k3++)
                     {
-                        numericalSeries3.GetValues().SetValue(numericalSeries2.GetValues().GetValue(array2[k3]), num2);
+                        numericalSeries3.Data.SetValue(numericalSeries2.Data.GetValue(array2[k3]), num2);
                         num2++;
                     }
                     numericalSeries3.ComputeStatistics();
@@ -1253,7 +1256,7 @@ namespace App.Lab.PowerSystems
             AppHost.ShowWarning(PwrsStrings.GetString("Dpf.ErrorExtracting"));
         }
 
-        public DockStyle SplitDock
+        public DockStyle OrientationSelect
         {
             get
             {

@@ -9,7 +9,7 @@ namespace App.Lab.PowerSystems
   /// Read-only row view for grid binding: every index returns the same descriptor with its RowIndex
   /// moved, so a returned row is only valid until the next indexer call.
   /// </summary>
-  internal class SeriesRowCollection : IList
+  internal class SeriesRowCollection : IList, System.ComponentModel.ITypedList
   {
     private SeriesTypeDescriptor defaultRow;
     private DataSeries[] series;
@@ -169,6 +169,22 @@ namespace App.Lab.PowerSystems
     public object SyncRoot
     {
       get { throw new Exception("The method or operation is not implemented."); }
+    }
+
+    #endregion
+
+    #region ITypedList implementation
+
+    // The columns of the shared row, which .NET binding takes from the first row itself; Mono's
+    // binding asks the list, by type, and would find none.
+    public System.ComponentModel.PropertyDescriptorCollection GetItemProperties(System.ComponentModel.PropertyDescriptor[] listAccessors)
+    {
+      return this.defaultRow.GetProperties();
+    }
+
+    public string GetListName(System.ComponentModel.PropertyDescriptor[] listAccessors)
+    {
+      return string.Empty;
     }
 
     #endregion

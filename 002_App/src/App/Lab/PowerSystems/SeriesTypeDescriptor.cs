@@ -37,7 +37,7 @@ namespace App.Lab.PowerSystems
 
         if (desc != null)
         {
-          return this.series.A20().GetValue(desc.RowIndex);
+          return this.series.Data.GetValue(desc.RowIndex);
         }
 
         return null;
@@ -46,7 +46,7 @@ namespace App.Lab.PowerSystems
       public override Type PropertyType
       {
         // The type is taken from element 0, so an empty series cannot report a column type.
-        get { return series.A20().GetValue(0).GetType(); }
+        get { return series.Data.GetValue(0).GetType(); }
       }
 
       public override void SetValue(object component, object value)
@@ -55,7 +55,7 @@ namespace App.Lab.PowerSystems
 
         if (desc != null)
         {
-          this.series.A20().SetValue(value, desc.RowIndex);
+          this.series.Data.SetValue(value, desc.RowIndex);
           series.OnDataChanged();
         }
       }
@@ -64,7 +64,7 @@ namespace App.Lab.PowerSystems
       {
         get
         {
-          if (!TextChecks.B33(series.Unit))
+          if (!Workbench.Lab.TextChecks.B33(series.Unit))
           {
             return string.Format("{0} ({1})", series.Name, series.Unit);
           }

@@ -89,21 +89,21 @@ namespace DorvaTix.Lab.Menus
             switch((FragmentCommand)e.GetItem().Index)
             {
                 case FragmentCommand.SelectFirstMode:
-                    window.BuildCompleted = ViewMode.Hexagram;
+                    window.CurrentViewMode = ViewMode.Hexagram;
                     break;
                 case FragmentCommand.SelectSecondMode:
-                    window.BuildCompleted = ViewMode.Numeric;
+                    window.CurrentViewMode = ViewMode.Numeric;
                     break;
                 case FragmentCommand.SelectThirdMode:
-                    window.BuildCompleted = ViewMode.Ascii;
+                    window.CurrentViewMode = ViewMode.Ascii;
                     break;
                 case FragmentCommand.ToggleMode:
                     // Cycles Hexagram, Numeric, Ascii; the formula (1 + v % 2) relies on the
                     // ViewMode underlying values and maps Ascii explicitly back to Hexagram.
-                    if(window.BuildCompleted == ViewMode.Ascii)
-                        window.BuildCompleted = ViewMode.Hexagram;
+                    if(window.CurrentViewMode == ViewMode.Ascii)
+                        window.CurrentViewMode = ViewMode.Hexagram;
                     else
-                        window.BuildCompleted = (ViewMode)(1 + (int)window.BuildCompleted % 2);
+                        window.CurrentViewMode = (ViewMode)(1 + (int)window.CurrentViewMode % 2);
                     break;
                 case FragmentCommand.Refresh:
                     window.BuildCode();
@@ -133,7 +133,7 @@ namespace DorvaTix.Lab.Menus
                 ActionItem sel;
 
                 // 現在のモードに対応するコマンドを選ぶ
-                switch(this.window.BuildCompleted)
+                switch(this.window.CurrentViewMode)
                 {
                     case ViewMode.Hexagram:
                         sel = hex;
@@ -156,12 +156,12 @@ namespace DorvaTix.Lab.Menus
                 rel.Caption = String.Format(fileNameFormat, this.window.ShortFileName);
 
                 // 初期値を用いて各コマンドを設定する
-                hex.Checked = this.window.BuildCompleted == ViewMode.Hexagram;
-                num.Checked = this.window.BuildCompleted == ViewMode.Numeric;
-                asc.Checked = this.window.BuildCompleted == ViewMode.Ascii;
+                hex.Checked = this.window.CurrentViewMode == ViewMode.Hexagram;
+                num.Checked = this.window.CurrentViewMode == ViewMode.Numeric;
+                asc.Checked = this.window.CurrentViewMode == ViewMode.Ascii;
 
                 // 更新コマンドの表示を切り替える
-                rel.Visible = !(this.window.BuildCompleted == ViewMode.Hexagram);
+                rel.Visible = !(this.window.CurrentViewMode == ViewMode.Hexagram);
 
                 // An unknown mode leaves the toggle command's caption and image unchanged.
                 if(sel != null)

@@ -97,7 +97,7 @@ namespace DorvaTix.Lab.Menus
         /// <summary>
         /// コントロール属性を保持するオブジェクト。
         /// </summary>
-        private SuicideEventProvider sEvProvider;
+        private CueBannerProvider sEvProvider;
 
         /// <summary>
         /// 印刷書類。
@@ -171,7 +171,7 @@ namespace DorvaTix.Lab.Menus
             pdlgPageSetup.Document = printDoc;
 
             // Set controls
-            sEvProvider = new SuicideEventProvider();
+            sEvProvider = new CueBannerProvider();
             // HostControl must be assigned before the captions are read for sEvProvider, since
             // both address the same command items.
             GetCommand(TextCommand.WidFindWhatCtrl).HostControl = widFindWhatCtrl;
@@ -180,9 +180,9 @@ namespace DorvaTix.Lab.Menus
 
             // The find box's prompt text comes from the Find command's caption with its mnemonic
             // ampersand stripped.
-            sEvProvider.Add(widFindWhatCtrl,    TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditFind).Caption));
-            sEvProvider.Add(widReplaceWithCtrl, TextUtil.StripMnemonic(GetCommand(TextCommand.WidReplaceWithCtrl).Caption));
-            sEvProvider.Add(widGoToTextBox,     TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditGoTo).Caption));
+            sEvProvider.SetCueBanner(widFindWhatCtrl,    TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditFind).Caption));
+            sEvProvider.SetCueBanner(widReplaceWithCtrl, TextUtil.StripMnemonic(GetCommand(TextCommand.WidReplaceWithCtrl).Caption));
+            sEvProvider.SetCueBanner(widGoToTextBox,     TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditGoTo).Caption));
 		}
 
 		#endregion
@@ -268,7 +268,7 @@ namespace DorvaTix.Lab.Menus
             }
 
             // 編集コントロールを取得
-            ITextDocument active = window as ITextDocument;
+            ITextControlHost active = window as ITextControlHost;
             // active is not checked for null; a DocumentForm that is not an ITextDocument would
             // throw here.
             textBox = active.TextControl;
@@ -295,7 +295,7 @@ namespace DorvaTix.Lab.Menus
             // SelectionChanged; cleared at the end of the method.
             dontCacheEditText = true;
             // 検索文字列を取得
-            string searchText = sEvProvider.GetText(widFindWhatCtrl);
+            string searchText = sEvProvider.GetUserText(widFindWhatCtrl);
             if(searchText.Length != 0)
             {
                 // 現在キャレット位置をキャッシュ化
@@ -377,10 +377,10 @@ namespace DorvaTix.Lab.Menus
         private void PerformReplace()
         {
             // 検索文字列を確認
-            if(sEvProvider.GetText(widFindWhatCtrl).Length != 0)
+            if(sEvProvider.GetUserText(widFindWhatCtrl).Length != 0)
             {
                 // 置換文字列を取得
-                string replaceText = sEvProvider.GetText(widReplaceWithCtrl);
+                string replaceText = sEvProvider.GetUserText(widReplaceWithCtrl);
                 // 現在の選択のキャッシュ化
                 int curPos = textBox.SelectionStart;
                 int curSelect = textBox.SelectionLength;
@@ -499,7 +499,7 @@ namespace DorvaTix.Lab.Menus
             // "Go to"文章ボックスを見つける
             int nLine;
             // Non-numeric input returns false, leaving the keypress unhandled.
-            if(!int.TryParse(sEvProvider.GetText(widGoToTextBox), out nLine))
+            if(!int.TryParse(sEvProvider.GetUserText(widGoToTextBox), out nLine))
                 return false;
 
             ret = true;

@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Drawing.Printing;
+using System.IO;
 using System.Windows.Forms;
 
 using DocumentEditing;
@@ -97,7 +99,7 @@ namespace DorvaTix.Lab.Menus
                 if(this.v == null)
                 {
                     this.v = wV;
-                    ((ToolPane)wV).ContextMenu += wfmfc;
+                    ((ToolPane)wV).SelectionChanged += wfmfc;
                 }
                 // アクティブなウィンドウを見つける
                 actw = wV.GetActivePlotGroup();
@@ -115,7 +117,7 @@ namespace DorvaTix.Lab.Menus
                     // 古いウィンドウからハンドラを外す
                     win.RemoveBlockAddedHandler(wfmfz);
                     win.RemoveCropChangedHandler(wfmfs);
-                    ((ToolPane)win).ContextMenu     -= wfmfc;
+                    ((ToolPane)win).SelectionChanged -= wfmfc;
                     win.RemoveToolChangedHandler(wfmfe);
                 }
 
@@ -142,7 +144,7 @@ namespace DorvaTix.Lab.Menus
                     // 対象となるウィンドウへハンドラを関連づける
                     win.AddBlockAddedHandler(wfmfz);
                     win.AddCropChangedHandler(wfmfs);
-                    ((ToolPane)win).ContextMenu     += wfmfc;
+                    ((ToolPane)win).SelectionChanged += wfmfc;
                     win.AddToolChangedHandler(wfmfe);
                 }
 
@@ -209,16 +211,159 @@ namespace DorvaTix.Lab.Menus
             // ツール情報を反映
             if(win.GetActiveTool() == PlotTool.Select || win.GetActiveTool() == PlotTool.Pan)
             {
-                ((DocumentForm)win).ViewsUpdated = null;
+                ((DocumentForm)win).StatusText = null;
             }
             else
             {
-                ((DocumentForm)win).ViewsUpdated = string.Format(PlotStrings.GetString("Text.ZoomPrompt"), ui.Caption.Replace("&", ""));
+                ((DocumentForm)win).StatusText = string.Format(PlotStrings.GetString("Text.ZoomPrompt"), ui.Caption.Replace("&", ""));
             }
         }
         #endregion
 
         #region コマンド メッセージ ハンドラ
+
+        /// <summary>
+        /// コマンドを実行する。
+        /// </summary>
+        /// <param name="e">引数。</param>
+        protected override void CommandExecute(CommandEventArgs e)
+        {
+            if(win == null)
+                return;
+            PlotCommand cmd = (PlotCommand)e.GetItem().Index;
+            switch(cmd)
+            {
+                case PlotCommand.CmdFileSave:
+                    ExportPicture();
+                    break;
+                case PlotCommand.CmdFilePrintAll:
+                    PrintPicture();
+                    break;
+                case PlotCommand.CmdEditCopy:
+                    // Mono's GDI+ records no metafile, so a bitmap goes to the clipboard there.
+                    if(ClipboardHelper.IsEmfAvailable)
+                        CopyCanvasToClipboard();
+                    else
+                        win.CopyToClipboard(DataFormats.Bitmap);
+                    break;
+                case PlotCommand.CmdEditSelectPlot:
+                    win.DuplicatePlot();
+                    break;
+                case PlotCommand.CmdViewPointer:
+                    win.CurrentTool = PlotTool.Pointer;
+                    break;
+                case PlotCommand.CmdViewCrop:
+                    // Switching drawing back on redraws what changed meanwhile.
+                    win.IsDrawing = !win.IsDrawing;
+                    if(!win.IsDrawing)
+                        win.RedrawPlot();
+                    break;
+                case PlotCommand.CmdViewClipBlock:
+                    win.StopDrawing();
+                    break;
+                case PlotCommand.CmdEditSelectPlot2:
+                case PlotCommand.CmdViewRangeSetCH0:
+                case PlotCommand.CmdViewRangeSetCH1:
+                case PlotCommand.CmdViewRangeSetCH2:
+                case PlotCommand.CmdViewRangeSetCH3:
+                    // The five tool commands follow each other in PlotTool order.
+                    win.CurrentTool = (PlotTool)(cmd - PlotCommand.CmdEditSelectPlot2);
+                    break;
+                case PlotCommand.CmdViewRangeSet40:
+                    win.CurrentTool = PlotTool.SelectArea;
+                    break;
+                case PlotCommand.CmdViewUndoZoom:
+                    OnCommandUndoZoom();
+                    break;
+                case PlotCommand.CmdViewRedoZoom:
+                    OnCommandRedoZoom();
+                    break;
+                case PlotCommand.CmdEditGoTop:
+                    win.SelectPlot(0, false);
+                    break;
+                case PlotCommand.CmdEditGoLast:
+                    win.SelectPlot(-1, false);
+                    break;
+                case PlotCommand.CmdEditGoNext:
+                    win.SelectPlot(1, true);
+                    break;
+                case PlotCommand.CmdEditGoPrev:
+                    win.SelectPlot(-1, true);
+                    break;
+                case PlotCommand.CmdViewOverlayDown:
+                    if(v != null)
+                        v.MoveItems(-1);
+                    break;
+                case PlotCommand.CmdViewOverlayUp:
+                    if(v != null)
+                        v.MoveItems(1);
+                    break;
+                case PlotCommand.CmdFormatSampling:
+                    win.ShowProperties();
+                    break;
+                case PlotCommand.CmdViewRangeSet00:
+                    if(win.GetCanvas().GetBlockCount() > 0)
+                    {
+                        win.ShowFullRange();
+                        GetCommand(PlotCommand.CmdViewUndoZoom).Enabled = false;
+                        GetCommand(PlotCommand.CmdViewRedoZoom).Enabled = win.GetCanvas().GetBlockCount() > 1;
+                    }
+                    break;
+                case PlotCommand.CmdViewView2:
+                    Plot2DBase plot = ((ToolPane)win).Selection as Plot2DBase;
+                    if(plot != null)
+                    {
+                        using(GlyphSelectorForm form = new GlyphSelectorForm(plot))
+                        {
+                            if(form.ShowDialog() == DialogResult.OK)
+                            {
+                                win.Modified = true;
+                                win.RedrawPlot();
+                            }
+                        }
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// プロットを画像ファイルに保存する。
+        /// </summary>
+        private void ExportPicture()
+        {
+            string file = AppHost.ShowOpenOrSaveDialog(Path.GetFileNameWithoutExtension(win.FileName) + ".png",
+                "PNG (*.png)|*.png|Bitmap (*.bmp)|*.bmp", FileAccess.Write, true);
+            if(file != null)
+            {
+                using(Image image = win.PlotGroup.RenderImage(win.GetCanvas().Parent, false))
+                {
+                    image.Save(file, Path.GetExtension(file).ToLower() == ".bmp" ? ImageFormat.Bmp : ImageFormat.Png);
+                }
+            }
+        }
+
+        /// <summary>
+        /// プロットを印刷する。
+        /// </summary>
+        private void PrintPicture()
+        {
+            using(Image image = win.PlotGroup.RenderImage(win.GetCanvas().Parent, false))
+            using(PrintDocument doc = new PrintDocument())
+            using(PrintDialog dlg = new PrintDialog())
+            {
+                doc.DocumentName = win.ShortFileName;
+                // The picture is scaled to the printable area, keeping its proportions.
+                doc.PrintPage += delegate(object sender, PrintPageEventArgs pe)
+                {
+                    Rectangle m = pe.MarginBounds;
+                    float f = Math.Min((float)m.Width / image.Width, (float)m.Height / image.Height);
+                    pe.Graphics.DrawImage(image, m.Left, m.Top, image.Width * f, image.Height * f);
+                };
+                dlg.Document = doc;
+                if(dlg.ShowDialog() == DialogResult.OK)
+                    doc.Print();
+            }
+        }
 
         /// <summary>
         /// コマンドの状態を更新する時の処理。
@@ -287,7 +432,7 @@ namespace DorvaTix.Lab.Menus
             gm.Dispose();
             graph.ReleaseHdc(hdc);
             graph.Dispose();
-            MetafileClipboard.SetData(AppHost.GetMainWindow().Handle, meta);
+            ClipboardHelper.PutEnhMetafile(AppHost.GetMainWindow().Handle, meta);
         }
 
         #endregion

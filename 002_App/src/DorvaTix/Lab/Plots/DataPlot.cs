@@ -25,10 +25,10 @@ namespace DorvaTix.Lab.Plots
 
 		public void AssignData(Array dataX, Array dataY)
 		{
-			AssignData(dataX, dataY, DataSortMode.SortedByX);
+			SetData(dataX, dataY, DataSortMode.SortedX);
 		}
 
-		public void AssignData(Array dataX, Array dataY, DataSortMode sortMode)
+		public void SetData(Array dataX, Array dataY, DataSortMode sortMode)
 		{
 			Array[] arrays = new Array[2];
 			arrays[0] = dataX;
@@ -72,7 +72,7 @@ namespace DorvaTix.Lab.Plots
 		{
 			// Adding 1 offsets the first decrement in the loop, so the search starts at the lower
 			// bound itself. From there it walks backward past points whose X or Y is NaN.
-			int index = 1 + ArrayUtil.LowerBound(v, mode == DataSortMode.SortedByY ? yValues : xValues, IndexFirst, IndexLast); 
+			int index = 1 + ArrayUtil.LowerBound(v, mode == DataSortMode.SortedY ? yValues : xValues, IndexFirst, IndexLast); 
 						// 1 steps back for rounding
 			float x, y;
 			do

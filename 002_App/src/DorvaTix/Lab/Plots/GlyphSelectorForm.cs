@@ -95,7 +95,7 @@ namespace DorvaTix.Lab.Plots
             imageList.ImageSize = new Size(16, 16);
             imageList.ColorDepth = ColorDepth.Depth4Bit;
             imageList.TransparentColor = Color.Magenta;
-            imageList.Images.AddStrip(new Bitmap(typeof(SymbolSelector), "fontstyles.bmp"));
+            imageList.Images.AddStrip(new Bitmap(typeof(GlyphSelectorForm), "fontstyles.bmp"));
 
             boldButton = new ToolBarButton();
             boldButton.ImageIndex = 0;

@@ -32,6 +32,25 @@ namespace DorvaTix.Lab.Plots
 		/// </summary>
 		protected abstract PointF GetCurrentPoint();
 
+		/// <summary>
+		/// Sets the defaults the DefaultValue attributes name: '+' points joined by a solid
+		/// 1-pixel line, no offset, unit scale, and a range of -5 to 5 in 200 steps.
+		/// </summary>
+		protected Plot2DBase()
+		{
+			foreColor = Color.Black;
+			lineColor = Color.Black;
+			pointChar = '+';
+			lineStyle = DashStyle.Solid;
+			lineVisible = true;
+			font = new Font("Arial", 8);
+			lineWidth = 1;
+			scaleFactor = new SizeF(1, 1);
+			mVarFirst = -5;
+			mVarLast = 5;
+			mVarStep = 0.05f;
+		}
+
 		protected override void Dispose(bool disposing) 
 		{
 			try

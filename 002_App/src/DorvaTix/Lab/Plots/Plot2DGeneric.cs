@@ -26,7 +26,7 @@ namespace DorvaTix.Lab.Plots
 		// For serialization
 		[XmlArray("Parameters")]
 		[XmlArrayItem("Param")]
-		public PlotParameter[] ParameterItems;
+		public FolderEntry[] ParameterItems;
 		// Batch
 		// Initialization
 		private string batchInit;
@@ -278,7 +278,7 @@ namespace DorvaTix.Lab.Plots
 			initializer = "";
 			// Collections start empty, not null, so serialisation and SaveParameters have nothing
 			// null to handle.
-			PlotParameter[] emptyParams = new PlotParameter[0];
+			FolderEntry[] emptyParams = new FolderEntry[0];
 			ParameterItems = emptyParams;
 			batchInit = "";
 			batchStep = "";

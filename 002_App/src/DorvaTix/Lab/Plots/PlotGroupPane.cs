@@ -102,7 +102,7 @@ namespace DorvaTix.Lab.Plots
 			// Starts one before the first palette because NextPalette increments before use, so
 			// the first colour comes from palette 0.
 			paletteIndex = - 1;
-			FocusChanged = PlotStrings.GetString("Label.PlotGroup");
+			Title = PlotStrings.GetString("Label.PlotGroup");
 			CommandSets2 = "Plot";
 		}
 
@@ -238,9 +238,9 @@ namespace DorvaTix.Lab.Plots
 					else if(p is BackgroundPlot)
 					{
 						names.Add("Formula");
-						members.Add(typeof (ColorMapFormulas).GetMethod("f"));
+						members.Add(typeof (IColorMap).GetMethod("f"));
 						names.Add("ColorMap");
-						members.Add(typeof (ColorMapFormulas).GetMethod("MapColor"));
+						members.Add(typeof (IColorMap).GetMethod("MapColor"));
 					}
 					// Batch-drawn plots get three more sections, whatever kind of plot they are.
 					if(p.BatchDrawing)
@@ -455,7 +455,7 @@ namespace DorvaTix.Lab.Plots
 			}
 			DefineContext(GetContextObjects());
 			RedrawPlot();
-			((DocumentForm)this).ContextMenu = true;
+			Modified = true;
 		}
 
 		internal MenuReaders.Lab.Forms.SelectionStatus SelectionStatusMgr
@@ -539,12 +539,12 @@ namespace DorvaTix.Lab.Plots
 				this.plotCanvas.Enabled = true;
 				canvasLocked = false;
 			}
-			ViewsUpdated = PlotStrings.GetString("Text.DrawingComplete");
+			StatusText = PlotStrings.GetString("Text.DrawingComplete");
 		}
 
 		public void CopyToClipboard(string format)
 		{
-			ViewsUpdated = PlotStrings.GetString("Text.Copying");
+			StatusText = PlotStrings.GetString("Text.Copying");
 			if(format == DataFormats.EnhancedMetafile)
 			{
 				ClipboardHelper.PutEnhMetafile(GetDockSite().Handle, plotGroup.RenderImage(this.plotPanel, true) as Metafile);
@@ -562,7 +562,7 @@ namespace DorvaTix.Lab.Plots
 			{
 				throw new ArgumentException("format");
 			}
-			ViewsUpdated = PlotStrings.GetString("Text.CopyDone");
+			StatusText = PlotStrings.GetString("Text.CopyDone");
 		}
 
 		public void CopyPlotToClipboard()
@@ -574,7 +574,7 @@ namespace DorvaTix.Lab.Plots
 					// A two-level XML payload: the outer PlotParameter carries the
 					// assembly-qualified type name and the inner XML of the plot, so the concrete
 					// type can be rebuilt on paste.
-					Clipboard.SetDataObject(new DataObject("DorvaTix.Lab.Plots.Plot", ObjectStorage.ToXmlString(new PlotParameter(Selection.GetType().AssemblyQualifiedName, ObjectStorage.ToXmlString(Selection)))));
+					Clipboard.SetDataObject(new DataObject("DorvaTix.Lab.Plots.Plot", ObjectStorage.ToXmlString(new FolderEntry(Selection.GetType().AssemblyQualifiedName, ObjectStorage.ToXmlString(Selection)))));
 				}
 			}
 		}
@@ -585,7 +585,7 @@ namespace DorvaTix.Lab.Plots
 			string xml = data.GetData("DorvaTix.Lab.Plots.Plot") as string;
 			if(xml != null)
 			{
-				PlotParameter wrapper = ObjectStorage.FromXmlString(xml, typeof (PlotParameter)) as PlotParameter;
+				FolderEntry wrapper = ObjectStorage.FromXmlString(xml, typeof (FolderEntry)) as FolderEntry;
 				Plot2DBase plot = ObjectStorage.FromXmlString(wrapper.Value as string, Type.GetType(wrapper.Name)) as Plot2DBase;
 				// The title becomes "copy of" the original title, using the localised pattern; {0}
 				// receives the old title.
@@ -654,7 +654,7 @@ namespace DorvaTix.Lab.Plots
 			case PlotTool.Pointer:
 				break;
 			}
-			SelectionActivated = null;
+			HintText = null;
 		}
 
 		private void ClearSelectionFrame()
@@ -701,7 +701,7 @@ namespace DorvaTix.Lab.Plots
 							regionSelected(this, EventArgs.Empty);
 						}
 						Refresh();
-						((DocumentForm)this).ContextMenu = true;
+						Modified = true;
 						break;
 					default:
 
@@ -727,7 +727,7 @@ namespace DorvaTix.Lab.Plots
 					{
 						RedrawPlot();
 					}
-					((DocumentForm)this).ContextMenu = true;
+					Modified = true;
 				}
 			}
 			else
@@ -751,7 +751,7 @@ namespace DorvaTix.Lab.Plots
 				{
 					RedrawPlot();
 				}
-				((DocumentForm)this).ContextMenu = true;
+				Modified = true;
 				addingBatch = false;
 			}
 		}
@@ -762,7 +762,7 @@ namespace DorvaTix.Lab.Plots
 			{
 				drawingThread.Abort();
 				drawingThread = null;
-				ViewsUpdated = PlotStrings.GetString("Text.DrawingStopped");
+				StatusText = PlotStrings.GetString("Text.DrawingStopped");
 			}
 		}
 
@@ -797,7 +797,7 @@ namespace DorvaTix.Lab.Plots
 			StopDrawing();
 			if(!isDrawing)
 			{
-				ViewsUpdated = PlotStrings.GetString("Text.DrawingProgress");
+				StatusText = PlotStrings.GetString("Text.DrawingProgress");
 				if(delay)
 				{
 					drawingThread = new Thread(new ThreadStart(DelayedDraw));
@@ -872,15 +872,15 @@ namespace DorvaTix.Lab.Plots
 		{
 			Plot2DAxis xp = PlotGroup.XAxis;
 			xp.SetTitle(xTitle);
-			xp.FontText(((float) xMin));
-			xp.LineColorHtml(((float) xMax));
+			xp.B26(((float) xMin));
+			xp.D26(((float) xMax));
 			Plot2DAxis yp = PlotGroup.YAxis;
 			yp.SetTitle(yTitle);
-			yp.FontText(((float) yMin));
-			yp.LineColorHtml(((float) yMax));
+			yp.B26(((float) yMin));
+			yp.D26(((float) yMax));
 			if(isNew)
 			{
-				((DocumentForm)this).ContextMenu = false;
+				Modified = false;
 			}
 			Show2();
 			Refresh();
@@ -914,7 +914,7 @@ namespace DorvaTix.Lab.Plots
 			if(sender == this.plotPanel)
 			{
 				plotGroup.Area.Size = this.plotPanel.Size;
-				((DocumentForm)this).ContextMenu = true;
+				Modified = true;
 			}
 			Color backColor = plotGroup.Area.BackColor;
 			// A transparent area colour would show the container behind it, so the system window
@@ -952,7 +952,7 @@ namespace DorvaTix.Lab.Plots
 
 		public void ShowProperties()
 		{
-			SetSelection(new PlotParameter(PlotStrings.GetString("DrawingSetupDlg.Title"), plotGroup.Options));
+			SetSelection(new FolderEntry(PlotStrings.GetString("DrawingSetupDlg.Title"), plotGroup.Options));
 			AppHost.OpenToolWindow("Properties");
 		}
 

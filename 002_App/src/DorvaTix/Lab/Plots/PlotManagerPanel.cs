@@ -34,7 +34,7 @@ namespace DorvaTix.Lab.Plots
 				if(images != null)
 					images.Dispose();
 				HookDocumentEvents(false);
-				WindowEvents.WindowActivated(new EventHandler(H29));
+				WindowEvents.WindowActivated -= new EventHandler(H29);
 			}
 
 			base.Dispose (disposing);
@@ -147,7 +147,7 @@ namespace DorvaTix.Lab.Plots
 			images.ColorDepth = ColorDepth.Depth24Bit;
 			images.TransparentColor = Color.Transparent;
 			InitCommandSets("PlotMgr");
-			WindowEvents.WindowActivated(new EventHandler(H29));
+			WindowEvents.WindowActivated += new EventHandler(H29);
 		}
 
 		protected override void OnDockStateChanged(EventArgs e)

@@ -113,5 +113,18 @@ namespace DorvaTix.Lab.Plots
         {
             get { return mF; }
         }
+
+        /// <summary>
+        /// The compiled owner (or an ImpedanceCircle) also supplies X and Y.
+        /// </summary>
+        internal override IBatchCommands FunctionOwner
+        {
+            get { return base.FunctionOwner; }
+            set
+            {
+                base.FunctionOwner = value;
+                mF = value as IParametricCurve;
+            }
+        }
     }
 }

@@ -11,12 +11,12 @@ namespace DorvaTix.Lab.Plots
 
 	public enum PlotTool
 	{
-		Option0 = 0,
-		Option1 = 1,
-		Option2 = 2,
-		Option3 = 3,
-		Option4 = 4,
-		Option5 = 5
+		Pointer = 0, Select = 0,
+		Trace = 1,
+		MoveSelection = 2, Pan = 2,
+		ResizeHorizontal = 3,
+		ResizeVertical = 4,
+		SelectArea = 5
 	}
 
 	/// <summary>
@@ -25,9 +25,9 @@ namespace DorvaTix.Lab.Plots
 	[Flags]
 	public enum DataSortMode
 	{
-		None = 0,
-		Option1 = 1,
-		Option2 = 2
+		Default = 0,
+		SortedX = 1,
+		SortedY = 2
 	}
 
 	public enum TickPosition
@@ -38,7 +38,7 @@ namespace DorvaTix.Lab.Plots
 
 	public enum AxisOrientation
 	{
-		Option0 = 0,
-		Option1 = 1
+		Vertical = 0,
+		Horizontal = 1
 	}
 }

@@ -30,7 +30,7 @@ namespace DorvaTix.Lab.Plots
 
 	public interface IFormulaFunction
 	{
-		double Evaluate(double x);
+		double f(double x);
 	}
 
 	public interface IScalarFunction
@@ -40,8 +40,8 @@ namespace DorvaTix.Lab.Plots
 
 	public interface IParametricCurve
 	{
-		double ComputeX(double t);
-		double ComputeY(double t);
+		double X(double t);
+		double Y(double t);
 	}
 
 	public interface IPointSource
@@ -51,7 +51,7 @@ namespace DorvaTix.Lab.Plots
 
 	public interface IColorMap
 	{
-		double Evaluate(double x, double y);
+		double f(double x, double y);
 		System.Drawing.Color MapColor(double x, double y, double z);
 	}
 

@@ -12,7 +12,7 @@ namespace DorvaTix.Lab.Plots
 		{
 		}
 
-		internal void RenderBitmap(System.Drawing.Bitmap bmp)
+		internal void A41(System.Drawing.Bitmap bmp)
 		{
 		}
 	}
@@ -22,7 +22,7 @@ namespace DorvaTix.Lab.Plots
 		internal RenderOptions()
 		{
 		}
-		internal void RenderGraphics(System.Drawing.Graphics gph)
+		internal void A42(System.Drawing.Graphics gph)
 		{
 		}
 	}

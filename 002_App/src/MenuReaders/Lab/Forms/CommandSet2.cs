@@ -554,6 +554,8 @@ namespace MenuReaders.Lab.Forms
 		}
 		private static Icon GetIcon(string sFileName, int uFlags)
 		{
+			// Off Windows (Mono) there is no shell32: no icon, the window keeps its default one.
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT) return null;
 			ShellFileInfo shinfo = new ShellFileInfo();
 			// With the file attributes flag the shell does not need the file to exist; the icon
 			// comes from the name and the normal file attribute. The return value is not checked,
@@ -1162,6 +1164,7 @@ namespace MenuReaders.Lab.Forms
             // children throws InvalidCastException.
             foreach (CommandMenuItem mi in owner.MenuItems)
             {
+                mi.SyncState();
                 if (mi.Visible)
                 {
                     bool hasCommand = (mi.actionItem != null);
@@ -1213,6 +1216,19 @@ namespace MenuReaders.Lab.Forms
                 // is what the owner-drawn image and check rendering relies on.
                 lpcmi.C38 |= MNS_NOCHECK | MNS_CHECKORBMP;
                 NativeMethods.SetMenuInfo(owner.Handle, ref lpcmi);
+            }
+        }
+        /// <summary>
+        /// Merged menus hold clones, which do not follow the change events of their command, so
+        /// the command state is copied to the item when its menu opens.
+        /// </summary>
+        private void SyncState()
+        {
+            if (actionItem != null)
+            {
+                base.Checked = actionItem.Checked;
+                base.Enabled = actionItem.Enabled;
+                base.Visible = actionItem.Visible;
             }
         }
         public override MenuItem CloneMenu()
@@ -1326,13 +1342,13 @@ namespace MenuReaders.Lab.Forms
         /// Gets or sets the <see cref="HighlightFormat"/> for key words.
         /// </summary>
         [XmlElement("KeywordFormat",
-            typeof(HighlightFormat))]
+            typeof(SyntaxStyle))]
         public SyntaxStyle[] KeywordFormats = new SyntaxStyle[0];
         /// <summary>
         /// Gets or sets the <see cref="HighlightFormat"/> for attached span pairs.
         /// </summary>
         [XmlElement("SpanFormat",
-            typeof(HighlightFormat))]
+            typeof(SyntaxStyle))]
         public SyntaxStyle[] SpanFormats = new SyntaxStyle[0];
         /// <summary>
         /// Gets or sets the name identifier for the current object.

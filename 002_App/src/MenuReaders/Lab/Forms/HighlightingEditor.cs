@@ -8,6 +8,7 @@ using System.IO;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Text.RegularExpressions;
+using System.Drawing.Printing;
 
 namespace MenuReaders.Lab.Forms
 {
@@ -81,8 +82,25 @@ namespace MenuReaders.Lab.Forms
         private static extern Int32 SendMessage(IntPtr hWnd, Int32 msg, ref GetTextLengthExStruct wParam, Int32 lParam);
         [DllImport("user32.dll")]
         private static extern IntPtr SendMessage(IntPtr hWnd, Int32 msg, IntPtr wp, IntPtr lp);
-        [DllImport("user32.dll", CharSet = CharSet.Auto)]
-        private static extern Int32 SendMessage(IntPtr hWnd, Int32 msg, Int32 wParam, Int32 lParam);
+        [DllImport("user32.dll", CharSet = CharSet.Auto, EntryPoint = "SendMessage")]
+        private static extern Int32 SendMessageNative(IntPtr hWnd, Int32 msg, Int32 wParam, Int32 lParam);
+
+        /// <summary>
+        /// The line messages. Under Mono user32 answers 0 (its RichTextBox is no RichEdit), so the
+        /// managed RichTextBox members give the answers there.
+        /// </summary>
+        private Int32 SendMessage(IntPtr hWnd, Int32 msg, Int32 wParam, Int32 lParam)
+        {
+            if (mNativeEdit)
+                return SendMessageNative(hWnd, msg, wParam, lParam);
+            if (msg == EM_LINEFROMCHAR)
+                return GetLineFromCharIndex(wParam < 0 ? base.SelectionStart : wParam);
+            if (msg == EM_LINEINDEX)
+                return wParam < 0 ? GetFirstCharIndexOfCurrentLine() : GetFirstCharIndexFromLine(wParam);
+            Int32 line = GetLineFromCharIndex(Math.Max(wParam, 0)); // EM_LINELENGTH
+            Int32 next = GetFirstCharIndexFromLine(line + 1);
+            return (next < 0 ? TextLength : next - 1) - GetFirstCharIndexFromLine(line);
+        }
         #endregion
         #region Constants
 
@@ -104,6 +122,10 @@ namespace MenuReaders.Lab.Forms
         /// EM_GETTEXTLENGTHEX: 1200 (Unicode), or 0 (ANSI) on Win32Windows platforms.
         /// </summary>
         static Int32 RICHEDIT_TAB_STOP = 1200;
+        /// <summary>
+        /// False under Mono, where the control is not a RichEdit window and user32 answers 0.
+        /// </summary>
+        static readonly bool mNativeEdit = Type.GetType("Mono.Runtime") == null;
         const Double FONT_PT_TO_HUNDREDTH_IN = 14.4;
 
         /// <summary>
@@ -159,6 +181,8 @@ namespace MenuReaders.Lab.Forms
         {
             get
             {
+                if (!mNativeEdit)
+                    return base.Text;
                 GetTextLengthExStruct r = new GetTextLengthExStruct();
                 // GTL_CLOSE asks for an approximate length that is never too small, so the buffer
                 // below is large enough.
@@ -186,6 +210,8 @@ namespace MenuReaders.Lab.Forms
             {
                 if (IsDisposed)
                     return 0;
+                if (!mNativeEdit)
+                    return base.TextLength;
                 GetTextLengthExStruct lengthInfo = new GetTextLengthExStruct();
                 lengthInfo.Flags = GTL_DEFAULT;
                 lengthInfo.CodePage = RICHEDIT_TAB_STOP;
@@ -548,8 +574,16 @@ namespace MenuReaders.Lab.Forms
             {
                 mModifying = true;
                 // Highlighting the full RTF replaces the content, so the undo history is cleared
-                // and the caret is put at the start.
-                this.Rtf = mHighlighter.Highlight(this.Rtf);
+                // and the caret is put at the start. Mono's RTF has no \viewkind, where the colour
+                // table goes, so one is put before its first \pard; and it ends the last line with
+                // a \par too, which would read back as an added empty line, so that one is dropped.
+                string rtf = this.Rtf;
+                if (!mNativeEdit)
+                {
+                    rtf = rtf.Remove(rtf.LastIndexOf(@"\par"), 4);
+                    rtf = new Regex(@"\\pard").Replace(rtf, @"\viewkind4\pard", 1);
+                }
+                this.Rtf = mHighlighter.Highlight(rtf);
                 mModifying = false;
                 this.ClearUndo();
                 this.Select(0, 0);
@@ -679,7 +713,11 @@ namespace MenuReaders.Lab.Forms
             Highlighter = HighlightSet.FindByExtension(path);
             if (File.Exists(path))
             {
-                base.LoadFile(path, RichTextBoxStreamType.PlainText);
+                // Mono's LoadFile drops the last line break, so the text is read directly there.
+                if (mNativeEdit)
+                    base.LoadFile(path, RichTextBoxStreamType.PlainText);
+                else
+                    base.Text = File.ReadAllText(path);
                 RefreshHighlight();
             }
             mLoading = false;
@@ -835,6 +873,52 @@ namespace MenuReaders.Lab.Forms
             }
         }
 
+        public void SetHighlightSet(HighlightConfiguration highlighter) { Highlighter = highlighter; }
+
+        /// <summary>
+        /// Prints the characters from charFrom to charTo that fit in the margin bounds of the page
+        /// and returns the index after the last one printed.
+        /// </summary>
+        public int PrintTo(int charFrom, int charTo, PrintPageEventArgs e)
+        {
+            if (!mNativeEdit)
+            {
+                // Mono: the plain text is drawn instead of EM_FORMATRANGE.
+                int chars, lines;
+                string s = base.Text.Substring(charFrom, charTo - charFrom);
+                e.Graphics.MeasureString(s, Font, e.MarginBounds.Size, StringFormat.GenericTypographic, out chars, out lines);
+                e.Graphics.DrawString(s.Substring(0, chars), Font, Brushes.Black, e.MarginBounds, StringFormat.GenericTypographic);
+                return charFrom + chars;
+            }
+            // The rectangles are in twips: hundredths of an inch times 14.4.
+            FormatRangeStruct fr = new FormatRangeStruct();
+            fr.DrawRect.Left = (Int32)(e.MarginBounds.Left * FONT_PT_TO_HUNDREDTH_IN);
+            fr.DrawRect.Top = (Int32)(e.MarginBounds.Top * FONT_PT_TO_HUNDREDTH_IN);
+            fr.DrawRect.Right = (Int32)(e.MarginBounds.Right * FONT_PT_TO_HUNDREDTH_IN);
+            fr.DrawRect.Bottom = (Int32)(e.MarginBounds.Bottom * FONT_PT_TO_HUNDREDTH_IN);
+            fr.PageBounds.Left = (Int32)(e.PageBounds.Left * FONT_PT_TO_HUNDREDTH_IN);
+            fr.PageBounds.Top = (Int32)(e.PageBounds.Top * FONT_PT_TO_HUNDREDTH_IN);
+            fr.PageBounds.Right = (Int32)(e.PageBounds.Right * FONT_PT_TO_HUNDREDTH_IN);
+            fr.PageBounds.Bottom = (Int32)(e.PageBounds.Bottom * FONT_PT_TO_HUNDREDTH_IN);
+            fr.CharRange.MinPosition = charFrom;
+            fr.CharRange.MaxPosition = charTo;
+            IntPtr hdc = e.Graphics.GetHdc();
+            fr.Device = fr.DeviceTarget = hdc;
+            IntPtr lp = Marshal.AllocCoTaskMem(Marshal.SizeOf(fr));
+            try
+            {
+                Marshal.StructureToPtr(fr, lp, false);
+                return SendMessage(this.Handle, EM_FORMATRANGE, new IntPtr(1), lp).ToInt32();
+            }
+            finally
+            {
+                // A null lParam frees the format information the control cached.
+                SendMessage(this.Handle, EM_FORMATRANGE, IntPtr.Zero, IntPtr.Zero);
+                Marshal.FreeCoTaskMem(lp);
+                e.Graphics.ReleaseHdc(hdc);
+            }
+        }
+
         #region Properties
 
         bool mPaintSuppressed;
@@ -880,7 +964,7 @@ namespace MenuReaders.Lab.Forms
         }
         #endregion
         #region Events
-        event EventHandler EditFeedback.A0 { add { this.SelectionChanged += value; } remove { this.SelectionChanged -= value; } }
+        event EventHandler EditFeedback.SelectionChanged { add { this.SelectionChanged += value; } remove { this.SelectionChanged -= value; } }
         #endregion
     }
 }

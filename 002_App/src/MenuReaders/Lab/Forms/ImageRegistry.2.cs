@@ -9,10 +9,27 @@ namespace MenuReaders.Lab.Forms {
         /// </summary>
         private static ImageList CreateSharedImages() {
             ImageList list = new ImageList();
-            list.ColorDepth = ColorDepth.Depth24Bit;
+            list.ColorDepth = ColorDepth.Depth32Bit;
             list.ImageSize = new Size(16, 16);
             list.TransparentColor = Color.Magenta;
+            // With its handle made, the list copies each strip as it is added, so the caller may
+            // dispose the strip bitmap right away.
+            System.IntPtr handle = list.Handle;
             return list;
+        }
+
+        /// <summary>
+        /// Gives a button a filler text about as wide as the control laid over it, for toolbars
+        /// whose button width cannot be set natively. The control hides the text.
+        /// </summary>
+        private void ReserveWidth(CommandButton btn, int width) {
+            string fill = "";
+            while (TextRenderer.MeasureText(fill, Font).Width + 22 < width) {
+                fill += "x";
+            }
+            if (btn.Text != fill) {
+                btn.Text = fill;
+            }
         }
 
         /// <summary>

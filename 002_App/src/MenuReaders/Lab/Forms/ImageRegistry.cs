@@ -55,7 +55,9 @@ namespace MenuReaders.Lab.Forms  {
         /// adds 4 images.
         /// </summary>
         internal static int AddImageStrip(Bitmap bmp) {
-            int index = ImageRegistry.SharedImageList.Images.AddStrip(bmp);
+            // A copy of the strip is added: Mono's list drops the transparent colour of bitmaps
+            // decoded from a file, and shows those pixels white.
+            int index = ImageRegistry.SharedImageList.Images.AddStrip(new Bitmap(bmp));
             Application.DoEvents();
             return index;
         }
@@ -211,7 +213,10 @@ namespace MenuReaders.Lab.Forms  {
                         }
                         // The width is cast to short, so widths above 32767 pixels wrap around.
                         tbbi.G36 = ((short)(ctl.Width));
-                        Workbench.Lab.NativeMethods.SendMessage(Handle, TB_SETBUTTONINFO, i, ref tbbi);
+                        if (Workbench.Lab.NativeMethods.SendMessage(Handle, TB_SETBUTTONINFO, i, ref tbbi) == IntPtr.Zero) {
+                            // Without a native toolbar (Mono) a button is as wide as its text.
+                            ReserveWidth(btn, ctl.Width);
+                        }
                     }
                 }
                 // i counts every button, null ones included, so it stays equal to the native

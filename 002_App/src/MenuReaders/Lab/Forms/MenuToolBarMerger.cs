@@ -219,6 +219,12 @@ namespace MenuReaders.Lab.Forms
 
 			MainMenu oldMenu = host.Menu;
 			host.Menu = menu;
+			// Mono lays out the bar of a replaced menu only when the form had no menu before.
+			if (Type.GetType("Mono.Runtime") != null)
+			{
+				host.Menu = null;
+				host.Menu = menu;
+			}
 			if (oldMenu != null)
 				oldMenu.Dispose();
 		}

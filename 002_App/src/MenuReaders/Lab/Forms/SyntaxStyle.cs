@@ -37,6 +37,13 @@ namespace MenuReaders.Lab.Forms
 
         internal String WrapToken(String s) { return colorTag + s + resetTag; }
 
+        /// <summary>
+        /// The start token of a span format: the first of its Symbols (set by RegisterKeywords).
+        /// </summary>
+        internal String J30() { return keywordList[0]; }
+
+        internal Color C30() { return color; }
+
 
         [XmlIgnore]
         public Color Color

@@ -57,9 +57,50 @@ namespace MenuReaders.Lab.Forms {
 				this.ShowAsMdiChild();
 			}
 			else {
+				// Under Mono an auto-hidden window has no strip to slide out from, so it docks at
+				// that side instead.
+				if(Win32Helper.IsRunningOnMono && DockHelper.IsDockStateAutoHide(base.ShowHint)) {
+					base.ShowHint = DockHelper.ToggleAutoHideState(base.ShowHint);
+				}
 				base.Show(a);
 			}
 			base.Select();
+			if(Win32Helper.IsRunningOnMono) {
+				MonoActivation.Activate(this);
+			}
+		}
+
+		/// <summary>
+		/// Under Mono the dock panel tracks no focus (it has no window hooks there), so its
+		/// ActiveContent never changes. Instead a window becomes the active one when it is shown
+		/// or clicked.
+		/// </summary>
+		private sealed class MonoActivation : IMessageFilter {
+			private static MonoActivation filter;
+
+			internal static void Activate(ToolWindow window) {
+				if(filter == null) {
+					filter = new MonoActivation();
+					Application.AddMessageFilter(filter);
+				}
+				if(window.creator != null && AppHost.MainWindow != null) {
+					AppHost.MainWindow.SetActiveWindow(window.creator);
+				}
+			}
+
+			public bool PreFilterMessage(ref Message m) {
+				// WM_LBUTTONDOWN, WM_RBUTTONDOWN, WM_MBUTTONDOWN
+				if(m.Msg == 0x201 || m.Msg == 0x204 || m.Msg == 0x207) {
+					Control c = Control.FromHandle(m.HWnd);
+					while(c != null && !(c is ToolWindow)) {
+						c = c.Parent;
+					}
+					if(c != null) {
+						Activate((ToolWindow)c);
+					}
+				}
+				return false;
+			}
 		}
 
 		private void ShowAsMdiChild() {

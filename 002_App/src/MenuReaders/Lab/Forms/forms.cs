@@ -27,7 +27,24 @@ namespace MenuReaders.Lab.Forms
 		Option4 = 8,
 		Option5 = 16,
 		Option6 = 32,
-		Option7 = 64
+		Option7 = 64,
+		Empty = None,
+		NotChanged = None,
+		B31 = None,
+		EditUndo = Option1,
+		EditRedo = Option2,
+		EditCut = Option3,
+		EditCopy = Option4,
+		EditPaste = Option5,
+		SelectionMade = Option6,
+		FileCopy = Option7,
+		CanCut = EditCut,
+		CanCopy = EditCopy,
+		CanPaste = EditPaste,
+		CanDelete = 128,
+		SingleFile = 256,
+		CellSelection = 512,
+		ItemSelection = 1024
 	}
 
 	public enum ItemKind

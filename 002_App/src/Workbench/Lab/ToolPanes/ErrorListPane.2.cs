@@ -13,12 +13,12 @@ namespace Workbench.Lab.ToolPanes
 
 		/// <summary>
 		/// Rebuilds the list for the window passed as sender (a code document lists its errors, any
-		/// other document or none clears it). Activating a tool pane, this list among them, keeps
-		/// the list as it is.
+		/// other document clears it). Activating a tool pane (this list among them) or no window
+		/// keeps the list as long as its document is open.
 		/// </summary>
 		private void Reset(object sender, EventArgs e)
 		{
-			if (sender is ToolPane && !(sender is DocumentForm))
+			if (!(sender is DocumentForm) && errorDocument != null && errorDocument.GetToolControl() != null)
 			{
 				return;
 			}
@@ -36,6 +36,11 @@ namespace Workbench.Lab.ToolPanes
 			if (ce != null)
 			{
 				errorDocument.ShowAndActivate();
+				// A fragment's errors carry the fragment's name as file name and count lines within it.
+				if (!errorDocument.SelectFragment(ce.FileName) || errorDocument.TextControl == null)
+				{
+					return;
+				}
 				// CompilerError lines and columns count from 1, the editor's from 0.
 				errorDocument.TextControl.GoToPosition(Math.Max(ce.Line - 1, 0), Math.Max(ce.Column - 1, 0));
 				errorDocument.TextControl.Focus();

@@ -1,0 +1,37 @@
+namespace DorvaTix.Lab.Plots
+{
+	public abstract partial class Plot2DGeneric
+	{
+		/// <summary>
+		/// The chart the plot belongs to; SurfacePlot.AddPlot and Q28 set it.
+		/// </summary>
+		internal SurfacePlot A9
+		{
+			get {return plotAxes;}
+			set {plotAxes = value;}
+		}
+
+		/// <summary>
+		/// The chart whose axes and scales map the plot to the screen.
+		/// </summary>
+		internal SurfacePlot ViewportMetrics
+		{
+			get {return plotAxes;}
+		}
+
+		internal bool L9()
+		{
+			return BatchDrawing;
+		}
+
+		internal StepRange T9()
+		{
+			return BatchSetup;
+		}
+
+		internal void D9(string value)
+		{
+			Title = value;
+		}
+	}
+}

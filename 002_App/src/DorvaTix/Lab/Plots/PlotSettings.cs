@@ -1,0 +1,141 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using Workbench.Lab;
+
+namespace DorvaTix.Lab.Plots
+{
+	/// <summary>
+	/// The point symbols offered by the glyph selector: the built-in ones (DefaultSettings) and
+	/// those the user pasted (UserSettings, kept in PlotSymbols.xml in the user's application data
+	/// folder).
+	/// </summary>
+	public class PlotSettings
+	{
+		private const string FileName = "PlotSymbols.xml";
+		private static PlotSettings defaultSettings;
+		private static PlotSettings userSettings;
+		private ArrayList fonts = new ArrayList();
+		private bool persistent;
+
+		public PlotSettings()
+		{
+		}
+
+		/// <summary>
+		/// For XmlSerializer.
+		/// </summary>
+		public Symbol[] Symbols
+		{
+			get {return GetFonts();}
+			set
+			{
+				fonts.Clear();
+				if(value != null)
+				{
+					fonts.AddRange(value);
+				}
+			}
+		}
+
+		public static PlotSettings DefaultSettings
+		{
+			get
+			{
+				if(defaultSettings == null)
+				{
+					PlotSettings s = new PlotSettings();
+					foreach(char c in "+x*o.#")
+					{
+						s.fonts.Add(new Symbol("Arial", FontStyle.Regular, c));
+					}
+					foreach(char c in "\u25CF\u25CB\u25A0\u25A1\u25B2\u25B3\u25C6\u25C7\u2022")
+					{
+						s.fonts.Add(new Symbol("DejaVu Sans", FontStyle.Regular, c));
+					}
+					defaultSettings = s;
+				}
+				return defaultSettings;
+			}
+		}
+
+		public static PlotSettings UserSettings
+		{
+			get
+			{
+				if(userSettings == null)
+				{
+					PlotSettings s = null;
+					try
+					{
+						if(File.Exists(GetFilePath()))
+						{
+							s = ObjectStorage.ReadXmlFile(GetFilePath(), typeof(PlotSettings)) as PlotSettings;
+						}
+					}
+					catch(InvalidOperationException)
+					{
+						// An unreadable file starts an empty list.
+					}
+					userSettings = s != null ? s : new PlotSettings();
+					userSettings.persistent = true;
+				}
+				return userSettings;
+			}
+		}
+
+		/// <summary>
+		/// The default symbols followed by the user's.
+		/// </summary>
+		public static Symbol[] GetSymbols()
+		{
+			ArrayList all = new ArrayList(DefaultSettings.fonts);
+			all.AddRange(UserSettings.fonts);
+			return (Symbol[])all.ToArray(typeof(Symbol));
+		}
+
+		public Symbol[] GetFonts()
+		{
+			return (Symbol[])fonts.ToArray(typeof(Symbol));
+		}
+
+		public void AddFont(string fontName, FontStyle style, char charCode)
+		{
+			fonts.Add(new Symbol(fontName, style, charCode));
+			Save();
+		}
+
+		public void RemoveFontAt(int index)
+		{
+			fonts.RemoveAt(index);
+			Save();
+		}
+
+		private void Save()
+		{
+			if(persistent)
+			{
+				try
+				{
+					Directory.CreateDirectory(Path.GetDirectoryName(GetFilePath()));
+					ObjectStorage.WriteXmlFile(this, GetFilePath());
+				}
+				catch(IOException)
+				{
+					// The symbols stay for this session.
+				}
+				catch(UnauthorizedAccessException)
+				{
+				}
+			}
+		}
+
+		private static string GetFilePath()
+		{
+			return Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Application.ProductName), FileName);
+		}
+	}
+}

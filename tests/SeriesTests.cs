@@ -1,0 +1,177 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using App.Lab.PowerSystems;
+using Workbench.Lab;
+using Xunit;
+
+namespace Relayer.Tests
+{
+	public class SeriesTests : IDisposable
+	{
+		static readonly string DataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "comtrade");
+		readonly string temp = Path.Combine(Path.GetTempPath(), "series-tests-" + Guid.NewGuid().ToString("N"));
+
+		public SeriesTests()
+		{
+			Directory.CreateDirectory(temp);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(temp, true);
+		}
+
+		/// <summary>Copies rec_ascii to the temp folder, with the .cfg and .dat lines changed.</summary>
+		string CopyRecord(Func<string[], string[]> cfg, Func<string[], string[]> dat)
+		{
+			string path = Path.Combine(temp, "rec.cfg");
+			File.WriteAllLines(path, cfg(File.ReadAllLines(Path.Combine(DataDir, "rec_ascii.cfg"))));
+			File.WriteAllLines(Path.ChangeExtension(path, ".dat"), dat(File.ReadAllLines(Path.Combine(DataDir, "rec_ascii.dat"))));
+			return path;
+		}
+
+		static SeriesDocument Open(string path)
+		{
+			TestHost.Ensure();
+			SeriesDocument doc = new SeriesDocument();
+			doc.OpenFile(path);
+			return doc;
+		}
+
+		static double[] Values(DataSeries s)
+		{
+			return ((NumericalSeries)s).Data.Cast<object>().Select(Convert.ToDouble).ToArray();
+		}
+
+		[Fact]
+		public void AsciiRecordReadsScaledValuesAndMicrosecondTimes()
+		{
+			CfgFile cfg = new CfgFile(Path.Combine(DataDir, "rec_ascii.cfg"));
+			ProfileLoader data = new ProfileLoader(cfg);
+			// Sample 5 has an empty time stamp: it gets the sum of the 1000 µs periods before it.
+			Assert.Equal(new[] { 0, 1000, 2000, 3000, 4000, 5000 }, data.Time);
+			Assert.Equal(new[] { 1.0, 2.0, -0.5, 0.0, 0.1, -327.67 }, data.GetValues(0), new DoubleComparer());
+			Assert.Equal(new[] { -0.5, -1.5, 1.0, 0.5, 0.7, 328.17 }, data.GetValues(1), new DoubleComparer());
+			Assert.Equal("kV", cfg.GetAnalogChannels()[2].GetUnit());
+			Assert.Equal(99.0, data.GetValues(2)[0], 9);
+			Assert.Equal(new[] { false, false, true, true, true, false }, Enumerable.Range(0, 6).Select(i => data.GetFlags(0)[i]));
+			Assert.Equal("CB52a", cfg.GetDigitalChannels()[1].Label);
+		}
+
+		[Fact]
+		public void BinaryRecordAppliesTimeMultiplierPacksBitsAndMarksInvalidSamples()
+		{
+			ProfileLoader data = new ProfileLoader(new CfgFile(Path.Combine(DataDir, "rec_binary.cfg")));
+			// Raw stamps 0, 500, ... times the multiplier 2.
+			Assert.Equal(new[] { 0, 1000, 2000, 3000, 4000, 5000 }, data.Time);
+			Assert.Equal(new[] { 1.0, 2.0, -0.5, 0.0, 0.1, -327.67 }, data.GetValues(0), new DoubleComparer());
+			Assert.True(double.IsNaN(data.GetValues(2)[4]));
+			Assert.Equal(49.0, data.GetValues(2)[5], 9);
+			Assert.Equal(new[] { true, true, true, false, false, false }, Enumerable.Range(0, 6).Select(i => data.GetFlags(1)[i]));
+		}
+
+		[Fact]
+		public void CfgWithSeveralRatesGivesThePeriodOfEachSegment()
+		{
+			string path = CopyRecord(c => c.Take(8).Concat(new[] { "2", "1000,3", "500,6" }).Concat(c.Skip(10)).ToArray(), d => d);
+			CfgFile cfg = new CfgFile(path);
+			Assert.Equal(new[] { 1000, 1000, 1000, 2000, 2000, 2000 }, Enumerable.Range(0, 6).Select(cfg.W8));
+			Assert.Equal(6, cfg.U8()[cfg.R8() - 1]);
+		}
+
+		[Fact]
+		public void OpenedRecordListsTimeReferenceAndChannels()
+		{
+			SeriesDocument doc = Open(Path.Combine(DataDir, "rec_ascii.cfg"));
+			SeriesCollection pool = doc.DataPool;
+			Assert.Equal(new[] { "Time", "IA", "IB", "VA", "TRIP", "CB52a" }, pool.Cast<DataSeries>().Select(s => s.Name));
+			Assert.Same(pool[0], pool.Selected);
+			Assert.Equal("µs", pool[0].Unit);
+			Assert.All(pool.Cast<DataSeries>().Skip(1), s => Assert.Same(pool[0], s.Reference));
+			Assert.Equal("A", pool["IA"].Unit);
+			Assert.IsType<BitSeries>(pool["TRIP"]);
+		}
+
+		[Fact]
+		public void DuplicateChannelNameIsRetriedWithKindAndIndex()
+		{
+			string path = CopyRecord(c => { c[3] = c[3].Replace("IB", "IA"); c[6] = c[6].Replace("CB52a", "TRIP"); return c; }, d => d);
+			SeriesDocument doc = Open(path);
+			Assert.Equal(new[] { "Time", "IA", "IA_A1", "VA", "TRIP", "TRIP_B1" }, doc.DataPool.Cast<DataSeries>().Select(s => s.Name));
+		}
+
+		[Fact]
+		public void MalformedDataLineStopsTheRead()
+		{
+			string path = CopyRecord(c => c, d => { d[2] = "3,2000,-50,50,800,1"; return d; });
+			Assert.Throws<MissingFieldException>(() => new ProfileLoader(new CfgFile(path)));
+		}
+
+		[Fact]
+		public void DpfSaveAndReopenKeepsSeriesReferencesAndValues()
+		{
+			SeriesDocument doc = Open(Path.Combine(DataDir, "rec_binary.cfg"));
+			NumericalSeries[] made = doc.CreateSeries(6, new[] { new ValueTypeParameter("X", TypeCode.Int16), new ValueTypeParameter("Y", TypeCode.Single) });
+			made[1].Data.SetValue(2.5f, 3);
+			doc.DataPool["IB"].Description = "phase B";
+			doc.DataPool["TRIP"].Name = "Trip";
+			string dpf = Path.Combine(temp, "saved.dpf");
+			DpfFile.Write(dpf, doc);
+
+			SeriesDocument reopened = Open(dpf);
+			SeriesCollection a = doc.DataPool, b = reopened.DataPool;
+			Assert.Equal(a.Cast<DataSeries>().Select(s => s.Name), b.Cast<DataSeries>().Select(s => s.Name));
+			Assert.Equal("Time", b.Selected.Name);
+			for (int i = 0; i < a.Count; i++)
+			{
+				Assert.Equal(a[i].GetType(), b[i].GetType());
+				Assert.Equal(a[i].Unit, b[i].Unit);
+				Assert.Equal(a[i].Description, b[i].Description);
+				Assert.Equal(a[i].Reference?.Name, b[i].Reference?.Name);
+				if (a[i] is BitSeries)
+					Assert.Equal(((BitSeries)a[i]).Bits.Cast<bool>(), ((BitSeries)b[i]).Bits.Cast<bool>());
+				else
+				{
+					Assert.Equal(((NumericalSeries)a[i]).BaseType, ((NumericalSeries)b[i]).BaseType);
+					Assert.Equal(Values(a[i]), Values(b[i]));
+				}
+			}
+			Assert.Equal(2.5, Values(b["Y"])[3]);
+		}
+
+		static T Field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
+		}
+
+		[Fact]
+		public void GridShowsTheSelectedSeriesBesideTheirReference()
+		{
+			SeriesDocument doc = Open(Path.Combine(DataDir, "rec_ascii.cfg"));
+			var list = Field<System.Windows.Forms.ListView>(doc, "seriesList");
+			var grid = Field<System.Windows.Forms.DataGrid>(doc, "dataGrid");
+			list.Focus();
+			list.Items[1].Selected = true;
+			list.Items[4].Selected = true;
+			// The grid is rebuilt by a timer 200 ms after the last selection change.
+			for (int i = 0; i < 100 && grid.DataSource == null; i++)
+			{
+				System.Windows.Forms.Application.DoEvents();
+				Thread.Sleep(10);
+			}
+			var rows = (System.Windows.Forms.CurrencyManager)grid.BindingContext[grid.DataSource, grid.DataMember];
+			Assert.Equal(new[] { "Time (µs)", "IA (A)", "TRIP" }, rows.GetItemProperties().Cast<System.ComponentModel.PropertyDescriptor>().Select(p => p.Name));
+			Assert.Equal(6, rows.Count);
+			Assert.Equal(new object[] { 2000, -0.5, 1 }, new[] { grid[2, 0], grid[2, 1], grid[2, 2] });
+		}
+
+		class DoubleComparer : System.Collections.Generic.IEqualityComparer<double>
+		{
+			public bool Equals(double x, double y) { return Math.Abs(x - y) < 1e-9; }
+			public int GetHashCode(double x) { return 0; }
+		}
+	}
+}

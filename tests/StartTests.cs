@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using DocumentEditing;
+using Workbench.Lab;
+using Xunit;
+
+namespace Relayer.Tests
+{
+	public class StartTests : IDisposable
+	{
+		readonly string id = Guid.NewGuid().ToString("N");
+		readonly string dir = Path.Combine(Path.GetTempPath(), "relayer-start-" + Guid.NewGuid().ToString("N"));
+
+		static string TestsFolder
+		{
+			get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "relayer-tests"); }
+		}
+
+		public void Dispose()
+		{
+			if (Directory.Exists(Path.Combine(TestsFolder, id)))
+				Directory.Delete(Path.Combine(TestsFolder, id), true);
+			if (Directory.Exists(dir))
+				Directory.Delete(dir, true);
+		}
+
+		/// <summary>
+		/// Runs one start of the program (RelayerApp through AppHost.Run) in a fresh application
+		/// domain, so AppHost's statics start empty as in a new process. When the main window is
+		/// up (the Starting event), it records what it sees, does the given step, then closes the
+		/// window so Run returns and saves the settings.
+		/// </summary>
+		public class Runner : MarshalByRefObject
+		{
+			public string[] Start(string dataFolder, string file, bool firstRun)
+			{
+				Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-us", false);
+				var seen = new List<string>();
+				AppHost app = new RelayerApp();
+				AppHost.DataFolderName = dataFolder;
+				AppHost.Starting += delegate
+				{
+					MainForm main = AppHost.MainWindow;
+					seen.Add("visible=" + main.Visible);
+					seen.Add("menus=" + main.Menu.MenuItems.Count);
+					seen.Add("theme=" + main.L28.Theme.GetType().Name);
+					seen.Add("size=" + main.Size.Width + "x" + main.Size.Height);
+					seen.Add("recent=" + string.Join("|", new List<string>(ToArray(AppHost.UserSettings.RecentFiles))));
+					if (firstRun)
+					{
+						main.Size = new Size(640, 480);
+						// What File > Open does for the user's pick.
+						DocumentForm.RecentListPending = true;
+						seen.Add("opened=" + AppHost.OpenFile(file).GetType().Name);
+					}
+					else
+					{
+						AppHost.OpenRecentFile(0);
+						seen.Add("reopened=" + AppHost.OpenEditors[0].FileName);
+					}
+					main.BeginInvoke(new MethodInvoker(main.Close));
+				};
+				AppHost.Run(app);
+				seen.Add("settings=" + File.Exists(Path.Combine(AppHost.UserAppDataPath, "UserSettings.xml")));
+				return seen.ToArray();
+			}
+
+			static string[] ToArray(System.Collections.Specialized.StringCollection c)
+			{
+				string[] a = new string[c.Count];
+				c.CopyTo(a, 0);
+				return a;
+			}
+		}
+
+		string[] StartOnce(string file, bool firstRun)
+		{
+			AppDomain domain = AppDomain.CreateDomain("start-" + firstRun, null, AppDomain.CurrentDomain.SetupInformation);
+			try
+			{
+				var runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
+				return runner.Start("relayer-tests\\" + id, file, firstRun);
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
+		}
+
+		[Fact]
+		public void StartShowsMainWindowAndKeepsSettingsAndRecentFilesOverRestart()
+		{
+			Directory.CreateDirectory(dir);
+			string file = Path.Combine(dir, "Notes.txt");
+			File.WriteAllText(file, "hello");
+
+			string[] first = StartOnce(file, true);
+			Assert.Contains("visible=True", first);
+			Assert.Contains("theme=RelayerDockTheme", first);
+			Assert.DoesNotContain("menus=0", first);
+			Assert.Contains("recent=", first);
+			Assert.Contains("opened=TextDocument", first);
+			Assert.Contains("settings=True", first);
+
+			string[] second = StartOnce(file, false);
+			Assert.Contains("size=640x480", second);
+			Assert.Contains("recent=" + file.ToLower(CultureInfo.CurrentUICulture), second);
+			Assert.Contains("reopened=" + file.ToLower(CultureInfo.CurrentUICulture), second);
+		}
+
+		[Fact]
+		public void RecentFilesMoveToTopOnlyWhenSortedAndKeepThirtyTwo()
+		{
+			UserSettings2 settings = new UserSettings2();
+			for (int i = 0; i < 40; i++)
+				settings.AddRecentFile("F" + i, false);
+			Assert.Equal(32, settings.RecentFiles.Count);
+			Assert.Equal("f39", settings.RecentFiles[0]);
+			Assert.Equal("f8", settings.RecentFiles[31]);
+
+			settings.AddRecentFile("F20", false);
+			Assert.Equal("f39", settings.RecentFiles[0]);
+			settings.AddRecentFile("F20", true);
+			Assert.Equal("f20", settings.RecentFiles[0]);
+			Assert.Equal(32, settings.RecentFiles.Count);
+		}
+
+		[Fact]
+		public void UnreadableSettingsFileGivesDefaults()
+		{
+			Directory.CreateDirectory(dir);
+			string file = Path.Combine(dir, "UserSettings.xml");
+			File.WriteAllText(file, "<UserSettings><WindowState>Huge</WindowState></UserSettings>");
+			UserSettings2 settings = AppHost.LoadUserSettings(file);
+			Assert.Equal(Size.Empty, settings.WindowSize);
+			Assert.Equal(FormWindowState.Normal, settings.WindowState);
+		}
+	}
+}

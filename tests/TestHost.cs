@@ -1,0 +1,96 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using DocumentEditing;
+using MenuReaders.Lab.Forms;
+using Workbench.Lab;
+using Xunit;
+
+// The tests share one main window and its documents, as the program does, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Relayer.Tests
+{
+	/// <summary>
+	/// Sets up, once, what AppHost.Run gives the program before its message loop: the application
+	/// instance, settings, services, open-document list, command sets, main window and tool windows.
+	/// Documents and tool windows then show themselves in the main window's dock panel as they do
+	/// in the program.
+	/// </summary>
+	static class TestHost
+	{
+		static readonly Type Host = typeof(AppHost);
+
+		static void Set(string name, object value)
+		{
+			Host.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+		}
+
+		static void Register(object app, string method, object registry)
+		{
+			app.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app, new[] { registry });
+		}
+
+		public static MainForm Ensure()
+		{
+			// The resource lookup needs a culture with a two-letter name, as Main sets.
+			Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-us", false);
+			if (AppHost.GetMainWindow() != null)
+				return AppHost.GetMainWindow();
+			object app = Activator.CreateInstance(Host.Assembly.GetType("Workbench.Lab.RelayerApp"), true);
+			Set("instance", app);
+			Set("userSettings", new UserSettings2());
+			Set("components", Activator.CreateInstance(Host.Assembly.GetType("Workbench.Lab.ServiceHostContainer"), true));
+			Set("openEditors", new DocumentCollection());
+			var commandSets = new ProviderCollection();
+			Set("commandSets", commandSets);
+			Register(app, "OnRegisterCommandSets", commandSets);
+			MainForm main = new MainForm();
+			Set("mainWindow", main);
+			MenuToolBarMerger.SetActiveMerger("Application");
+			MenuToolBarMerger.UpdateMainMenu(main, null);
+			var toolWindows = new Workbench.Lab.ToolPanes.ToolWindowRegistry();
+			Set("toolWindows", toolWindows);
+			Register(app, "OnRegisterToolWindows", toolWindows);
+			main.Show();
+			return main;
+		}
+
+		/// <summary>
+		/// Closes, while the returned object lives, every modal window that opens (message boxes,
+		/// prompts), answering with <paramref name="answer"/>; counts how many it closed.
+		/// </summary>
+		public static ModalCloser CloseModals(DialogResult answer = DialogResult.OK)
+		{
+			return new ModalCloser(answer);
+		}
+
+		public sealed class ModalCloser : IDisposable
+		{
+			readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+			public int Closed;
+
+			internal ModalCloser(DialogResult answer)
+			{
+				timer.Tick += delegate
+				{
+					foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+					{
+						form.DialogResult = answer;
+						form.Close();
+						Closed++;
+					}
+				};
+				timer.Start();
+			}
+
+			public void Dispose()
+			{
+				timer.Dispose();
+			}
+		}
+	}
+}

@@ -1,0 +1,209 @@
+using System;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using App.Lab.PowerSystems;
+using DocumentEditing;
+using DorvaTix.Lab.Menus;
+using MenuReaders.Lab.Forms;
+using Workbench.Lab;
+using Xunit;
+
+namespace Relayer.Tests
+{
+	public class TextEditorTests : IDisposable
+	{
+		readonly string temp = Path.Combine(Path.GetTempPath(), "text-tests-" + Guid.NewGuid().ToString("N"));
+
+		public TextEditorTests()
+		{
+			Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-us", false);
+			Directory.CreateDirectory(temp);
+			EnsureHost();
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(temp, true);
+		}
+
+		/// <summary>
+		/// The part of AppHost.Run documents need (settings, document list, main window) and an
+		/// application instance, whose file filters decide whether a document can be saved.
+		/// </summary>
+		static void EnsureHost()
+		{
+			Type host = typeof(AppHost);
+			Action<string, object> set = (name, value) => host.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+			if (AppHost.Instance == null)
+				set("instance", FormatterServices.GetUninitializedObject(typeof(RelayerApp)));
+			if (AppHost.CommandSets == null)
+			{
+				ProviderCollection sets = (ProviderCollection)Activator.CreateInstance(typeof(ProviderCollection), true);
+				host.GetMethod("OnRegisterCommandSets", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(AppHost.Instance, new object[] { sets });
+				set("commandSets", sets);
+			}
+			if (AppHost.P0() != null)
+				return;
+			set("userSettings", new UserSettings2());
+			set("components", Activator.CreateInstance(host.Assembly.GetType("Workbench.Lab.ServiceHostContainer"), true));
+			set("openEditors", new DocumentCollection());
+			MainForm main = new MainForm();
+			set("mainWindow", main);
+			MenuToolBarMerger.SetActiveMerger("Application");
+			main.Show();
+		}
+
+		TextDocument Open(string text)
+		{
+			string path = Path.Combine(temp, "notes.txt");
+			File.WriteAllText(path, text);
+			TextDocument doc = new TextDocument();
+			doc.OpenFile(path);
+			return doc;
+		}
+
+		static T Field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		/// <summary>TextMenus attached to the document, with its find, replace and go-to boxes.</summary>
+		static TextMenus Menus(TextDocument doc, string find, string replace, string line)
+		{
+			TextMenus menus = new TextMenus();
+			menus.AttachWindow(doc);
+			ActionItem[] items = menus.CommandSet.GetItems();
+			items[2].HostControl.Text = find;
+			items[9].HostControl.Text = replace;
+			items[11].HostControl.Text = line;
+			return menus;
+		}
+
+		[Fact]
+		public void OpenEditSaveWritesTheEditedTextAndClearsTheMark()
+		{
+			TextDocument doc = Open("alpha beta\nsecond line\n");
+			HighlightingEditor editor = doc.TextControl;
+			Assert.Equal("alpha beta\nsecond line\n", editor.Text);
+			Assert.False(doc.Modified);
+			Assert.Equal("notes.txt", doc.DockSite.Text);
+
+			editor.Select(6, 4);
+			editor.SelectedText = "gamma";
+			Assert.True(doc.Modified);
+			Assert.Equal("notes.txt*", doc.DockSite.Text);
+			Assert.Contains(doc, AppHost.P0().GetSavableItems());
+
+			doc.Save(false);
+			byte[] bytes = File.ReadAllBytes(doc.FileName);
+			// UTF-8 with a byte order mark, the whole edited text.
+			Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF }, bytes.Take(3).ToArray());
+			Assert.Equal("alpha gamma\nsecond line\n", Encoding.UTF8.GetString(bytes, 3, bytes.Length - 3));
+			Assert.False(doc.Modified);
+			Assert.Equal("notes.txt", doc.DockSite.Text);
+			Assert.DoesNotContain(doc, AppHost.P0().GetSavableItems());
+		}
+
+		[Fact]
+		public void FindNextWalksTheMatchesAndReplaceAllReplacesEach()
+		{
+			TextDocument doc = Open("one alpha\ntwo Alpha\nthree alpha\n");
+			HighlightingEditor editor = doc.TextControl;
+			editor.Select(0, 0);
+			TextMenus menus = Menus(doc, "alpha", "beta", "");
+			ActionItem[] items = menus.CommandSet.GetItems();
+
+			items[1].Activate();	// Find Next
+			Assert.Equal(4, editor.SelectionStart);
+			Assert.Equal(5, editor.SelectionLength);
+			items[1].Activate();	// case-insensitive by default: "Alpha" on line 2
+			Assert.Equal(14, editor.SelectionStart);
+			items[3].Activate();	// Match Case on
+			items[1].Activate();
+			Assert.Equal(26, editor.SelectionStart);
+
+			items[8].Activate();	// Replace All, still matching case
+			Assert.Equal("one beta\ntwo Alpha\nthree beta\n", editor.Text);
+			Assert.True(doc.Modified);
+		}
+
+		[Fact]
+		public void GoToSelectsTheFirstCharacterOfTheLine()
+		{
+			TextDocument doc = Open("first\nsecond\nthird\n");
+			HighlightingEditor editor = doc.TextControl;
+			TextMenus menus = Menus(doc, "", "", "3");
+			menus.CommandSet.GetItems()[10].Activate();
+			Assert.Equal(13, editor.SelectionStart);
+			Assert.Equal(1, editor.SelectionLength);
+			Assert.Equal(2, editor.SelectionStartLine);
+			Assert.Equal(0, editor.SelectionStartCol);
+
+			// A line past the end goes to the start of the text.
+			menus.CommandSet.GetItems()[11].HostControl.Text = "40";
+			menus.CommandSet.GetItems()[10].Activate();
+			Assert.Equal(0, editor.SelectionStart);
+		}
+
+		/// <summary>The shipped data\hilite.xml, found from this source file's folder.</summary>
+		static string ShippedHiliteFile([CallerFilePath] string source = null)
+		{
+			return Path.Combine(Path.GetDirectoryName(source), "..", "002_App", "data", "hilite.xml");
+		}
+
+		[Fact]
+		public void CSharpRulesColourKeywordsCommentsAndStrings()
+		{
+			HighlightSet set = (HighlightSet)ObjectStorage.ReadXmlFile(ShippedHiliteFile(), new HighlightFileSerializer());
+			HighlightConfiguration cs = set.Configurations.Single(c => c.Extensions.Contains(".cs;"));
+			Assert.Contains("C#", cs.Languages);
+			using (Form form = new Form())
+			{
+				HighlightingEditor editor = new HighlightingEditor();
+				form.Controls.Add(editor);
+				form.Show();
+				editor.Text = "int n; // int\nstring s = \"int\";\n";
+				editor.Highlighter = cs;
+				editor.RefreshHighlight();
+				Func<int, Color> at = i => { editor.Select(i, 1); return editor.SelectionColor; };
+				Assert.Equal(Color.FromArgb(0, 0, 255), Color.FromArgb(at(0).ToArgb()));		// int
+				Assert.Equal(Color.FromArgb(0, 128, 0), Color.FromArgb(at(10).ToArgb()));		// // int
+				Assert.Equal(Color.FromArgb(0xA3, 0x15, 0x15), Color.FromArgb(at(27).ToArgb()));	// "int"
+				Assert.NotEqual(Color.FromArgb(0, 0, 255), Color.FromArgb(at(4).ToArgb()));	// n
+				Assert.Equal("int n; // int\nstring s = \"int\";\n", editor.Text);
+			}
+		}
+
+		[Fact]
+		public void SplitCommandsMoveTheListKeepingItsShareUnlessFlipped()
+		{
+			SeriesDocument doc = new SeriesDocument();
+			doc.OpenFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "comtrade", "rec_ascii.cfg"));
+			Control list = Field<Control>(doc, "seriesList");
+			Size client = list.Parent.ClientSize;
+			SplitMenus menus = new SplitMenus();
+			menus.AttachWindow(doc);
+			ActionItem[] items = menus.CommandSet.GetItems();	// Top, Left, Right, Bottom
+
+			items[0].Activate();
+			list.Height = client.Height / 4;
+			items[1].Activate();
+			Assert.Equal(DockStyle.Left, list.Dock);
+			Assert.Equal(DockStyle.Left, doc.OrientationSelect);
+			// A quarter of the height becomes a quarter of the width.
+			Assert.InRange(list.Width, client.Width / 4 - 2, client.Width / 4 + 2);
+			int width = list.Width;
+			items[2].Activate();
+			Assert.Equal(DockStyle.Right, list.Dock);
+			Assert.Equal(width, list.Width);	// the opposite edge keeps the pixels
+		}
+	}
+}

@@ -1,0 +1,184 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using App.Lab.PowerSystems;
+using DocumentEditing;
+using MenuReaders.Lab.Forms;
+using WeifenLuo.WinFormsUI.Docking;
+using Workbench.Lab;
+using Workbench.Lab.ToolPanes;
+using Xunit;
+
+namespace Relayer.Tests
+{
+	public class ToolWindowTests
+	{
+		readonly UiSteps app = new UiSteps();
+
+		public ToolWindowTests()
+		{
+			TestHost.Ensure();
+		}
+
+		/// <summary>Runs a step after the windows have handled their pending messages.</summary>
+		sealed class UiSteps
+		{
+			public T Ui<T>(Func<T> f)
+			{
+				Application.DoEvents();
+				return f();
+			}
+
+			public void Ui(Action a)
+			{
+				Application.DoEvents();
+				a();
+			}
+		}
+
+		static T Find<T>(Control parent) where T : Control
+		{
+			foreach (Control c in parent.Controls)
+			{
+				T t = c as T ?? Find<T>(c);
+				if (t != null)
+					return t;
+			}
+			return null;
+		}
+
+		static void Call(object target, Type type, string method, params object[] args)
+		{
+			type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
+		}
+
+		QuickAnalyzerDocument OpenAnalyzer(string name)
+		{
+			string file = Path.Combine(Path.GetTempPath(), name + ".qaz");
+			File.Delete(file);
+			return app.Ui(() => (QuickAnalyzerDocument)AppHost.OpenFileAsType(file, typeof(QuickAnalyzerDocument), DocumentAccess.None));
+		}
+
+		void Close(DocumentForm doc)
+		{
+			app.Ui(() => { doc.Modified = false; doc.DockSite.CloseForm(); });
+		}
+
+		[Fact]
+		public void ToolWindowDocksFloatsHidesAndComesBack()
+		{
+			ToolPane pane = app.Ui(() => AppHost.OpenToolWindow("Properties"));
+			Assert.IsType<PropertiesWindow>(pane);
+			Assert.True(app.Ui(() => pane.Visible));
+			Assert.Same(AppHost.MainWindow.L28, pane.DockSite.DockPanel);
+			Assert.Equal(DockState.DockRight, app.Ui(() => pane.DockSite.DockState));
+			Assert.NotNull(Find<PropertyGrid>(pane.DockSite));
+
+			// What a double-click on the caption does, then back to its side.
+			app.Ui(() => pane.DockSite.Pane.Float());
+			Assert.Equal(DockState.Float, app.Ui(() => pane.DockSite.DockState));
+			app.Ui(() => pane.Dock());
+			Assert.Equal(DockState.DockRight, app.Ui(() => pane.DockSite.DockState));
+			app.Ui(() => pane.AutoHide());
+			Assert.Equal(DockState.DockRightAutoHide, app.Ui(() => pane.DockSite.DockState));
+			app.Ui(() => pane.Dock());
+
+			// The caption's close button only hides it; the command shows the same pane again.
+			app.Ui(() => pane.DockSite.Pane.CloseActiveContent());
+			Assert.False(app.Ui(() => pane.Visible));
+			Assert.Same(pane, app.Ui(() => AppHost.OpenToolWindow("Properties")));
+			Assert.True(app.Ui(() => pane.Visible));
+			Assert.Null(app.Ui(() => AppHost.OpenToolWindow("NoSuchWindow")));
+		}
+
+		[Fact]
+		public void PropertiesShowsAndEditsTheActiveDocumentsSelection()
+		{
+			PropertiesWindow props = (PropertiesWindow)app.Ui(() => AppHost.OpenToolWindow("Properties"));
+			QuickAnalyzerDocument doc = OpenAnalyzer("tw-props");
+			try
+			{
+				PropertyGrid grid = Find<PropertyGrid>(props.DockSite);
+				ComboBox combo = Find<ComboBox>(props.DockSite);
+				object builder = doc.Document;
+				Assert.Same(builder, app.Ui(() => grid.SelectedObject));
+				Assert.Equal(2, app.Ui(() => combo.Items.Count));
+				Assert.Equal("Analyzer", app.Ui(() => ((ComboItemWrapper)combo.SelectedItem).Name));
+
+				// An edit made in the grid reaches the document.
+				app.Ui(() =>
+				{
+					GridItem name = grid.SelectedGridItem.Parent.GridItems.Cast<GridItem>().First(g => g.Label == "Name");
+					name.PropertyDescriptor.SetValue(builder, "Renamed");
+					Call(grid, typeof(PropertyGrid), "OnPropertyValueChanged", new PropertyValueChangedEventArgs(name, "QuickAnalyzer"));
+				});
+				Assert.Equal("Renamed", ((QuickAnalyzerBuilder)builder).I23());
+
+				// Picking the second object shows it in the grid.
+				app.Ui(() => combo.SelectedIndex = 1);
+				Assert.Same(doc.Document.BuildOptions, app.Ui(() => grid.SelectedObject));
+			}
+			finally
+			{
+				Close(doc);
+			}
+		}
+
+		[Fact]
+		public void ErrorListListsFailedBuildSortsAndGoesToTheLine()
+		{
+			ErrorListPane errors = (ErrorListPane)app.Ui(() => AppHost.OpenToolWindow("ErrorList"));
+			QuickAnalyzerDocument doc = OpenAnalyzer("tw-errors");
+			try
+			{
+				ListView list = Find<ListView>(errors.DockSite);
+				QuickAnalyzerBuilder builder = (QuickAnalyzerBuilder)doc.Document;
+				app.Ui(() =>
+				{
+					builder.Code = "int a = 1;\n  undefinedOne();\nundefinedTwo();";
+					builder.S23();
+					WindowEvents.RaiseWindowActivated(doc, EventArgs.Empty);
+				});
+				Assert.False(doc.Document.BuildOptions.BuildSucceeded);
+				Assert.Equal(2, app.Ui(() => list.Items.Count));
+				Assert.Equal(new[] { "Code", "Code" }, app.Ui(() => list.Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text).ToArray()));
+				Assert.Contains("2 errors", app.Ui(() => list.Columns[1].Text));
+
+				// A click on the location column sorts by it; a second click reverses the order.
+				Func<string[]> lines = () => app.Ui(() => list.Items.Cast<ListViewItem>().Select(i => i.SubItems[3].Text.Split(',')[0]).ToArray());
+				app.Ui(() => Call(list, typeof(ListView), "OnColumnClick", new ColumnClickEventArgs(3)));
+				Assert.Equal(new[] { "2", "3" }, lines());
+				app.Ui(() => Call(list, typeof(ListView), "OnColumnClick", new ColumnClickEventArgs(3)));
+				Assert.Equal(new[] { "3", "2" }, lines());
+
+				// Activating the line-2 error selects the Code fragment and puts the caret there.
+				CompilerErrorInfo(list, 1, out int line, out int column);
+				app.Ui(() =>
+				{
+					list.Items[1].Selected = true;
+					Call(list, typeof(ListView), "OnItemActivate", EventArgs.Empty);
+				});
+				int caret = app.Ui(() => doc.TextControl.SelectionStart);
+				string text = app.Ui(() => doc.TextControl.Text);
+				Assert.Equal(2, line);
+				Assert.Equal(text.Split('\n')[0].Length + 1 + column - 1, caret);
+				Assert.StartsWith("undefinedOne", text.Substring(caret));
+			}
+			finally
+			{
+				Close(doc);
+			}
+		}
+
+		void CompilerErrorInfo(ListView list, int index, out int line, out int column)
+		{
+			var ce = app.Ui(() => (System.CodeDom.Compiler.CompilerError)list.Items[index].Tag);
+			line = ce.Line;
+			column = ce.Column;
+		}
+	}
+}
