@@ -6,7 +6,9 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using App.Lab.PowerSystems;
 using DocumentEditing;
+using DorvaTix.Lab.Plots;
 using DorvaTix.Lab.Menus;
 using MenuReaders.Lab.Forms;
 using Workbench.Lab;
@@ -78,6 +80,90 @@ namespace Relayer.Tests
 			var button = (CommandButton)handler.CommandSet.FindToolBands("Split").Cast<ToolBarGroup>().Single().Buttons[3];
 			button.Command.Activate();
 			Assert.Equal(DockStyle.Bottom, pane.OrientationSelect);
+		}
+
+		/// <summary>The handler the program created for a registered set.</summary>
+		static CommandHandler Handler(string set)
+		{
+			return ((ProviderTypeInfo)AppHost.CommandSets.InnerList[set]).Provider;
+		}
+
+		static void Run(CommandHandler handler, string id, ToolPane pane)
+		{
+			if (pane != null)
+				handler.AttachWindow(pane);
+			handler.CommandSet.GetCommandByName(id).Activate();
+		}
+
+		[Fact]
+		public void RecentFileCommandOpensTheListedFile()
+		{
+			TestHost.Ensure();
+			string path = Path.Combine(Path.GetTempPath(), "relayer-cmd-" + Guid.NewGuid().ToString("N") + ".txt");
+			File.WriteAllText(path, "recent");
+			try
+			{
+				AppHost.UserSettings.AddRecentFile(path, true);
+				Run(Handler("App"), "CmdFileRecent1", null);
+				Assert.Contains(AppHost.OpenEditors.Cast<DocumentForm>(), d => string.Equals(d.FileName, path, StringComparison.OrdinalIgnoreCase));
+				// The command refreshes the recent list captions afterwards.
+				ActionItem first = Handler("App").CommandSet.GetCommandByName("CmdFileRecent1");
+				Assert.True(first.Visible);
+				Assert.Equal("&1 " + path.ToLower(CultureInfo.CurrentUICulture), first.Caption);
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
+		public void DataPoolCommandDrivesTheSeriesEditor()
+		{
+			TestHost.Ensure();
+			var doc = new SeriesDocument();
+			doc.OpenFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "comtrade", "rec_ascii.cfg"));
+			CommandHandler handler = Handler("DataPool");
+			Run(handler, "CmdViewRows", doc);
+			Assert.True(doc.ShowRows);
+			Assert.True(handler.CommandSet.GetCommandByName("CmdViewRows").Checked);
+			Run(handler, "CmdSortLength", doc);
+			Assert.Equal(3, doc.SortedColumn);
+			Assert.True(handler.CommandSet.GetCommandByName("CmdSortLength").Checked);
+			Assert.False(handler.CommandSet.GetCommandByName("CmdSortName").Checked);
+		}
+
+		[Fact]
+		public void TextCommandDrivesTheTextEditor()
+		{
+			TestHost.Ensure();
+			string path = Path.Combine(Path.GetTempPath(), "relayer-cmd-" + Guid.NewGuid().ToString("N") + ".txt");
+			File.WriteAllText(path, "some text");
+			try
+			{
+				var doc = (TextDocument)AppHost.OpenFile(path);
+				bool wrap = doc.TextControl.WordWrap;
+				Run(Handler("Text"), "CmdFormatWordWrap", doc);
+				Assert.Equal(!wrap, doc.TextControl.WordWrap);
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
+		public void FragmentAndPlotCommandsDriveTheirDocuments()
+		{
+			TestHost.Ensure();
+			var analyzer = new QuickAnalyzerDocument();
+			analyzer.OpenFile("#X", true);
+			Run(Handler("FragmCode"), "CmdViewFragments", analyzer);
+			Assert.Equal(ViewMode.Fragments, analyzer.CurrentViewMode);
+			var plot = new PlotGroupPane();
+			plot.OpenFile("#X", true);
+			Run(Handler("Plot"), "CmdViewRangeSetCH2", plot);
+			Assert.Equal(PlotTool.ResizeHorizontal, plot.CurrentTool);
 		}
 
 		[Fact]

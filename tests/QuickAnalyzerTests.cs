@@ -120,11 +120,11 @@ namespace Relayer.Tests
 			timer.Tick += delegate
 			{
 				Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
-				FieldInfo owner = form == null ? null : form.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).FirstOrDefault(f => typeof(FileDialog).IsAssignableFrom(f.FieldType));
-				if (owner == null)
+				object dialog = form == null ? null : form.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+					.Select(f => f.GetValue(form)).OfType<FileDialog>().FirstOrDefault();
+				if (dialog == null)
 					return;
 				timer.Stop();
-				object dialog = owner.GetValue(form);
 				Func<string, object> field = n => typeof(FileDialog).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
 				((ComboBox)field("fileNameComboBox")).Text = path;
 				((Button)field("openSaveButton")).PerformClick();

@@ -74,6 +74,15 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void AsciiTimeStampsAreScaledBeforeTheyAreComparedWithTheSampleClock()
+		{
+			// Time multiplier 2: stamp 510 is 1020 µs, past the 1000 µs the sample rate gives.
+			string[] stamps = { "0", "510", "1020", "1530", "", "2550" };
+			string path = CopyRecord(c => { c[c.Length - 1] = "2"; return c; }, d => d.Select((l, i) => string.Join(",", l.Split(',').Select((f, k) => k == 1 ? stamps[i] : f))).ToArray());
+			Assert.Equal(new[] { 0, 1020, 2040, 3060, 4000, 5100 }, new ProfileLoader(new CfgFile(path)).Time);
+		}
+
+		[Fact]
 		public void CfgWithSeveralRatesGivesThePeriodOfEachSegment()
 		{
 			string path = CopyRecord(c => c.Take(8).Concat(new[] { "2", "1000,3", "500,6" }).Concat(c.Skip(10)).ToArray(), d => d);

@@ -43,8 +43,20 @@ namespace Relayer.Tests
 				var seen = new List<string>();
 				AppHost app = new RelayerApp();
 				AppHost.DataFolderName = dataFolder;
+				// A message box would wait for a user: it is noted and closed.
+				var closer = new System.Windows.Forms.Timer { Interval = 200 };
+				closer.Tick += delegate
+				{
+					foreach (Form form in new List<Form>(ToForms(Application.OpenForms)))
+						if (form.Modal)
+						{
+							seen.Add("modal");
+							form.Close();
+						}
+				};
 				AppHost.Starting += delegate
 				{
+					closer.Start();
 					MainForm main = AppHost.MainWindow;
 					seen.Add("visible=" + main.Visible);
 					seen.Add("menus=" + main.Menu.MenuItems.Count);
@@ -66,8 +78,15 @@ namespace Relayer.Tests
 					main.BeginInvoke(new MethodInvoker(main.Close));
 				};
 				AppHost.Run(app);
+				closer.Dispose();
 				seen.Add("settings=" + File.Exists(Path.Combine(AppHost.UserAppDataPath, "UserSettings.xml")));
 				return seen.ToArray();
+			}
+
+			static IEnumerable<Form> ToForms(FormCollection forms)
+			{
+				foreach (Form form in forms)
+					yield return form;
 			}
 
 			static string[] ToArray(System.Collections.Specialized.StringCollection c)
@@ -106,11 +125,13 @@ namespace Relayer.Tests
 			Assert.Contains("recent=", first);
 			Assert.Contains("opened=TextDocument", first);
 			Assert.Contains("settings=True", first);
+			Assert.DoesNotContain("modal", first);
 
 			string[] second = StartOnce(file, false);
 			Assert.Contains("size=640x480", second);
-			Assert.Contains("recent=" + file.ToLower(CultureInfo.CurrentUICulture), second);
-			Assert.Contains("reopened=" + file.ToLower(CultureInfo.CurrentUICulture), second);
+			Assert.Contains("recent=" + file, second);
+			Assert.Contains("reopened=" + file, second);
+			Assert.DoesNotContain("modal", second);
 		}
 
 		[Fact]
@@ -118,14 +139,14 @@ namespace Relayer.Tests
 		{
 			UserSettings2 settings = new UserSettings2();
 			for (int i = 0; i < 40; i++)
-				settings.AddRecentFile("F" + i, false);
+				settings.AddRecentFile("f" + i, false);
 			Assert.Equal(32, settings.RecentFiles.Count);
 			Assert.Equal("f39", settings.RecentFiles[0]);
 			Assert.Equal("f8", settings.RecentFiles[31]);
 
-			settings.AddRecentFile("F20", false);
+			settings.AddRecentFile("f20", false);
 			Assert.Equal("f39", settings.RecentFiles[0]);
-			settings.AddRecentFile("F20", true);
+			settings.AddRecentFile("f20", true);
 			Assert.Equal("f20", settings.RecentFiles[0]);
 			Assert.Equal(32, settings.RecentFiles.Count);
 		}

@@ -1,13 +1,10 @@
 using System;
 using System.Drawing;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Runtime.Serialization;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using App.Lab.PowerSystems;
 using DocumentEditing;
@@ -24,9 +21,8 @@ namespace Relayer.Tests
 
 		public TextEditorTests()
 		{
-			Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-us", false);
+			TestHost.Ensure();
 			Directory.CreateDirectory(temp);
-			EnsureHost();
 		}
 
 		public void Dispose()
@@ -34,31 +30,10 @@ namespace Relayer.Tests
 			Directory.Delete(temp, true);
 		}
 
-		/// <summary>
-		/// The part of AppHost.Run documents need (settings, document list, main window) and an
-		/// application instance, whose file filters decide whether a document can be saved.
-		/// </summary>
-		static void EnsureHost()
+		/// <summary>The command handler the program made for a context name.</summary>
+		static T Handler<T>(string name) where T : CommandHandler
 		{
-			Type host = typeof(AppHost);
-			Action<string, object> set = (name, value) => host.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
-			if (AppHost.Instance == null)
-				set("instance", FormatterServices.GetUninitializedObject(typeof(RelayerApp)));
-			if (AppHost.CommandSets == null)
-			{
-				ProviderCollection sets = (ProviderCollection)Activator.CreateInstance(typeof(ProviderCollection), true);
-				host.GetMethod("OnRegisterCommandSets", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(AppHost.Instance, new object[] { sets });
-				set("commandSets", sets);
-			}
-			if (AppHost.P0() != null)
-				return;
-			set("userSettings", new UserSettings2());
-			set("components", Activator.CreateInstance(host.Assembly.GetType("Workbench.Lab.ServiceHostContainer"), true));
-			set("openEditors", new DocumentCollection());
-			MainForm main = new MainForm();
-			set("mainWindow", main);
-			MenuToolBarMerger.SetActiveMerger("Application");
-			main.Show();
+			return (T)((ProviderTypeInfo)AppHost.CommandSets.InnerList[name]).Provider;
 		}
 
 		TextDocument Open(string text)
@@ -78,7 +53,7 @@ namespace Relayer.Tests
 		/// <summary>TextMenus attached to the document, with its find, replace and go-to boxes.</summary>
 		static TextMenus Menus(TextDocument doc, string find, string replace, string line)
 		{
-			TextMenus menus = new TextMenus();
+			TextMenus menus = Handler<TextMenus>("Text");
 			menus.AttachWindow(doc);
 			ActionItem[] items = menus.CommandSet.GetItems();
 			items[2].HostControl.Text = find;
@@ -120,6 +95,7 @@ namespace Relayer.Tests
 			editor.Select(0, 0);
 			TextMenus menus = Menus(doc, "alpha", "beta", "");
 			ActionItem[] items = menus.CommandSet.GetItems();
+			items[3].Checked = false;
 
 			items[1].Activate();	// Find Next
 			Assert.Equal(4, editor.SelectionStart);
@@ -133,6 +109,8 @@ namespace Relayer.Tests
 			items[8].Activate();	// Replace All, still matching case
 			Assert.Equal("one beta\ntwo Alpha\nthree beta\n", editor.Text);
 			Assert.True(doc.Modified);
+			items[3].Activate();
+			Assert.False(items[3].Checked);
 		}
 
 		[Fact]
@@ -189,7 +167,7 @@ namespace Relayer.Tests
 			doc.OpenFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "comtrade", "rec_ascii.cfg"));
 			Control list = Field<Control>(doc, "seriesList");
 			Size client = list.Parent.ClientSize;
-			SplitMenus menus = new SplitMenus();
+			SplitMenus menus = Handler<SplitMenus>("Split");
 			menus.AttachWindow(doc);
 			ActionItem[] items = menus.CommandSet.GetItems();	// Top, Left, Right, Bottom
 

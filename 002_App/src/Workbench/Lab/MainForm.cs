@@ -201,7 +201,7 @@ namespace Workbench.Lab
 				pane.RaiseActivated();
 		}
 
-		void SetActiveEditor(DocumentForm editor)
+		internal void SetActiveEditor(DocumentForm editor)
 		{
 			if (editor == AppHost.activeEditor)
 				return;

@@ -57,6 +57,12 @@ namespace Workbench.Lab
                 "Quick Analyzer Editor",
                 typeof(QuickAnalyzerDocument)
                 );
+			fileFilters.Register("Text",
+                "Text Files",
+                "*.txt;*.cs;*.xml;*.log;*.*",
+                "Text Editor",
+                typeof(DocumentEditing.TextDocument)
+                );
 		}
 
 		/// <summary>

@@ -44,6 +44,9 @@ namespace Workbench.Lab
 			//       because it is the shortest way to normalize what could
 			//       be different name representations...
 			string lowerValue = value.ToLower(CultureInfo.CurrentUICulture);
+			// A case-sensitive file system (Mono off Windows) needs the name as it is.
+			if (System.IO.Path.DirectorySeparatorChar == '/')
+				lowerValue = value;
 			// Names are stored in lower case, so a later lookup of the same file matches
 			// regardless of case.
 			int index = recentFiles.IndexOf(lowerValue);

@@ -118,7 +118,8 @@ namespace App.Lab.PowerSystems
 
                                 else
                                 {
-                                    int sampleSum = int.Parse(lineFields[1]);
+                                    // Scaled by d8 before the comparison, as in the binary branch.
+                                    int sampleSum = (int)(int.Parse(lineFields[1]) * configuration.d8());
                                     // A timestamp smaller than the running sum is replaced by that
                                     // sum, so the time never goes backwards.
                                     if (sampleSum < currentSampleSum)
@@ -127,7 +128,7 @@ namespace App.Lab.PowerSystems
                                     }
                                     else
                                     {
-                                        time[sampleNumber] = (int)(sampleSum * configuration.d8());
+                                        time[sampleNumber] = sampleSum;
                                     }
                                 }
                                 // The running sum grows by the period of this sample. It only

@@ -65,7 +65,7 @@ namespace App.Lab.PowerSystems
                 // against any loaded assembly (case-insensitive) refuses the export.
                 foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
                 {
-                    if (string.Compare(asm.Location, file, true, CultureInfo.InvariantCulture) == 0)
+                    if (!asm.IsDynamic && string.Compare(asm.Location, file, true, CultureInfo.InvariantCulture) == 0)
                     {
                         inUser = true;
                         break;

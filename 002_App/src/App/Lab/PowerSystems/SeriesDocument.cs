@@ -74,6 +74,9 @@ namespace App.Lab.PowerSystems
                 orderColumn,
                 descriptionColumn,
                 unitColumn});
+            // The unit is shown next to the name; its column is added last so the other columns keep
+            // their indices.
+            unitColumn.DisplayIndex = 1;
             seriesList.Dock = DockStyle.Top;
             seriesList.HeaderStyle = ColumnHeaderStyle.Clickable;
             seriesList.HideSelection = false;

@@ -115,11 +115,11 @@ namespace DorvaTix.Lab.Menus
         }
 
         /// <summary>
-        /// A hosted box loses focus: the next search starts from the editor's caret again.
+        /// A hosted box loses focus: its selection is dropped.
         /// </summary>
         private void OnTextControlLeave(object sender, EventArgs e)
         {
-            OnWindowTextSelected(sender, e);
+            ((ComboBox)sender).SelectionLength = 0;
         }
 	}
 }

@@ -160,6 +160,8 @@ namespace DorvaTix.Lab.Menus
 			}
 			try
 			{
+				// A file the user picked goes to the recent list.
+				DocumentForm.RecentListPending = true;
 				AppHost.OpenFile(fileName);
 			}
 			catch(DocumentException ex)

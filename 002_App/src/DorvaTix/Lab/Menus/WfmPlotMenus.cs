@@ -244,7 +244,7 @@ namespace DorvaTix.Lab.Menus
                     if(ClipboardHelper.IsEmfAvailable)
                         CopyCanvasToClipboard();
                     else
-                        win.CopyToClipboard(DataFormats.Bitmap);
+                        CopyCanvasAsBitmap();
                     break;
                 case PlotCommand.CmdEditSelectPlot:
                     win.DuplicatePlot();
@@ -433,6 +433,21 @@ namespace DorvaTix.Lab.Menus
             graph.ReleaseHdc(hdc);
             graph.Dispose();
             ClipboardHelper.PutEnhMetafile(AppHost.GetMainWindow().Handle, meta);
+        }
+
+        /// <summary>
+        /// 現在のキャンバスをビットマップとしてクリップボードにコピーする。
+        /// </summary>
+        private void CopyCanvasAsBitmap()
+        {
+            PlotCanvas canvas = win.GetCanvas();
+            Bitmap bmp = new Bitmap(Math.Max(1, canvas.Width), Math.Max(1, canvas.Height));
+            using(Graphics g = Graphics.FromImage(bmp))
+            {
+                g.Clear(Color.White);
+                canvas.Draw(g, SystemInformation.MenuFont);
+            }
+            Clipboard.SetImage(bmp);
         }
 
         #endregion

@@ -256,12 +256,12 @@ namespace DorvaTix.Lab.Plots
                 textBox.Select(oldLimiterPos, 1);
                 string fontName = textBox.SelectionFont.Name;
                 PlotSettings.UserSettings.AddFont(fontName, textBox.SelectionFont.Style, textBox.SelectedText[0]);
-                using(Font font = new Font(fontName, FONT_SIZE, textBox.SelectionFont.Style))
+                Font font = new Font(fontName, FONT_SIZE, textBox.SelectionFont.Style);
                 {
                     textBox.SelectionFont = font;
                 }
                 textBox.Select(oldLimiterPos + 1, 0);
-                using(Font arialFont = new Font("Arial", 4))
+                Font arialFont = new Font("Arial", 4);
                 {
                     textBox.SelectionFont = arialFont;
                 }
@@ -324,32 +324,33 @@ namespace DorvaTix.Lab.Plots
         {
             base.OnLoad(e);
             // Builds the pair layout: each symbol in its own font at FONT_SIZE, followed by a
-            // space in a 4-point font as separator.
+            // space in a 4-point font as separator. The fonts given to the box are not disposed:
+            // Mono's RichTextBox keeps and uses the font object itself.
             foreach(Symbol s in PlotSettings.GetSymbols())
             {
                 textBox.Select(textBox.TextLength, 0);
-                using(Font font = new Font(s.Font, FONT_SIZE, s.FontStyle))
+                Font font = new Font(s.Font, FONT_SIZE, s.FontStyle);
                 {
                     textBox.SelectionFont = font;
                 }
                 textBox.SelectedText = s.CharCode.ToString();
                 textBox.Select(textBox.TextLength, 0);
-                using(Font arialFont = new Font("Arial", 4))
+                Font arialFont = new Font("Arial", 4);
                 {
                     textBox.SelectionFont = arialFont;
                 }
                 textBox.SelectedText = " ";
             }
             textBox.Select(textBox.TextLength, 0);
-            using(Font font = new Font(plot.DrawFont.Name, FONT_SIZE, plot.DrawFont.Style))
+            Font plotFont = new Font(plot.DrawFont.Name, FONT_SIZE, plot.DrawFont.Style);
             {
-                textBox.SelectionFont = font;
+                textBox.SelectionFont = plotFont;
             }
             textBox.SelectedText = plot.PointCharacter.ToString();
             textBox.Select(textBox.TextLength, 0);
-            using(Font arialFont = new Font("Arial", 4))
+            Font separatorFont = new Font("Arial", 4);
             {
-                textBox.SelectionFont = arialFont;
+                textBox.SelectionFont = separatorFont;
             }
             textBox.SelectedText = " ";
             // Selects the plot's current character, the first half of the last pair.

@@ -33,12 +33,25 @@ namespace DorvaTix.Lab.Plots
 				}
 				if(InvokeRequired)
 				{
-					BeginInvoke(new MethodInvoker(Invalidate));
+					BeginInvoke(new MethodInvoker(InvalidateAll));
 				}
 				else
 				{
-					Invalidate();
+					InvalidateAll();
 				}
+			}
+		}
+
+		/// <summary>
+		/// A new image follows a change of range or size, so the axes and title around the canvas
+		/// (painted by the parent panel) are repainted with it.
+		/// </summary>
+		private void InvalidateAll()
+		{
+			Invalidate();
+			if(Parent != null)
+			{
+				Parent.Invalidate();
 			}
 		}
 

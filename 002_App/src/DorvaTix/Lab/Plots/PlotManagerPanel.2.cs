@@ -22,14 +22,15 @@ namespace DorvaTix.Lab.Plots
 			{
 				plot.Visible = visible;
 				plotPane.Modified = true;
+				// Rebuilding refreshes this list, so it waits until the check box has changed.
 				// A formula plot switched on gets its code sections and is compiled.
 				if(visible && plot.Programmable)
 				{
-					plotPane.BuildCode();
+					plotList.BeginInvoke(new MethodInvoker(plotPane.BuildCode));
 				}
 				else
 				{
-					plotPane.RedrawPlot();
+					plotList.BeginInvoke(new MethodInvoker(plotPane.RedrawPlot));
 				}
 			}
 		}
@@ -66,9 +67,29 @@ namespace DorvaTix.Lab.Plots
 			{
 				if(plotPane != sender)
 				{
+					EventHandler follow = new EventHandler(PlotPane_SelectionChanged);
+					if(plotPane != null)
+					{
+						plotPane.SelectionChanged -= follow;
+					}
 					plotPane = sender as PlotGroupPane;
+					if(plotPane != null)
+					{
+						plotPane.SelectionChanged += follow;
+					}
 					Refresh();
 				}
+			}
+		}
+
+		/// <summary>
+		/// A plot selected in the plot group (e.g. Next Plot) is selected in the list too.
+		/// </summary>
+		private void PlotPane_SelectionChanged(object sender, EventArgs e)
+		{
+			if(!selectionUpdating && sender == plotPane)
+			{
+				Refresh(true);
 			}
 		}
 

@@ -28,7 +28,9 @@ namespace MenuReaders.Lab.Forms {
 			for(int i = 0;i < controls.Length;i++) {
 				Control c = controls[i];
 				if(c != null) {
-					c.Parent = owner;
+					// Mono draws the rows in a child control of the list, which would cover the
+					// editors, so there they sit on the list's parent, in front of the list.
+					c.Parent = WeifenLuo.WinFormsUI.Docking.Win32Helper.IsRunningOnMono ? owner.Parent : owner;
 					c.Visible = false;
 					if(c is TextBoxBase || c is ComboBox || c is UpDownBase) {
 						if(a < c.Height) {
@@ -91,9 +93,13 @@ namespace MenuReaders.Lab.Forms {
 				if(c != null) {
 					int b = this.listView.Columns[i].Width - 2;
 					int d = itm.Bounds.Top - (c.Height - itm.Bounds.Height) / 2;
-					c.SetBounds(a,d,b,c.Height);
+					Point p = c.Parent == this.listView ? new Point(a,d) : c.Parent.PointToClient(this.listView.PointToScreen(new Point(a,d)));
+					c.SetBounds(p.X,p.Y,b,c.Height);
 					// Sent behind the list's other children.
-					c.SendToBack();
+					if(c.Parent == this.listView)
+						c.SendToBack();
+					else
+						c.BringToFront();
 				}
 				a += this.listView.Columns[i].Width;
 			}

@@ -411,6 +411,13 @@ namespace MenuReaders.Lab.Forms
                     Int32 lineLen = SendMessage(base.Handle, EM_LINELENGTH, here, 0);
                     string thisLine = Text.Substring(here, lineLen);
                     Match m = mBlanksRegex.Match(thisLine);
+                    if (!mNativeEdit)
+                    {
+                        // Mono: its key press would add a second line break, and after an RTF
+                        // load its caret must be placed again before inserting there.
+                        e.SuppressKeyPress = true;
+                        base.Select(base.SelectionStart, base.SelectionLength);
+                    }
                     this.SelectedText = "\n";
                     this.SelectedText = m.Value;
                     e.Handled = true;

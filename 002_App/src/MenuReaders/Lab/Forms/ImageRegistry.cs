@@ -20,6 +20,11 @@ namespace MenuReaders.Lab.Forms  {
             TextAlign = ToolBarTextAlign.Right;
             Wrappable = true;
             ContextMenu = new ContextMenu();
+            // Mono would give a clicked toolbar the keyboard focus, away from the document the
+            // command acts on.
+            if (IsMono) {
+                SetStyle(ControlStyles.Selectable, false);
+            }
             ImageList = ImageRegistry.SharedImageList;
             // These are static events, so every instance stays referenced by CommandSet2 until the
             // handlers are removed.
@@ -75,6 +80,8 @@ namespace MenuReaders.Lab.Forms  {
             try {
                 if (disposing) {
                     mToolTip.Dispose();
+                    CommandSet2.CommandDispatching -= CommandSet_CommandsChanged;
+                    CommandSet2.GlobalCommandDispatched -= CommandSet_GlobalCommandDispatched;
                 }
             } finally {
                 base.Dispose(disposing);
@@ -97,12 +104,22 @@ namespace MenuReaders.Lab.Forms  {
         }
 
         protected override void OnSizeChanged(EventArgs e) {
+            // Mono's toolbar sets its own height when resized, and the filled parent sets it back,
+            // which resizes it again without end; a size change within that one is left alone.
+            if (mResizing) {
+                return;
+            }
             // mHidden is true during ResizeButtons, and this check stops size changes caused by
             // the resize from starting another one.
             if (!mHidden && base.Buttons != null && base.Buttons.Count != 0) {
                 ResizeButtons();
             }
-            base.OnSizeChanged(e);
+            mResizing = IsMono;
+            try {
+                base.OnSizeChanged(e);
+            } finally {
+                mResizing = false;
+            }
         }
 
         internal void OnButtonsVisibleChanged(EventArgs e) {
@@ -230,6 +247,8 @@ namespace MenuReaders.Lab.Forms  {
         private const int TB_SETBUTTONINFO = 1090;
         private ToolTip mToolTip;
         private bool mHidden;
+        private bool mResizing;
+        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
         private EventHandler mBtnsVisChngd;
         internal static ImageList sharedImages;
         #endregion

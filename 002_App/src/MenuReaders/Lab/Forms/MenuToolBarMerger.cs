@@ -219,11 +219,18 @@ namespace MenuReaders.Lab.Forms
 
 			MainMenu oldMenu = host.Menu;
 			host.Menu = menu;
-			// Mono lays out the bar of a replaced menu only when the form had no menu before.
-			if (Type.GetType("Mono.Runtime") != null)
+			// Mono lays out the bar of a replaced menu only when the form had no menu before, and
+			// not while the old menu is still handling the click or key that led here.
+			if (Type.GetType("Mono.Runtime") != null && host.IsHandleCreated)
 			{
-				host.Menu = null;
-				host.Menu = menu;
+				host.BeginInvoke(new MethodInvoker(delegate
+				{
+					if (host.Menu == menu)
+					{
+						host.Menu = null;
+						host.Menu = menu;
+					}
+				}));
 			}
 			if (oldMenu != null)
 				oldMenu.Dispose();

@@ -21,6 +21,17 @@ namespace MenuReaders.Lab.Forms {
 			}
 		}
 
+		/// <summary>
+		/// Activates the window; under Mono, where the dock panel tracks no focus, it also becomes
+		/// the active window.
+		/// </summary>
+		public new void Activate() {
+			base.Activate();
+			if(Win32Helper.IsRunningOnMono) {
+				MonoActivation.Activate(this);
+			}
+		}
+
 		internal ToolPane Creator {
 			get {
 				return this.creator;
@@ -72,8 +83,8 @@ namespace MenuReaders.Lab.Forms {
 
 		/// <summary>
 		/// Under Mono the dock panel tracks no focus (it has no window hooks there), so its
-		/// ActiveContent never changes. Instead a window becomes the active one when it is shown
-		/// or clicked.
+		/// ActiveContent never changes. Instead a window becomes the active one when it is shown,
+		/// activated or clicked.
 		/// </summary>
 		private sealed class MonoActivation : IMessageFilter {
 			private static MonoActivation filter;
@@ -84,19 +95,26 @@ namespace MenuReaders.Lab.Forms {
 					Application.AddMessageFilter(filter);
 				}
 				if(window.creator != null && AppHost.MainWindow != null) {
+					// A document window is also the active document (the dock panel's
+					// ActiveDocumentChanged does not follow tab clicks there either).
+					if(window.creator is DocumentForm) {
+						AppHost.MainWindow.SetActiveEditor((DocumentForm)window.creator);
+					}
 					AppHost.MainWindow.SetActiveWindow(window.creator);
 				}
 			}
 
 			public bool PreFilterMessage(ref Message m) {
-				// WM_LBUTTONDOWN, WM_RBUTTONDOWN, WM_MBUTTONDOWN
-				if(m.Msg == 0x201 || m.Msg == 0x204 || m.Msg == 0x207) {
+				// WM_LBUTTONDOWN, WM_LBUTTONUP, WM_RBUTTONDOWN, WM_MBUTTONDOWN; a click on a pane's
+				// tab or caption activates the pane's window once the click has chosen it.
+				if(m.Msg == 0x201 || m.Msg == 0x202 || m.Msg == 0x204 || m.Msg == 0x207) {
 					Control c = Control.FromHandle(m.HWnd);
-					while(c != null && !(c is ToolWindow)) {
+					while(c != null && !(c is ToolWindow) && !(c is DockPane)) {
 						c = c.Parent;
 					}
-					if(c != null) {
-						Activate((ToolWindow)c);
+					ToolWindow w = c is DockPane ? ((DockPane)c).ActiveContent as ToolWindow : c as ToolWindow;
+					if(w != null) {
+						Activate(w);
 					}
 				}
 				return false;

@@ -41,9 +41,10 @@ namespace Workbench.Lab.ToolPanes
 				{
 					return;
 				}
-				// CompilerError lines and columns count from 1, the editor's from 0.
-				errorDocument.TextControl.GoToPosition(Math.Max(ce.Line - 1, 0), Math.Max(ce.Column - 1, 0));
+				// Focused first: taking the focus may move the caret. CompilerError lines and columns
+				// count from 1, the editor's from 0.
 				errorDocument.TextControl.Focus();
+				errorDocument.TextControl.GoToPosition(Math.Max(ce.Line - 1, 0), Math.Max(ce.Column - 1, 0));
 			}
 		}
 	}
