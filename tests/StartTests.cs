@@ -65,6 +65,8 @@ namespace Relayer.Tests
 					seen.Add("recent=" + string.Join("|", new List<string>(ToArray(AppHost.UserSettings.RecentFiles))));
 					if (firstRun)
 					{
+						seen.Add("qaz=" + AppHost.FileFilters.FindFilterForFile("a.QAZ").Type.Name);
+						seen.Add("filter=" + AppHost.FileFilters.BuildFilterString());
 						main.Size = new Size(640, 480);
 						// What File > Open does for the user's pick.
 						DocumentForm.RecentListPending = true;
@@ -126,12 +128,31 @@ namespace Relayer.Tests
 			Assert.Contains("opened=TextDocument", first);
 			Assert.Contains("settings=True", first);
 			Assert.DoesNotContain("modal", first);
+			Assert.Contains("qaz=QuickAnalyzerDocument", first);
+			Assert.Contains(first, x => x.StartsWith("filter=") && x.Contains("COMTRADE Configurations (*.cfg)|*.cfg|") && x.EndsWith("|All Files (*.*)|*.*"));
 
 			string[] second = StartOnce(file, false);
 			Assert.Contains("size=640x480", second);
 			Assert.Contains("recent=" + file, second);
 			Assert.Contains("reopened=" + file, second);
 			Assert.DoesNotContain("modal", second);
+		}
+
+		[Fact]
+		public void AboutBoxClosesWhenTheMainWindowIsReady()
+		{
+			AboutDialog.ShowAboutBox();
+			Assert.Contains(ToList(Application.OpenForms), f => f is AboutDialog && f.Visible);
+			AppHost.RaiseReady();
+			Assert.DoesNotContain(ToList(Application.OpenForms), f => f is AboutDialog);
+		}
+
+		static List<Form> ToList(FormCollection forms)
+		{
+			var list = new List<Form>();
+			foreach (Form form in forms)
+				list.Add(form);
+			return list;
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -88,6 +89,27 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void ClosingAModifiedDocumentAsksFirst()
+		{
+			TextDocument doc = Open("keep\n");
+			doc.TextControl.AppendText("x");
+			using (var closer = TestHost.CloseModals(DialogResult.Cancel))
+			{
+				doc.CloseDockSite();
+				Assert.Equal(1, closer.Closed);
+			}
+			// Cancel keeps the window and its changes.
+			Assert.True(doc.Visible);
+			Assert.True(doc.Modified);
+
+			using (TestHost.CloseModals(DialogResult.No))
+				doc.CloseDockSite();
+			Assert.False(doc.Visible);
+			Assert.DoesNotContain(doc, AppHost.P0().Cast<DocumentForm>());
+			Assert.Equal("keep\n", File.ReadAllText(doc.FileName));
+		}
+
+		[Fact]
 		public void FindNextWalksTheMatchesAndReplaceAllReplacesEach()
 		{
 			TextDocument doc = Open("one alpha\ntwo Alpha\nthree alpha\n");
@@ -157,6 +179,31 @@ namespace Relayer.Tests
 				Assert.Equal(Color.FromArgb(0xA3, 0x15, 0x15), Color.FromArgb(at(27).ToArgb()));	// "int"
 				Assert.NotEqual(Color.FromArgb(0, 0, 255), Color.FromArgb(at(4).ToArgb()));	// n
 				Assert.Equal("int n; // int\nstring s = \"int\";\n", editor.Text);
+			}
+		}
+
+		[Fact]
+		public void PrintToFillsAPageAndTellsWhereTheNextOneStarts()
+		{
+			using (Form form = new Form())
+			using (Bitmap page = new Bitmap(300, 100))
+			using (Graphics g = Graphics.FromImage(page))
+			{
+				HighlightingEditor editor = new HighlightingEditor();
+				form.Controls.Add(editor);
+				form.Show();
+				editor.Text = string.Join("\n", Enumerable.Range(1, 30).Select(i => "line " + i));
+				var e = new PrintPageEventArgs(g, new Rectangle(10, 10, 280, 80), new Rectangle(0, 0, 300, 100), null);
+				int next = editor.PrintTo(0, editor.TextLength, e);
+				Assert.InRange(next, 1, editor.TextLength - 1);
+				int pages = 1;
+				while (next < editor.TextLength && pages < 100)
+				{
+					next = editor.PrintTo(next, editor.TextLength, e);
+					pages++;
+				}
+				Assert.Equal(editor.TextLength, next);
+				Assert.InRange(pages, 3, 30);
 			}
 		}
 

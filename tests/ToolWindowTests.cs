@@ -1,13 +1,10 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using App.Lab.PowerSystems;
 using DocumentEditing;
-using MenuReaders.Lab.Forms;
 using WeifenLuo.WinFormsUI.Docking;
 using Workbench.Lab;
 using Workbench.Lab.ToolPanes;
@@ -147,6 +144,9 @@ namespace Relayer.Tests
 				Assert.Equal(2, app.Ui(() => list.Items.Count));
 				Assert.Equal(new[] { "Code", "Code" }, app.Ui(() => list.Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text).ToArray()));
 				Assert.Contains("2 errors", app.Ui(() => list.Columns[1].Text));
+				// Activating a tool window (this list, Properties) keeps the document's errors.
+				app.Ui(() => WindowEvents.RaiseWindowActivated(errors, EventArgs.Empty));
+				Assert.Equal(2, app.Ui(() => list.Items.Count));
 
 				// A click on the location column sorts by it; a second click reverses the order.
 				Func<string[]> lines = () => app.Ui(() => list.Items.Cast<ListViewItem>().Select(i => i.SubItems[3].Text.Split(',')[0]).ToArray());

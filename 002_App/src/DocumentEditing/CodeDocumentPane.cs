@@ -959,6 +959,9 @@ namespace DocumentEditing
 			{
 				CurrentViewMode = ViewMode.Fragments;
 			}
+			// Focusing the editor first lets entering the pane rebuild the tree now, not after
+			// the caller has placed the caret.
+			codeEditor.Focus();
 			foreach (TreeNode mainNode in fragmentsTree.Nodes)
 			{
 				foreach (TreeNode propNode in mainNode.Nodes)
