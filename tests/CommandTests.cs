@@ -189,6 +189,23 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void MergedItemsTakeTheCommandStateWhenTheirMenuOpens()
+		{
+			CommandSet2 set = Read("<CommandSet><Command Id='A' Text='&amp;Wrap'/>"
+				+ "<MainMenu Name='M'><Menu Text='&amp;Format' MergeOrder='5'><Menu Id='A'/></Menu></MainMenu></CommandSet>");
+			set.M16();
+			var merged = new MainMenu();
+			merged.MergeMenu(set.GetMainMenu("M"));
+			MenuItem format = merged.MenuItems[0];
+			// Window lists add plain items to a menu; they are passed over.
+			format.MenuItems.Add(new MenuItem("1 note.txt"));
+			set.GetItems()[0].Checked = true;
+			Assert.False(format.MenuItems[0].Checked);
+			CommandMenuItem.UpdateNativeMenu(format, false);
+			Assert.True(format.MenuItems[0].Checked);
+		}
+
+		[Fact]
 		public void KeysNamesParseAndUnknownNamesAreRejected()
 		{
 			CommandSet2 set = Read("<CommandSet><Command Id='A' Keys='CtrlShiftF3'/><Command Id='B' Keys='AltBksp'/></CommandSet>");

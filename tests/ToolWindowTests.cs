@@ -93,31 +93,36 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
-		public void PropertiesShowsAndEditsTheActiveDocumentsSelection()
+		public void PropertiesShowsAndEditsTheSelectedSeries()
 		{
 			PropertiesWindow props = (PropertiesWindow)app.Ui(() => AppHost.OpenToolWindow("Properties"));
-			QuickAnalyzerDocument doc = OpenAnalyzer("tw-props");
+			string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "comtrade", "rec_ascii.cfg");
+			SeriesDocument doc = app.Ui(() => (SeriesDocument)AppHost.OpenFile(file));
 			try
 			{
 				PropertyGrid grid = Find<PropertyGrid>(props.DockSite);
 				ComboBox combo = Find<ComboBox>(props.DockSite);
-				object builder = doc.Document;
-				Assert.Same(builder, app.Ui(() => grid.SelectedObject));
-				Assert.Equal(2, app.Ui(() => combo.Items.Count));
-				Assert.Equal("Analyzer", app.Ui(() => ((ComboItemWrapper)combo.SelectedItem).Name));
+				ListView list = Find<ListView>(doc.DockSite);
+				object series = app.Ui(() => list.Items[1].Tag);
+				// What a click on the series in the list does.
+				app.Ui(() => doc.SetSelection(series));
+				Assert.Same(series, app.Ui(() => grid.SelectedObject));
+				Assert.Equal(list.Items.Count, app.Ui(() => combo.Items.Count));
 
-				// An edit made in the grid reaches the document.
+				// A name typed into the grid renames the series; the grid keeps showing it.
 				app.Ui(() =>
 				{
-					GridItem name = grid.SelectedGridItem.Parent.GridItems.Cast<GridItem>().First(g => g.Label == "Name");
-					name.PropertyDescriptor.SetValue(builder, "Renamed");
-					Call(grid, typeof(PropertyGrid), "OnPropertyValueChanged", new PropertyValueChangedEventArgs(name, "QuickAnalyzer"));
+					GridItem name = grid.SelectedGridItem.Parent.GridItems.Cast<GridItem>().First(g => g.PropertyDescriptor.Name == "Name");
+					string old = (string)name.Value;
+					name.PropertyDescriptor.SetValue(series, "IPhaseA");
+					Call(grid, typeof(PropertyGrid), "OnPropertyValueChanged", new PropertyValueChangedEventArgs(name, old));
 				});
-				Assert.Equal("Renamed", ((QuickAnalyzerBuilder)builder).I23());
+				Assert.Equal("IPhaseA", app.Ui(() => list.Items[1].Text));
+				Assert.Same(series, app.Ui(() => grid.SelectedObject));
 
-				// Picking the second object shows it in the grid.
-				app.Ui(() => combo.SelectedIndex = 1);
-				Assert.Same(doc.Document.BuildOptions, app.Ui(() => grid.SelectedObject));
+				// Picking another series in the combo box shows it.
+				app.Ui(() => combo.SelectedIndex = 2);
+				Assert.Same(combo.Items[2], app.Ui(() => grid.SelectedObject));
 			}
 			finally
 			{

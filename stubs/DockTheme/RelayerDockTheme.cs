@@ -28,7 +28,7 @@ namespace Workbench.Lab.Docking
 				Extender.WindowSplitterControlFactory = d.WindowSplitterControlFactory;
 				Extender.FloatWindowFactory = d.FloatWindowFactory;
 				Extender.DockWindowFactory = d.DockWindowFactory;
-				Extender.DockPaneCaptionFactory = new RelayerDockPaneCaptionFactory();
+				Extender.DockPaneCaptionFactory = d.DockPaneCaptionFactory;
 				Extender.DockPaneStripFactory = d.DockPaneStripFactory;
 				Extender.AutoHideWindowFactory = d.AutoHideWindowFactory;
 				Extender.PaneIndicatorFactory = d.PaneIndicatorFactory;

@@ -37,7 +37,10 @@ namespace Workbench.Lab
 			dockPanel.Dock = DockStyle.Fill;
 			dockPanel.Theme = new Workbench.Lab.Docking.RelayerDockTheme();
 			// Tabbed documents dock in the dock panel; windowed ones are child windows of the form.
-			IsMdiContainer = settings.DocumentLayout == DocumentLayout.Windowed;
+			// Under Mono the dock panel hides the child window area (no window regions), so
+			// documents stay tabbed there.
+			IsMdiContainer = settings.DocumentLayout == DocumentLayout.Windowed
+				&& Environment.OSVersion.Platform == PlatformID.Win32NT;
 			dockPanel.DocumentStyle = IsMdiContainer ? DocumentStyle.SystemMdi : DocumentStyle.DockingWindow;
 			dockPanel.ActiveContentChanged += new EventHandler(OnActiveContentChanged);
 			dockPanel.ActiveDocumentChanged += new EventHandler(OnActiveDocumentChanged);
@@ -196,6 +199,9 @@ namespace Workbench.Lab
 			if (pane == AppHost.activeWindow)
 				return;
 			AppHost.activeWindow = pane;
+			// A tool window's own command handlers follow it (a document's follow the main menu).
+			if (pane != null && !(pane is DocumentForm) && pane.CommandUI != null)
+				pane.CommandUI.ApplyCommands(pane);
 			WindowEvents.RaiseWindowActivated(pane, EventArgs.Empty);
 			if (pane != null)
 				pane.RaiseActivated();

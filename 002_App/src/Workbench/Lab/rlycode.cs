@@ -31,8 +31,8 @@ namespace Workbench.Lab
 	}
 
 	/// <summary>
-	/// This is not a Flags enum, so Option3 is a value of its own and not Option1 combined with
-	/// Option2.
+	/// This is not a Flags enum, so All is a value of its own and not FileOpen combined with
+	/// OpenWith.
 	/// </summary>
 	public enum FilterUse
 	{

@@ -269,7 +269,7 @@ namespace DorvaTix.Lab.Menus
 
             // 編集コントロールを取得
             ITextControlHost active = window as ITextControlHost;
-            // active is not checked for null; a DocumentForm that is not an ITextDocument would
+            // active is not checked for null; a DocumentForm that is not an ITextControlHost would
             // throw here.
             textBox = active.TextControl;
 

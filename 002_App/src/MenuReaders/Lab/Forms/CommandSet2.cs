@@ -1160,10 +1160,19 @@ namespace MenuReaders.Lab.Forms
             // pos counts only visible items, because the native menu position has to match the
             // visible entries, not the managed collection index.
             uint pos = 0;
-            // The foreach casts every child to CommandMenuItem, so a plain MenuItem among the
-            // children throws InvalidCastException.
-            foreach (CommandMenuItem mi in owner.MenuItems)
+            // Plain menu items among the children, such as the window entries the framework adds
+            // to a "%MdiList%" menu, get no bitmap but still take a native position.
+            foreach (MenuItem item in owner.MenuItems)
             {
+                CommandMenuItem mi = item as CommandMenuItem;
+                if (mi == null)
+                {
+                    if (item.Visible)
+                    {
+                        ++pos;
+                    }
+                    continue;
+                }
                 mi.SyncState();
                 if (mi.Visible)
                 {

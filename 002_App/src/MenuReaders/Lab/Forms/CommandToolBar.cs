@@ -129,7 +129,7 @@ namespace MenuReaders.Lab.Forms
                 {
                     // The bottom 4 pixels, the popup's border padding, do not count as inside.
                     // Leaving through them collapses the popup.
-                    Rectangle popupBounds = tempContainer.RectangleToScreen(tempContainer.Bounds);
+                    Rectangle popupBounds = tempContainer.RectangleToScreen(tempContainer.ClientRectangle);
                     popupBounds.Height = (popupBounds.Height - 4);
                     if ((popupBounds.Contains(Cursor.Position) == false))
                     {

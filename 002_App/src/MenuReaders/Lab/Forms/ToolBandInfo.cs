@@ -30,8 +30,8 @@ namespace MenuReaders.Lab.Forms {
         }
 
         /// <summary>
-        /// The DefaultValue is given as ToolSetAlignment.None, while the field starts at
-        /// ToolBarSide.B49. Serialization leaves out only values equal to the DefaultValue.
+        /// The DefaultValue is given as ToolBarSide.Normal, while the field starts at
+        /// ToolBarSide.B49 (the same value). Serialization leaves out only values equal to the DefaultValue.
         /// </summary>
         [System.Xml.Serialization.XmlAttributeAttribute()]
         [System.ComponentModel.DefaultValueAttribute(ToolBarSide.Normal)]

@@ -105,6 +105,17 @@ namespace MenuReaders.Lab.Forms {
 			}
 
 			public bool PreFilterMessage(ref Message m) {
+				// WM_NCLBUTTONDBLCLK on a floating window's title: Mono's own title bar keeps it
+				// from the dock panel, which would dock the window back.
+				FloatWindow floating = m.Msg == 0xA3 ? Control.FromHandle(m.HWnd) as FloatWindow : null;
+				if(floating != null) {
+					DockPane[] panes = new DockPane[floating.NestedPanes.Count];
+					floating.NestedPanes.CopyTo(panes, 0);
+					foreach(DockPane pane in panes) {
+						pane.RestoreToPanel();
+					}
+					return true;
+				}
 				// WM_LBUTTONDOWN, WM_LBUTTONUP, WM_RBUTTONDOWN, WM_MBUTTONDOWN; a click on a pane's
 				// tab or caption activates the pane's window once the click has chosen it.
 				if(m.Msg == 0x201 || m.Msg == 0x202 || m.Msg == 0x204 || m.Msg == 0x207) {

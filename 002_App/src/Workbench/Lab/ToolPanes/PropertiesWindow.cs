@@ -458,6 +458,9 @@ namespace Workbench.Lab.ToolPanes
 					}
 					this.comboBoxHeader.EndUpdate();
 				}
+				// Shows the current selection again, which Reset cleared; otherwise a context change
+				// (a series renamed in the grid, for instance) leaves the grid empty.
+				Window_PropertyValueChanged(sender, e);
 			}
 		}
 		
