@@ -111,6 +111,22 @@ namespace Relayer.Tests
 			reopened.CloseDockSite();
 		}
 
+		[Fact]
+		public void ImportsAndReferencesReachTheCompiler()
+		{
+			QuickAnalyzerDocument doc = OpenThresholdAnalyzer(ThresholdCode);
+			QuickAnalyzerBuilder b = Builder(doc);
+			b.Declarations += "\nStringBuilder log = new StringBuilder(); System.Data.DataTable table;";
+			b.S23();
+			Assert.Equal(2, b.BuildOptions.Errors.Cast<CompilerError>().Count(e => !e.IsWarning));
+
+			b.BuildOptions.Imports.Add("System.Text");
+			b.BuildOptions.References.Add("System.Data.dll");
+			b.S23();
+			Assert.True(b.BuildOptions.BuildSucceeded);
+			doc.CloseDockSite();
+		}
+
 		/// <summary>
 		/// Answers the save dialog (Mono's file dialog form) with the given path.
 		/// </summary>

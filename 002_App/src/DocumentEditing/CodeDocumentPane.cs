@@ -117,6 +117,8 @@ namespace DocumentEditing
 		protected CodeDocumentPane()
 		{
 			autoBuild = true;
+			// No view yet, so the first CurrentViewMode assignment in OnCreateControls shows one.
+			viewMode = (ViewMode)(-1);
 			DocumentType = "Document";
 		}
 

@@ -46,6 +46,7 @@ namespace Workbench.Lab
 		/// The language the code fragments are written in.
 		/// </summary>
 		[DefaultValue("C#")]
+		[Description("The language of the code fragments.")]
 		public string Language
 		{
 			get { return language; }
@@ -72,6 +73,7 @@ namespace Workbench.Lab
 		/// Namespaces imported by the generated code.
 		/// </summary>
 		[Editor(typeof(ImportsUITypeEditor), typeof(UITypeEditor))]
+		[Description("The namespaces imported by the code.")]
 		public StringCollection Imports
 		{
 			get { return imports; }
@@ -83,6 +85,7 @@ namespace Workbench.Lab
 		/// $(ProgramDir).
 		/// </summary>
 		[Editor(typeof(FileRefUITypeEditor), typeof(UITypeEditor))]
+		[Description("Source files compiled with the code.")]
 		public StringCollection SourceFiles
 		{
 			get { return files; }
@@ -94,6 +97,7 @@ namespace Workbench.Lab
 		/// folder or to $(ProgramDir).
 		/// </summary>
 		[Editor(typeof(AsmRefUITypeEditor), typeof(UITypeEditor))]
+		[Description("The assemblies the code references.")]
 		public StringCollection References
 		{
 			get { return references; }

@@ -255,8 +255,15 @@ namespace Workbench.Lab
 						bool[] selected = dlg.GetSelectedStates();
 						for (int i = 0; i < savable.Length; i++)
 						{
+							// A save that did not happen (dialog cancelled) leaves Modified set and
+							// stops the closing.
 							if (selected[i])
 								savable[i].AutoHide();
+							if (selected[i] && savable[i].Modified)
+							{
+								e.Cancel = true;
+								return;
+							}
 						}
 					}
 				}
