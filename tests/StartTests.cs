@@ -25,6 +25,8 @@ namespace Relayer.Tests
 		{
 			if (Directory.Exists(Path.Combine(TestsFolder, id)))
 				Directory.Delete(Path.Combine(TestsFolder, id), true);
+			if (Directory.Exists(TestsFolder) && Directory.GetFileSystemEntries(TestsFolder).Length == 0)
+				Directory.Delete(TestsFolder);
 			if (Directory.Exists(dir))
 				Directory.Delete(dir, true);
 		}

@@ -480,6 +480,9 @@ namespace Workbench.Lab
 				}
 			} catch (System.Security.SecurityException ex) {
 				ShowError(ex.Message);
+			} catch (NotImplementedException ex) {
+				// Mono has no Debugger.Launch.
+				ShowError(ex.Message);
 			}
 		}
 
