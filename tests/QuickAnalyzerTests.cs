@@ -58,6 +58,7 @@ namespace Relayer.Tests
 		public void RefreshBuildsAnAnalyzerThatReportsThresholdCrossings()
 		{
 			QuickAnalyzerDocument doc = OpenThresholdAnalyzer(ThresholdCode);
+			Builder(doc).Outputs = new[] { new StringPair("Crossings", "new int[] { Events.Count }") };
 			doc.BuildCode();
 			Assert.True(Builder(doc).BuildOptions.BuildSucceeded);
 
@@ -65,6 +66,9 @@ namespace Relayer.Tests
 			analyzer.GetType().GetMethod("Analyze").Invoke(analyzer, new object[] {
 				new[] { 0, 100, 200, 300, 400, 500 }, new[] { 0.0, 2.0, 3.0, 0.5, 1.6, 1.0 } });
 			Assert.Equal(new[] { 100, 400 }, analyzer.Events.Cast<AnalysisEvent>().Select(e => e.Time));
+			// The analysis dialog names the outputs through either overload.
+			Assert.Equal(new[] { "Crossings" }, analyzer.GetOutputNames());
+			Assert.Equal(new[] { 2 }, (int[])analyzer.GetOutput()[0]);
 			doc.CloseDockSite();
 		}
 

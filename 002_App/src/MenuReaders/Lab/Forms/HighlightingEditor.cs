@@ -624,6 +624,10 @@ namespace MenuReaders.Lab.Forms
                 RefreshHighlight();
                 base.SelectAll();
                 ctl.SelectedRtf = base.SelectedRtf;
+                // Mono undoes such an RTF replacement wrongly (the text gets garbled), so there it
+                // is kept out of the undo history.
+                if (!mNativeEdit)
+                    ctl.ClearUndo();
                 base.Clear();
                 base.ClearUndo();
             }
@@ -693,10 +697,13 @@ namespace MenuReaders.Lab.Forms
         public void UndoEdit()
         {
             mMoving = true;
-            FlushPendingLine();
+            // Under Mono highlighting adds no undo step (see changeHighlighter), so the pending
+            // line is not flushed and one undo reverts the edit.
+            if (mNativeEdit)
+                FlushPendingLine();
             // Highlighting adds a second undo step after each edit, so two undos are needed to
             // revert one user edit.
-            if (mHighlighter != null)
+            if (mHighlighter != null && mNativeEdit)
                 base.Undo();
             base.Undo();
             mMoving = false;
@@ -704,7 +711,7 @@ namespace MenuReaders.Lab.Forms
         public void RedoEdit()
         {
             mMoving = true;
-            if (mHighlighter != null)
+            if (mHighlighter != null && mNativeEdit)
                 base.Redo();
             base.Redo();
             mMoving = false;
