@@ -28,9 +28,7 @@ namespace MenuReaders.Lab.Forms {
 			for(int i = 0;i < controls.Length;i++) {
 				Control c = controls[i];
 				if(c != null) {
-					// Mono draws the rows in a child control of the list, which would cover the
-					// editors, so there they sit on the list's parent, in front of the list.
-					c.Parent = WeifenLuo.WinFormsUI.Docking.Win32Helper.IsRunningOnMono ? owner.Parent : owner;
+					c.Parent = owner;
 					c.Visible = false;
 					if(c is TextBoxBase || c is ComboBox || c is UpDownBase) {
 						if(a < c.Height) {
@@ -93,6 +91,10 @@ namespace MenuReaders.Lab.Forms {
 				if(c != null) {
 					int b = this.listView.Columns[i].Width - 2;
 					int d = itm.Bounds.Top - (c.Height - itm.Bounds.Height) / 2;
+					// Mono draws the rows in a child control of the list, which would cover the
+					// editors, so there they sit on the list's parent, in front of the list.
+					if(WeifenLuo.WinFormsUI.Docking.Win32Helper.IsRunningOnMono)
+						c.Parent = this.listView.Parent;
 					Point p = c.Parent == this.listView ? new Point(a,d) : c.Parent.PointToClient(this.listView.PointToScreen(new Point(a,d)));
 					c.SetBounds(p.X,p.Y,b,c.Height);
 					// Sent behind the list's other children.
