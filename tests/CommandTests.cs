@@ -232,30 +232,20 @@ namespace Relayer.Tests
 			Assert.True(band.Buttons[2].Enabled);
 			Assert.ThrowsAny<Exception>(() => Read("<CommandSet><ToolBand Name='X'><Item Id='A' Type='Button'/></ToolBand></CommandSet>"));
 		}
-			[Fact]
-		public void ZzProbe()
+
+		[Fact]
+		public void MainMenuItemsShowTheCaptionsOfTheShownDocumentAndView()
 		{
 			MainForm main = TestHost.Ensure();
 			var doc = new QuickAnalyzerDocument();
 			doc.OpenFile("#X", true);
-			Application.DoEvents();
-			var plot = new PlotGroupPane();
-			plot.OpenFile("#X", true);
-			Application.DoEvents();
-			AppHost.OpenToolWindow("Plot Manager");
-			Application.DoEvents();
-			for (int i = 0; i < 4; i++) { plot.CurrentViewMode = (ViewMode)(i % 3); Application.DoEvents(); }
-			Func<Control, System.Collections.Generic.IEnumerable<Control>> all = null;
-			all = c => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(x => all(x)));
-			foreach (Form f in Application.OpenForms)
-				foreach (CommandToolBar b in all(f).OfType<CommandToolBar>())
-					Console.WriteLine("PROBEBAR " + f.Text + " parent=" + b.Parent + " n=" + b.ToolBar.Buttons.Count + " " + string.Join("|", b.ToolBar.Buttons.Cast<ToolBarButton>().Select(x => x.Text)));
-			for (int i = 0; i < 7; i++)
-			{
-				doc.CurrentViewMode = (ViewMode)(i % 3);
-				Application.DoEvents();
-				Console.WriteLine("PROBE " + doc.CurrentViewMode + " btns=" + main.ToolBar.ToolBar.Buttons.Count + " bars=" + doc.DockSite.Controls.OfType<CommandToolBar>().Count() + " active=" + (AppHost.R0() == doc) + " menuView=" + string.Join("|", Find(main.Menu, "View").MenuItems.Cast<MenuItem>().Select(m => m.Text)));
-			}
+			doc.CurrentViewMode = ViewMode.Fragments;
+			// The merged View menu is built before the handler sets the captions; opening it shows them.
+			MenuItem view = Find(main.Menu, "View");
+			CommandMenuItem.UpdateNativeMenu(view, false);
+			MenuItem[] items = view.MenuItems.Cast<MenuItem>().ToArray();
+			Assert.Equal("&Fragments", items.Single(m => m.Shortcut == Shortcut.F6).Text);
+			Assert.Contains("&Refresh " + doc.ShortFileName, items.Select(m => m.Text));
 		}
 	}
 }

@@ -970,6 +970,7 @@ namespace MenuReaders.Lab.Forms
                     base.Text = s;
                 }
                 actionItem.CaptionChanged += OnNameChanged;
+                followsCaption = true;
             }
             // The "%MdiList%" placeholder is checked last so it replaces any text set above with
             // the localized window label.
@@ -1229,7 +1230,8 @@ namespace MenuReaders.Lab.Forms
         }
         /// <summary>
         /// Merged menus hold clones, which do not follow the change events of their command, so
-        /// the command state is copied to the item when its menu opens.
+        /// the command state (and a caption the item shows) is copied to the item when its menu
+        /// opens.
         /// </summary>
         private void SyncState()
         {
@@ -1238,6 +1240,10 @@ namespace MenuReaders.Lab.Forms
                 base.Checked = actionItem.Checked;
                 base.Enabled = actionItem.Enabled;
                 base.Visible = actionItem.Visible;
+                if (followsCaption && base.Text != actionItem.Caption)
+                {
+                    base.Text = actionItem.Caption;
+                }
             }
         }
         public override MenuItem CloneMenu()
@@ -1248,6 +1254,7 @@ namespace MenuReaders.Lab.Forms
             // activates that command; the state change handlers stay attached only to the original
             // item.
             mi.actionItem = actionItem;
+            mi.followsCaption = followsCaption;
             return mi;
         }
         public override MenuItem MergeMenu()
@@ -1255,6 +1262,7 @@ namespace MenuReaders.Lab.Forms
             CommandMenuItem mi = new CommandMenuItem();
             mi.MergeMenu(this);
             mi.actionItem = actionItem;
+            mi.followsCaption = followsCaption;
             return mi;
         }
         #endregion
@@ -1266,6 +1274,11 @@ namespace MenuReaders.Lab.Forms
         private static SolidBrush selectedBrush;
         private static SolidBrush checkedBrush;
         private ActionItem actionItem;
+        /// <summary>
+        /// The text is the command's caption (no text of its own in the menu XML), so it changes
+        /// with the caption.
+        /// </summary>
+        private bool followsCaption;
         #endregion Object Members
     }
     /// <summary>
