@@ -1,10 +1,8 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using App.Lab.PowerSystems;
 using Xunit;
@@ -16,12 +14,6 @@ namespace Relayer.Tests
 		const int Rate = 5000;
 		const int FaultStart = 50000;
 		readonly string dir = Path.Combine(Path.GetTempPath(), "relayer-analysis-" + Guid.NewGuid().ToString("N"));
-
-		public AnalysisTests()
-		{
-			// The resource lookup needs a culture with a two-letter name, as Main sets.
-			Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-us", false);
-		}
 
 		public void Dispose()
 		{

@@ -18,7 +18,7 @@ namespace DorvaTix.Lab.Plots
 		/// </summary>
 		internal static bool IsEmfAvailable
 		{
-			get {return Type.GetType("Mono.Runtime") == null;}
+			get {return !WeifenLuo.WinFormsUI.Docking.Win32Helper.IsRunningOnMono;}
 		}
 
 		internal static bool PutEnhMetafile(IntPtr hwnd, Metafile mf)

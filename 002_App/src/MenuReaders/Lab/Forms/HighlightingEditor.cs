@@ -125,7 +125,7 @@ namespace MenuReaders.Lab.Forms
         /// <summary>
         /// False under Mono, where the control is not a RichEdit window and user32 answers 0.
         /// </summary>
-        static readonly bool mNativeEdit = Type.GetType("Mono.Runtime") == null;
+        static readonly bool mNativeEdit = !WeifenLuo.WinFormsUI.Docking.Win32Helper.IsRunningOnMono;
         const Double FONT_PT_TO_HUNDREDTH_IN = 14.4;
 
         /// <summary>

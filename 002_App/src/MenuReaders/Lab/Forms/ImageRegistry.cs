@@ -22,7 +22,7 @@ namespace MenuReaders.Lab.Forms  {
             ContextMenu = new ContextMenu();
             // Mono would give a clicked toolbar the keyboard focus, away from the document the
             // command acts on.
-            if (IsMono) {
+            if (WeifenLuo.WinFormsUI.Docking.Win32Helper.IsRunningOnMono) {
                 SetStyle(ControlStyles.Selectable, false);
             }
             ImageList = ImageRegistry.SharedImageList;
@@ -114,7 +114,7 @@ namespace MenuReaders.Lab.Forms  {
             if (!mHidden && base.Buttons != null && base.Buttons.Count != 0) {
                 ResizeButtons();
             }
-            mResizing = IsMono;
+            mResizing = WeifenLuo.WinFormsUI.Docking.Win32Helper.IsRunningOnMono;
             try {
                 base.OnSizeChanged(e);
             } finally {
@@ -248,7 +248,6 @@ namespace MenuReaders.Lab.Forms  {
         private ToolTip mToolTip;
         private bool mHidden;
         private bool mResizing;
-        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
         private EventHandler mBtnsVisChngd;
         internal static ImageList sharedImages;
         #endregion

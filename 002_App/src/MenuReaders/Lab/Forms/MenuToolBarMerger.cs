@@ -221,7 +221,7 @@ namespace MenuReaders.Lab.Forms
 			host.Menu = menu;
 			// Mono lays out the bar of a replaced menu only when the form had no menu before, and
 			// not while the old menu is still handling the click or key that led here.
-			if (Type.GetType("Mono.Runtime") != null && host.IsHandleCreated)
+			if (WeifenLuo.WinFormsUI.Docking.Win32Helper.IsRunningOnMono && host.IsHandleCreated)
 			{
 				host.BeginInvoke(new MethodInvoker(delegate
 				{
