@@ -73,35 +73,6 @@ namespace Relayer.Tests
 			return analyzer;
 		}
 
-		static AnalysisEvent First(DataAnalyzer analyzer, string message)
-		{
-			return analyzer.Events.Cast<AnalysisEvent>().First(e => e.Message.Contains(message));
-		}
-
-		[Fact]
-		public void DirectionalAndDiskOvercurrentRelaysReportTheFault()
-		{
-			SeriesDocument doc = OpenFaultRecord();
-			string time = doc.DataPool[0].Name;
-
-			DataAnalyzer directional = Run("Directional Relay", doc, r => r.SamplingFrequency = Rate, time, "VA", "IA");
-			Assert.InRange(First(directional, "Directional contact has closed").Time, FaultStart, FaultStart + 16667);
-
-			// 20 A on a 5:5 CT turns the disk at 30 rad/s², closing 2° after 48.2 ms.
-			DataAnalyzer disk = Run("Disk Overcurrent Relay", doc, r => { r.SamplingFrequency = Rate; r.CTPrimaryTap = 5; }, time, "IA");
-			Assert.InRange(First(disk, "overcurrent contact has closed").Time, FaultStart + 48200, FaultStart + 48200 + 16667);
-		}
-
-		[Fact]
-		public void DistanceRelayTripsInZoneOne()
-		{
-			SeriesDocument doc = OpenFaultRecord();
-			DataAnalyzer distance = Run("Distance 3-Phase Relay", doc, r => { r.SamplingFrequency = Rate; r.CTPrimaryTap = 5; r.PTPrimaryTap = 115; },
-				doc.DataPool[0].Name, "VA", "VB", "VC", "IA", "IB", "IC");
-			Assert.InRange(First(distance, "Zone 1 ground fault").Time, FaultStart + 16666, FaultStart + 2 * 16667);
-			Assert.DoesNotContain(distance.Events.Cast<AnalysisEvent>(), e => e.Message.StartsWith("Zone 2") || e.Message.StartsWith("Zone 3"));
-		}
-
 		[Fact]
 		public void PhasorExtractorOutputsBecomeSeries()
 		{

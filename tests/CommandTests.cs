@@ -28,7 +28,6 @@ namespace Relayer.Tests
 		/// <summary>A pane with a movable split part, as SplitMenus drives it.</summary>
 		class SplitPane : ToolPane, IDataView
 		{
-			public DockStyle PreferredDockStyle { get; set; }
 			public DockStyle OrientationSelect { get; set; }
 		}
 
@@ -109,7 +108,7 @@ namespace Relayer.Tests
 				// The command refreshes the recent list captions afterwards.
 				ActionItem first = Handler("App").CommandSet.GetCommandByName("CmdFileRecent1");
 				Assert.True(first.Visible);
-				Assert.Equal("&1 " + path.ToLower(CultureInfo.CurrentUICulture), first.Caption);
+				Assert.Equal("&1 " + path, first.Caption);
 			}
 			finally
 			{

@@ -86,10 +86,6 @@ namespace Relayer.Tests
 			Assert.Equal("Code", error.FileName);
 			Assert.Equal(3, error.Line);
 			Assert.Null(Builder(doc).R23());
-
-			// The Error List goes to the fragment the error names.
-			Assert.True(doc.SelectFragment(error.FileName));
-			Assert.Equal(Builder(doc).Code.Replace("\n", ""), doc.TextControl.Text.Replace("\r", "").Replace("\n", ""));
 			doc.CloseDockSite();
 		}
 

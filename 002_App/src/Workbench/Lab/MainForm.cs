@@ -40,7 +40,7 @@ namespace Workbench.Lab
 			// Under Mono the dock panel hides the child window area (no window regions), so
 			// documents stay tabbed there.
 			IsMdiContainer = settings.DocumentLayout == DocumentLayout.Windowed
-				&& Environment.OSVersion.Platform == PlatformID.Win32NT;
+				&& !Win32Helper.IsRunningOnMono;
 			dockPanel.DocumentStyle = IsMdiContainer ? DocumentStyle.SystemMdi : DocumentStyle.DockingWindow;
 			dockPanel.ActiveContentChanged += new EventHandler(OnActiveContentChanged);
 			dockPanel.ActiveDocumentChanged += new EventHandler(OnActiveDocumentChanged);

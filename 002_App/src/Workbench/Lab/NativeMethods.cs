@@ -13,7 +13,7 @@ namespace Workbench.Lab
 	{
 		private NativeMethods() {}
 
-		static readonly bool isWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
+		static readonly bool isWindows = !WeifenLuo.WinFormsUI.Docking.Win32Helper.IsRunningOnMono;
 
 		/// <summary>MENUITEMINFO.</summary>
 		[StructLayout(LayoutKind.Sequential)]

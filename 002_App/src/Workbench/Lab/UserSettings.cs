@@ -45,10 +45,10 @@ namespace Workbench.Lab
 			//       be different name representations...
 			string lowerValue = value.ToLower(CultureInfo.CurrentUICulture);
 			// A case-sensitive file system (Mono off Windows) needs the name as it is.
-			if (System.IO.Path.DirectorySeparatorChar == '/')
+			if (WeifenLuo.WinFormsUI.Docking.Win32Helper.IsRunningOnMono)
 				lowerValue = value;
-			// Names are stored in lower case, so a later lookup of the same file matches
-			// regardless of case.
+			// On Windows names are stored in lower case, so a later lookup of the same file
+			// matches regardless of case; under Mono they are stored as they are.
 			int index = recentFiles.IndexOf(lowerValue);
 			if (index >= 0)
 			{

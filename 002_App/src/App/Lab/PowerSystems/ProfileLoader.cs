@@ -138,8 +138,8 @@ namespace App.Lab.PowerSystems
 
                             for (int j = 0; j < analogValues.Length; j++)
                             {
-                                // The raw integer is scaled by the channel's A7. Channel j of L8
-                                // must match column 2 + j.
+                                // The raw integer is scaled by the channel's A7. Analog channel j of
+                                // the configuration must match column 2 + j.
                                 double num = config.GetAnalogChannels()[j].A7(int.Parse(lineFields[2 + j]));
                                 analogValues[j][sampleNumber] = num;
                             }

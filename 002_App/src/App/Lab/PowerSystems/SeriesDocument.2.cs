@@ -12,11 +12,9 @@ namespace App.Lab.PowerSystems
     /// </summary>
     public partial class SeriesDocument
     {
-        private ColumnHeader unitColumn;
-
         /// <summary>
-        /// Adds a list row for the new series: name, reference, type, length, order, description
-        /// and unit. The default reference carries the reference icon.
+        /// Adds a list row for the new series: name, reference, type, length, order and
+        /// description. The default reference carries the reference icon.
         /// </summary>
         private void OnSeriesAdded(object sender, SeriesEventArgs e)
         {
@@ -65,7 +63,6 @@ namespace App.Lab.PowerSystems
             item.SubItems[typeColumn.Index].Text = numerical != null ? numerical.BaseType.ToString() : "Bit";
             item.SubItems[lengthColumn.Index].Text = series.Length.ToString();
             item.SubItems[descriptionColumn.Index].Text = series.Description;
-            item.SubItems[unitColumn.Index].Text = series.Unit;
             item.ImageIndex = (numerical != null && numerical == dataPool.Selected) ? 0 : -1;
         }
 

@@ -64,19 +64,13 @@ namespace App.Lab.PowerSystems
             lengthColumn.Text = PwrsStrings.GetString("Dpf.LengthColumn");
             descriptionColumn.Text = PwrsStrings.GetString("Dpf.DescColumn");
             descriptionColumn.Width = 200;
-            unitColumn = new ColumnHeader();
-            unitColumn.Text = PwrsStrings.GetString("Dpf.UnitColumn");
             seriesList.Columns.AddRange(new ColumnHeader[] {
                 seriesColumn,
                 referenceColumn,
                 typeColumn,
                 lengthColumn,
                 orderColumn,
-                descriptionColumn,
-                unitColumn});
-            // The unit is shown next to the name; its column is added last so the other columns keep
-            // their indices.
-            unitColumn.DisplayIndex = 1;
+                descriptionColumn});
             seriesList.Dock = DockStyle.Top;
             seriesList.HeaderStyle = ColumnHeaderStyle.Clickable;
             seriesList.HideSelection = false;

@@ -571,7 +571,7 @@ namespace DorvaTix.Lab.Plots
 			{
 				if(!(Selection is DataPlot))
 				{
-					// A two-level XML payload: the outer PlotParameter carries the
+					// A two-level XML payload: the outer FolderEntry carries the
 					// assembly-qualified type name and the inner XML of the plot, so the concrete
 					// type can be rebuilt on paste.
 					Clipboard.SetDataObject(new DataObject("DorvaTix.Lab.Plots.Plot", ObjectStorage.ToXmlString(new FolderEntry(Selection.GetType().AssemblyQualifiedName, ObjectStorage.ToXmlString(Selection)))));

@@ -555,7 +555,7 @@ namespace MenuReaders.Lab.Forms
 		private static Icon GetIcon(string sFileName, int uFlags)
 		{
 			// Off Windows (Mono) there is no shell32: no icon, the window keeps its default one.
-			if (Environment.OSVersion.Platform != PlatformID.Win32NT) return null;
+			if (WeifenLuo.WinFormsUI.Docking.Win32Helper.IsRunningOnMono) return null;
 			ShellFileInfo shinfo = new ShellFileInfo();
 			// With the file attributes flag the shell does not need the file to exist; the icon
 			// comes from the name and the normal file attribute. The return value is not checked,

@@ -493,7 +493,7 @@ namespace MenuReaders.Lab.Forms
                 h.Add("CtrlShift8", 148);
                 h.Add("CtrlShift9", 149);
                 // The table is published only after it is complete, so another call never sees a
-                // partly filled table through A0.
+                // partly filled table through ShortcutCache.Items.
                 ShortcutCache.Items = h;
             }
             // The lookup is exact and case-sensitive. A null value skips the lookup and is
@@ -581,7 +581,7 @@ namespace MenuReaders.Lab.Forms
             }
             object[] menuItems;
             menuItems = (System.Collections.ArrayList)menus != null ? (object[])((System.Collections.ArrayList)menus).ToArray(typeof(global::MenuReaders.Lab.Forms.MenuItemConfig)) : null;
-            // The menus are passed through SetMenus only once, after all children are read.
+            // The menus are set on Menus only once, after all children are read.
             result.Menus = (global::MenuReaders.Lab.Forms.MenuItemConfig[])(object)ShrinkArray((System.Array)(object)menuItems, menuCount, typeof(global::MenuReaders.Lab.Forms.MenuItemConfig), true);
             ReadEndElement();
             return result;
@@ -683,8 +683,7 @@ namespace MenuReaders.Lab.Forms
             }
             object[] menuItems;
             menuItems = (System.Collections.ArrayList)menus != null ? (object[])((System.Collections.ArrayList)menus).ToArray(typeof(global::MenuReaders.Lab.Forms.MenuItemConfig)) : null;
-            // Submenus are assigned directly to Menus, whereas groups and tool band items use
-            // SetMenus.
+            // Submenus are assigned to Menus once all children are read.
             result.Menus = (global::MenuReaders.Lab.Forms.MenuItemConfig[])(object)ShrinkArray((System.Array)(object)menuItems, menuCount, typeof(global::MenuReaders.Lab.Forms.MenuItemConfig), true);
             ReadEndElement();
             return result;
@@ -829,7 +828,7 @@ namespace MenuReaders.Lab.Forms
                     UnknownNode(result);
                 }
             Reader.MoveToElement();
-            // An Item with no content gets a null menu array passed to SetMenus.
+            // An Item with no content gets a null menu array in Menus.
             if (Reader.IsEmptyElement)
             {
                 Reader.Skip();

@@ -33,7 +33,7 @@ namespace Workbench.Lab.ToolPanes
 		/// <summary>Creates a new <see cref="PropertiesWindow"/> instance.</summary>
 		public PropertiesWindow()
 		{
-			// Keeps focus changes from being tracked for this pane.
+			// No 3D frame is painted around this pane.
 			this.DrawFrame = false;
 		}
 
