@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -164,6 +165,38 @@ namespace Relayer.Tests
 			plot.OpenFile("#X", true);
 			Run(Handler("Plot"), "CmdViewRangeSetCH2", plot);
 			Assert.Equal(PlotTool.ResizeHorizontal, plot.CurrentTool);
+		}
+
+		[Fact]
+		public void WrappedToolBarButtonsShowInTheExpandPopup()
+		{
+			MainForm main = TestHost.Ensure();
+			DocumentForm doc = AppHost.OpenFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "comtrade", "rec_ascii.cfg"));
+			CommandToolBar bar = main.ToolBar;
+			Rectangle drawn = Rectangle.Empty;
+			bar.ToolBar.Invalidated += (s, e) => drawn = e.InvalidRect;
+			try
+			{
+				// Widened and back at the default width, the series and Split buttons wrap below the strip.
+				foreach (int width in new[] { 1278, 800 })
+				{
+					drawn = Rectangle.Empty;
+					main.Width = width;
+					Application.DoEvents();
+					// The buttons wrapped anew are drawn again across the toolbar.
+					Assert.Equal(bar.ToolBar.Width, drawn.Width);
+					// The pointer on the more-rows arrow.
+					typeof(Control).GetMethod("OnMouseEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bar, new object[] { EventArgs.Empty });
+					foreach (ToolBarButton button in bar.ToolBar.Buttons)
+						Assert.True(!button.Visible || button.Rectangle.Top < bar.ToolBar.Height, button.Text);
+				}
+			}
+			finally
+			{
+				main.Width = 800;
+				doc.Modified = false;
+				doc.DockSite.CloseForm();
+			}
 		}
 
 		[Fact]

@@ -131,6 +131,29 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void PropertiesOpenedAfterTheDocumentShowsItsSelection()
+		{
+			string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "comtrade", "rec_ascii.cfg");
+			SeriesDocument doc = app.Ui(() => (SeriesDocument)AppHost.OpenFile(file));
+			try
+			{
+				object series = app.Ui(() => Find<ListView>(doc.DockSite).Items[1].Tag);
+				app.Ui(() => doc.SetSelection(series));
+				// F4 with the document active, then again after the caption's cross hid the pane.
+				for (int i = 0; i < 2; i++)
+				{
+					ToolPane props = app.Ui(() => AppHost.OpenToolWindow("Properties"));
+					Assert.Same(series, app.Ui(() => Find<PropertyGrid>(props.DockSite).SelectedObject));
+					app.Ui(() => props.DockSite.Pane.CloseActiveContent());
+				}
+			}
+			finally
+			{
+				Close(doc);
+			}
+		}
+
+		[Fact]
 		public void ErrorListListsFailedBuildSortsAndGoesToTheLine()
 		{
 			ErrorListPane errors = (ErrorListPane)app.Ui(() => AppHost.OpenToolWindow("ErrorList"));

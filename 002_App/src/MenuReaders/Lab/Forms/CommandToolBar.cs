@@ -35,7 +35,7 @@ namespace MenuReaders.Lab.Forms
         private void ToolBar_MouseMove(object sender, MouseEventArgs e)
         {
             // tool bar is docked
-            if ((toolBar.Parent == this) && (toolBar.Height > this.Height * 3 / 2))
+            if ((toolBar.Parent == this) && (RowsHeight > this.Height * 3 / 2))
             {
                 Point mouse = new Point(e.X, e.Y);
                 int buttonSize = toolBar.ButtonSize.Height;
@@ -91,6 +91,23 @@ namespace MenuReaders.Lab.Forms
             toolBar.ResizeButtons();
             this.PerformLayout();
             InvalidateDropArrow();
+        }
+
+        /// <summary>
+        /// Gets the height of all the wrapped rows, down to the lowest button's bottom edge. Mono's
+        /// toolbar keeps the height of the strip or popup it fills however many rows it wraps to.
+        /// </summary>
+        private int RowsHeight
+        {
+            get
+            {
+                int height = toolBar.Height;
+                foreach (ToolBarButton button in toolBar.Buttons)
+                {
+                    height = Math.Max(height, button.Rectangle.Bottom);
+                }
+                return height;
+            }
         }
 
         internal void UpdateHeight()
@@ -234,7 +251,7 @@ namespace MenuReaders.Lab.Forms
         {
             // The popup opens only when more than two rows are hidden and mouse-leave is not being
             // ignored.
-            if ((toolBar.Height > 2 * this.Height) && toolBar.Parent == this && (ignoreMouseLeave == false))
+            if ((RowsHeight > 2 * this.Height) && toolBar.Parent == this && (ignoreMouseLeave == false))
             {
                 Expand();
             }
@@ -343,7 +360,7 @@ namespace MenuReaders.Lab.Forms
             // Half a scroll bar wide is used as the size of the arrow drawn to show that more rows
             // are hidden.
             int scrollBarWidth = SystemInformation.VerticalScrollBarWidth / 2;
-            if ((toolBar.Height > 2 * this.Height))
+            if ((RowsHeight > 2 * this.Height))
             {
                 int buttonRight;
                 if ((this.RightToLeft == RightToLeft.Yes))

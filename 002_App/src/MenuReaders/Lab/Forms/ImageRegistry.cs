@@ -117,6 +117,10 @@ namespace MenuReaders.Lab.Forms  {
             mResizing = WeifenLuo.WinFormsUI.Docking.Win32Helper.IsRunningOnMono;
             try {
                 base.OnSizeChanged(e);
+                // Mono's toolbar wraps its buttons anew on a resize but does not repaint them.
+                if (mResizing) {
+                    Invalidate();
+                }
             } finally {
                 mResizing = false;
             }

@@ -537,6 +537,12 @@ namespace Workbench.Lab.ToolPanes
 		{
 			if (this.Visible)
 			{
+				// Opened with no window activated since (first shown after the document, or the
+				// cross cleared it), the pane follows the active document.
+				if (feedbackUI == null)
+				{
+					feedbackUI = AppHost.ActiveEditor;
+				}
 				// The list is loaded before the handlers are wired, so the pane shows current
 				// state as soon as it becomes visible.
 				Window_SelectionChanged(AppHost.GetCommands().ActiveWindow, EventArgs.Empty);
