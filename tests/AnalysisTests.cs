@@ -151,6 +151,45 @@ namespace Relayer.Tests
 			}
 		}
 
+		[Fact]
+		public void AWrongLengthInputIsReportedAndTheRunShowsNoResults()
+		{
+			SeriesDocument doc = OpenFaultRecord();
+			doc.ResolveNameConflicts(new DataSeries[] { new NumericalSeries("Short", new double[100]) });
+			using (var form = new DataAnalysisForm())
+			using (var closer = TestHost.CloseModals())
+			{
+				form.SetEditor(doc);
+				form.Show();
+				var selector = Field<ComboBox>(form, "analyzerSelector");
+				selector.SelectedIndex = selector.Items.Cast<DataAnalyzerInfo>().ToList().FindIndex(a => a.Name == "Offline Phasor Extractor");
+				var inputs = Field<ListView>(form, "inputsView");
+				var analyze = Field<Button>(form, "analyzeButton");
+				Action click = () => { Field<TabControl>(form, "tabControl").SelectedTab = Field<TabPage>(form, "analysisPage"); analyze.PerformClick(); };
+				inputs.Items[0].Tag = doc.DataPool[0];
+				inputs.Items[1].Tag = doc.DataPool["IA"];
+				click();
+				Assert.NotEmpty(Field<ListView>(form, "resultsView").Items);
+
+				inputs.Items[1].Tag = doc.DataPool["Short"];
+				click();
+				Assert.Equal(2, closer.Closed);
+				Assert.Empty(Field<ListView>(form, "resultsView").Items);
+				Assert.True(analyze.Enabled);
+			}
+		}
+
+		[Fact]
+		public void ThreePhaseRelayReRunListsItsEventsOnce()
+		{
+			SeriesDocument doc = OpenFaultRecord();
+			string[] names = { doc.DataPool[0].Name, "VA", "VB", "VC", "IA", "IB", "IC" };
+			DataAnalyzer relay = Run("Disk Overcurrent 3-Phase Relay", doc, r => r.SamplingFrequency = Rate, names);
+			int count = relay.Events.Count;
+			relay.GetType().GetMethod("Analyze").Invoke(relay, names.Select(n => (object)doc.DataPool[n].DataHolder).ToArray());
+			Assert.Equal(count, relay.Events.Count);
+		}
+
 		static T Field<T>(object o, string name)
 		{
 			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);

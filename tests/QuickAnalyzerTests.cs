@@ -165,7 +165,7 @@ namespace Relayer.Tests
 			try
 			{
 				QuickAnalyzerDocument doc = OpenThresholdAnalyzer(ThresholdCode);
-				string dll = Path.Combine(dir, "threshold.dll");
+				string dll = Path.Combine(dir, "Threshold.dll");
 				using (AnswerSaveDialog(dll))
 				{
 					doc.RegisterAnalyzer();
@@ -174,7 +174,7 @@ namespace Relayer.Tests
 
 				DataAnalyzerCollection col = DataAnalyzerCollection.Load();
 				DataAnalyzerInfo info = col.Analyzers.Single(a => a.Name == Builder(doc).I23());
-				Assert.Equal(dll, info.AssemblyFile, true);
+				Assert.Equal(dll, info.AssemblyFile);
 				Assert.Equal("QuickAnalyzers." + Builder(doc).I23().Replace(' ', '_'), info.TypeName);
 				// The analysis dialog creates it from the registry entry.
 				Assert.NotNull(info.Analyzer.GetType().GetMethod("Analyze"));

@@ -166,7 +166,7 @@ namespace Relayer.Tests
 			list.Items[1].Selected = true;
 			list.Items[4].Selected = true;
 			// The grid is rebuilt by a timer 200 ms after the last selection change.
-			for (int i = 0; i < 100 && grid.DataSource == null; i++)
+			for (int i = 0; i < 100 && grid.DataSource is object[]; i++)
 			{
 				System.Windows.Forms.Application.DoEvents();
 				Thread.Sleep(10);

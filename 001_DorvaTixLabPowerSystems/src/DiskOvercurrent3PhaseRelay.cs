@@ -34,6 +34,7 @@ namespace DorvaTix.Lab.PowerSystems
 		public void Analyze(int[] time, double[] vA, double[] vB, double[] vC, double[] iA, double[] iB, double[] iC)
 		{
 			ArrayUtil.ValidateSameLength(time, iA, iB, iC, vA, vB, vC);
+			BeginAnalysis();
 
 			int iTimeBegin = GetStartingTimeIndex(time);
 			int iTimeEnd = GetEndingTimeIndex(time);

@@ -74,6 +74,7 @@ namespace DorvaTix.Lab.PowerSystems
 		public void Analyze(int[] time, double[] waveform)
 		{
 			ArrayUtil.ValidateSameLength(time, waveform);
+			BeginAnalysis();
 
 			// An empty time array throws here.
 			ReportEvent(time[0], "Phasor Extractor: Analysis started.");

@@ -44,8 +44,8 @@ namespace Workbench.Lab
 				return;
 
 			string assemblyFile = args.LoadedAssembly.Location;
-			// Assemblies under the plugins folder are matched by their lowercased path relative to
-			// the base directory, so a registered assemblyFile must use that form.
+			// Assemblies under the plugins folder are matched by their path relative to the base
+			// directory, without regard to case, so a registered assemblyFile must use that form.
 			if (PathHelper.IsUnderPluginsDir(assemblyFile, AppDomain.CurrentDomain.BaseDirectory))
 				assemblyFile = assemblyFile.Substring(AppDomain.CurrentDomain.BaseDirectory.Length).ToLower(CultureInfo.InvariantCulture);
 
@@ -54,14 +54,14 @@ namespace Workbench.Lab
 				EditorTypeInfo item = fileOpenFilterItems[i];
 				// Only unresolved entries are looked up, so an editor registered with an actual
 				// Type is never replaced.
-				if (item.Type == null && item.AssemblyFile == assemblyFile)
+				if (item.Type == null && string.Compare(item.AssemblyFile, assemblyFile, true, CultureInfo.InvariantCulture) == 0)
 					item.Type = args.LoadedAssembly.GetType(item.TypeName);
 			}
 
 			for (int i = 0; i < openWithFilterItems.Length; i++)
 			{
 				EditorTypeInfo item = openWithFilterItems[i];
-				if (item.Type == null && item.AssemblyFile == assemblyFile)
+				if (item.Type == null && string.Compare(item.AssemblyFile, assemblyFile, true, CultureInfo.InvariantCulture) == 0)
 					item.Type = args.LoadedAssembly.GetType(item.TypeName);
 			}
 		}

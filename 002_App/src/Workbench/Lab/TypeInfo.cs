@@ -24,14 +24,14 @@ namespace Workbench.Lab
         /// <param name="assemblyFile"></param>
         public TypeInfo(string name, string typeName, string assemblyFile)
         {
-            // Only typeName is checked here; a null assemblyFile would throw at ToLower below.
+            // Only typeName is checked here.
             if (TextUtil.IsEmpty(typeName))
             {
                 throw new ArgumentNullException("assemblyFile");
             }
-            // The assembly path is stored lower-cased with the invariant culture, both here and in
-            // the setter, so paths compare without regard to case.
-            this.assemblyFile = assemblyFile.ToLower(CultureInfo.InvariantCulture);
+            // The assembly path keeps its case, as file names are case-sensitive on some systems;
+            // paths are compared without regard to case.
+            this.assemblyFile = assemblyFile;
             this.typeName = typeName;
             this.name = name;
         }
@@ -78,7 +78,7 @@ namespace Workbench.Lab
         public string AssemblyFile
         {
             get { return assemblyFile; }
-            set { assemblyFile = value.ToLower(CultureInfo.InvariantCulture); }
+            set { assemblyFile = value; }
         }
 
         /// <summary>

@@ -34,6 +34,7 @@ namespace App.Lab.PowerSystems
             analyzerProperties.SelectedObject = analyzer;
             analyzeButton.Enabled = analyzerMethod != null;
 
+            dataSelector.Visible = false;
             inputsView.BeginUpdate();
             inputsView.Items.Clear();
             foreach(ParameterInfo parameter in analyzerParameters)

@@ -636,12 +636,15 @@ namespace App.Lab.PowerSystems
                     analyzerMethod.Invoke(analyzer, objs);
                 }
             }
-            finally
+            catch(TargetInvocationException e)
             {
-                // AnalysisFinished runs through Invoke on the UI thread even when the analyzer
-                // throws, so the Analyze button is always re-enabled.
-                Invoke(new MethodInvoker(AnalysisFinished));
+                // A failed run reports the analyzer's message and shows no results.
+                resultsView.Items.Clear();
+                analyzeButton.Enabled = true;
+                AppHost.ShowError(e.InnerException.Message);
+                return;
             }
+            Invoke(new MethodInvoker(AnalysisFinished));
         }
 
         private void AnalysisFinished()
@@ -664,8 +667,6 @@ namespace App.Lab.PowerSystems
             AppHost.ShowInfo("Analysis complete.");
 
             tabControl.SelectedTab = resultsPage;
-            // Counting here means a run that failed still advances the number used in output
-            // names.
             analysisCount++;
         }
 	}

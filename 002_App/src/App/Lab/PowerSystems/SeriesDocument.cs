@@ -96,6 +96,9 @@ namespace App.Lab.PowerSystems
             dataGrid.CaptionVisible = false;
             dataGrid.Dock = DockStyle.Fill;
             dataGrid.TabIndex = 5;
+            // With nothing to show the grid is bound to an empty list: Mono's grid fails on entering
+            // or leaving with none.
+            dataGrid.SetDataBinding(new object[0], null);
             dataGrid.Enter += new EventHandler(this.OnGridEnter);
             refreshTimer.Enabled = false;
             refreshTimer.Interval = 200;
@@ -247,8 +250,8 @@ namespace App.Lab.PowerSystems
         }
 
         /// <summary>
-        /// The dialog is created once and reused. Updating stays suspended while it is modal, so
-        /// pool changes made in the dialog refresh the list once when it closes.
+        /// The dialog is created once and reused. The list keeps redrawing while it is modal, as
+        /// Mono's list paints the rows the dialog exports even while updating is suspended.
         /// </summary>
         public void ShowAnalysis()
         {
@@ -259,10 +262,8 @@ namespace App.Lab.PowerSystems
             }
             if (!analysisForm.Visible)
             {
-                SetUpdating(true);
                 analysisForm.SetEditor(this);
                 analysisForm.ShowDialog();
-                SetUpdating(false);
             }
         }
 
@@ -466,7 +467,7 @@ namespace App.Lab.PowerSystems
         /// </summary>
         protected override void OnClosing(CancelEventArgs e)
         {
-            dataGrid.SetDataBinding(null, null);
+            dataGrid.SetDataBinding(new object[0], null);
             base.OnClosing(e);
         }
 
@@ -520,7 +521,7 @@ namespace App.Lab.PowerSystems
         {
             if (ArrayUtil.IsNullOrEmpty(selectedSeries))
             {
-                dataGrid.SetDataBinding(null, null);
+                dataGrid.SetDataBinding(new object[0], null);
                 return;
             }
             bool flag = false;
@@ -547,7 +548,7 @@ namespace App.Lab.PowerSystems
             }
             if (flag)
             {
-                dataGrid.SetDataBinding(null, null);
+                dataGrid.SetDataBinding(new object[0], null);
                 return;
             }
             if (numericalSeries == null)
