@@ -134,27 +134,145 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
-		public void PlotManagerListsThePlotsOfTheActivatedGroup()
+		public void PolarPlotOfANewGroupBuildsAndDrawsItsCurve()
 		{
 			SurfacePlot group = new SurfacePlot();
 			group.InitializeNew();
+			group.SetPlotArea(new Rectangle(0, 0, 100, 80));
+			group.ZoomTo(-3, -3, 3, 3, false);
+			PolarPlot polar = group.Plots.OfType<PolarPlot>().Single();
+			Assert.False(polar.Visible);
+			polar.Visible = true;
+			polar.Formula = "return 2;";
+			polar.LineColor = Color.Red;
+			polar.PointCharacter = '\0';
+			group.ClearCompiledCode();
+			Assert.True(group.BuildOptions.BuildSucceeded);
+			using(Bitmap bmp = group.RenderToBitmap())
+			{
+				// The circle r = 2: (0, 2) -> (50, 13), (-2, 0) -> (17, 40); its centre stays clear.
+				Assert.True(IsRed(bmp.GetPixel(50, 13)));
+				Assert.True(IsRed(bmp.GetPixel(16, 40)) || IsRed(bmp.GetPixel(17, 40)));
+				Assert.False(IsRed(bmp.GetPixel(50, 40)));
+			}
+		}
+
+		[Fact]
+		public void FormulaGroupSavedAndReopenedKeepsItsFormulasAndParameters()
+		{
+			TestHost.Ensure();
+			PlotGroupPane pane = new PlotGroupPane();
+			pane.OpenFile("#X", true);
+			Assert.True(pane.CanSave);
+			PolarPlot polar = pane.PlotGroup.Plots.OfType<PolarPlot>().Single();
+			polar.Visible = true;
+			polar.Declarations = "public double A { get; set; }";
+			polar.Initializer = "A = 1;";
+			polar.Formula = "return A * t;";
+			pane.PlotGroup.XAxis.B26(-7);
+			pane.BuildCode();
+			polar.Parameters.GetType().GetProperty("A").SetValue(polar.Parameters, 3.0, null);
+			string file = Path.Combine(Path.GetTempPath(), "relayer-" + Guid.NewGuid().ToString("N") + ".plt");
+			pane.Document.SaveToFile(file);
+			pane.IsDrawing = true;
+			pane.CloseDockSite();
+
+			PlotGroupPane reopened = (PlotGroupPane)AppHost.OpenFile(file);
+			PolarPlot p = reopened.PlotGroup.Plots.OfType<PolarPlot>().Single();
+			Assert.Equal(new[] { false, false, true }, reopened.PlotGroup.Plots.Cast<Plot2DBase>().Select(x => x.Visible));
+			Assert.Equal("return A * t;", p.Formula);
+			Assert.Equal(-7, reopened.PlotGroup.XAxis.Minimum);
+			Assert.Equal(6, ((IPolarFunction)p.Parameters).f(2), 6);
+			// The reopened group is drawn in its whole area, and Drawing Setup shows its options.
+			Assert.Equal(reopened.PlotGroup.Area.GetInnerBounds(new Rectangle(Point.Empty, reopened.PlotGroup.Area.Size)).Size, reopened.GetCanvas().Size);
+			reopened.ShowProperties();
+			Assert.Same(reopened.PlotGroup.Options, ((ComboItemWrapper)reopened.Selection).Value);
+			reopened.IsDrawing = true;
+			reopened.CloseDockSite();
+			File.Delete(file);
+		}
+
+		[Fact]
+		public void SavingAGroupWithSeriesPlotsIsRefusedWithAMessageAndTheGroupStaysOpen()
+		{
+			TestHost.Ensure();
+			string file = Path.Combine(Path.GetTempPath(), "relayer-" + Guid.NewGuid().ToString("N") + ".plt");
+			PlotGroupPane pane = new PlotGroupPane();
+			pane.OpenFile(file);
+			pane.Document.SaveToFile(file);
+			DataPlot data = new DataPlot();
+			data.SetData(new float[] { 0, 1 }, new float[] { 0, 1 }, DataSortMode.SortedX);
+			pane.AddPlot(data);
+			string saved = File.ReadAllText(file);
+			// Closing asks to save (Yes); the refusal is shown and the closing stops.
+			using(TestHost.ModalCloser closer = TestHost.CloseModals(DialogResult.Yes))
+			{
+				pane.CloseDockSite();
+				Assert.Equal(2, closer.Closed);
+			}
+			Assert.True(pane.Modified);
+			Assert.NotNull(pane.PlotGroup);
+			Assert.Equal(saved, File.ReadAllText(file));
+			pane.IsDrawing = true;
+			pane.Modified = false;
+			pane.CloseDockSite();
+			File.Delete(file);
+		}
+
+		[Fact]
+		public void DrawingSetupSmoothingAntiAliasesTheCurves()
+		{
+			DataPlot plot = new DataPlot();
+			plot.SetData(new float[] { 0, 2 }, new float[] { 0, 1 }, DataSortMode.SortedX);
+			plot.LineColor = Color.Red;
+			SurfacePlot chart = Chart(0, 2, 0, 2);
+			chart.AddPlot(plot);
+			Func<bool> blended = () =>
+			{
+				using(Bitmap bmp = chart.RenderToBitmap())
+				{
+					// The line crosses column 25 at row 70; smoothing blends its edge with the white.
+					return Enumerable.Range(60, 20).Select(y => bmp.GetPixel(25, y)).Any(c => c.R == 255 && c.G > 0 && c.G < 255);
+				}
+			};
+			Assert.False(blended());
+			chart.Options.Smoothing = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+			Assert.True(blended());
+		}
+
+		[Fact]
+		public void PlotManagerListsThePlotsOfTheActivatedGroupAndFollowsThem()
+		{
+			TestHost.Ensure();
+			PlotGroupPane pane = new PlotGroupPane();
+			pane.OpenFile("#X", true);
 			DataPlot data = new DataPlot();
 			data.Title = "IA";
 			data.SetData(new float[] { 0, 1 }, new float[] { 0, 1 }, DataSortMode.SortedX);
-			group.AddPlot(data);
-			PlotGroupPane pane = new PlotGroupPane();
-			typeof(PlotGroupPane).GetField("plotGroup", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(pane, group);
-			pane.SetSelection(data);
+			pane.AddPlot(data);
+			pane.CurrentViewMode = ViewMode.Split;
 
-			TestHost.Ensure();
 			PlotManagerPanel manager = new PlotManagerPanel();
-			manager.EnsureLoaded();
+			manager.Show2();
 			WindowEvents.RaiseWindowActivated(pane, EventArgs.Empty);
 			Assert.Same(pane, manager.GetActivePlotGroup());
 			ListView list = manager.GetDockSite().Controls.OfType<ListView>().Single();
-			Assert.Equal(new[] { "f(x)", "x(t), y(t)", "IA" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
-			Assert.Equal(new[] { false, false, true }, list.Items.Cast<ListViewItem>().Select(i => i.Checked));
-			Assert.Equal(new[] { false, false, true }, list.Items.Cast<ListViewItem>().Select(i => i.Selected));
+			Assert.Equal(new[] { "f(x)", "x(t), y(t)", "r(t)", "IA" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+			Assert.Equal(new[] { false, false, false, true }, list.Items.Cast<ListViewItem>().Select(i => i.Checked));
+			Assert.Equal(new[] { false, false, false, true }, list.Items.Cast<ListViewItem>().Select(i => i.Selected));
+
+			// A duplicate shows at once; a plot switched on shows in the fragments tree at once.
+			pane.SetSelection(pane.PlotGroup.Plots[0]);
+			pane.DuplicatePlot();
+			Assert.Equal("Copy of f(x)", list.Items[4].Text);
+			list.Items[2].Checked = true;
+			Application.DoEvents();
+			TreeView tree = (TreeView)typeof(CodeDocumentPane).GetField("fragmentsTree", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pane);
+			Assert.Contains(tree.Nodes.Cast<TreeNode>(), n => n.Text == "r(t) (PolarPlot)");
+			pane.IsDrawing = true;
+			pane.Modified = false;
+			pane.CloseDockSite();
+			manager.CloseDockSite();
 		}
 	}
 }

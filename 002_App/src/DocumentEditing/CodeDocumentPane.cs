@@ -358,7 +358,7 @@ namespace DocumentEditing
 		/// Selection order after a rebuild: the node that was selected before, then the first
 		/// property with non-empty code, then the first property, otherwise nothing.
 		/// </summary>
-		private void PopulateTree()
+		protected void PopulateTree()
 		{
 			ClearTree();
 

@@ -237,8 +237,16 @@ namespace DocumentEditing
     public new void AutoHide()
     {
       // Saves in place when possible; a dialog is shown only if the file is missing or
-      // write-denied.
-      Save(false);
+      // write-denied. A save the document refuses is told and leaves it modified, so a closing
+      // that asked for it stops.
+      try
+      {
+        Save(false);
+      }
+      catch (NotSupportedException ex)
+      {
+        AppHost.ShowError(ex.Message);
+      }
     }
 
     public void Save(bool changeFile)

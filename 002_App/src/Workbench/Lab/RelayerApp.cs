@@ -57,6 +57,12 @@ namespace Workbench.Lab
                 "Quick Analyzer Editor",
                 typeof(QuickAnalyzerDocument)
                 );
+			fileFilters.Register("PlotGroup",
+                "Plot Groups",
+                "*.plt",
+                "Plot Group Editor",
+                typeof(PlotGroupPane)
+                );
 			fileFilters.Register("Text",
                 "Text Files",
                 "*.txt;*.cs;*.xml;*.log;*.*",

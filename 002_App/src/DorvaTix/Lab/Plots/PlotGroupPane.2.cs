@@ -21,6 +21,18 @@ namespace DorvaTix.Lab.Plots
 		}
 
 		/// <summary>
+		/// Builds the code after a plot is switched on; shown fragments list its sections at once.
+		/// </summary>
+		internal void BuildShownCode()
+		{
+			BuildCode();
+			if(CurrentViewMode != DocumentEditing.ViewMode.Document)
+			{
+				PopulateTree();
+			}
+		}
+
+		/// <summary>
 		/// "Crop" is the drawing switched off (IsDrawing).
 		/// </summary>
 		internal bool IsCropEnabled()

@@ -189,8 +189,10 @@ namespace DorvaTix.Lab.Plots
 				plotGroup = new SurfacePlot();
 				plotGroup.InitializeNew();
 			}
-			// Restores the saved panel size before any code is built or drawn.
+			// Restores the saved panel size before any code is built or drawn; the canvas is laid
+			// out in it even when the size is the panel's own (a new group).
 			this.plotPanel.Size = plotGroup.Area.Size;
+			plotPanel_SizeChanged(this, EventArgs.Empty);
 			BuildCode(between);
 			DefineContext(GetContextObjects());
 			SendUpdateViews();
@@ -407,11 +409,13 @@ namespace DorvaTix.Lab.Plots
 		}
 
 		/// <summary>
-		/// Any image built from the old code is discarded first. The redraw is delayed so several
-		/// quick triggers cause only one render.
+		/// A running render is stopped and any image built from the old code discarded first, as
+		/// the plots' owners are replaced. The redraw is delayed so several quick triggers cause
+		/// only one render.
 		/// </summary>
 		protected override void OnLoadCompiledCode(Assembly assembly)
 		{
+			StopDrawing();
 			ClearImage();
 			if(assembly != null)
 			{
@@ -952,7 +956,7 @@ namespace DorvaTix.Lab.Plots
 
 		public void ShowProperties()
 		{
-			SetSelection(new FolderEntry(PlotStrings.GetString("DrawingSetupDlg.Title"), plotGroup.Options));
+			SetSelection(new ComboItemWrapper(PlotStrings.GetString("DrawingSetupDlg.Title"), plotGroup.Options));
 			AppHost.OpenToolWindow("Properties");
 		}
 

@@ -26,7 +26,7 @@ namespace DorvaTix.Lab.Plots
 				// A formula plot switched on gets its code sections and is compiled.
 				if(visible && plot.Programmable)
 				{
-					plotList.BeginInvoke(new MethodInvoker(plotPane.BuildCode));
+					plotList.BeginInvoke(new MethodInvoker(plotPane.BuildShownCode));
 				}
 				else
 				{

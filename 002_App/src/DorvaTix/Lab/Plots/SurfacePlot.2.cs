@@ -36,8 +36,8 @@ namespace DorvaTix.Lab.Plots
 		}
 
 		/// <summary>
-		/// Fills a new plot group: a y = f(x) plot and an x(t), y(t) plot, both hidden until they
-		/// are switched on (Plot Manager) and given their formulas.
+		/// Fills a new plot group: a y = f(x) plot, an x(t), y(t) plot and a polar r = f(t) plot,
+		/// all hidden until they are switched on (Plot Manager) and given their formulas.
 		/// </summary>
 		public void InitializeNew()
 		{
@@ -52,6 +52,10 @@ namespace DorvaTix.Lab.Plots
 			xyt.TStep = (float)(Math.PI / 90);
 			xyt.Visible = false;
 			AddPlot(xyt);
+			PolarPlot polar = new PolarPlot();
+			polar.Title = "r(t)";
+			polar.Visible = false;
+			AddPlot(polar);
 		}
 
 		/// <summary>

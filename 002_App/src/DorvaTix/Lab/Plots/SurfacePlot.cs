@@ -499,6 +499,15 @@ namespace DorvaTix.Lab.Plots
 
 		protected override void WriteFile(string fileName)
 		{
+			// The file holds the formula plots Plots lists; series plots keep their data only in
+			// memory, so a group with them is refused before the file is touched.
+			foreach(Plot2DBase plot in Plots)
+			{
+				if(plot is DataPlot)
+				{
+					throw new NotSupportedException(PlotStrings.GetString("Text.SeriesNotSaved"));
+				}
+			}
 			ObjectStorage.WriteXmlFile(this, fileName);
 		}
 

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 namespace DorvaTix.Lab.Plots
@@ -17,13 +19,37 @@ namespace DorvaTix.Lab.Plots
 		}
 	}
 
+	/// <summary>
+	/// How a plot group is drawn (Drawing Setup); every render hands its Graphics to A42.
+	/// </summary>
 	public sealed class RenderOptions
 	{
+		private SmoothingMode smoothing = SmoothingMode.Default;
+
 		internal RenderOptions()
 		{
 		}
+
+		[Description("How lines and curves are smoothed (anti-aliased).")]
+		[DefaultValue(SmoothingMode.Default)]
+		public SmoothingMode Smoothing
+		{
+			get {return smoothing;}
+			set
+			{
+				// The Graphics refuses Invalid, so it is refused here, in the grid, and not while
+				// drawing.
+				if(value == SmoothingMode.Invalid)
+				{
+					throw new System.ArgumentException("SmoothingMode.Invalid cannot be used.");
+				}
+				smoothing = value;
+			}
+		}
+
 		internal void A42(System.Drawing.Graphics gph)
 		{
+			gph.SmoothingMode = smoothing;
 		}
 	}
 }
