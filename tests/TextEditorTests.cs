@@ -37,9 +37,9 @@ namespace Relayer.Tests
 			return (T)((ProviderTypeInfo)AppHost.CommandSets.InnerList[name]).Provider;
 		}
 
-		TextDocument Open(string text)
+		TextDocument Open(string text, string name = "notes.txt")
 		{
-			string path = Path.Combine(temp, "notes.txt");
+			string path = Path.Combine(temp, name);
 			File.WriteAllText(path, text);
 			TextDocument doc = new TextDocument();
 			doc.OpenFile(path);
@@ -180,6 +180,35 @@ namespace Relayer.Tests
 				Assert.NotEqual(Color.FromArgb(0, 0, 255), Color.FromArgb(at(4).ToArgb()));	// n
 				Assert.Equal("int n; // int\nstring s = \"int\";\n", editor.Text);
 			}
+		}
+
+		[Fact]
+		public void TypedBraceLinesAreSavedAsTypedAfterTheirLineIsHighlighted()
+		{
+			TextDocument doc = Open("", "code.cs");
+			HighlightingEditor editor = doc.TextControl;
+			editor.SelectedText = "int f() { return 1; }";
+			// Enter re-highlights the typed line; saving re-highlights the last one, whose last
+			// character was deleted.
+			typeof(HighlightingEditor).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { new KeyEventArgs(Keys.Enter) });
+			editor.SelectedText = "{ \\{} }x";
+			editor.Select(editor.TextLength - 1, 1);
+			editor.SelectedText = "";
+			doc.Save(false);
+			Assert.Equal("int f() { return 1; }\n{ \\{} }", File.ReadAllText(doc.FileName));
+			editor.Select(12, 1);
+			Assert.Equal(Color.FromArgb(0, 0, 255), Color.FromArgb(editor.SelectionColor.ToArgb()));	// return
+		}
+
+		[Fact]
+		public void XmlFileWithADeclarationGetsTheXmlColours()
+		{
+			HighlightingEditor editor = Open("<?xml version=\"1.0\"?>\n<!-- c -->\n<a b=\"s\"/>\n", "data.xml").TextControl;
+			Func<int, Color> at = i => { editor.Select(i, 1); return Color.FromArgb(editor.SelectionColor.ToArgb()); };
+			Assert.Equal(Color.FromArgb(0, 128, 0), at(24));		// <!-- c -->
+			Assert.Equal(Color.FromArgb(0xA3, 0x15, 0x15), at(33));	// <a
+			Assert.Equal(Color.FromArgb(0, 0, 255), at(38));		// "s"
+			Assert.Equal(Color.FromArgb(editor.ForeColor.ToArgb()), at(36));	// b
 		}
 
 		[Fact]

@@ -582,12 +582,21 @@ namespace MenuReaders.Lab.Forms
                 mModifying = true;
                 // Highlighting the full RTF replaces the content, so the undo history is cleared
                 // and the caret is put at the start. Mono's RTF has no \viewkind, where the colour
-                // table goes, so one is put before its first \pard; and it ends the last line with
-                // a \par too, which would read back as an added empty line, so that one is dropped.
+                // table goes, so one is put before its first \pard. The text, from \pard to the
+                // closing brace, holds no groups. Mono mostly ends the last line with a \par too,
+                // which would read back as an added empty line, so one at the end is dropped; the
+                // colours of an earlier highlighting are dropped there and from the header, as a
+                // second colour table would mix up the colours. Mono's writer escapes the braces of
+                // a text run only within the run's length before escaping, so a brace after an
+                // escaped character is left bare and would read back as a group end: every bare
+                // brace is escaped.
                 string rtf = this.Rtf;
                 if (!mNativeEdit)
                 {
-                    rtf = rtf.Remove(rtf.LastIndexOf(@"\par"), 4);
+                    Int32 body = rtf.IndexOf(@"\pard"), end = rtf.LastIndexOf('}');
+                    string text = Regex.Replace(rtf.Substring(body, end - body), @"(?<!\\)((?:\\\\)*)(?:\\cf\d+ ?|\\par\s*$)", "$1");
+                    text = Regex.Replace(text, @"(?<!\\)((?:\\\\)*)([{}])", @"$1\$2");
+                    rtf = Regex.Replace(rtf.Substring(0, body), @"\{\\colortbl[^}]*\}", "") + text + rtf.Substring(end);
                     rtf = new Regex(@"\\pard").Replace(rtf, @"\viewkind4\pard", 1);
                 }
                 this.Rtf = mHighlighter.Highlight(rtf);
@@ -614,7 +623,14 @@ namespace MenuReaders.Lab.Forms
         /// </summary>
         private void changeHighlighter(HighlightingEditor ctl, HighlightConfiguration highlighter)
         {
-            if (highlighter != null)
+            if (highlighter != null && !mNativeEdit)
+            {
+                // Mono garbles the text when it replaces the selection with RTF (braces are lost,
+                // line breaks added and line ends broken), so there the whole text is highlighted
+                // again, which keeps it exactly; the caller puts its selection back.
+                ctl.RefreshHighlight();
+            }
+            else if (highlighter != null)
             {
                 this.Font = ctl.Font;
                 this.ForeColor = ctl.ForeColor;
@@ -624,10 +640,6 @@ namespace MenuReaders.Lab.Forms
                 RefreshHighlight();
                 base.SelectAll();
                 ctl.SelectedRtf = base.SelectedRtf;
-                // Mono undoes such an RTF replacement wrongly (the text gets garbled), so there it
-                // is kept out of the undo history.
-                if (!mNativeEdit)
-                    ctl.ClearUndo();
                 base.Clear();
                 base.ClearUndo();
             }
