@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using App.Lab.PowerSystems;
+using DocumentEditing;
 using Workbench.Lab;
 using Xunit;
 
@@ -117,6 +118,35 @@ namespace Relayer.Tests
 		{
 			string path = CopyRecord(c => c, d => { d[2] = "3,2000,-50,50,800,1"; return d; });
 			Assert.Throws<MissingFieldException>(() => new ProfileLoader(new CfgFile(path)));
+		}
+
+		[Fact]
+		public void UnreadableRecordOpenedByTheProgramGivesDocumentExceptionAndNoDocument()
+		{
+			TestHost.Ensure();
+			string path = CopyRecord(c => c.Take(8).ToArray(), d => d);
+			int open = AppHost.OpenEditors.Count;
+			DocumentForm.RecentListPending = true;
+			DocumentException e = Assert.Throws<DocumentException>(() => AppHost.OpenFile(path));
+			Assert.Equal("rec.cfg: unexpected end of the configuration at line 9.", e.Message);
+			Assert.Equal(open, AppHost.OpenEditors.Count);
+			Assert.False(DocumentForm.RecentListPending);
+		}
+
+		[Fact]
+		public void SaveOfARecordOpenedFromCfgAsksForANewName()
+		{
+			string path = CopyRecord(c => c, d => d);
+			byte[] cfg = File.ReadAllBytes(path);
+			TestHost.Ensure();
+			SeriesDocument doc = (SeriesDocument)AppHost.OpenFile(path);
+			Assert.True(doc.IsCopy);
+			using (var closer = TestHost.CloseModals(System.Windows.Forms.DialogResult.Cancel))
+			{
+				doc.Save(false);
+				Assert.Equal(1, closer.Closed);
+			}
+			Assert.Equal(cfg, File.ReadAllBytes(path));
 		}
 
 		[Fact]

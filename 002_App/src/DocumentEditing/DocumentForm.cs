@@ -109,11 +109,13 @@ namespace DocumentEditing
       }
       catch (Exception ex)
       {
-        // On any failure the error is shown in the status bar, the half-built window is disposed
-        // and the exception is rethrown to the caller.
+        // On any failure the error is shown in the status bar, the half-built window is disposed,
+        // the pending recent-list entry is dropped and the caller gets a DocumentException.
         AppHost.MainWindow.F28(ex.Message);
+        RecentListPending = false;
+        DockSite.Dispose();
         Dispose(); 
-        throw;
+        throw new DocumentException(ex.Message, ex);
       }
     }
 

@@ -181,7 +181,18 @@ namespace Workbench.Lab
 			if (starting != null) {
 				starting(app, EventArgs.Empty);
 			}
-			Application.Run(mainWindow);
+			// An exception left in a UI event is shown and the program goes on: under Mono it would
+			// end the program, as a shortcut's exception comes out of Application.Run.
+			Application.ThreadException += delegate(object sender, System.Threading.ThreadExceptionEventArgs e) { ShowError(e.Exception.Message); };
+			for (bool running = true; running; ) {
+				try {
+					Application.Run(mainWindow);
+					running = false;
+				} catch (Exception ex) {
+					ShowError(ex.Message);
+					running = !mainWindow.IsDisposed;
+				}
+			}
 
 			SaveUserSettings();
 			components.Dispose();

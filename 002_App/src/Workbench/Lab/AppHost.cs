@@ -913,8 +913,8 @@ namespace Workbench.Lab
 			editor.OpenFile(fileName);
 			if (openedEditor != null) {
 				// The flags are applied only after OpenFile, so they do not affect the loading
-				// itself.
-				openedEditor.Access = flags;
+				// itself; they are added to the access the editor set while loading.
+				openedEditor.Access |= flags;
 			}
 
 			if (activeEditor != null && ((flags & DocumentAccess.NoActivate) != 0)) {
