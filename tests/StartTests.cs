@@ -65,6 +65,19 @@ namespace Relayer.Tests
 					seen.Add("theme=" + main.L28.Theme.GetType().Name);
 					seen.Add("size=" + main.Size.Width + "x" + main.Size.Height);
 					seen.Add("recent=" + string.Join("|", new List<string>(ToArray(AppHost.UserSettings.RecentFiles))));
+					if (file == null)
+					{
+						// Two UI events fail: a resize, which Mono runs in its window procedure, inside a
+						// timer tick, which under Mono comes out of Application.Run. The window closes later.
+						var fail = new System.Windows.Forms.Timer { Interval = 10, Enabled = true };
+						var later = new System.Windows.Forms.Timer { Interval = 1000, Enabled = true };
+						EventHandler resized = null;
+						resized = delegate { main.SizeChanged -= resized; throw new InvalidOperationException("resized"); };
+						main.SizeChanged += resized;
+						fail.Tick += delegate { fail.Dispose(); main.Width += 10; throw new InvalidOperationException("boom"); };
+						later.Tick += delegate { later.Dispose(); main.Close(); };
+						return;
+					}
 					if (firstRun)
 					{
 						seen.Add("qaz=" + AppHost.FileFilters.FindFilterForFile("a.QAZ").Type.Name);
@@ -138,6 +151,15 @@ namespace Relayer.Tests
 			Assert.Contains("recent=" + file, second);
 			Assert.Contains("reopened=" + file, second);
 			Assert.DoesNotContain("modal", second);
+		}
+
+		[Fact]
+		public void ExceptionLeftInAUiEventIsShownAndTheProgramGoesOn()
+		{
+			string[] seen = StartOnce(null, false);
+			// Each is shown in an error box and the program goes on to close as usual.
+			Assert.Equal(2, Array.FindAll(seen, x => x == "modal").Length);
+			Assert.Contains("settings=True", seen);
 		}
 
 		[Fact]
