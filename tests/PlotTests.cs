@@ -174,7 +174,6 @@ namespace Relayer.Tests
 			polar.Parameters.GetType().GetProperty("A").SetValue(polar.Parameters, 3.0, null);
 			string file = Path.Combine(Path.GetTempPath(), "relayer-" + Guid.NewGuid().ToString("N") + ".plt");
 			pane.Document.SaveToFile(file);
-			pane.IsDrawing = true;
 			pane.CloseDockSite();
 
 			PlotGroupPane reopened = (PlotGroupPane)AppHost.OpenFile(file);
@@ -187,7 +186,6 @@ namespace Relayer.Tests
 			Assert.Equal(reopened.PlotGroup.Area.GetInnerBounds(new Rectangle(Point.Empty, reopened.PlotGroup.Area.Size)).Size, reopened.GetCanvas().Size);
 			reopened.ShowProperties();
 			Assert.Same(reopened.PlotGroup.Options, ((ComboItemWrapper)reopened.Selection).Value);
-			reopened.IsDrawing = true;
 			reopened.CloseDockSite();
 			File.Delete(file);
 		}
@@ -213,7 +211,6 @@ namespace Relayer.Tests
 			Assert.True(pane.Modified);
 			Assert.NotNull(pane.PlotGroup);
 			Assert.Equal(saved, File.ReadAllText(file));
-			pane.IsDrawing = true;
 			pane.Modified = false;
 			pane.CloseDockSite();
 			File.Delete(file);
@@ -269,7 +266,6 @@ namespace Relayer.Tests
 			Application.DoEvents();
 			TreeView tree = (TreeView)typeof(CodeDocumentPane).GetField("fragmentsTree", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pane);
 			Assert.Contains(tree.Nodes.Cast<TreeNode>(), n => n.Text == "r(t) (PolarPlot)");
-			pane.IsDrawing = true;
 			pane.Modified = false;
 			pane.CloseDockSite();
 			manager.CloseDockSite();

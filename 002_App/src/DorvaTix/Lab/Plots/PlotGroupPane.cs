@@ -154,6 +154,15 @@ namespace DorvaTix.Lab.Plots
 			this.plotPanel.ResumeLayout(false);
 		}
 
+		/// <summary>
+		/// A render still running or waiting would report to the closed window.
+		/// </summary>
+		protected override void OnClosed(EventArgs e)
+		{
+			StopDrawing();
+			base.OnClosed(e);
+		}
+
 		protected override void Dispose(bool disposing)
 		{
 			if(disposing)
