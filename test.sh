@@ -7,4 +7,4 @@ dotnet build Relayer.slnx -nologo -v q
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 cd tests/bin/Debug/net48
 cp "$packages"/xunit.runner.console/2.9.3/tools/net48/* .
-MONO_IOMAP=all timeout 1800 xvfb-run -a mono xunit.console.exe Relayer.Tests.dll -noshadow "$@"
+MONO_IOMAP=all timeout 1800 xvfb-run -a mono xunit.console.exe Relayer.Tests.dll -noshadow -verbose "$@"

@@ -238,6 +238,33 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void RendersStoppedByNewOnesLeaveTheProgramRunningAndTheLastOneShown()
+		{
+			TestHost.Ensure();
+			PlotGroupPane pane = new PlotGroupPane();
+			pane.OpenFile("#X", true);
+			PolarPlot polar = pane.PlotGroup.Plots.OfType<PolarPlot>().Single();
+			polar.Visible = true;
+			polar.Formula = "return 2;";
+			pane.BuildCode();
+			// Each refresh stops the render still running and starts another.
+			for(int i = 0; i < 1000; i++)
+			{
+				pane.Refresh();
+				Application.DoEvents();
+			}
+			for(int i = 0; i < 200 && pane.StatusText != "Drawing complete."; i++)
+			{
+				Thread.Sleep(10);
+				Application.DoEvents();
+			}
+			Assert.Equal("Drawing complete.", pane.StatusText);
+			Assert.Equal(pane.GetCanvas().Size, pane.GetCanvas().Image.Size);
+			pane.Modified = false;
+			pane.CloseDockSite();
+		}
+
+		[Fact]
 		public void PlotManagerListsThePlotsOfTheActivatedGroupAndFollowsThem()
 		{
 			TestHost.Ensure();

@@ -64,10 +64,11 @@ namespace DorvaTix.Lab.Plots
 		private bool addingBatch;
 		private SurfacePlot plotGroup;
 		/// <summary>
-		/// Set while a background render runs. StopDrawing aborts it, and DrawPlot clears it when
-		/// it finishes.
+		/// Set while a background render runs. StopDrawing aborts it (under Mono it lets it finish
+		/// unseen), and DrawPlot clears it when it finishes.
 		/// </summary>
 		private Thread drawingThread;
+		private readonly object renderLock = new object();
 		private IContainer components = null;
 		private FocusableControl plotPanel;
 		private PlotCanvas plotCanvas;
@@ -530,19 +531,44 @@ namespace DorvaTix.Lab.Plots
 		/// </summary>
 		private void DrawPlot()
 		{
-			Image oldImage = plotCanvas.Image;
-			if(plotGroup != null)
+			// Renders run one at a time, and one stopped before its turn or during it shows nothing:
+			// under Mono a stopped render is not aborted. There the UI thread draws, as Mono's drawing
+			// library is not safe to use from two threads at once.
+			lock(renderLock)
 			{
-				plotCanvas.Image = plotGroup.RenderToBitmap();
+				if(drawingThread != Thread.CurrentThread)
+				{
+					return;
+				}
+				Image oldImage = plotCanvas.Image;
+				if(plotGroup != null)
+				{
+					Bitmap image;
+					try
+					{
+						image = Win32Helper.IsRunningOnMono ? (Bitmap)GetDockSite().Invoke(new Func<Bitmap>(plotGroup.RenderToBitmap)) : plotGroup.RenderToBitmap();
+					}
+					catch(Exception) when(drawingThread != Thread.CurrentThread)
+					{
+						return;
+					}
+					if(drawingThread != Thread.CurrentThread)
+					{
+						image.Dispose();
+						return;
+					}
+					plotCanvas.Image = image;
+				}
+				if(oldImage != null)
+				{
+					oldImage.Dispose();
+				}
+				// Marshals completion back to the UI thread, because control state must not be touched
+				// from the worker.
+				GetDockSite().Invoke(new MethodInvoker(OnDrawingComplete));
+				// A render started meanwhile keeps its reference.
+				Interlocked.CompareExchange(ref drawingThread, null, Thread.CurrentThread);
 			}
-			if(oldImage != null)
-			{
-				oldImage.Dispose();
-			}
-			// Marshals completion back to the UI thread, because control state must not be touched
-			// from the worker.
-			GetDockSite().Invoke(new MethodInvoker(OnDrawingComplete));
-			drawingThread = null;
 		}
 
 		private void OnDrawingComplete() 
@@ -773,7 +799,11 @@ namespace DorvaTix.Lab.Plots
 		{
 			if(drawingThread != null)
 			{
-				drawingThread.Abort();
+				// Under Mono an abort can land in the runtime's own bookkeeping and end the program.
+				if(!Win32Helper.IsRunningOnMono)
+				{
+					drawingThread.Abort();
+				}
 				drawingThread = null;
 				StatusText = PlotStrings.GetString("Text.DrawingStopped");
 			}
