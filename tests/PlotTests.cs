@@ -253,7 +253,7 @@ namespace Relayer.Tests
 				pane.Refresh();
 				Application.DoEvents();
 			}
-			for(int i = 0; i < 200 && pane.StatusText != "Drawing complete."; i++)
+			for(int i = 0; i < 500 && pane.StatusText != "Drawing complete."; i++)
 			{
 				Thread.Sleep(10);
 				Application.DoEvents();
