@@ -164,6 +164,9 @@ namespace Relayer.Tests
 			plot.OpenFile("#X", true);
 			Run(Handler("Plot"), "CmdViewRangeSetCH2", plot);
 			Assert.Equal(PlotTool.ResizeHorizontal, plot.CurrentTool);
+			// Closed, so the group's pending render does not outlive the run.
+			plot.CloseDockSite();
+			analyzer.CloseDockSite();
 		}
 
 		[Fact]
