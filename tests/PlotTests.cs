@@ -191,6 +191,41 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void GroupWhoseFormulaFailsToBuildIsDrawnWhileItsErrorBoxIsOpen()
+		{
+			TestHost.Ensure();
+			// The Error List, which the program loads at its start, tells a failed build in a box.
+			AppHost.OpenToolWindow("ErrorList");
+			PlotGroupPane pane = new PlotGroupPane();
+			pane.OpenFile("#X", true);
+			PolarPlot polar = pane.PlotGroup.Plots.OfType<PolarPlot>().Single();
+			polar.Visible = true;
+			polar.Formula = "return t +;";
+			string file = Path.Combine(Path.GetTempPath(), "relayer-" + Guid.NewGuid().ToString("N") + ".plt");
+			pane.Document.SaveToFile(file);
+			pane.CloseDockSite();
+			// Reopened where no earlier build is cached (another machine), the group is built.
+			Directory.Delete(Path.Combine(Path.GetTempPath(), "RelayerBuildCache"), true);
+
+			// The error box of the build is answered after a second, when the delayed draw has run.
+			PlotGroupPane reopened;
+			using(TestHost.ModalCloser closer = TestHost.CloseModals(DialogResult.OK, 1000))
+			{
+				reopened = (PlotGroupPane)AppHost.OpenFile(file);
+				Assert.Equal(1, closer.Closed);
+			}
+			for(int i = 0; i < 500 && reopened.GetCanvas().Image == null; i++)
+			{
+				Thread.Sleep(10);
+				Application.DoEvents();
+			}
+			Assert.NotNull(reopened.GetCanvas().Image);
+			reopened.Modified = false;
+			reopened.CloseDockSite();
+			File.Delete(file);
+		}
+
+		[Fact]
 		public void SavingAGroupWithSeriesPlotsIsRefusedWithAMessageAndTheGroupStaysOpen()
 		{
 			TestHost.Ensure();

@@ -56,25 +56,44 @@ namespace Relayer.Tests
 			Set("toolWindows", toolWindows);
 			Register(app, "OnRegisterToolWindows", toolWindows);
 			main.Show();
+			// A dialog that no test answers would wait for a user for ever and stop the run: one still
+			// open a tick later is named in the output and closed.
+			var seen = new System.Collections.Generic.List<Form>();
+			unanswered.Tick += delegate
+			{
+				Form[] open = Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray();
+				foreach (Form form in open.Where(seen.Contains))
+				{
+					Console.WriteLine("Unanswered dialog closed: " + form.Text + " " + form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form));
+					form.Close();
+				}
+				seen.Clear();
+				seen.AddRange(open);
+			};
+			unanswered.Start();
 			return main;
 		}
 
+		static readonly System.Windows.Forms.Timer unanswered = new System.Windows.Forms.Timer { Interval = 5000 };
+
 		/// <summary>
 		/// Closes, while the returned object lives, every modal window that opens (message boxes,
-		/// prompts), answering with <paramref name="answer"/>; counts how many it closed.
+		/// prompts), answering with <paramref name="answer"/> within <paramref name="interval"/> ms;
+		/// counts how many it closed.
 		/// </summary>
-		public static ModalCloser CloseModals(DialogResult answer = DialogResult.OK)
+		public static ModalCloser CloseModals(DialogResult answer = DialogResult.OK, int interval = 50)
 		{
-			return new ModalCloser(answer);
+			return new ModalCloser(answer, interval);
 		}
 
 		public sealed class ModalCloser : IDisposable
 		{
-			readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+			readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			public int Closed;
 
-			internal ModalCloser(DialogResult answer)
+			internal ModalCloser(DialogResult answer, int interval)
 			{
+				timer.Interval = interval;
 				timer.Tick += delegate
 				{
 					foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())

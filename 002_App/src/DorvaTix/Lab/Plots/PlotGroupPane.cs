@@ -546,7 +546,7 @@ namespace DorvaTix.Lab.Plots
 					Bitmap image;
 					try
 					{
-						image = Win32Helper.IsRunningOnMono ? (Bitmap)GetDockSite().Invoke(new Func<Bitmap>(plotGroup.RenderToBitmap)) : plotGroup.RenderToBitmap();
+						image = Win32Helper.IsRunningOnMono ? (Bitmap)AppHost.MainWindow.Invoke(new Func<Bitmap>(plotGroup.RenderToBitmap)) : plotGroup.RenderToBitmap();
 					}
 					catch(Exception) when(drawingThread != Thread.CurrentThread)
 					{
@@ -564,8 +564,9 @@ namespace DorvaTix.Lab.Plots
 					oldImage.Dispose();
 				}
 				// Marshals completion back to the UI thread, because control state must not be touched
-				// from the worker.
-				GetDockSite().Invoke(new MethodInvoker(OnDrawingComplete));
+				// from the worker: through the main window, as this pane has no window yet while an
+				// error box of its first build is open.
+				AppHost.MainWindow.Invoke(new MethodInvoker(OnDrawingComplete));
 				// A render started meanwhile keeps its reference.
 				Interlocked.CompareExchange(ref drawingThread, null, Thread.CurrentThread);
 			}
