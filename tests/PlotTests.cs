@@ -202,10 +202,10 @@ namespace Relayer.Tests
 			polar.Visible = true;
 			polar.Formula = "return t +;";
 			string file = Path.Combine(Path.GetTempPath(), "relayer-" + Guid.NewGuid().ToString("N") + ".plt");
+			// Saved with no build to load from the cache (as on another machine), it is built on opening.
+			pane.PlotGroup.BuildOptions.CacheKey = null;
 			pane.Document.SaveToFile(file);
 			pane.CloseDockSite();
-			// Reopened where no earlier build is cached (another machine), the group is built.
-			Directory.Delete(Path.Combine(Path.GetTempPath(), "RelayerBuildCache"), true);
 
 			// The error box of the build is answered after a second, when the delayed draw has run.
 			PlotGroupPane reopened;
