@@ -201,9 +201,13 @@ namespace Relayer.Tests
 			PolarPlot polar = pane.PlotGroup.Plots.OfType<PolarPlot>().Single();
 			polar.Visible = true;
 			polar.Formula = "return t +;";
+			using(TestHost.CloseModals())
+			{
+				pane.BuildCode();
+			}
 			string file = Path.Combine(Path.GetTempPath(), "relayer-" + Guid.NewGuid().ToString("N") + ".plt");
-			// Saved with no build to load from the cache (as on another machine), it is built on opening.
-			pane.PlotGroup.BuildOptions.CacheKey = null;
+			// Its last build failed, so the saved group is built again on opening, not loaded from
+			// the cache of the build before.
 			pane.Document.SaveToFile(file);
 			pane.CloseDockSite();
 

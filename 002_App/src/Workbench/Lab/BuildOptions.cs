@@ -294,8 +294,10 @@ namespace Workbench.Lab
 			else
 			{
 				// In-memory builds are also written to the cache, so that reopening the saved
-				// document can load them without compiling.
+				// document can load them without compiling. A build that fails leaves none to load,
+				// so the reopened document is built and shows its errors, not an older build.
 				key = Hash(sources, cp.ReferencedAssemblies);
+				cacheKey = null;
 				Directory.CreateDirectory(CacheDirectory);
 				cp.OutputAssembly = Path.Combine(CacheDirectory, key + ".dll");
 			}
