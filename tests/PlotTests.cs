@@ -218,11 +218,7 @@ namespace Relayer.Tests
 				reopened = (PlotGroupPane)AppHost.OpenFile(file);
 				Assert.Equal(1, closer.Closed);
 			}
-			for(int i = 0; i < 500 && reopened.GetCanvas().Image == null; i++)
-			{
-				Thread.Sleep(10);
-				Application.DoEvents();
-			}
+			TestHost.WaitUntil(() => reopened.GetCanvas().Image != null, 500);
 			Assert.NotNull(reopened.GetCanvas().Image);
 			reopened.Modified = false;
 			reopened.CloseDockSite();
@@ -292,11 +288,7 @@ namespace Relayer.Tests
 				pane.Refresh();
 				Application.DoEvents();
 			}
-			for(int i = 0; i < 500 && pane.StatusText != "Drawing complete."; i++)
-			{
-				Thread.Sleep(10);
-				Application.DoEvents();
-			}
+			TestHost.WaitUntil(() => pane.StatusText == "Drawing complete.", 500);
 			Assert.Equal("Drawing complete.", pane.StatusText);
 			Assert.Equal(pane.GetCanvas().Size, pane.GetCanvas().Image.Size);
 			pane.Modified = false;

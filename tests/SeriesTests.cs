@@ -196,11 +196,7 @@ namespace Relayer.Tests
 			list.Items[1].Selected = true;
 			list.Items[4].Selected = true;
 			// The grid is rebuilt by a timer 200 ms after the last selection change.
-			for (int i = 0; i < 100 && grid.DataSource is object[]; i++)
-			{
-				System.Windows.Forms.Application.DoEvents();
-				Thread.Sleep(10);
-			}
+			TestHost.WaitUntil(() => !(grid.DataSource is object[]), 100);
 			var rows = (System.Windows.Forms.CurrencyManager)grid.BindingContext[grid.DataSource, grid.DataMember];
 			Assert.Equal(new[] { "Time (µs)", "IA (A)", "TRIP" }, rows.GetItemProperties().Cast<System.ComponentModel.PropertyDescriptor>().Select(p => p.Name));
 			Assert.Equal(6, rows.Count);

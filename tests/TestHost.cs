@@ -74,6 +74,19 @@ namespace Relayer.Tests
 			return main;
 		}
 
+		/// <summary>
+		/// Lets the windows handle their messages until <paramref name="done"/> holds, at most
+		/// <paramref name="tries"/> times 10 ms.
+		/// </summary>
+		public static void WaitUntil(Func<bool> done, int tries)
+		{
+			for (int i = 0; i < tries && !done(); i++)
+			{
+				Thread.Sleep(10);
+				Application.DoEvents();
+			}
+		}
+
 		static readonly System.Windows.Forms.Timer unanswered = new System.Windows.Forms.Timer { Interval = 5000 };
 
 		/// <summary>
