@@ -202,6 +202,40 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void ToolBarWithAFocusedBoxGoesBackToTheStripWhenItsPopupCloses()
+		{
+			MainForm main = TestHost.Ensure();
+			string path = Path.Combine(Path.GetTempPath(), "toolbar-" + Guid.NewGuid().ToString("N") + ".txt");
+			File.WriteAllText(path, "apple\n");
+			DocumentForm doc = AppHost.OpenFile(path);
+			CommandToolBar bar = main.ToolBar;
+			MethodInfo collapse = typeof(CommandToolBar).GetMethod("Collapse", BindingFlags.Instance | BindingFlags.NonPublic);
+			try
+			{
+				// The Find box has the focus, as after Ctrl+F.
+				Control find = Handler("Text").CommandSet.GetItems()[2].HostControl;
+				Assert.Same(bar.ToolBar, find.Parent);
+				find.Focus();
+				Application.DoEvents();
+				bar.Expand();
+				Assert.NotSame(bar, bar.ToolBar.Parent);
+				// A click in the document.
+				((TextDocument)doc).TextControl.Focus();
+				Application.DoEvents();
+				Assert.Same(bar, bar.ToolBar.Parent);
+				Assert.Single(bar.Controls.Cast<Control>(), c => c == bar.ToolBar);
+				bar.Expand();
+				Assert.NotSame(bar, bar.ToolBar.Parent);
+			}
+			finally
+			{
+				collapse.Invoke(bar, null);
+				doc.DockSite.CloseForm();
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
 		public void DisabledCommandDoesNotReachTheHandler()
 		{
 			var handler = new SplitMenus();

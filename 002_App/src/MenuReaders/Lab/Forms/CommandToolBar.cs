@@ -120,11 +120,14 @@ namespace MenuReaders.Lab.Forms
             if ((toolBar.Parent != this))
             {
                 // Hooks the focused hosted control so Escape or leaving it can close the popup.
-                // The DoEvents call runs pending messages before focus is set again.
+                // The DoEvents call runs pending messages before focus is set again; not under
+                // Mono, where it would handle a click's button-up before its button-down has
+                // finished, leaving the mouse capture with the clicked box.
                 Control ctl = HookFocusedControl();
                 if ((ctl != null))
                 {
-                    Application.DoEvents();
+                    if (!WeifenLuo.WinFormsUI.Docking.Win32Helper.IsRunningOnMono)
+                        Application.DoEvents();
                     ctl.Focus();
                 }
             }
@@ -166,9 +169,11 @@ namespace MenuReaders.Lab.Forms
         private void Collapse()
         {
             // Does nothing when the toolbar is already docked. Otherwise it hides the popup and
-            // re-parents the toolbar back into this strip.
-            if ((toolBar.Parent != this))
+            // re-parents the toolbar back into this strip. Focus moving out of the toolbar while it
+            // is re-parented raises Leave and Enter, which must not move it again.
+            if ((toolBar.Parent != this) && !moving)
             {
+                moving = true;
                 this.Parent.SuspendLayout();
                 this.SuspendLayout();
                 InvalidateDropArrow();
@@ -180,6 +185,7 @@ namespace MenuReaders.Lab.Forms
                 toolBar.ResizeButtons();
                 this.ResumeLayout();
                 this.Parent.ResumeLayout();
+                moving = false;
             }
             ignoreMouseLeave = false;
         }
@@ -222,6 +228,10 @@ namespace MenuReaders.Lab.Forms
 
         internal void Expand()
         {
+            if (moving)
+                return;
+            moving = true;
+            Control focused = FindFocusedControl();
             this.SuspendLayout();
             // The popup opens at this strip's location in the parent, which assumes both share a
             // coordinate space. It is made 2 pixels taller than the toolbar.
@@ -245,6 +255,13 @@ namespace MenuReaders.Lab.Forms
             this.Parent.Controls.Add(tempContainer);
             tempContainer.BringToFront();
             this.ResumeLayout();
+            moving = false;
+            // Re-parenting moved the form's focus off the toolbar: it is given back to the focused
+            // box, so that leaving the box collapses the popup.
+            if ((focused != null))
+            {
+                focused.Select();
+            }
         }
 
         protected override void OnMouseEnter(EventArgs e)
@@ -314,6 +331,8 @@ namespace MenuReaders.Lab.Forms
             {
                 ctl.KeyDown += FocusedControl_KeyDown;
                 ctl.Leave += FocusedControl_Leave;
+                if (WeifenLuo.WinFormsUI.Docking.Win32Helper.IsRunningOnMono)
+                    ctl.LostFocus += FocusedControl_LostFocus;
                 ComboBox combo = ctl as ComboBox;
                 if ((combo != null))
                 {
@@ -336,6 +355,7 @@ namespace MenuReaders.Lab.Forms
 
             ctl.KeyDown -= FocusedControl_KeyDown;
             ctl.Leave -= FocusedControl_Leave;
+            ctl.LostFocus -= FocusedControl_LostFocus;
         }
 
         private void FocusedControl_Leave(object sender, System.EventArgs e)
@@ -343,6 +363,17 @@ namespace MenuReaders.Lab.Forms
             UnhookControl(sender as Control);
             // When focus moves, the hook passes to whatever hosted control now has it.
             HookFocusedControl();
+        }
+
+        /// <summary>
+        /// Under Mono a click in a document moves the focus off the toolbar without raising Leave.
+        /// </summary>
+        private void FocusedControl_LostFocus(object sender, System.EventArgs e)
+        {
+            if (toolBar.Contains(this.FindForm().ActiveControl) == false)
+            {
+                ToolBar_Leave(sender, e);
+            }
         }
 
         private void FocusedControl_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
@@ -424,6 +455,7 @@ namespace MenuReaders.Lab.Forms
         private bool hasDropDownList;
         private ImageRegistry toolBar;
         private bool ignoreMouseLeave;
+        private bool moving;
         private ToolBarPopup tempContainer;
     }
 }
