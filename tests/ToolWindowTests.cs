@@ -5,6 +5,8 @@ using System.Reflection;
 using System.Windows.Forms;
 using App.Lab.PowerSystems;
 using DocumentEditing;
+using DorvaTix.Lab.Plots;
+using MenuReaders.Lab.Forms;
 using WeifenLuo.WinFormsUI.Docking;
 using Workbench.Lab;
 using Workbench.Lab.ToolPanes;
@@ -63,6 +65,39 @@ namespace Relayer.Tests
 		void Close(DocumentForm doc)
 		{
 			app.Ui(() => { doc.Modified = false; doc.DockSite.CloseForm(); });
+		}
+
+		[Fact]
+		public void ClosingTheActiveDocumentMakesTheShownOneActiveUntilNoneIsLeft()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "close-" + Guid.NewGuid().ToString("N") + ".txt");
+			File.WriteAllText(path, "b\n");
+			// Documents other tests left open would be shown next instead.
+			foreach (DocumentForm open in AppHost.OpenEditors.Cast<DocumentForm>().ToArray())
+				Close(open);
+			try
+			{
+				PlotGroupPane group = app.Ui(() => (PlotGroupPane)AppHost.OpenFileAsType("#X", typeof(PlotGroupPane), DocumentAccess.None));
+				var manager = (PlotManagerPanel)app.Ui(() => AppHost.OpenToolWindow("PlotManager"));
+				DocumentForm text = app.Ui(() => AppHost.OpenFile(path));
+				Assert.Same(text, AppHost.ActiveEditor);
+				// File > Close, twice.
+				CommandHandler menus = ((ProviderTypeInfo)AppHost.CommandSets.InnerList["App"]).Provider;
+				app.Ui(() => menus.CommandSet.GetCommandByName("CmdFileClose").Activate());
+				Assert.Same(group, app.Ui(() => AppHost.ActiveEditor));
+				Assert.Same(group, AppHost.ActiveWindow);
+				Assert.Same(group, manager.GetActivePlotGroup());
+				group.Modified = false;
+				app.Ui(() => menus.CommandSet.GetCommandByName("CmdFileClose").Activate());
+				Assert.Null(app.Ui(() => AppHost.ActiveEditor));
+				Assert.Null(AppHost.ActiveWindow);
+				Assert.Null(manager.GetActivePlotGroup());
+				manager.CloseDockSite();
+			}
+			finally
+			{
+				File.Delete(path);
+			}
 		}
 
 		[Fact]

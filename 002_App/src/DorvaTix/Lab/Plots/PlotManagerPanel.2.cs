@@ -59,11 +59,11 @@ namespace DorvaTix.Lab.Plots
 		}
 
 		/// <summary>
-		/// Follows the active plot group; other documents leave the list empty.
+		/// Follows the active plot group; other documents, or none, leave the list empty.
 		/// </summary>
 		private void H29(object sender, EventArgs e)
 		{
-			if(sender is PlotGroupPane || sender is DocumentForm)
+			if(sender is PlotGroupPane || sender is DocumentForm || sender == null)
 			{
 				if(plotPane != sender)
 				{

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using DocumentEditing;
 using Workbench.Lab;
@@ -84,7 +85,8 @@ namespace MenuReaders.Lab.Forms {
 		/// <summary>
 		/// Under Mono the dock panel tracks no focus (it has no window hooks there), so its
 		/// ActiveContent never changes. Instead a window becomes the active one when it is shown,
-		/// activated or clicked.
+		/// activated or clicked, and when a document closes, the document the dock panel shows
+		/// next, or none.
 		/// </summary>
 		private sealed class MonoActivation : IMessageFilter {
 			private static MonoActivation filter;
@@ -93,6 +95,7 @@ namespace MenuReaders.Lab.Forms {
 				if(filter == null) {
 					filter = new MonoActivation();
 					Application.AddMessageFilter(filter);
+					AppHost.MainWindow.L28.ContentRemoved += ContentRemoved;
 				}
 				if(window.creator != null && AppHost.MainWindow != null) {
 					// A document window is also the active document (the dock panel's
@@ -101,6 +104,19 @@ namespace MenuReaders.Lab.Forms {
 						AppHost.MainWindow.SetActiveEditor((DocumentForm)window.creator);
 					}
 					AppHost.MainWindow.SetActiveWindow(window.creator);
+				}
+			}
+
+			private static void ContentRemoved(object sender, DockContentEventArgs e) {
+				if(e.Content.DockHandler.ShowHint == DockState.Document) {
+					ToolWindow shown = ((DockPanel)sender).Documents.OfType<ToolWindow>().FirstOrDefault(d => d.Pane != null && d.Pane.ActiveContent == d);
+					if(shown != null) {
+						Activate(shown);
+					}
+					else {
+						AppHost.MainWindow.SetActiveEditor(null);
+						AppHost.MainWindow.SetActiveWindow(null);
+					}
 				}
 			}
 
