@@ -201,6 +201,34 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void NonAsciiTextOfAHighlightedFileReadsBackAsLoadedAndAfterATypedLineIsHighlighted()
+		{
+			string text = "// caf\u00e9 \u00fc \u20ac \u4e2d {x}\nstring s = \"\u00e9{\"; // \u20ac10 a\\'E9\n";
+			HighlightingEditor editor = Open(text, "code.cs").TextControl;
+			Assert.Equal(text, editor.Text);
+			editor.Select(editor.TextLength, 0);
+			editor.SelectedText = "int \u00e9;";
+			// Enter re-highlights the typed line.
+			typeof(HighlightingEditor).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { new KeyEventArgs(Keys.Enter) });
+			Assert.Equal(text + "int \u00e9;\n", editor.Text);
+		}
+
+		[Fact]
+		public void HighlightingATypedLineKeepsTheFirstVisibleLine()
+		{
+			HighlightingEditor editor = Open(string.Concat(Enumerable.Range(1, 150).Select(i => "int n" + i + ";\n")), "long.cs").TextControl;
+			Func<int> top = () => editor.GetLineFromCharIndex(editor.GetCharIndexFromPosition(Point.Empty));
+			editor.Select(editor.TextLength, 0);
+			int first = top();
+			editor.Select(editor.GetFirstCharIndexFromLine(first + 1), 0);
+			editor.SelectedText = "x";
+			// A caret key re-highlights the typed line.
+			typeof(HighlightingEditor).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { new KeyEventArgs(Keys.Down) });
+			Assert.InRange(first, 1, 140);
+			Assert.Equal(first, top());
+		}
+
+		[Fact]
 		public void XmlFileWithADeclarationGetsTheXmlColours()
 		{
 			HighlightingEditor editor = Open("<?xml version=\"1.0\"?>\n<!-- c -->\n<a b=\"s\"/>\n", "data.xml").TextControl;

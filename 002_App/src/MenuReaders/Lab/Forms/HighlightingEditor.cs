@@ -581,23 +581,20 @@ namespace MenuReaders.Lab.Forms
             {
                 mModifying = true;
                 // Highlighting the full RTF replaces the content, so the undo history is cleared
-                // and the caret is put at the start. Mono's RTF has no \viewkind, where the colour
-                // table goes, so one is put before its first \pard. The text, from \pard to the
-                // closing brace, holds no groups. Mono mostly ends the last line with a \par too,
-                // which would read back as an added empty line, so one at the end is dropped; the
-                // colours of an earlier highlighting are dropped there and from the header, as a
-                // second colour table would mix up the colours. Mono's writer escapes the braces of
-                // a text run only within the run's length before escaping, so a brace after an
-                // escaped character is left bare and would read back as a group end: every bare
-                // brace is escaped.
+                // and the caret is put at the start. Mono's writer escapes the backslashes and
+                // braces of a text run only within the run's length before escaping, and writes a
+                // non-ASCII character as \' and its hex code of any length, so its text does not
+                // read back right: there the body is written from the plain text, after Mono's
+                // header without the colours of an earlier highlighting (a second colour table
+                // would mix up the colours). It gets a \viewkind, where the colour table goes, a
+                // \par on the next line for each line break, as Mono writes it, and \uN? for a
+                // non-ASCII character (N its signed 16-bit code).
                 string rtf = this.Rtf;
                 if (!mNativeEdit)
                 {
-                    Int32 body = rtf.IndexOf(@"\pard"), end = rtf.LastIndexOf('}');
-                    string text = Regex.Replace(rtf.Substring(body, end - body), @"(?<!\\)((?:\\\\)*)(?:\\cf\d+ ?|\\par\s*$)", "$1");
-                    text = Regex.Replace(text, @"(?<!\\)((?:\\\\)*)([{}])", @"$1\$2");
-                    rtf = Regex.Replace(rtf.Substring(0, body), @"\{\\colortbl[^}]*\}", "") + text + rtf.Substring(end);
-                    rtf = new Regex(@"\\pard").Replace(rtf, @"\viewkind4\pard", 1);
+                    string text = Regex.Replace(base.Text, @"[\\{}]", @"\$0").Replace("\n", "\n\\par ");
+                    text = Regex.Replace(text, @"[^\x00-\x7F]", m => @"\u" + (Int16)m.Value[0] + "?");
+                    rtf = Regex.Replace(rtf.Substring(0, rtf.IndexOf(@"\pard")), @"\{\\colortbl[^}]*\}", "") + @"\viewkind4\pard " + text + "}";
                 }
                 this.Rtf = mHighlighter.Highlight(rtf);
                 mModifying = false;
@@ -627,8 +624,13 @@ namespace MenuReaders.Lab.Forms
             {
                 // Mono garbles the text when it replaces the selection with RTF (braces are lost,
                 // line breaks added and line ends broken), so there the whole text is highlighted
-                // again, which keeps it exactly; the caller puts its selection back.
+                // again, which keeps it exactly; the caller puts its selection back. That scrolls
+                // to the start, so the character at the top left is put back at the top: from the
+                // end, selecting it scrolls it to the first row.
+                Int32 top = ctl.GetCharIndexFromPosition(Point.Empty);
                 ctl.RefreshHighlight();
+                ctl.Select(ctl.TextLength, 0);
+                ctl.Select(top, 0);
             }
             else if (highlighter != null)
             {
