@@ -226,7 +226,31 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
-		public void SavingAGroupWithSeriesPlotsIsRefusedWithAMessageAndTheGroupStaysOpen()
+		public void FormulaEditedAfterItsBuildAndSavedIsBuiltAgainOnOpening()
+		{
+			TestHost.Ensure();
+			string file = Path.Combine(Path.GetTempPath(), "relayer-" + Guid.NewGuid().ToString("N") + ".plt");
+			PlotGroupPane pane = new PlotGroupPane();
+			pane.OpenFile(file);
+			PolarPlot polar = pane.PlotGroup.Plots.OfType<PolarPlot>().Single();
+			polar.Visible = true;
+			polar.Formula = "return 1 + Math.Cos(t);";
+			pane.BuildCode();
+			pane.Document.SaveToFile(file);
+			// The formula is edited in its fragment and the group saved without a build.
+			Assert.True(pane.SelectFragment("Formula"));
+			pane.TextControl.Text = "return 2;";
+			pane.Save(false);
+			pane.CloseDockSite();
+
+			PlotGroupPane reopened = (PlotGroupPane)AppHost.OpenFile(file);
+			Assert.Equal(2, ((IPolarFunction)reopened.PlotGroup.Plots.OfType<PolarPlot>().Single().Parameters).f(Math.PI), 6);
+			reopened.CloseDockSite();
+			File.Delete(file);
+		}
+
+		[Fact]
+		public void SavingAGroupWithSeriesPlotsIsRefusedWithAMessageAndTheGroupStaysOpenUnderItsName()
 		{
 			TestHost.Ensure();
 			string file = Path.Combine(Path.GetTempPath(), "relayer-" + Guid.NewGuid().ToString("N") + ".plt");
@@ -246,6 +270,15 @@ namespace Relayer.Tests
 			Assert.True(pane.Modified);
 			Assert.NotNull(pane.PlotGroup);
 			Assert.Equal(saved, File.ReadAllText(file));
+			// Save As under another name is refused too and leaves the group under its own name.
+			string other = Path.Combine(Path.GetTempPath(), "relayer-" + Guid.NewGuid().ToString("N") + ".plt");
+			using(QuickAnalyzerTests.AnswerSaveDialog(other))
+			{
+				Assert.Throws<NotSupportedException>(() => pane.Save(true));
+			}
+			Assert.False(File.Exists(other));
+			Assert.Equal(file, pane.FileName);
+			Assert.Equal(Path.GetFileName(file) + "*", pane.GetDockSite().Text);
 			pane.Modified = false;
 			pane.CloseDockSite();
 			File.Delete(file);

@@ -130,7 +130,7 @@ namespace Relayer.Tests
 		/// <summary>
 		/// Answers the save dialog (Mono's file dialog form) with the given path.
 		/// </summary>
-		static Timer AnswerSaveDialog(string path)
+		internal static Timer AnswerSaveDialog(string path)
 		{
 			var timer = new Timer { Interval = 100 };
 			timer.Tick += delegate

@@ -437,6 +437,9 @@ namespace DocumentEditing
 				if (property != null)
 				{
 					property.SetValue(obj, codeEditor.Text, null);
+					// The cached build no longer stands for the code, so the saved document is
+					// built again on opening.
+					BuildOptions.CacheKey = null;
 				}
 				else
 				{
@@ -557,6 +560,19 @@ namespace DocumentEditing
 		{
 			CommitPropertyEdit();
 			base.OnSaving(e);
+		}
+
+		/// <summary>
+		/// A value edited in the Properties window may be code (a formula), so the cached build
+		/// no longer stands for the document.
+		/// </summary>
+		public override void OnPropertyValueChanged()
+		{
+			if (BuildOptions != null)
+			{
+				BuildOptions.CacheKey = null;
+			}
+			base.OnPropertyValueChanged();
 		}
 
 		/// <summary>

@@ -256,6 +256,7 @@ namespace DocumentEditing
       if (CanSave)
       {
         bool saveFile = false;
+        string oldFileName = filePath;
         // A save dialog is needed when the file does not exist yet (untitled), cannot be written,
         // or the caller asks for a new name. Cancelling the dialog skips the save.
         if (!File.Exists(filePath) || IsWriteDenied || changeFile)
@@ -266,7 +267,7 @@ namespace DocumentEditing
             FileAccess.Write, false);
           if (!TextUtil.B33(newFileName))
           {
-            SetFileName(newFileName);
+            filePath = newFileName;
             saveFile = true;
           }
         }
@@ -278,8 +279,11 @@ namespace DocumentEditing
           // Steps run in this order: subscribers are told before writing, then the modified mark
           // is cleared, the load time is reset so this write is not seen as an outside change, the
           // notice is hidden, and the copy flag is dropped because the document now owns its file.
+          // The new name is taken only once written: a refused save leaves the old one.
           OnSaving(EventArgs.Empty);
-          WriteFile();
+          try { WriteFile(); }
+          catch { filePath = oldFileName; throw; }
+          SetFileName(filePath);
           Modified = false;
           loadTime = DateTime.Now;
           HideReloadNotice();
