@@ -219,6 +219,11 @@ namespace Relayer.Tests
 				Application.DoEvents();
 				bar.Expand();
 				Assert.NotSame(bar, bar.ToolBar.Parent);
+				// The focus entering the popup handles no pending message, such as a click's button-up.
+				bool handled = false;
+				main.BeginInvoke(new MethodInvoker(() => handled = true));
+				typeof(Control).GetMethod("OnEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bar.ToolBar, new object[] { EventArgs.Empty });
+				Assert.False(handled);
 				// A click in the document.
 				((TextDocument)doc).TextControl.Focus();
 				Application.DoEvents();
