@@ -171,6 +171,28 @@ namespace Relayer.Tests
 			Assert.DoesNotContain(ToList(Application.OpenForms), f => f is AboutDialog);
 		}
 
+		[Fact]
+		public void LaunchDebuggerShowsItsErrorOnTheMainWindowsThreadAndTheProgramGoesOn()
+		{
+			TestHost.Ensure();
+			bool? onMainThread = null;
+			using (var closer = new System.Windows.Forms.Timer { Interval = 50 })
+			{
+				closer.Tick += delegate
+				{
+					foreach (Form form in ToList(Application.OpenForms).FindAll(f => f.Modal))
+					{
+						onMainThread = !form.InvokeRequired;
+						form.Close();
+					}
+				};
+				closer.Start();
+				AppHost.LaunchDebugger();
+				TestHost.WaitUntil(() => onMainThread != null, 500);
+			}
+			Assert.True(onMainThread);
+		}
+
 		static List<Form> ToList(FormCollection forms)
 		{
 			var list = new List<Form>();

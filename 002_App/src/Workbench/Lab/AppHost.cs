@@ -481,8 +481,8 @@ namespace Workbench.Lab
 			} catch (System.Security.SecurityException ex) {
 				ShowError(ex.Message);
 			} catch (NotImplementedException ex) {
-				// Mono has no Debugger.Launch.
-				ShowError(ex.Message);
+				// Mono has no Debugger.Launch; its Windows Forms only work on the main window's thread.
+				MainWindow.Invoke(new MethodInvoker(delegate { ShowError(ex.Message); }));
 			}
 		}
 
