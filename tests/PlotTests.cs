@@ -250,6 +250,30 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void PlotDeletedAfterTheBuildAndSavedIsBuiltAgainOnOpening()
+		{
+			TestHost.Ensure();
+			string file = Path.Combine(Path.GetTempPath(), "relayer-" + Guid.NewGuid().ToString("N") + ".plt");
+			PlotGroupPane pane = new PlotGroupPane();
+			pane.OpenFile(file);
+			foreach(Plot2DBase plot in pane.PlotGroup.Plots)
+				plot.Visible = true;
+			pane.PlotGroup.Plots.OfType<PolarPlot>().Single().Formula = "return 3;";
+			pane.BuildCode();
+			pane.Document.SaveToFile(file);
+			pane.SetSelection(pane.PlotGroup.Plots[0]);
+			pane.DeleteSelection();
+			pane.Save(false);
+			pane.CloseDockSite();
+
+			PlotGroupPane reopened = (PlotGroupPane)AppHost.OpenFile(file);
+			Assert.IsAssignableFrom<IParametricCurve>(reopened.PlotGroup.Plots.OfType<XYTPlot>().Single().Parameters);
+			Assert.Equal(3, ((IPolarFunction)reopened.PlotGroup.Plots.OfType<PolarPlot>().Single().Parameters).f(0), 6);
+			reopened.CloseDockSite();
+			File.Delete(file);
+		}
+
+		[Fact]
 		public void SavingAGroupWithSeriesPlotsIsRefusedWithAMessageAndTheGroupStaysOpenUnderItsName()
 		{
 			TestHost.Ensure();

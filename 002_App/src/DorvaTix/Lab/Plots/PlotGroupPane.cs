@@ -470,6 +470,8 @@ namespace DorvaTix.Lab.Plots
 			DefineContext(GetContextObjects());
 			RedrawPlot();
 			Modified = true;
+			// The cached build gives each plot the owner of the plot at its place.
+			BuildOptions.CacheKey = null;
 		}
 
 		internal MenuReaders.Lab.Forms.SelectionStatus SelectionStatusMgr

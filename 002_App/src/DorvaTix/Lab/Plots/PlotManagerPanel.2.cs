@@ -110,6 +110,7 @@ namespace DorvaTix.Lab.Plots
 				plotList.MoveSelected(plotPane.PlotGroup.Plots, direction);
 				selectionUpdating = false;
 				plotPane.Modified = true;
+				plotPane.PlotGroup.BuildOptions.CacheKey = null;
 				plotPane.RedrawPlot();
 			}
 		}
