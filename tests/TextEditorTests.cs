@@ -214,6 +214,22 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void UndoAfterTypingAtTwoPlacesUndoesOnlyTheSecond()
+		{
+			HighlightingEditor editor = Open("alpha line\nbeta line\ngamma line\n").TextControl;
+			MethodInfo wndProc = typeof(HighlightingEditor).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
+			Action<string> type = s => { foreach (char c in s) wndProc.Invoke(editor, new object[] { Message.Create(editor.Handle, 0x0102, (IntPtr)c, IntPtr.Zero) }); };	// WM_CHAR
+			editor.Select(10, 0);
+			type(" one");
+			// The caret moves to the end of line 3 by a key.
+			editor.Select(editor.GetFirstCharIndexFromLine(3) - 1, 0);
+			typeof(HighlightingEditor).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { new KeyEventArgs(Keys.End) });
+			type(" two");
+			editor.UndoEdit();
+			Assert.Equal("alpha line one\nbeta line\ngamma line\n", editor.Text);
+		}
+
+		[Fact]
 		public void HighlightingATypedLineKeepsTheFirstVisibleLine()
 		{
 			HighlightingEditor editor = Open(string.Concat(Enumerable.Range(1, 150).Select(i => "int n" + i + ";\n")), "long.cs").TextControl;

@@ -397,6 +397,8 @@ namespace MenuReaders.Lab.Forms
                     case Keys.Insert:
                         mChanged = false;
                         RehighlightLine(-1);
+                        if (!mNativeEdit)
+                            ClearUndo();
                         break;
                 }
             }
@@ -720,6 +722,9 @@ namespace MenuReaders.Lab.Forms
             if (mHighlighter != null && mNativeEdit)
                 base.Undo();
             base.Undo();
+            // Mono's Undo and Redo do not repaint.
+            if (!mNativeEdit)
+                Invalidate();
             mMoving = false;
         }
         public void RedoEdit()
@@ -728,6 +733,8 @@ namespace MenuReaders.Lab.Forms
             if (mHighlighter != null && mNativeEdit)
                 base.Redo();
             base.Redo();
+            if (!mNativeEdit)
+                Invalidate();
             mMoving = false;
         }
 
@@ -858,6 +865,10 @@ namespace MenuReaders.Lab.Forms
             {
                 RehighlightLine(mChangedLine);
                 mChanged = false;
+                // Mono records all typing as one undo step at the place of its first character,
+                // so its history is cleared where the re-highlight clears it in a highlighted file.
+                if (!mNativeEdit)
+                    ClearUndo();
             }
         }
 
