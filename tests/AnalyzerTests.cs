@@ -17,10 +17,10 @@ namespace Relayer.Tests
 			return Enumerable.Range(0, (int)(rate * seconds)).Select(n => (int)Math.Round(n * 1e6 / rate)).ToArray();
 		}
 
-		/// <summary>A 60 Hz cosine of the given RMS and angle (degrees) at each time.</summary>
-		static double[] Wave(int[] time, double rms, double degrees)
+		/// <summary>A cosine of the given RMS and angle (degrees) at each time, 60 Hz unless given.</summary>
+		static double[] Wave(int[] time, double rms, double degrees, double hertz = 60)
 		{
-			return time.Select(t => rms * Math.Sqrt(2) * Math.Cos(W * t * 1e-6 + degrees * Math.PI / 180)).ToArray();
+			return time.Select(t => rms * Math.Sqrt(2) * Math.Cos(W * hertz / 60 * t * 1e-6 + degrees * Math.PI / 180)).ToArray();
 		}
 
 		static string[] Messages(DataAnalyzer analyzer)
@@ -50,6 +50,8 @@ namespace Relayer.Tests
 			var output = extractor.GetOutput();
 			int last = time.Length - 1;
 			Assert.Equal(new[] { "Real_", "Imag_", "RMS_", "Phase_" }, extractor.GetOutputNames());
+			// 5 A at -45° is 3.536 - 3.536j, the sign of the phase.
+			Assert.Equal(-5 * Math.Sqrt(0.5), ((double[])output[1])[last], 4);
 			Assert.Equal(5, ((double[])output[2])[last], 4);
 			Assert.Equal(-Math.PI / 4, ((double[])output[3])[last], 4);
 		}
@@ -102,20 +104,29 @@ namespace Relayer.Tests
 			Assert.All(trips, e => Assert.Equal("A", e.Phase));
 		}
 
-		[Fact]
-		public void Distance3PhaseRelayTripsInZoneOneForAFaultAtTheZoneCentre()
+		static Distance3PhaseRelay ZoneCentreFault(int[] time, float hertz)
 		{
 			// Taps 1:1, so the measured impedance is V/I = 47.38/10 at 82.73° = 0.6 + 4.7j, the
 			// centre of the default zone 1 circle; a balanced fault shows it on every loop.
-			var relay = new Distance3PhaseRelay { CTPrimaryTap = 5, PTPrimaryTap = 115 };
-			int[] time = Times(50000, 0.1);
+			var relay = new Distance3PhaseRelay { CTPrimaryTap = 5, PTPrimaryTap = 115, Frequency = hertz };
 			double z = Math.Sqrt(0.6 * 0.6 + 4.7 * 4.7), phi = Math.Atan2(4.7, 0.6) * 180 / Math.PI;
 			relay.Analyze(time,
-				Wave(time, 10 * z, 0), Wave(time, 10 * z, -120), Wave(time, 10 * z, 120),
-				Wave(time, 10, -phi), Wave(time, 10, -120 - phi), Wave(time, 10, 120 - phi));
+				Wave(time, 10 * z, 0, hertz), Wave(time, 10 * z, -120, hertz), Wave(time, 10 * z, 120, hertz),
+				Wave(time, 10, -phi, hertz), Wave(time, 10, -120 - phi, hertz), Wave(time, 10, 120 - phi, hertz));
+			return relay;
+		}
+
+		[Fact]
+		public void Distance3PhaseRelayTripsInZoneOneForAFaultAtTheZoneCentre()
+		{
+			int[] time = Times(50000, 0.1);
+			var relay = ZoneCentreFault(time, 60);
 			var trip = relay.Events.Cast<AnalysisEvent>().Single(e => e.Message.StartsWith("Zone 1 ground"));
-			// Zone 1 waits one cycle, 1 * 50000 / 3 µs.
+			// Zone 1 waits one cycle, 1e6 / 60 µs.
 			Assert.InRange(trip.Time, 16666, 16666 + 16667);
+			// At 50 Hz the cycle is 20 ms.
+			var trip50 = ZoneCentreFault(time, 50).Events.Cast<AnalysisEvent>().Single(e => e.Message.StartsWith("Zone 1 ground"));
+			Assert.InRange(trip50.Time, 20000, 20000 + 20000);
 			Assert.Single(relay.Events.Cast<AnalysisEvent>(), e => e.Message.StartsWith("Zone 1 line"));
 			var output = relay.GetOutput();
 			int last = time.Length - 1;

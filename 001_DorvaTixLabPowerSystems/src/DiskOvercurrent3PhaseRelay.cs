@@ -80,8 +80,7 @@ namespace DorvaTix.Lab.PowerSystems
             double toCTSecondary = (double)CTSecondaryTap / (double)CTPrimaryTap;
             double toPTSecondary = (double)PTSecondaryTap / (double)PTPrimaryTap;
 
-			// Uses time[0] rather than the first analysed time for the start event.
-			ReportEvent(time[0], "Disk 3-Phase Overcurrent Relay: Analysis started.");
+			ReportEvent(time[iTimeBegin], "Disk 3-Phase Overcurrent Relay: Analysis started.");
 
 			// Process samples.
 			for (int i = iTimeBegin; i <= iTimeEnd; i++)

@@ -273,12 +273,11 @@ namespace DorvaTix.Lab.PowerSystems
                 (mLineZeroSequenceImpedance - mLinePositiveSequenceImpedance) /
                 mLinePositiveSequenceImpedance;
 
-            // The constant 50000 and mZoneCount are used here, not SamplingFrequency or Frequency;
-            // a delay of 15 gives 15 * 50000 / 3 = 250000.
+            // Delays are in cycles of Frequency; at 60 Hz a delay of 15 gives 250000 µs.
             mZoneDelays_mus = new int[] { 
-                mZone1Delay * 50000 / mZoneCount, 
-                mZone2Delay * 50000 / mZoneCount, 
-                mZone3Delay * 50000 / mZoneCount
+                (int)(mZone1Delay * 1e6 / Frequency), 
+                (int)(mZone2Delay * 1e6 / Frequency), 
+                (int)(mZone3Delay * 1e6 / Frequency)
             };
 
             mGroundFaultTimers = new int[3];

@@ -126,7 +126,7 @@ namespace DorvaTix.Lab.PowerSystems
 				imagValue = imagValue + vi - pi;
 				// Store values in output waveforms.
 				mRealPart[j] = realValue * sqrtFactor;
-				mImaginaryPart[j] = imagValue * sqrtFactor;
+				mImaginaryPart[j] = -imagValue * sqrtFactor;
 
 				// The first window is only partly filled, so RMS ramps up over the first cycle.
 				mRms[j] =
