@@ -237,6 +237,14 @@ namespace Relayer.Tests
 			}
 		}
 
+		[Fact]
+		public void RegistryGivesNoPaneForATypeThatIsNoToolPane()
+		{
+			var registry = new ToolWindowRegistry();
+			registry.Register("NotAPane", typeof(object));
+			Assert.Null(app.Ui(() => registry["NotAPane"]));
+		}
+
 		void CompilerErrorInfo(ListView list, int index, out int line, out int column)
 		{
 			var ce = app.Ui(() => (System.CodeDom.Compiler.CompilerError)list.Items[index].Tag);

@@ -70,9 +70,12 @@ namespace Workbench.Lab.ToolPanes
 			if (create)
 			{
 				// The pane is loaded as soon as it is created, so callers always receive a loaded
-				// pane.
+				// pane; a type that is no pane gives null.
 				toolWindow = CreateInstance2() as ToolPane;
-				toolWindow.EnsureLoaded();
+				if (toolWindow != null)
+				{
+					toolWindow.EnsureLoaded();
+				}
 			}
 			return toolWindow;
 		}
