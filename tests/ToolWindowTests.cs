@@ -245,6 +245,34 @@ namespace Relayer.Tests
 			Assert.Null(app.Ui(() => registry["NotAPane"]));
 		}
 
+		[Fact]
+		public void PropertiesResetsAValueToANullDefault()
+		{
+			PropertiesWindow props = (PropertiesWindow)app.Ui(() => AppHost.OpenToolWindow("Properties"));
+			PropertyGrid grid = Find<PropertyGrid>(props.DockSite);
+			// A command's Tag defaults to null: Reset takes it back there and tells the listeners.
+			ActionItem command = new ActionItem { Tag = "note" };
+			int changed = 0;
+			PropertyValueChangedEventHandler count = delegate { changed++; };
+			props.PropertyValueChanged += count;
+			try
+			{
+				app.Ui(() =>
+				{
+					grid.SelectedObject = command;
+					grid.SelectedGridItem = grid.SelectedGridItem.Parent.GridItems.Cast<GridItem>().First(g => g.Label == "Tag");
+					props.ResetSelectedValue();
+				});
+				Assert.Null(command.Tag);
+				Assert.NotEqual(0, changed);
+			}
+			finally
+			{
+				props.PropertyValueChanged -= count;
+				app.Ui(() => grid.SelectedObject = null);
+			}
+		}
+
 		void CompilerErrorInfo(ListView list, int index, out int line, out int column)
 		{
 			var ce = app.Ui(() => (System.CodeDom.Compiler.CompilerError)list.Items[index].Tag);

@@ -245,6 +245,7 @@ namespace Workbench.Lab.ToolPanes
 				// Draw standard combo box focus state
 				e.DrawFocusRectangle();
 			}
+			fontHdr.Dispose();
 		}
 
 		/// <summary>Reverts the selected grid item's property back to its default value.</summary>
@@ -254,7 +255,7 @@ namespace Workbench.Lab.ToolPanes
 			// raised only if the reset actually changed the value.
 			object originalValue = gridBody.SelectedGridItem.Value;
 			gridBody.ResetSelectedProperty();
-			if (!gridBody.SelectedGridItem.Value.Equals(originalValue))
+			if (!object.Equals(gridBody.SelectedGridItem.Value, originalValue))
 			{
 				OnPropertyValueChanged(new PropertyValueChangedEventArgs(gridBody.SelectedGridItem, originalValue));
 			}
@@ -282,7 +283,8 @@ namespace Workbench.Lab.ToolPanes
 		{
 			// Raise helper flag used by CanReset property
 			canReset = true;
-			PropertyDescriptor pd = e.NewSelection.PropertyDescriptor;
+			// A cleared selection has no grid item and nothing to reset.
+			PropertyDescriptor pd = e.NewSelection != null ? e.NewSelection.PropertyDescriptor : null;
 			if (pd == null)
 			{
 				canReset = false;
@@ -547,6 +549,9 @@ namespace Workbench.Lab.ToolPanes
 				// state as soon as it becomes visible.
 				Window_SelectionChanged(AppHost.GetCommands().ActiveWindow, EventArgs.Empty);
 				Window_PropertyValueChanged(AppHost.GetCommands().ActiveWindow, EventArgs.Empty);
+				// The handlers still attached from the last show are taken off first, so each is
+				// attached once.
+				WireUpUIObjectEventHandlers(false, true);
 				WireUpUIObjectEventHandlers(true, true);
 			}
 			else
