@@ -273,6 +273,27 @@ namespace Relayer.Tests
 			}
 		}
 
+		[Fact]
+		public void SettingsWrittenUnderABareFileNameAreReadWhileAnotherHoldsThemForWriting()
+		{
+			string old = Environment.CurrentDirectory;
+			string dir = Path.Combine(Path.GetTempPath(), "xml-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			try
+			{
+				Environment.CurrentDirectory = dir;
+				ObjectStorage.WriteXmlFile(new UserSettings2 { StatusBarVisible = false }, new UserSettingsSerializer(), "UserSettings.xml");
+				// Another instance saving its settings holds the file open for writing.
+				using (new FileStream("UserSettings.xml", FileMode.Open, FileAccess.Write, FileShare.Read))
+					Assert.False(AppHost.LoadUserSettings("UserSettings.xml").StatusBarVisible);
+			}
+			finally
+			{
+				Environment.CurrentDirectory = old;
+				Directory.Delete(dir, true);
+			}
+		}
+
 		void CompilerErrorInfo(ListView list, int index, out int line, out int column)
 		{
 			var ce = app.Ui(() => (System.CodeDom.Compiler.CompilerError)list.Items[index].Tag);

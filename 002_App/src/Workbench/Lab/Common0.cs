@@ -142,8 +142,9 @@ namespace Workbench.Lab
             {
                 throw new ArgumentNullException("serializer");
             }
-            // FileMode.Open throws when the file does not exist.
-            using(FileStream fs = new FileStream (fileName, FileMode.Open))
+            // FileMode.Open throws when the file does not exist. Read access, sharing writers, opens
+            // a read-only file and one another process holds open for writing.
+            using(FileStream fs = new FileStream (fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 return serializer.Deserialize(fs);
             }
@@ -178,9 +179,9 @@ namespace Workbench.Lab
 
 			// 対象となるパスの存在を確認し、
 			string folder = Path.GetDirectoryName(fileName);
-			// GetDirectoryName returns an empty string for a bare file name, and
-			// Directory.Exists("") is false, so CreateDirectory would throw there.
-			if (!Directory.Exists(folder))
+			// GetDirectoryName returns an empty string for a bare file name, which names the
+			// current directory, so there is nothing to create.
+			if (folder.Length != 0 && !Directory.Exists(folder))
 			{
 				Directory.CreateDirectory(folder);
 			}
