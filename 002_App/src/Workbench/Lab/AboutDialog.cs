@@ -123,8 +123,10 @@ namespace Workbench.Lab
 
         internal void OnAboutClosed(object sender, EventArgs e)
         {
-            // Close is skipped when the dialog is already hidden, because both host events may
-            // fire.
+            // The static host events let go of the dialog once either fires.
+            AppHost.Ready -= OnAboutClosed;
+            AppHost.ShuttingDown -= OnAboutClosed;
+            // Close is skipped when the dialog is already hidden.
             if (Visible)
             {
                 Close();

@@ -813,10 +813,10 @@ namespace Workbench.Lab
 									// Found the file open, make it active instead
 									((ToolPane) ed).Show2();
 									fileNames[i] = null;
-									// If the same file is open in two matching editors, numFiles
-									// is decremented twice for one entry. The files array would
-									// then be too small and the copy would overflow.
+									// The first matching editor is enough, so an entry is
+									// counted once even when two editors hold the file.
 									--numFiles;
+									break;
 								}
 							}
 						}

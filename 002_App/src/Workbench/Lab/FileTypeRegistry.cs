@@ -185,7 +185,7 @@ namespace Workbench.Lab
 		{
 			// The extension is lowercased, so the registered extensions must also be lowercase to
 			// match. The first matching filter wins, so registration order sets the priority.
-			string ext = Path.GetExtension(fileName).ToLower(CultureInfo.InstalledUICulture);
+			string ext = Path.GetExtension(fileName).ToLower(CultureInfo.InvariantCulture);
 			// A file with no extension gets no filter here, and "*.*" entries are not considered.
 			if (ext.Length != 0)
 			{
@@ -259,8 +259,9 @@ namespace Workbench.Lab
 		{
 			string ext = Path.GetExtension(editor.FileName);
 			StringBuilder owsb = new StringBuilder();
-			// Going backwards while inserting matches at index 0 keeps both the matching and the
-			// non-matching entries in registration order.
+			// Going backwards while inserting matches at index 0, and the others ahead of the
+			// non-matching entries already listed, keeps both groups in registration order.
+			int rest = 0;
 			for (int i = openWithFilterItems.Length - 1; i >= 0; i--)
 			{
 				EditorTypeInfo owf = openWithFilterItems[i];
@@ -274,8 +275,8 @@ namespace Workbench.Lab
 						owsb.Insert(0, owf.fileFilter + "|");
 					else
 					{
-						owsb.Append(owf.fileFilter);
-						owsb.Append("|");
+						owsb.Insert(owsb.Length - rest, owf.fileFilter + "|");
+						rest += owf.fileFilter.Length + 1;
 					}
 				}
 			}

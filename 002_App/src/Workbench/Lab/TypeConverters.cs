@@ -68,9 +68,10 @@ namespace Workbench.Lab
 			ITypeDescriptorContext context,
 			IServiceProvider provider, object value)
 		{
-			return EditValueBase(new FileListDialog(), context, value,
-				Strings.A42("FileRefDlg.Title"),
-				@"data\filefolders.dat");
+			using (FileListDialog frm=new FileListDialog())
+				return EditValueBase(frm, context, value,
+					Strings.A42("FileRefDlg.Title"),
+					@"data\filefolders.dat");
 		}
 
 		/// <summary>
@@ -131,9 +132,10 @@ namespace Workbench.Lab
 			IServiceProvider provider, object value)
 		{
 			// Same logic with the assembly dialog and its own folder list file.
-			return EditValueBase(new AsmRefDialog(), context, value,
-				Strings.A42("AsmRefDlg.Title"),
-				@"data\asmfolders.dat");
+			using (AsmRefDialog frm=new AsmRefDialog())
+				return EditValueBase(frm, context, value,
+					Strings.A42("AsmRefDlg.Title"),
+					@"data\asmfolders.dat");
 		}
 	}
 }
