@@ -237,6 +237,63 @@ namespace Relayer.Tests
 			}
 		}
 
+		[Fact]
+		public void RegistryGivesNoPaneForATypeThatIsNoToolPane()
+		{
+			var registry = new ToolWindowRegistry();
+			registry.Register("NotAPane", typeof(object));
+			Assert.Null(app.Ui(() => registry["NotAPane"]));
+		}
+
+		[Fact]
+		public void PropertiesResetsAValueToANullDefault()
+		{
+			PropertiesWindow props = (PropertiesWindow)app.Ui(() => AppHost.OpenToolWindow("Properties"));
+			PropertyGrid grid = Find<PropertyGrid>(props.DockSite);
+			// A command's Tag defaults to null: Reset takes it back there and tells the listeners.
+			ActionItem command = new ActionItem { Tag = "note" };
+			int changed = 0;
+			PropertyValueChangedEventHandler count = delegate { changed++; };
+			props.PropertyValueChanged += count;
+			try
+			{
+				app.Ui(() =>
+				{
+					grid.SelectedObject = command;
+					grid.SelectedGridItem = grid.SelectedGridItem.Parent.GridItems.Cast<GridItem>().First(g => g.Label == "Tag");
+					props.ResetSelectedValue();
+				});
+				Assert.Null(command.Tag);
+				Assert.NotEqual(0, changed);
+			}
+			finally
+			{
+				props.PropertyValueChanged -= count;
+				app.Ui(() => grid.SelectedObject = null);
+			}
+		}
+
+		[Fact]
+		public void SettingsWrittenUnderABareFileNameAreReadWhileAnotherHoldsThemForWriting()
+		{
+			string old = Environment.CurrentDirectory;
+			string dir = Path.Combine(Path.GetTempPath(), "xml-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			try
+			{
+				Environment.CurrentDirectory = dir;
+				ObjectStorage.WriteXmlFile(new UserSettings2 { StatusBarVisible = false }, new UserSettingsSerializer(), "UserSettings.xml");
+				// Another instance saving its settings holds the file open for writing.
+				using (new FileStream("UserSettings.xml", FileMode.Open, FileAccess.Write, FileShare.Read))
+					Assert.False(AppHost.LoadUserSettings("UserSettings.xml").StatusBarVisible);
+			}
+			finally
+			{
+				Environment.CurrentDirectory = old;
+				Directory.Delete(dir, true);
+			}
+		}
+
 		void CompilerErrorInfo(ListView list, int index, out int line, out int column)
 		{
 			var ce = app.Ui(() => (System.CodeDom.Compiler.CompilerError)list.Items[index].Tag);
