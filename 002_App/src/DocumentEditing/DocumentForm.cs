@@ -563,8 +563,8 @@ namespace DocumentEditing
           string msg = Strings.A42("Text.ReopenMsg");
           string lnk = Strings.A42("Text.ReopenLink");
           reloadNotice.Text = string.Format(t1, msg, lnk);
-          // The link area starts 8 characters past the end of the message.
-          reloadNotice.LinkArea = new LinkArea(msg.Length + 8, lnk.Length);
+          // The link follows the leading space and the message, or comes first right-to-left.
+          reloadNotice.LinkArea = new LinkArea((DockSite.RightToLeft == RightToLeft.Yes) ? 0 : msg.Length + 1, lnk.Length);
           reloadNotice.Height = logoSize;
           DockSite.Controls.Add(reloadNotice);
         }
