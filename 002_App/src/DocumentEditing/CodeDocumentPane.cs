@@ -129,6 +129,10 @@ namespace DocumentEditing
 		{
 			try
 			{
+				if (disposing)
+				{
+					UpdateNotifier.Updated -= OnBuildOptionsUpdated;
+				}
 			}
 			finally
 			{
@@ -851,10 +855,13 @@ namespace DocumentEditing
 				{
 					codeEditor.SetHighlightSet(HighlightSet.FindByLanguage(BuildOptions.Language));
 					// Setting the text again after switching the highlight set makes the editor
-					// recolour existing text in the new language.
+					// recolour existing text in the new language; it is no edit.
 					string text = codeEditor.Text;
+					bool suppressed = suppressTextChanged;
+					suppressTextChanged = true;
 					codeEditor.Clear();
 					codeEditor.Text = text;
+					suppressTextChanged = suppressed;
 					codeEditor.RefreshHighlight();
 				}
 			}
