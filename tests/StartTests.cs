@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using App.Lab.PowerSystems;
 using DocumentEditing;
 using Workbench.Lab;
 using Xunit;
@@ -191,6 +193,41 @@ namespace Relayer.Tests
 				TestHost.WaitUntil(() => onMainThread != null, 500);
 			}
 			Assert.True(onMainThread);
+		}
+
+		[Fact]
+		public void ReloadNoticeLinksTheReloadTextInEitherReadingOrder()
+		{
+			TestHost.Ensure();
+			Directory.CreateDirectory(dir);
+			foreach (RightToLeft rtl in new[] { RightToLeft.No, RightToLeft.Yes })
+			{
+				string path = Path.Combine(dir, "notes-" + rtl + ".txt");
+				File.WriteAllText(path, "hello");
+				var doc = new TextDocument();
+				doc.OpenFile(path);
+				doc.DockSite.RightToLeft = rtl;
+				File.SetLastWriteTime(path, DateTime.Now.AddMinutes(1));
+				doc.CheckExternalChange();
+				var notice = (LinkLabel)typeof(DocumentForm).GetField("reloadNotice", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(doc);
+				LinkArea area = notice.LinkArea;
+				Assert.True(area.Start + area.Length <= notice.Text.Length, rtl + ": " + area.Start + "+" + area.Length + " past " + notice.Text.Length);
+				Assert.Equal(Strings.A42("Text.ReopenLink"), notice.Text.Substring(area.Start, area.Length));
+				doc.CloseDockSite();
+			}
+		}
+
+		[Fact]
+		public void CodePaneDisposedAfterAFailedOpenLeavesTheUpdateEvent()
+		{
+			TestHost.Ensure();
+			Directory.CreateDirectory(dir);
+			string path = Path.Combine(dir, "broken.qaz");
+			File.WriteAllText(path, "not an analyzer");
+			var doc = new QuickAnalyzerDocument();
+			Assert.Throws<DocumentException>(() => doc.OpenFile(path));
+			var updated = (EventHandler)typeof(UpdateNotifier).GetField("updated", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Assert.DoesNotContain(updated == null ? new Delegate[0] : updated.GetInvocationList(), h => h.Target == doc);
 		}
 
 		static List<Form> ToList(FormCollection forms)
