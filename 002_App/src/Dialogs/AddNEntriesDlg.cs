@@ -159,7 +159,7 @@ namespace Dialogs
             // The check box sits at the bottom edge of the computed area, three fifths of its
             // width wide and two lines tall.
             this.noWarningsCheckBox.Location = new Point(
-                (this.RightToLeft == RightToLeft.Yes ? d.Right : d.Left),
+                (this.RightToLeft == RightToLeft.Yes ? d.Right - d.Width * 3 / 5 : d.Left),
                 d.Bottom);
             this.noWarningsCheckBox.Size = new Size(
                 d.Width * 3 / 5,

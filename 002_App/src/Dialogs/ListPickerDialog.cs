@@ -36,10 +36,8 @@ namespace Dialogs {
             ((Button)AcceptButton).Enabled=allowEmpty || listBox.SelectedItems.Count!=0;
         }
         private void ListBoxDoubleClick(object sender,EventArgs e) {
-            // With AllowEmpty the list cannot select anything, so a double-click never accepts;
-            // otherwise exactly one selected item is needed.
-            if(!allowEmpty &&
-                    listBox.SelectedItems.Count==1) {
+            // Exactly one selected item is needed.
+            if(listBox.SelectedItems.Count==1) {
                 AcceptButton.PerformClick();
             }
         }
