@@ -181,7 +181,7 @@ namespace DorvaTix.Lab.Menus
             // The find box's prompt text comes from the Find command's caption with its mnemonic
             // ampersand stripped.
             sEvProvider.SetCueBanner(widFindWhatCtrl,    TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditFind).Caption));
-            sEvProvider.SetCueBanner(widReplaceWithCtrl, TextUtil.StripMnemonic(GetCommand(TextCommand.WidReplaceWithCtrl).Caption));
+            sEvProvider.SetCueBanner(widReplaceWithCtrl, TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditReplace).Caption));
             sEvProvider.SetCueBanner(widGoToTextBox,     TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditGoTo).Caption));
 		}
 
@@ -567,6 +567,7 @@ namespace DorvaTix.Lab.Menus
             // timestamp.
             e.Graphics.DrawString(Environment.NewLine + printPageCount.ToString(), textBox.Font,
                 Brushes.Black, layout, format);
+            format.Dispose();
 
             // ヘッダの下に直線を引く
             float yPos = e.MarginBounds.Top - textBox.Font.Height * 0.7f;
