@@ -73,6 +73,25 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void TraceOverASeriesWhoseFirstSampleIsUndefinedMarksNoPoint()
+		{
+			TestHost.Ensure();
+			PlotGroupPane pane = new PlotGroupPane();
+			pane.OpenFile("#X", true);
+			DataPlot data = new DataPlot();
+			data.SetData(new float[] { 0, 1, 2 }, new float[] { float.NaN, 1, 2 }, DataSortMode.SortedX);
+			pane.AddPlot(data);
+			pane.CurrentTool = PlotTool.Trace;
+			// The pointer at the left edge, x = -5, below the first sample.
+			typeof(PlotGroupPane).GetMethod("TracePlots", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pane, new object[] { 0 });
+			Rectangle[] frames = (Rectangle[])typeof(PlotGroupPane).GetField("traceFrames", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pane);
+			Assert.All(frames, f => Assert.Equal(Rectangle.Empty, f));
+			pane.CurrentTool = PlotTool.Pointer;
+			pane.Modified = false;
+			pane.CloseDockSite();
+		}
+
+		[Fact]
 		public void FxFormulaIsCompiledAndKeepsItsParametersOverARebuild()
 		{
 			SurfacePlot chart = new SurfacePlot();

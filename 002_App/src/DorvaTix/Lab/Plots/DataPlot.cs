@@ -71,17 +71,20 @@ namespace DorvaTix.Lab.Plots
 		internal int FindIndex(float v, DataSortMode mode)
 		{
 			// Adding 1 offsets the first decrement in the loop, so the search starts at the lower
-			// bound itself. From there it walks backward past points whose X or Y is NaN.
+			// bound itself. From there it walks backward past points whose X or Y is NaN; if all
+			// of them are NaN down to IndexFirst, IndexFirst - 1 is returned.
 			int index = 1 + ArrayUtil.LowerBound(v, mode == DataSortMode.SortedY ? yValues : xValues, IndexFirst, IndexLast); 
 						// 1 steps back for rounding
 			float x, y;
 			do
 			{
 				index --;
+				if (index < IndexFirst)
+					break;
 				x = Convert.ToSingle(xValues.GetValue(index));
 				y = Convert.ToSingle(yValues.GetValue(index));
 			}
-			while (index >= IndexFirst && (float.IsNaN(x) || float.IsNaN(y)));
+			while (float.IsNaN(x) || float.IsNaN(y));
 			return index;
 		}
 	}
