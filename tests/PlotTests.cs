@@ -92,6 +92,45 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void GlyphPickedWhileTheSizeBoxIsEmptyKeepsThePreviewSize()
+		{
+			TestHost.Ensure();
+			FXPlot fx = new FXPlot();
+			using(GlyphSelectorForm form = new GlyphSelectorForm(fx))
+			{
+				form.Show();
+				Application.DoEvents();
+				Func<string, object> field = name => typeof(GlyphSelectorForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+				RichTextBox box = (RichTextBox)field("textBox");
+				Label label = (Label)field("label");
+				((ComboBox)field("fontSize")).Text = "";
+				box.Focus();
+				Application.DoEvents();
+				Assert.True(box.Focused);
+				// A click on "x", the second symbol, selects it.
+				Point at = box.GetPositionFromCharIndex(2);
+				MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, at.X + 2, at.Y + 2, 0);
+				MethodInfo down = typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance);
+				MethodInfo up = typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance);
+				down.Invoke(box, new object[] { click });
+				up.Invoke(box, new object[] { click });
+				Assert.Equal("x", label.Text);
+				Assert.Equal(fx.DrawFont.Size, label.Font.Size);
+				// A pasted symbol is added to the user's symbols and picked the same way.
+				Clipboard.SetText("Q");
+				int count = PlotSettings.UserSettings.GetFonts().Length;
+				Exception error = Record.Exception(() => typeof(GlyphSelectorForm).GetMethod("paste_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty }));
+				Assert.Equal(count + 1, PlotSettings.UserSettings.GetFonts().Length);
+				PlotSettings.UserSettings.RemoveFontAt(count);
+				Assert.Null(error);
+				Assert.Equal("Q", label.Text);
+				Assert.Equal(fx.DrawFont.Size, label.Font.Size);
+				Assert.True(box.ReadOnly);
+				form.Close();
+			}
+		}
+
+		[Fact]
 		public void FxFormulaIsCompiledAndKeepsItsParametersOverARebuild()
 		{
 			SurfacePlot chart = new SurfacePlot();

@@ -270,7 +270,7 @@ namespace DorvaTix.Lab.Plots
                 label.Text = textBox.SelectedText;
                 label.Font = new Font(
                     textBox.SelectionFont.Name, 
-                    Convert.ToSingle(fontSize.Text), 
+                    label.Font.Size, 
                     textBox.SelectionFont.Style); 
 
             }
@@ -390,7 +390,7 @@ namespace DorvaTix.Lab.Plots
                 label.Text = textBox.SelectedText;
                 label.Font = new Font(
                     textBox.SelectionFont.Name, 
-                    Convert.ToSingle(fontSize.Text), 
+                    label.Font.Size, 
                     textBox.SelectionFont.Style); 
             }
         }
@@ -411,7 +411,7 @@ namespace DorvaTix.Lab.Plots
                 label.Text = textBox.SelectedText;
                 label.Font = new Font(
                     textBox.SelectionFont.Name, 
-                    Convert.ToSingle(fontSize.Text), 
+                    label.Font.Size, 
                     textBox.SelectionFont.Style); 
             }
         }
@@ -419,7 +419,7 @@ namespace DorvaTix.Lab.Plots
         private void fontSize_TextChanged(object sender, EventArgs e)
         {
             // Only user typing updates the preview; partly typed text that is not a number is
-            // ignored.
+            // ignored, so the preview font keeps the last valid size, which a picked glyph takes.
             if(fontSize.Focused)
             {
                 try
