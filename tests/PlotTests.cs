@@ -73,6 +73,35 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void CurveRunsFromItsFirstDefinedPointToItsLastValueOnly()
+		{
+			// The circle around (3, 4) with radius 5 for t = 0 and 1: (8, 4) and (5.70, 8.21).
+			XYTPlot xyt = new XYTPlot();
+			xyt.SetFunctionOwner(new ImpedanceCircle(MathNet.Numerics.Complex.FromRealImaginary(6, 8)));
+			xyt.TFirst = 0;
+			xyt.TLast = 1;
+			xyt.TStep = 1;
+			xyt.LineColor = Color.Red;
+			xyt.PointCharacter = '\0';
+			// A series whose first sample is undefined: its line starts at (1, 0).
+			DataPlot data = new DataPlot();
+			data.SetData(new float[] { 0, 1, 2 }, new float[] { float.NaN, 0, 2 }, DataSortMode.SortedX);
+			data.LineColor = Color.Red;
+			SurfacePlot chart = Chart(0, 10, 0, 10);
+			chart.AddPlot(xyt);
+			chart.AddPlot(data);
+			using(Bitmap bmp = chart.RenderToBitmap())
+			{
+				// (8, 4) -> (80, 48), (5.70, 8.21) -> (57, 14): the segment passes (68, 31).
+				Assert.True(Enumerable.Range(29, 5).Any(y => IsRed(bmp.GetPixel(68, y))));
+				// No segment leads on to t = 2, (0.92, 8.55) -> (9, 12), nor from the undefined
+				// sample at x = 0 to (1, 0) -> (10, 80).
+				Assert.False(Enumerable.Range(0, 8).Any(x => Enumerable.Range(0, 80).Any(y => IsRed(bmp.GetPixel(x, y)))));
+				Assert.False(Enumerable.Range(15, 40).Any(x => Enumerable.Range(0, 25).Any(y => IsRed(bmp.GetPixel(x, y)))));
+			}
+		}
+
+		[Fact]
 		public void TraceOverASeriesWhoseFirstSampleIsUndefinedMarksNoPoint()
 		{
 			TestHost.Ensure();

@@ -294,21 +294,22 @@ namespace DorvaTix.Lab.Plots
 
 					PointF Pnext1 = GetCurrentPoint();
 					PointF Pnext = new PointF(Pnext1.X * scaleX * scaleFactor.Width + left, -(Pnext1.Y * scaleY * scaleFactor.Height) + top);
-					if(pointChar != 0) gph.DrawString(txt, font, textBrush, Pnext, strFmt);
+					if(pointChar != 0 && !float.IsNaN(Pnext1.X) && !float.IsNaN(Pnext1.Y)) gph.DrawString(txt, font, textBrush, Pnext, strFmt);
 					#endregion
 
 					while(!IsComplete())
 					{
 						#region Next points
 						mCurrentVar += mVarStep;
+						if(IsComplete()) break;
 						PointF Pnext2 = GetCurrentPoint();
 						// Points where f is NaN are skipped. The line then joins the last valid
-						// point to the next valid one.
+						// point to the next valid one, and no line leads to the first valid one.
 						if(!float.IsNaN(Pnext2.X) && !float.IsNaN(Pnext2.Y))
 						{
 							PointF P2 = new PointF(Pnext2.X * scaleX * scaleFactor.Width + left, -(Pnext2.Y * scaleY * scaleFactor.Height) + top);
 							if(pointChar != 0) gph.DrawString(txt, font, textBrush, P2, strFmt);
-							if(lineVisible) gph.DrawLine(linePen, Pnext, P2);
+							if(lineVisible && !float.IsNaN(Pnext1.X) && !float.IsNaN(Pnext1.Y)) gph.DrawLine(linePen, Pnext, P2);
 							Pnext1 = Pnext2;
 							Pnext = P2;
 						}
