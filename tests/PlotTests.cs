@@ -102,6 +102,18 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void ValueBetweenFirstAndLastOfADownwardStepIsInRange()
+		{
+			FXPlot fx = new FXPlot();
+			fx.XFirst = 10;
+			fx.XLast = 0;
+			fx.XStep = -1;
+			Assert.True(fx.IsValueInRange(5));
+			Assert.False(fx.IsValueInRange(11));
+			Assert.False(fx.IsValueInRange(-1));
+		}
+
+		[Fact]
 		public void TraceOverASeriesWhoseFirstSampleIsUndefinedMarksNoPoint()
 		{
 			TestHost.Ensure();

@@ -243,9 +243,10 @@ namespace DorvaTix.Lab.Plots
 
 		internal bool IsValueInRange(float value) 
 		{
-			// The value is mirrored when the step is negative before the range check.
+			// The value and the bounds are mirrored when the step is negative before the range
+			// check.
 			float a = Math.Sign(mVarStep)*value;
-			return a >= mVarFirst && a <= mVarLast;
+			return a >= Math.Sign(mVarStep)*mVarFirst && a <= Math.Sign(mVarStep)*mVarLast;
 		}
 
 		public void DrawCurve(Graphics gph, int padLeft, int padTop) 
