@@ -133,6 +133,16 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void StepZoomBeforeAnyRecordedZoomKeepsTheRange()
+		{
+			SurfacePlot chart = Chart(-5, 5, -5, 5);
+			Assert.Equal(-1, chart.StepZoom(-1));
+			Assert.Equal(-1, chart.StepZoom(1));
+			Assert.Equal(-5, chart.XAxis.Minimum);
+			Assert.Equal(5, chart.YAxis.Maximum);
+		}
+
+		[Fact]
 		public void GlyphPickedWhileTheSizeBoxIsEmptyKeepsThePreviewSize()
 		{
 			TestHost.Ensure();

@@ -245,7 +245,7 @@ namespace DorvaTix.Lab.Plots
 		{
 			zoomIndex += direction;
 			// The index is clamped to the recorded range, and the entry it lands on is applied
-			// without being recorded again.
+			// without being recorded again. With no recorded zoom it stays -1 and nothing changes.
 			if(zoomIndex < 0)
 			{
 				zoomIndex = 0;
@@ -254,7 +254,10 @@ namespace DorvaTix.Lab.Plots
 			{
 				zoomIndex = zoomHistory.Count - 1;
 			}
-			ZoomTo((RectangleF)zoomHistory[zoomIndex], false);
+			if(zoomIndex >= 0)
+			{
+				ZoomTo((RectangleF)zoomHistory[zoomIndex], false);
+			}
 			return zoomIndex;
 		}
 
@@ -396,7 +399,7 @@ namespace DorvaTix.Lab.Plots
 			g.Clear(color);
 			try
 			{
-				if(background != null)
+				if(background != null && background.Visible)
 				{
 					background.A41(bmp);
 				}
