@@ -184,9 +184,9 @@ namespace DorvaTix.Lab.Plots
         public string FontText
         {
             // The font is stored as text through FontSerializer, and reading it back replaces the
-            // current font object.
+            // current font object, which is released.
             get { return FontSerializer.A32(mFont); }
-            set { mFont = FontSerializer.B32(value); }
+            set { if (mFont != null) mFont.Dispose(); mFont = FontSerializer.B32(value); }
         }
 
         //---> ForeColor
@@ -337,7 +337,7 @@ namespace DorvaTix.Lab.Plots
                 Pen linePen = new Pen(mLineColor);
                 linePen.DashStyle = mLineStyle;
                 linePen.Width = mLineWidth;
-                Pen textPen = new Pen(mForeColor);
+                Brush textBrush = new SolidBrush(mForeColor);
                 StringFormat format = new StringFormat();
                 float axisEndPoint;
                 float divEndPoint;
@@ -376,7 +376,7 @@ namespace DorvaTix.Lab.Plots
                             {
                                 // Labels are drawn only with outer large ticks, because they are
                                 // drawn inside that loop.
-                                gph.DrawString(mStrMarks[i], mFont, textPen.Brush, tPoint, labelPointY, format);
+                                gph.DrawString(mStrMarks[i], mFont, textBrush, tPoint, labelPointY, format);
                             }
                         }
                     }
@@ -386,7 +386,7 @@ namespace DorvaTix.Lab.Plots
                     // The title is right-aligned at the plot's right edge, one font height below
                     // the tick labels.
                     gph.DrawString(mTitle, mFont,
-                        textPen.Brush, mPlotAreaRect.Right, labelPointY + mFont.Height, format);
+                        textBrush, mPlotAreaRect.Right, labelPointY + mFont.Height, format);
                 }
                 else
                 {
@@ -420,7 +420,7 @@ namespace DorvaTix.Lab.Plots
                             gph.DrawLine(linePen, divEndPoint, tPoint, axisEndPoint, tPoint);
                             if (mTickLabelsVisible)
                             {
-                                gph.DrawString(mStrMarks[i], mFont, textPen.Brush, labelPointX, tPoint, format);
+                                gph.DrawString(mStrMarks[i], mFont, textBrush, labelPointX, tPoint, format);
                             }
                         }
                     }
@@ -430,13 +430,14 @@ namespace DorvaTix.Lab.Plots
                     // The title starts one underscore's width left of the label column, one font
                     // height above the plot top.
                     gph.DrawString(mTitle, mFont,
-                        textPen.Brush, labelPointX - gph.MeasureString("_", mFont).Width, mPlotAreaRect.Top - mFont.Height, format);
+                        textBrush, labelPointX - gph.MeasureString("_", mFont).Width, mPlotAreaRect.Top - mFont.Height, format);
                 }
 
-                // The pens are created on every draw and released here. The font remains owned by
-                // the axis.
+                // The pen, brush and format are created on every draw and released here. The font
+                // remains owned by the axis.
                 linePen.Dispose();
-                textPen.Dispose();
+                textBrush.Dispose();
+                format.Dispose();
             }
         }
 

@@ -156,7 +156,7 @@ namespace DorvaTix.Lab.Plots
 		public string FontDescription
 		{
 			get {return FontSerializer.A32(font);}
-			set {font = FontSerializer.B32(value);}
+			set {if(font != null) font.Dispose(); font = FontSerializer.B32(value);}
 		}
 		[DefaultValue(1.0f)]
 		public float LineWidth 
@@ -331,9 +331,10 @@ namespace DorvaTix.Lab.Plots
 					FunctionOwner.BatchExit();
 				}
 
-				// The pen and brush are not disposed if drawing throws.
+				// The pen, brush and format are not disposed if drawing throws.
 				linePen.Dispose();
 				textBrush.Dispose();
+				strFmt.Dispose();
 			}
 		}
 

@@ -340,6 +340,7 @@ namespace DorvaTix.Lab.Plots
 				{
 					g.DrawString(area.Title, area.TitleFont, brush, ctl.Width / 2, 0, fmt);
 				}
+				fmt.Dispose();
 				xAxis.DrawAxis(g);
 				yAxis.DrawAxis(g);
 
@@ -376,6 +377,7 @@ namespace DorvaTix.Lab.Plots
 			{
 				gph.DrawString(area.Title, area.TitleFont, brush, plotRect.Left + plotRect.Width / 2, 0, fmt);
 			}
+			fmt.Dispose();
 			xAxis.DrawAxis(gph);
 			yAxis.DrawAxis(gph);
 		}
@@ -482,6 +484,8 @@ namespace DorvaTix.Lab.Plots
 						x += n;
 					}
 				}
+				fmt0.Dispose();
+				fmt1.Dispose();
 			}
 		}
 
