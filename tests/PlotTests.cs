@@ -73,6 +73,115 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void CurveRunsFromItsFirstDefinedPointToItsLastValueOnly()
+		{
+			// The circle around (3, 4) with radius 5 for t = 0 and 1: (8, 4) and (5.70, 8.21).
+			XYTPlot xyt = new XYTPlot();
+			xyt.SetFunctionOwner(new ImpedanceCircle(MathNet.Numerics.Complex.FromRealImaginary(6, 8)));
+			xyt.TFirst = 0;
+			xyt.TLast = 1;
+			xyt.TStep = 1;
+			xyt.LineColor = Color.Red;
+			xyt.PointCharacter = '\0';
+			// A series whose first sample is undefined: its line starts at (1, 0).
+			DataPlot data = new DataPlot();
+			data.SetData(new float[] { 0, 1, 2 }, new float[] { float.NaN, 0, 2 }, DataSortMode.SortedX);
+			data.LineColor = Color.Red;
+			SurfacePlot chart = Chart(0, 10, 0, 10);
+			chart.AddPlot(xyt);
+			chart.AddPlot(data);
+			using(Bitmap bmp = chart.RenderToBitmap())
+			{
+				// (8, 4) -> (80, 48), (5.70, 8.21) -> (57, 14): the segment passes (68, 31).
+				Assert.True(Enumerable.Range(29, 5).Any(y => IsRed(bmp.GetPixel(68, y))));
+				// No segment leads on to t = 2, (0.92, 8.55) -> (9, 12), nor from the undefined
+				// sample at x = 0 to (1, 0) -> (10, 80).
+				Assert.False(Enumerable.Range(0, 8).Any(x => Enumerable.Range(0, 80).Any(y => IsRed(bmp.GetPixel(x, y)))));
+				Assert.False(Enumerable.Range(15, 40).Any(x => Enumerable.Range(0, 25).Any(y => IsRed(bmp.GetPixel(x, y)))));
+			}
+		}
+
+		[Fact]
+		public void ValueBetweenFirstAndLastOfADownwardStepIsInRange()
+		{
+			FXPlot fx = new FXPlot();
+			fx.XFirst = 10;
+			fx.XLast = 0;
+			fx.XStep = -1;
+			Assert.True(fx.IsValueInRange(5));
+			Assert.False(fx.IsValueInRange(11));
+			Assert.False(fx.IsValueInRange(-1));
+		}
+
+		[Fact]
+		public void TraceOverASeriesWhoseFirstSampleIsUndefinedMarksNoPoint()
+		{
+			TestHost.Ensure();
+			PlotGroupPane pane = new PlotGroupPane();
+			pane.OpenFile("#X", true);
+			DataPlot data = new DataPlot();
+			data.SetData(new float[] { 0, 1, 2 }, new float[] { float.NaN, 1, 2 }, DataSortMode.SortedX);
+			pane.AddPlot(data);
+			pane.CurrentTool = PlotTool.Trace;
+			// The pointer at the left edge, x = -5, below the first sample.
+			typeof(PlotGroupPane).GetMethod("TracePlots", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pane, new object[] { 0 });
+			Rectangle[] frames = (Rectangle[])typeof(PlotGroupPane).GetField("traceFrames", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pane);
+			Assert.All(frames, f => Assert.Equal(Rectangle.Empty, f));
+			pane.CurrentTool = PlotTool.Pointer;
+			pane.Modified = false;
+			pane.CloseDockSite();
+		}
+
+		[Fact]
+		public void StepZoomBeforeAnyRecordedZoomKeepsTheRange()
+		{
+			SurfacePlot chart = Chart(-5, 5, -5, 5);
+			Assert.Equal(-1, chart.StepZoom(-1));
+			Assert.Equal(-1, chart.StepZoom(1));
+			Assert.Equal(-5, chart.XAxis.Minimum);
+			Assert.Equal(5, chart.YAxis.Maximum);
+		}
+
+		[Fact]
+		public void GlyphPickedWhileTheSizeBoxIsEmptyKeepsThePreviewSize()
+		{
+			TestHost.Ensure();
+			FXPlot fx = new FXPlot();
+			using(GlyphSelectorForm form = new GlyphSelectorForm(fx))
+			{
+				form.Show();
+				Application.DoEvents();
+				Func<string, object> field = name => typeof(GlyphSelectorForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+				RichTextBox box = (RichTextBox)field("textBox");
+				Label label = (Label)field("label");
+				((ComboBox)field("fontSize")).Text = "";
+				box.Focus();
+				Application.DoEvents();
+				Assert.True(box.Focused);
+				// A click on "x", the second symbol, selects it.
+				Point at = box.GetPositionFromCharIndex(2);
+				MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, at.X + 2, at.Y + 2, 0);
+				MethodInfo down = typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance);
+				MethodInfo up = typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance);
+				down.Invoke(box, new object[] { click });
+				up.Invoke(box, new object[] { click });
+				Assert.Equal("x", label.Text);
+				Assert.Equal(fx.DrawFont.Size, label.Font.Size);
+				// A pasted symbol is added to the user's symbols and picked the same way.
+				Clipboard.SetText("Q");
+				int count = PlotSettings.UserSettings.GetFonts().Length;
+				Exception error = Record.Exception(() => typeof(GlyphSelectorForm).GetMethod("paste_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty }));
+				Assert.Equal(count + 1, PlotSettings.UserSettings.GetFonts().Length);
+				PlotSettings.UserSettings.RemoveFontAt(count);
+				Assert.Null(error);
+				Assert.Equal("Q", label.Text);
+				Assert.Equal(fx.DrawFont.Size, label.Font.Size);
+				Assert.True(box.ReadOnly);
+				form.Close();
+			}
+		}
+
+		[Fact]
 		public void FxFormulaIsCompiledAndKeepsItsParametersOverARebuild()
 		{
 			SurfacePlot chart = new SurfacePlot();

@@ -156,7 +156,7 @@ namespace DorvaTix.Lab.Plots
 		public string FontDescription
 		{
 			get {return FontSerializer.A32(font);}
-			set {font = FontSerializer.B32(value);}
+			set {if(font != null) font.Dispose(); font = FontSerializer.B32(value);}
 		}
 		[DefaultValue(1.0f)]
 		public float LineWidth 
@@ -243,9 +243,10 @@ namespace DorvaTix.Lab.Plots
 
 		internal bool IsValueInRange(float value) 
 		{
-			// The value is mirrored when the step is negative before the range check.
+			// The value and the bounds are mirrored when the step is negative before the range
+			// check.
 			float a = Math.Sign(mVarStep)*value;
-			return a >= mVarFirst && a <= mVarLast;
+			return a >= Math.Sign(mVarStep)*mVarFirst && a <= Math.Sign(mVarStep)*mVarLast;
 		}
 
 		public void DrawCurve(Graphics gph, int padLeft, int padTop) 
@@ -294,21 +295,22 @@ namespace DorvaTix.Lab.Plots
 
 					PointF Pnext1 = GetCurrentPoint();
 					PointF Pnext = new PointF(Pnext1.X * scaleX * scaleFactor.Width + left, -(Pnext1.Y * scaleY * scaleFactor.Height) + top);
-					if(pointChar != 0) gph.DrawString(txt, font, textBrush, Pnext, strFmt);
+					if(pointChar != 0 && !float.IsNaN(Pnext1.X) && !float.IsNaN(Pnext1.Y)) gph.DrawString(txt, font, textBrush, Pnext, strFmt);
 					#endregion
 
 					while(!IsComplete())
 					{
 						#region Next points
 						mCurrentVar += mVarStep;
+						if(IsComplete()) break;
 						PointF Pnext2 = GetCurrentPoint();
 						// Points where f is NaN are skipped. The line then joins the last valid
-						// point to the next valid one.
+						// point to the next valid one, and no line leads to the first valid one.
 						if(!float.IsNaN(Pnext2.X) && !float.IsNaN(Pnext2.Y))
 						{
 							PointF P2 = new PointF(Pnext2.X * scaleX * scaleFactor.Width + left, -(Pnext2.Y * scaleY * scaleFactor.Height) + top);
 							if(pointChar != 0) gph.DrawString(txt, font, textBrush, P2, strFmt);
-							if(lineVisible) gph.DrawLine(linePen, Pnext, P2);
+							if(lineVisible && !float.IsNaN(Pnext1.X) && !float.IsNaN(Pnext1.Y)) gph.DrawLine(linePen, Pnext, P2);
 							Pnext1 = Pnext2;
 							Pnext = P2;
 						}
@@ -329,9 +331,10 @@ namespace DorvaTix.Lab.Plots
 					FunctionOwner.BatchExit();
 				}
 
-				// The pen and brush are not disposed if drawing throws.
+				// The pen, brush and format are not disposed if drawing throws.
 				linePen.Dispose();
 				textBrush.Dispose();
+				strFmt.Dispose();
 			}
 		}
 
