@@ -114,7 +114,7 @@ namespace DorvaTix.Lab.Plots
 
 		protected override bool IsComplete() 
 		{
-			return mVarStep > 0 ? mCurrentVar > lastVar : mCurrentVar < lastVar;
+			return mVarStep > 0 ? mCurrentVar + mVarStep / 2 > lastVar : mCurrentVar + mVarStep / 2 < lastVar;
 		}
 
 		internal IFormulaFunction FxFunctionOwner 

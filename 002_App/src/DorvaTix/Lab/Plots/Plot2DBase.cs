@@ -237,8 +237,9 @@ namespace DorvaTix.Lab.Plots
 		protected virtual bool IsComplete() 
 		{
 			// Direction follows the sign of the step, so a negative step walks downwards from
-			// first to last.
-			return mVarStep > 0 ? mCurrentVar > mVarLast : mCurrentVar < mVarLast;
+			// first to last. Done once the next step would pass the last value by more than half a
+			// step, so float rounding keeps the last point and none past it is drawn.
+			return mVarStep > 0 ? mCurrentVar + mVarStep / 2 > mVarLast : mCurrentVar + mVarStep / 2 < mVarLast;
 		}
 
 		internal bool IsValueInRange(float value) 
@@ -302,7 +303,6 @@ namespace DorvaTix.Lab.Plots
 					{
 						#region Next points
 						mCurrentVar += mVarStep;
-						if(IsComplete()) break;
 						PointF Pnext2 = GetCurrentPoint();
 						// Points where f is NaN are skipped. The line then joins the last valid
 						// point to the next valid one, and no line leads to the first valid one.
