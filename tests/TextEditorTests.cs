@@ -281,6 +281,49 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void FindNextSearchesTheTypedTextNeverTheHint()
+		{
+			TextDocument doc = Open("Find alpha\n");
+			HighlightingEditor editor = doc.TextControl;
+			TextMenus menus = new TextMenus();
+			menus.AttachWindow(doc);
+			ActionItem[] items = menus.CommandSet.GetItems();
+			Control find = items[2].HostControl, replace = items[9].HostControl;
+			Action<Control, string, EventArgs> raise = (c, name, e) => typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+			Action<Control> click = c => { raise(c, "OnEnter", EventArgs.Empty); raise(c, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)); };
+			// Typed in, cleared and left, the find box shows its hint again.
+			click(find);
+			find.Text = "zzz";
+			find.Text = "";
+			raise(find, "OnLeave", EventArgs.Empty);
+			Assert.Equal("Find", find.Text);
+			editor.Select(0, 0);
+			items[1].Activate();	// Find Next
+			Assert.Equal(0, editor.SelectionLength);
+			// Typed text stays on a click after the replace box was entered (by Tab) with its hint selected.
+			click(find);
+			find.Text = "alpha";
+			raise(find, "OnLeave", EventArgs.Empty);
+			raise(replace, "OnEnter", EventArgs.Empty);
+			click(find);
+			items[1].Activate();
+			Assert.Equal(5, editor.SelectionStart);
+			Assert.Equal(5, editor.SelectionLength);
+		}
+
+		[Fact]
+		public void DropOfRtfOnlyDataIsTaken()
+		{
+			HighlightingEditor editor = Open("int n;\n", "code.cs").TextControl;
+			var e = new DragEventArgs(new DataObject(DataFormats.Rtf, @"{\rtf1 int m;}"), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.None);
+			typeof(HighlightingEditor).GetMethod("OnDragEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { e });
+			Assert.Equal(DragDropEffects.Copy, e.Effect);
+			e.Effect = DragDropEffects.None;
+			typeof(HighlightingEditor).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { e });
+			Assert.Equal(DragDropEffects.Copy, e.Effect);
+		}
+
+		[Fact]
 		public void SplitCommandsMoveTheListKeepingItsShareUnlessFlipped()
 		{
 			SeriesDocument doc = new SeriesDocument();

@@ -37,7 +37,12 @@ namespace MenuReaders.Lab.Forms {
                     ObjectExtender newOe = new ObjectExtender(control, caption);
                     oExtenders[control] = newOe;
                 } else {
+                    // A hint on show in an unfocused control is replaced by the new one.
+                    bool shown = !control.Focused && control.Text == oe.label;
                     oe.label = caption;
+                    if (shown) {
+                        oe.Control_Leave(control, EventArgs.Empty);
+                    }
                 }
             }
         }
@@ -60,6 +65,8 @@ namespace MenuReaders.Lab.Forms {
 
             internal ObjectExtender(Control control, string label) {
                 this.label = label;
+                // Text the control already holds counts as its own text, not as the hint.
+                modified = !TextUtil.B33(control.Text);
                 // An unfocused control shows the hint straight away, by running the same code as
                 // losing focus.
                 if (!control.Focused) {
@@ -151,7 +158,7 @@ namespace MenuReaders.Lab.Forms {
                 modified = true;
             }
 
-            private void Control_Leave(object sender, EventArgs e) {
+            internal void Control_Leave(object sender, EventArgs e) {
                 Control control = sender as Control;
                 if (control != null) {
                     // A control that was never edited counts as empty even if it has text, so the
@@ -160,6 +167,7 @@ namespace MenuReaders.Lab.Forms {
                     if (isEmpty) {
                         control.Text = label;
                         control.ForeColor = SystemColors.GrayText;
+                        modified = false;
                     }
                 }
             }
@@ -196,10 +204,7 @@ namespace MenuReaders.Lab.Forms {
             private bool isEmpty;
             private bool modified;
             private bool eventsHookedUp;
-            /// <summary>
-            /// This flag is static, so it is shared across every hinted control in the process.
-            /// </summary>
-            private static bool ignoreClick;
+            private bool ignoreClick;
         }
     }
 }

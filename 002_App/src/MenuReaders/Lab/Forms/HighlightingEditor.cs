@@ -190,8 +190,8 @@ namespace MenuReaders.Lab.Forms
                 r.CodePage = RICHEDIT_TAB_STOP;
                 Int32 count = SendMessage(this.Handle, EM_GETTEXTLENGTHEX, ref r, 0);
                 GetTextExStruct t = new GetTextExStruct();
-                // Leaves room for the terminator beyond the reported length.
-                t.ByteCount = count + 2;
+                // Two bytes a character, with room for the terminator beyond the reported length.
+                t.ByteCount = (count + 1) * 2;
                 t.Flags = GT_DEFAULT;
                 t.CodePage = RICHEDIT_TAB_STOP;
                 StringBuilder b = new StringBuilder(t.ByteCount);
@@ -322,9 +322,8 @@ namespace MenuReaders.Lab.Forms
             else
             {
                 mPreEditLine = SendMessage(base.Handle, EM_LINEFROMCHAR, -1, 0);
-                // Assumes the data offers a Text format. Data that carries only RTF or HTML makes
-                // GetData return null, and this line throws.
-                mDragLength = drgevent.Data.GetData(DataFormats.Text).ToString().Length;
+                // Data that carries only RTF or HTML has no Text format: its length counts as 0.
+                mDragLength = Convert.ToString(drgevent.Data.GetData(DataFormats.Text)).Length;
                 drgevent.Effect = drgevent.AllowedEffect;
             }
         }
@@ -974,8 +973,8 @@ namespace MenuReaders.Lab.Forms
         }
 
         /// <summary>
-        /// Edit flags are set only when the control can be modified. SelectionMade and FileCopy
-        /// depend only on the selection and the text length.
+        /// Edit flags other than EditCopy are set only when the control can be modified.
+        /// EditCopy, SelectionMade and FileCopy depend only on the selection and the text length.
         /// </summary>
         public SelectionStatus SelectionStatus
         {
@@ -989,13 +988,13 @@ namespace MenuReaders.Lab.Forms
                     if (this.CanUndo) stat |= SelectionStatus.EditUndo;
                     if (this.CanRedo) stat |= SelectionStatus.EditRedo;
                     if (selected)
-                        stat |= SelectionStatus.EditCopy | SelectionStatus.EditCut;
+                        stat |= SelectionStatus.EditCut;
                     if (this.CanPaste(DataFormats.GetFormat(DataFormats.Text)))
                         stat |= SelectionStatus.EditPaste;
                 }
 
                 if (selected)
-                    stat |= SelectionStatus.SelectionMade;
+                    stat |= SelectionStatus.SelectionMade | SelectionStatus.EditCopy;
                 if (this.TextLength != 0)
                     stat |= SelectionStatus.FileCopy;
                 return stat;
