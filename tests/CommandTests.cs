@@ -308,6 +308,36 @@ namespace Relayer.Tests
 		}
 
 		[Fact]
+		public void CaptionOfAHostedControlCommandFollowsBeforeItsButtonIsOnAToolBar()
+		{
+			CommandSet2 set = Read("<CommandSet><Command Id='A' Text='&amp;Find'/>"
+				+ "<ToolBand Name='X'><Item Id='A' Type='Control'/></ToolBand></CommandSet>");
+			set.M16();
+			ActionItem find = set.GetItems()[0];
+			find.HostControl = new ComboBox();
+			find.Caption = "&Search";
+			Assert.Equal("Search", set.FindToolBands("X").Cast<ToolBarGroup>().Single().Buttons[0].ToolTipText);
+		}
+
+		[Fact]
+		public void ColumnEditorsOfOtherKindsShowOnTheSelectedRow()
+		{
+			using (Form form = new Form())
+			{
+				var list = new ReorderableListView();
+				list.Columns.Add("Name");
+				list.Columns.Add("Used");
+				list.Items.Add(new ListViewItem(new[] { "IA", "yes" }));
+				form.Controls.Add(list);
+				form.Show();
+				var check = new CheckBox();
+				new ColumnEditorBinder(list, new Control[] { null, check });
+				list.Items[0].Selected = true;
+				Assert.True(check.Visible);
+			}
+		}
+
+		[Fact]
 		public void MainMenuItemsShowTheCaptionsOfTheShownDocumentAndView()
 		{
 			MainForm main = TestHost.Ensure();

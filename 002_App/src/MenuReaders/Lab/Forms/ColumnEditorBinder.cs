@@ -42,8 +42,8 @@ namespace MenuReaders.Lab.Forms {
 			this.listView.View = View.Details;
 			this.listView.SmallImageList = new ImageList();
 			// A 1-pixel-wide image list sets the row height to about the tallest text, combo or
-			// up-down editor, so editors fit over a row. With no such editor the height is -1.
-			this.listView.SmallImageList.ImageSize = new Size(1,a - 1);
+			// up-down editor, so editors fit over a row. With no such editor it is 1 pixel high.
+			this.listView.SmallImageList.ImageSize = new Size(1,Math.Max(a - 1,1));
 			this.listView.BeforeLabelEdit += new LabelEditEventHandler(this.OnBeforeLabelEdit);
 			this.listView.Click += new EventHandler(this.OnSelectionChanged);
 			this.listView.SelectedIndexChanged += new EventHandler(this.OnSelectionChanged);

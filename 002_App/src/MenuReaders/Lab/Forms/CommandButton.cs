@@ -159,7 +159,8 @@ namespace MenuReaders.Lab.Forms
 			if (showText)
 				Text = text;
 			UpdateToolTip(TextUtil.RemoveMnemonic(text));
-			if (command.HostControl != null)
+			// A button not yet on a toolbar has no tooltip control; joining one sets the tip.
+			if (command.HostControl != null && Parent != null)
 				Parent.ToolTip.SetToolTip(command.HostControl, ToolTipText);
 			if (showText)
 				OnButtonChanged(EventArgs.Empty);
