@@ -562,9 +562,9 @@ namespace MenuReaders.Lab.Forms
 			// so a failed call leaves a zero handle.
 			SHGetFileInfo(sFileName, FILE_ATTRIBUTE_NORMAL, ref shinfo,
 				Marshal.SizeOf(shinfo), uFlags);
-			// The Icon wraps the native handle without taking ownership, so the handle is not
-			// destroyed when the Icon is disposed.
-			Icon icon = Icon.FromHandle(shinfo.IconHandle);
+			// The Icon returned is a copy that owns its handle; the shell's handle is destroyed.
+			Icon icon = (Icon)Icon.FromHandle(shinfo.IconHandle).Clone();
+			DestroyIcon(shinfo.IconHandle);
 			return icon;
 		}
 		#endregion Public Methods
@@ -590,6 +590,8 @@ namespace MenuReaders.Lab.Forms
 			ref ShellFileInfo psfi,
 			int cbFileInfo,
 			int uFlags);
+		[DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr hIcon);
 		#endregion
 		private const short SHGFI_USEFILEATTRIBUTES = 0x0010;
 		private const short SHGFI_ICON = 0x0100;     // get icon
@@ -1333,6 +1335,9 @@ namespace MenuReaders.Lab.Forms
             // ".c;" does not match ".cs;". The extension is lowercased, so Extensions must be
             // stored in lowercase to match.
             string ext = Path.GetExtension(path).ToLower(CultureInfo.InstalledUICulture) + ";";
+            // A path without an extension matches no configuration.
+            if (ext == ";")
+                return null;
             foreach (HighlightConfiguration c in primarySet.Configurations)
             {
                 if (c.Extensions.IndexOf(ext) >= 0)
