@@ -217,9 +217,10 @@ namespace MenuReaders.Lab.Forms
                         }
 
                     }
-                    // The colour passed is the background used for the GDI handle. The handle must
-                    // be freed with DeleteObject, which ReleaseImage does.
-                    bitmapHandle = image.GetHbitmap(Color.FromArgb(255, 0, 0, 0));
+                    // The colour passed is the background used for the GDI handle; a transparent one
+                    // keeps the alpha of the 32-bit bitmap. The handle must be freed with
+                    // DeleteObject, which ReleaseImage does.
+                    bitmapHandle = image.GetHbitmap(Color.FromArgb(0, 0, 0, 0));
                 }
             }
         }
