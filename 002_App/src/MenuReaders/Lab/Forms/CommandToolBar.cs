@@ -135,7 +135,7 @@ namespace MenuReaders.Lab.Forms
 
         private void ToolBar_MouseEnter(object sender, System.EventArgs e)
         {
-            if ((this.Parent != this))
+            if ((toolBar.Parent != this))
             {
                 ignoreMouseLeave = true;
             }
@@ -222,7 +222,7 @@ namespace MenuReaders.Lab.Forms
             }
             else
             {
-                this.Invalidate(new Rectangle(this.Right - scrollBarWidth, 0, scrollBarWidth, this.Height));
+                this.Invalidate(new Rectangle(this.Width - scrollBarWidth, 0, scrollBarWidth, this.Height));
             }
         }
 
@@ -281,7 +281,7 @@ namespace MenuReaders.Lab.Forms
             {
                 if (toolBar.ContainsFocus == false || hasDropDownList)
                 {
-                    if (toolBar.RectangleToScreen(toolBar.Bounds).Contains(Cursor.Position) == false)
+                    if (toolBar.RectangleToScreen(toolBar.ClientRectangle).Contains(Cursor.Position) == false)
                     {
                         this.ToolBar_MouseLeave(this, EventArgs.Empty);
                     }
