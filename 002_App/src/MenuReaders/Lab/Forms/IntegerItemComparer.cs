@@ -6,9 +6,8 @@ namespace MenuReaders.Lab.Forms {
 		public IntegerItemComparer(int column) : base(column) {}
 
 		protected override int OnCompare(ListViewItem item1, ListViewItem item2) {
-			// Non-numeric text throws FormatException; the subtraction can overflow for values far
-			// apart.
-			return (int.Parse(item1.SubItems[this.Column].Text) - int.Parse(item2.SubItems[this.Column].Text));
+			// Non-numeric text throws FormatException.
+			return int.Parse(item1.SubItems[this.Column].Text).CompareTo(int.Parse(item2.SubItems[this.Column].Text));
 		}
 	}
 }

@@ -154,7 +154,11 @@ namespace MenuReaders.Lab.Forms
 			images.ImageSize = new Size(16, 16);
 			// The strip is cut into 16x16 images. Indexes 0-4 are New, Edit, Delete, Move Up and
 			// Move Down.
-			images.Images.AddStrip(new Bitmap(typeof(ListManagerToolBar), "ListManager.bmp"));
+			// With its handle made, the list copies the strip as it is added, so the strip is
+			// disposed right away.
+			System.IntPtr handle = images.Handle;
+			using (Bitmap strip = new Bitmap(typeof(ListManagerToolBar), "ListManager.bmp"))
+				images.Images.AddStrip(strip);
 			ImageList = images;
 
 			if (useNew)
@@ -304,6 +308,8 @@ namespace MenuReaders.Lab.Forms
 				case Keys.N:
 					if (e.Alt)
 						AddNew();
+					else
+						e.Handled = false;
 					break;
 				case Keys.F2:
 					EditSelected();

@@ -32,7 +32,7 @@ namespace MenuReaders.Lab.Forms
             keywordList = this.Keywords.Split('|');
             if (!span)
                 for (Int32 i = 0; i < keywordList.Length; i++)
-                    symbolTable.Add(keywordList[i].Trim(), WrapToken(keywordList[i]));
+                    symbolTable.Add(keywordList[i].Trim(), WrapToken(keywordList[i].Trim()));
         }
 
         internal String WrapToken(String s) { return colorTag + s + resetTag; }
