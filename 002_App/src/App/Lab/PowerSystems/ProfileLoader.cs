@@ -246,6 +246,12 @@ namespace App.Lab.PowerSystems
                                     }
                                 }
                             }
+                            else
+                            {
+                                // A record outside the sample range is skipped whole, so the next
+                                // one is read from its start.
+                                reader.ReadBytes(v - 4);
+                            }
                         }
                     }
                 }
