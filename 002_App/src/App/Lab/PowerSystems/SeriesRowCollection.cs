@@ -47,6 +47,7 @@ namespace App.Lab.PowerSystems
         if (i == 0)
         {
           refSeries = this.series[0].Reference;
+          same = (refSeries != null);
         }
         else if (this.series[i].Reference != refSeries)
         {

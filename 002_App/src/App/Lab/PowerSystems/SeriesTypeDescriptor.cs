@@ -45,8 +45,8 @@ namespace App.Lab.PowerSystems
 
       public override Type PropertyType
       {
-        // The type is taken from element 0, so an empty series cannot report a column type.
-        get { return series.Data.GetValue(0).GetType(); }
+        // The element type of the array, so an empty series reports it too.
+        get { return series.Data.GetType().GetElementType(); }
       }
 
       public override void SetValue(object component, object value)
@@ -300,8 +300,6 @@ namespace App.Lab.PowerSystems
 
     public PropertyDescriptorCollection GetProperties()
     {
-      // The size matches the columns filled below only when the reference is among the series or
-      // is added as an extra column.
       PropertyDescriptor[] procDescs = new PropertyDescriptor[this.ColumnCount + ((this.showIndexColumn ? 1 : 0))];
 
       int pos = 0;
@@ -322,9 +320,9 @@ namespace App.Lab.PowerSystems
       {
         DataSeries dol = this.series[i];
 
-        // The reference is skipped here because it was either added above or is deliberately
-        // hidden.
-        if (dol != this.reference)
+        // The reference is skipped here only when it was added above; with its column hidden, a
+        // reference among the series keeps its own column, as ColumnCount counts it.
+        if (dol != this.reference || !this.showReferenceColumn)
         {
 
           NumericalSeries numSer = dol as NumericalSeries;
