@@ -387,13 +387,25 @@ namespace App.Lab.PowerSystems
 		/// </summary>
 		protected override void OnClear()
 		{
-			// Clear does not call OnRemoveComplete for each item, so only the NameChanged handlers
-			// are detached at this point.
+			// Clear does not call OnRemoveComplete for each item, so the handlers that
+			// OnInsertComplete attached are detached here.
 			EventHandler eh = new EventHandler(series_NameChanged);
 			foreach (DataSeries series in this.InnerList)
 			{
 				series.NameChanged -= eh;
+				series.ReferenceChanged -= new EventHandler(Series_RequiresUpdate);
+				series.DataChanged -= new EventHandler(series_DataChanged);
+				series.RemoveLengthChanged(new EventHandler(Series_RequiresUpdate));
+				series.DescriptionChanged -= new EventHandler(Series_RequiresUpdate);
+				series.RemoveUnitChanged(new EventHandler(Series_RequiresUpdate));
+				NumericalSeries nseries = series as NumericalSeries;
+				if (nseries != null)
+				{
+					nseries.BaseTypeChanged -= new EventHandler(Series_RequiresUpdate);
+				}
 			}
+			// As in OnRemoveComplete, the default reference does not outlive its series.
+			this.Selected = null;
 			
 			base.OnClear();
 		}

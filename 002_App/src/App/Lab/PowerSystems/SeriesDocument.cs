@@ -230,7 +230,7 @@ namespace App.Lab.PowerSystems
 
         private void OnPoolCleared(object sender, EventArgs e)
         {
-            seriesList.Clear();
+            seriesList.Items.Clear();
             base.Modified = true;
         }
 
