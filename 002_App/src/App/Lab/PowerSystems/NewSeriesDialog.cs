@@ -22,7 +22,7 @@ namespace App.Lab.PowerSystems
 
       this.lengthUpDown = new NumericUpDown();
       this.lengthUpDown.Minimum = 1;
-      this.lengthUpDown.Maximum = decimal.MaxValue;
+      this.lengthUpDown.Maximum = int.MaxValue;
       // A non-positive default length falls back to 100 rows.
       this.lengthUpDown.Value = defaultLength > 0 ? defaultLength : 100;
       this.lengthUpDown.Increment = 1;
@@ -70,7 +70,7 @@ namespace App.Lab.PowerSystems
 
     public int Length
     {
-      // The decimal is truncated to int; values above Int32.MaxValue would overflow.
+      // The spin box holds whole numbers up to Int32.MaxValue.
       get { return (int)this.lengthUpDown.Value; }
     }
   }

@@ -22,12 +22,14 @@ namespace App.Lab.PowerSystems
     internal static object EditArgs(ValueTypeParameter[] value)
     {
       // Cancel returns the original parameters unchanged.
-      ParameterDialogBase gd = new ParameterDialogBase(value);
-      gd.A6 = false;
-
-      if (gd.ShowDialog() == DialogResult.OK)
+      using (ParameterDialogBase gd = new ParameterDialogBase(value))
       {
-        return gd.H6();
+        gd.A6 = false;
+
+        if (gd.ShowDialog() == DialogResult.OK)
+        {
+          return gd.H6();
+        }
       }
 
       return value;

@@ -177,16 +177,15 @@ namespace App.Lab.PowerSystems
                 }
             }
 
-            // Removes the trailing ", " only when there is exactly one parameter; with several,
-            // the separator after the last one stays.
-            if (this.builder.M23().Length == 1)
+            // Removes the trailing ", " after the last argument.
+            if (this.builder.M23().Length > 0)
             {
                 sbDesc.Remove(sbDesc.Length - 2, 2);
+            }
 
-                if (useIndex)
-                {
-                    sbVal.Remove(sbVal.Length - 2, 2);
-                }
+            if (useIndex)
+            {
+                sbVal.Remove(sbVal.Length - 2, 2);
             }
 
             // The second part is null when no index is used, so only the description line shows.
