@@ -202,6 +202,73 @@ namespace Relayer.Tests
 			Assert.Equal(new object[] { 2000, -0.5, 1 }, new[] { grid[2, 0], grid[2, 1], grid[2, 2] });
 		}
 
+		/// <summary>Selects the named series in the list and gives the grid's columns once it is rebuilt.</summary>
+		static string[] GridColumns(SeriesDocument doc, params string[] names)
+		{
+			var list = Field<System.Windows.Forms.ListView>(doc, "seriesList");
+			var grid = Field<System.Windows.Forms.DataGrid>(doc, "dataGrid");
+			object shown = grid.DataSource;
+			list.Focus();
+			foreach (System.Windows.Forms.ListViewItem item in list.Items)
+				item.Selected = names.Contains(item.Text);
+			TestHost.WaitUntil(() => grid.DataSource != shown, 100);
+			var rows = (System.Windows.Forms.CurrencyManager)grid.BindingContext[grid.DataSource, grid.DataMember];
+			return rows.GetItemProperties().Cast<System.ComponentModel.PropertyDescriptor>().Select(p => p.Name).ToArray();
+		}
+
+		[Fact]
+		public void GridShowsTheDefaultReferenceBesideASeriesWithoutOne()
+		{
+			SeriesDocument doc = Open(Path.Combine(DataDir, "rec_ascii.cfg"));
+			doc.CreateSeries(6, new[] { new ValueTypeParameter("X", TypeCode.Double) });
+			Assert.Equal(new[] { "Time (µs)", "X" }, GridColumns(doc, "X"));
+		}
+
+		[Fact]
+		public void GridWithTheReferenceColumnHiddenShowsASelectedReferenceInItsOwnColumn()
+		{
+			SeriesDocument doc = Open(Path.Combine(DataDir, "rec_ascii.cfg"));
+			doc.ShowColumns = false;
+			Assert.Equal(new[] { "Time (µs)", "IA (A)" }, GridColumns(doc, "Time", "IA"));
+		}
+
+		[Fact]
+		public void GridShowsTheColumnsOfARecordWithoutSamples()
+		{
+			string path = CopyRecord(c => { c[9] = "1000,0"; return c; }, d => new string[0]);
+			SeriesDocument doc = Open(path);
+			Assert.Equal(new[] { "Time (µs)", "IA (A)" }, GridColumns(doc, "IA"));
+			var grid = Field<System.Windows.Forms.DataGrid>(doc, "dataGrid");
+			Assert.Equal(0, grid.BindingContext[grid.DataSource, grid.DataMember].Count);
+		}
+
+		[Fact]
+		public void ClearedPoolKeepsTheListColumnsForTheSeriesAddedAfter()
+		{
+			SeriesDocument doc = Open(Path.Combine(DataDir, "rec_ascii.cfg"));
+			var list = Field<System.Windows.Forms.ListView>(doc, "seriesList");
+			int columns = list.Columns.Count;
+			doc.DataPool.Clear();
+			doc.DataPool.Add(new NumericalSeries("X", new double[3]));
+			Assert.Equal(columns, list.Columns.Count);
+			Assert.Equal(new[] { "X", "", "Double", "3" }, list.Items.Cast<System.Windows.Forms.ListViewItem>().Single().SubItems.Cast<System.Windows.Forms.ListViewItem.ListViewSubItem>().Take(4).Select(s => s.Text));
+		}
+
+		[Fact]
+		public void BinaryRecordSkipsARecordOutsideTheSampleRange()
+		{
+			// A record numbered 99 of a 6-sample record sits between samples 3 and 4.
+			string cfg = Path.Combine(temp, "rec.cfg");
+			File.Copy(Path.Combine(DataDir, "rec_binary.cfg"), cfg);
+			byte[] dat = File.ReadAllBytes(Path.Combine(DataDir, "rec_binary.dat"));
+			byte[] stray = { 99, 0, 0, 0, 15, 39, 0, 0, 1, 0, 2, 0, 3, 0, 0, 0 };
+			File.WriteAllBytes(Path.ChangeExtension(cfg, ".dat"), dat.Take(48).Concat(stray).Concat(dat.Skip(48)).ToArray());
+			ProfileLoader data = new ProfileLoader(new CfgFile(cfg));
+			Assert.Equal(new[] { 0, 1000, 2000, 3000, 4000, 5000 }, data.Time);
+			Assert.Equal(new[] { 1.0, 2.0, -0.5, 0.0, 0.1, -327.67 }, data.GetValues(0), new DoubleComparer());
+			Assert.Equal(new[] { true, true, true, false, false, false }, Enumerable.Range(0, 6).Select(i => data.GetFlags(1)[i]));
+		}
+
 		class DoubleComparer : System.Collections.Generic.IEqualityComparer<double>
 		{
 			public bool Equals(double x, double y) { return Math.Abs(x - y) < 1e-9; }
