@@ -212,7 +212,7 @@ namespace Relayer.Tests
 				var notice = (LinkLabel)typeof(DocumentForm).GetField("reloadNotice", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(doc);
 				LinkArea area = notice.LinkArea;
 				Assert.True(area.Start + area.Length <= notice.Text.Length, rtl + ": " + area.Start + "+" + area.Length + " past " + notice.Text.Length);
-				Assert.Equal(Strings.A42("Text.ReopenLink"), notice.Text.Substring(area.Start, area.Length));
+				Assert.Equal(Strings.GetString("Text.ReopenLink"), notice.Text.Substring(area.Start, area.Length));
 				doc.CloseDockSite();
 			}
 		}

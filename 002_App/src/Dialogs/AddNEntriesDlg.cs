@@ -62,7 +62,7 @@ namespace Dialogs
             this.headerLabel = new System.Windows.Forms.Label();
             this.headerLabel.Dock = System.Windows.Forms.DockStyle.Top;
             this.headerLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
-            this.headerLabel.Text = Workbench.Lab.Strings.A42("TreeListDlg.SelectionHeader");
+            this.headerLabel.Text = Workbench.Lab.Strings.GetString("TreeListDlg.SelectionHeader");
 
             this.selectionList = new System.Windows.Forms.ListBox();
             this.selectionList.Dock = System.Windows.Forms.DockStyle.Top;
@@ -73,7 +73,7 @@ namespace Dialogs
 
             this.noWarningsCheckBox = new System.Windows.Forms.CheckBox();
             this.noWarningsCheckBox.FlatStyle = System.Windows.Forms.FlatStyle.System;
-            this.noWarningsCheckBox.Text = Workbench.Lab.Strings.A42("TreeListDlg.NoWarnings");
+            this.noWarningsCheckBox.Text = Workbench.Lab.Strings.GetString("TreeListDlg.NoWarnings");
 
             var selectionToolBar = new MenuReaders.Lab.Forms.ListManagerToolBar(selectionList, false, false, true, false);
             selectionToolBar.Dock = System.Windows.Forms.DockStyle.Top;
@@ -81,8 +81,8 @@ namespace Dialogs
             selectionToolBar.Deleting += new System.ComponentModel.CancelEventHandler(OnSelectionRemoving);
 
             treecontextmenu = new System.Windows.Forms.ContextMenu();
-            treecontextmenu.MenuItems.Add(Workbench.Lab.Strings.A42("TreeListDlg.NewItem"), OnNewItemClicked);
-            treecontextmenu.MenuItems.Add(Workbench.Lab.Strings.A42("TreeListDlg.NewCategory"), OnNewCategoryClicked);
+            treecontextmenu.MenuItems.Add(Workbench.Lab.Strings.GetString("TreeListDlg.NewItem"), OnNewItemClicked);
+            treecontextmenu.MenuItems.Add(Workbench.Lab.Strings.GetString("TreeListDlg.NewCategory"), OnNewCategoryClicked);
             this.treeToolBar.NewButtonMenu = treecontextmenu;
 
             // Layout stays suspended while the controls are added and sized, and resumes in
@@ -210,7 +210,7 @@ namespace Dialogs
             if (selected == recentNode || selected is NewItemNode)
             {
                 // The recents node is not removable!
-                AppHost.ShowWarning(Workbench.Lab.Strings.A42("Error.CantRemove"));
+                AppHost.ShowWarning(Workbench.Lab.Strings.GetString("Error.CantRemove"));
                 e.Cancel = true;
             }
             else
@@ -224,7 +224,7 @@ namespace Dialogs
                 else
                 {
                     confirmed = MessageBox.Show(
-                        Workbench.Lab.Strings.A42("Text.ConfirmDelete"),
+                        Workbench.Lab.Strings.GetString("Text.ConfirmDelete"),
                         this.ProductName,
                         MessageBoxButtons.YesNo,
                         MessageBoxIcon.Warning) == DialogResult.Yes;
@@ -430,7 +430,7 @@ namespace Dialogs
 
             // The recent category is created first, so it is the first root node, with its
             // placeholder as its first child.
-            recentNode = new CategoryNode(tree, Workbench.Lab.Strings.A42("TreeListDlg.RecentEntries"));
+            recentNode = new CategoryNode(tree, Workbench.Lab.Strings.GetString("TreeListDlg.RecentEntries"));
 
             var fileIndex = 0;
             TreeListContainer container;
@@ -555,7 +555,7 @@ namespace Dialogs
             // if the name is left as it is.
             new CategoryNode(
                 tree,
-                Workbench.Lab.Strings.A42("Label.NewCategory")).BeginEdit();
+                Workbench.Lab.Strings.GetString("Label.NewCategory")).BeginEdit();
             treeChanged = true;
         }
 
@@ -656,7 +656,7 @@ namespace Dialogs
         {
             internal NewItemNode()
             {
-                Text = Workbench.Lab.Strings.A42("Label.EnterNewItem");
+                Text = Workbench.Lab.Strings.GetString("Label.EnterNewItem");
                 // Gray text marks the placeholder; it is never written to the file.
                 ForeColor = SystemColors.GrayText;
             }

@@ -17,7 +17,7 @@ namespace Dialogs
 				"|"+TextUtil.F33("Text.ExeFiles", "*.exe");
 
 			// The prompt
-			Prompt=Strings.A42("AsmRefDlg.Prompt");
+			Prompt=Strings.GetString("AsmRefDlg.Prompt");
 		}
 
 		#region Overrides
@@ -25,7 +25,7 @@ namespace Dialogs
 		protected override void LoadFolders()
 		{
 			// Added before the base entries, so the .NET folder comes first in the menu.
-			AddFolder(new FolderEntry(Strings.A42("Text.DotNetDir"),
+			AddFolder(new FolderEntry(Strings.GetString("Text.DotNetDir"),
 				AppHost.DotNetDirectory));
 			base.LoadFolders ();
 		}

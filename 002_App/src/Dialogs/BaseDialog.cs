@@ -121,8 +121,8 @@ namespace Dialogs
 
 		public void AskYesNoCancel(string prompt)
 		{
-			AskYesNoCancel(prompt, Strings.A42("Label.Yes"),
-				Strings.A42("NoText"));
+			AskYesNoCancel(prompt, Strings.GetString("Label.Yes"),
+				Strings.GetString("NoText"));
 		}
 
 		public void AskYesNoCancel(string prompt, string yesText, string noText)
@@ -137,7 +137,7 @@ namespace Dialogs
 
 			Button cancelButton=new Button();
 			cancelButton.DialogResult=DialogResult.Cancel;
-			cancelButton.Text=Strings.A42("Label.Cancel");
+			cancelButton.Text=Strings.GetString("Label.Cancel");
 
 			SetButtons(prompt, yesButton, noButton, cancelButton);
 			// No AcceptButton is set here, unlike ShowOkCancel.
@@ -146,7 +146,7 @@ namespace Dialogs
 
 		public void ShowOkCancel(string prompt)
 		{
-			ShowOkCancel(prompt, Strings.A42("Label.OK"));
+			ShowOkCancel(prompt, Strings.GetString("Label.OK"));
 		}
 
 		public void ShowOkCancel(string prompt, string okText)
@@ -157,7 +157,7 @@ namespace Dialogs
 
 			Button cancelButton=new Button();
 			cancelButton.DialogResult=DialogResult.Cancel;
-			cancelButton.Text=Strings.A42("Label.Cancel");
+			cancelButton.Text=Strings.GetString("Label.Cancel");
 
 			SetButtons(prompt, okButton, cancelButton);
 			AcceptButton=okButton;

@@ -96,7 +96,7 @@ namespace Dialogs
 				// string.
 				if (pi != null) {
 					pi.SetValue(instance, 
-						Strings.A42("Label.NewItem"), null);
+						Strings.GetString("Label.NewItem"), null);
 				}
 				itemList.SelectedIndex = itemList.Items.Add(instance);
 			}

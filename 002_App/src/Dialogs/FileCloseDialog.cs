@@ -37,7 +37,7 @@ namespace Dialogs
 
 			Button cancelButton=new Button();
 			cancelButton.DialogResult=DialogResult.Cancel;
-			cancelButton.Text=Strings.A42("Label.Cancel");
+			cancelButton.Text=Strings.GetString("Label.Cancel");
 
 			AcceptButton=yesButton;
 			CancelButton=cancelButton;
@@ -78,8 +78,8 @@ namespace Dialogs
 
 		public DialogResult ShowSavePrompt(object[] objects)
 		{
-			return ShowItemsPrompt(objects, "ShortFileName", Strings.A42("FileCloseDlg.Prompt"),
-				Strings.A42("Label.Save"), Strings.A42("Label.DontSave"));
+			return ShowItemsPrompt(objects, "ShortFileName", Strings.GetString("FileCloseDlg.Prompt"),
+				Strings.GetString("Label.Save"), Strings.GetString("Label.DontSave"));
 		}
 
 		/// <summary>
@@ -104,7 +104,7 @@ namespace Dialogs
 
 			if (TextUtil.B33(yesLabel))
 			{
-				yesButton.Text=Strings.A42("Label.Yes");
+				yesButton.Text=Strings.GetString("Label.Yes");
 			}
 			else
 			{
@@ -112,7 +112,7 @@ namespace Dialogs
 			}
 			if (TextUtil.B33(noLabel))
 			{
-				noButton.Text=Strings.A42("Label.No");
+				noButton.Text=Strings.GetString("Label.No");
 			}
 			else
 			{

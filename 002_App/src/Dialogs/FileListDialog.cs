@@ -44,7 +44,7 @@ namespace Dialogs
 			SuspendLayout();
 
 			// The prompt
-			ShowOkCancel(Strings.A42("FileRefDlg.Prompt"));
+			ShowOkCancel(Strings.GetString("FileRefDlg.Prompt"));
 
 			// Add the file choosing dialog
 			openFileDialog=new OpenFileDialog();
@@ -67,7 +67,7 @@ namespace Dialogs
 			// Add the toolbar with the "Browse" button
 			folderMenu=new ContextMenu();
 			ListManagerToolBar toolBar=new ListManagerToolBar(listBox, true, false, true, false);
-			toolBar.NewButtonText=Strings.A42("Label.Browse");
+			toolBar.NewButtonText=Strings.GetString("Label.Browse");
 			toolBar.NewButtonMenu=folderMenu;
 			toolBar.NewItem+=new EventHandler(OnBrowse);
 			toolBar.Deleted+=new EventHandler(OnListChanged);
@@ -265,10 +265,10 @@ namespace Dialogs
 			if (Directory.Exists(DocumentDir))
 			{
 				AddFolder(new FolderEntry(
-					Strings.A42("Text.DocumentDir"),
+					Strings.GetString("Text.DocumentDir"),
 					DocumentDir));
 			}
-			AddFolder(new FolderEntry(Strings.A42("Text.ProgramDir"),
+			AddFolder(new FolderEntry(Strings.GetString("Text.ProgramDir"),
 				programDir));
 			if (TextUtil.B33(folderListPath))
 				return;

@@ -29,8 +29,8 @@ namespace Dialogs
             parameterList.Dock = DockStyle.Fill;
             parameterList.LabelEdit = true;
             parameterList.TabIndex = 1;
-            parameterList.Columns.Add(Strings.A42("Label.Name"), 150, HorizontalAlignment.Left);
-            parameterList.Columns.Add(Strings.A42("Label.Type"), 100, HorizontalAlignment.Left);
+            parameterList.Columns.Add(Strings.GetString("Label.Name"), 150, HorizontalAlignment.Left);
+            parameterList.Columns.Add(Strings.GetString("Label.Type"), 100, HorizontalAlignment.Left);
             parameterList.AfterLabelEdit += new LabelEditEventHandler(OnParameterAfterLabelEdit);
             parameterList.SelectedIndexChanged += new EventHandler(OnParameterSelectionChanged);
             typeComboBox = new ComboBox();
@@ -43,17 +43,17 @@ namespace Dialogs
             columnEditor = new ColumnEditorBinder(parameterList, new Control[] { null, typeComboBox });
 
             Button addButton = new Button();
-            addButton.Text = Strings.A42("Label.Add");
+            addButton.Text = Strings.GetString("Label.Add");
             addButton.Click += new EventHandler(OnAddClicked);
             Button removeButton = new Button();
-            removeButton.Text = Strings.A42("Label.Remove");
+            removeButton.Text = Strings.GetString("Label.Remove");
             removeButton.Click += new EventHandler(OnRemoveClicked);
             Button okButton = new Button();
             okButton.DialogResult = DialogResult.OK;
-            okButton.Text = Strings.A42("Label.OK");
+            okButton.Text = Strings.GetString("Label.OK");
             Button cancelButton = new Button();
             cancelButton.DialogResult = DialogResult.Cancel;
-            cancelButton.Text = Strings.A42("Label.Cancel");
+            cancelButton.Text = Strings.GetString("Label.Cancel");
 
             SuspendLayout();
             SetButtons(string.Empty, addButton, removeButton, okButton, cancelButton);

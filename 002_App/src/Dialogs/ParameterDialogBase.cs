@@ -64,7 +64,7 @@ namespace Dialogs
                 if (FindItem(e.Label, t) != null)
                 {
                     // A duplicate name cancels the rename, and the parameter keeps its old name.
-                    AppHost.ShowWarning(Strings.A42("Error.NonUniqueName"));
+                    AppHost.ShowWarning(Strings.GetString("Error.NonUniqueName"));
                     e.CancelEdit = true;
                 }
                 else
@@ -137,7 +137,7 @@ namespace Dialogs
                     totalSize += Y0.A34(parameter.A50());
                 }
             }
-            sizeLabel.Text = String.Format(Strings.A42("StructDlg.StructSize"), totalSize, totalSize.ToString("X"));
+            sizeLabel.Text = String.Format(Strings.GetString("StructDlg.StructSize"), totalSize, totalSize.ToString("X"));
         }
 
         protected override void OnClosed(EventArgs e)

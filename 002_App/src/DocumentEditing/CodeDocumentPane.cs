@@ -471,7 +471,7 @@ namespace DocumentEditing
 			codeEditor.Clear();
 			codeEditor.ClearUndo();
 			codeEditor.BackColor = SystemColors.Control;
-			codeLabel.Text = Strings.GetText("Text.NoCode");
+			codeLabel.Text = Strings.GetString("Text.NoCode");
 		}
 
 		/// <summary>
@@ -499,7 +499,7 @@ namespace DocumentEditing
 					if (cacheAssembly != null)
 					{
 						OnLoadCompiledCode(cacheAssembly);
-						AppHost.MainWindow.SetStatusText(string.Format(Strings.GetText("Text.LoadCacheSucceeded"), ShortFileName));
+						AppHost.MainWindow.SetStatusText(string.Format(Strings.GetString("Text.LoadCacheSucceeded"), ShortFileName));
 					}
 					else
 					{
@@ -524,7 +524,7 @@ namespace DocumentEditing
 
 					if (BuildOptions.BuildSucceeded)
 					{
-						AppHost.MainWindow.SetStatusText(string.Format(Strings.GetText("Text.BuildSucceeded"), ShortFileName));
+						AppHost.MainWindow.SetStatusText(string.Format(Strings.GetString("Text.BuildSucceeded"), ShortFileName));
 					}
 				}
 			}
@@ -952,7 +952,7 @@ namespace DocumentEditing
 			this.fragmentsLabel.AutoSize = true;
 			this.fragmentsLabel.Dock = DockStyle.Top;
 			this.fragmentsLabel.FlatStyle = FlatStyle.System;
-			this.fragmentsLabel.Text = Strings.GetText("Label.Fragments");
+			this.fragmentsLabel.Text = Strings.GetString("Label.Fragments");
 
 			this.treePanel.ResumeLayout();
 			fragmentsPanel.ResumeLayout();

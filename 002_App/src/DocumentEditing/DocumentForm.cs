@@ -293,7 +293,7 @@ namespace DocumentEditing
         }
       }
       else
-        throw new NotSupportedException(Strings.A42("Error.CantSave"));
+        throw new NotSupportedException(Strings.GetString("Error.CantSave"));
     }
 
     protected virtual void WriteFile()
@@ -361,8 +361,8 @@ namespace DocumentEditing
       using (ListPickerDialog dlg = new ListPickerDialog())
       {
         dlg.DisplayMember = "EditorName";
-        dlg.Prompt = Strings.A42("OpenWithDlg.Prompt");
-        dlg.Text = string.Format(Strings.A42("OpenWithDlg.Title"), ShortFileName);
+        dlg.Prompt = Strings.GetString("OpenWithDlg.Prompt");
+        dlg.Text = string.Format(Strings.GetString("OpenWithDlg.Title"), ShortFileName);
         t = dlg.ChooseItem(AppHost.FileFilters.GetFiltersForFile(filePath), null) as EditorTypeInfo;
       }
       if (t != null)
@@ -560,8 +560,8 @@ namespace DocumentEditing
             reloadNotice.Image = new Bitmap(infoIco, logoSize, logoSize);
           // The format places the message and link in reading order for right-to-left layouts.
           string t1 = (DockSite.RightToLeft == RightToLeft.Yes) ? "{1}{0} " : " {0}{1}";
-          string msg = Strings.A42("Text.ReopenMsg");
-          string lnk = Strings.A42("Text.ReopenLink");
+          string msg = Strings.GetString("Text.ReopenMsg");
+          string lnk = Strings.GetString("Text.ReopenLink");
           reloadNotice.Text = string.Format(t1, msg, lnk);
           // The link follows the leading space and the message, or comes first right-to-left.
           reloadNotice.LinkArea = new LinkArea((DockSite.RightToLeft == RightToLeft.Yes) ? 0 : msg.Length + 1, lnk.Length);

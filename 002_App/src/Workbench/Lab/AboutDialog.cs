@@ -74,7 +74,7 @@ namespace Workbench.Lab
             // OK button
             Button buttonOK = new Button();
             buttonOK.FlatStyle = FlatStyle.System;
-            buttonOK.Text = Strings.GetText("Label.OK");
+            buttonOK.Text = Strings.GetString("Label.OK");
             // Width grows with the length of the caption plus six characters, measured in font
             // points.
             buttonOK.Width = (int)(Font.SizeInPoints * (buttonOK.Text.Length + 6));

@@ -465,7 +465,7 @@ namespace Workbench.Lab
 				Thread t = new Thread(new ThreadStart(RunDebugger));
 				t.Start();
 			} else {
-				ShowWarning(Strings.A42("Text.DbgAlreadyHere"));
+				ShowWarning(Strings.GetString("Text.DbgAlreadyHere"));
 			}
 		}
 
@@ -579,7 +579,7 @@ namespace Workbench.Lab
 						}
 						if (consoleWindow != IntPtr.Zero) {
 							NativeMethods.SetConsoleTitle(
-								string.Format(Strings.A42("Console.TitleFormat"),
+								string.Format(Strings.GetString("Console.TitleFormat"),
 								Application.ProductName));
 							// The show commands are 1 to show and 0 to hide. The visibility flag
 							// only changes when a window handle is known.
@@ -833,7 +833,7 @@ namespace Workbench.Lab
 						}
 						// The array that is formatted still holds null entries for files that were
 						// already open.
-						MainWindow.F28(String.Format(Strings.A42("Text.Loading"), (object[]) fileNames));
+						MainWindow.F28(String.Format(Strings.GetString("Text.Loading"), (object[]) fileNames));
 						
 						// Load it
 						editor.OpenFiles(files);
@@ -874,7 +874,7 @@ namespace Workbench.Lab
 				}
 			}
 
-			MainWindow.F28(String.Format(Strings.A42("Text.Loading"), fileName));
+			MainWindow.F28(String.Format(Strings.GetString("Text.Loading"), fileName));
 			
 			FileEditor editor = null;
 			if (fh != null) {

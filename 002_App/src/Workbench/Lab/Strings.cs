@@ -84,22 +84,7 @@ namespace Workbench.Lab
 
 		const string ResourceName = "Workbench.Lab.Strings.txt";
 
-		internal static string A42(string key)
-		{
-			return StringTable.Get(ResourceName, key);
-		}
-
 		internal static string GetString(string key)
-		{
-			return StringTable.Get(ResourceName, key);
-		}
-
-		internal static string GetText(string key)
-		{
-			return StringTable.Get(ResourceName, key);
-		}
-
-		internal static string GetResourceString(string key)
 		{
 			return StringTable.Get(ResourceName, key);
 		}

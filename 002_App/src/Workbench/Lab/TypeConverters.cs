@@ -30,11 +30,11 @@ namespace Workbench.Lab
 			{
 				TreeListDialog dlg=new TreeListDialog();
 				dlg.Text=string.Format(
-					Strings.A42("NsImportDlg.Title"),
+					Strings.GetString("NsImportDlg.Title"),
 					context.PropertyDescriptor.DisplayName);
 
 				dlg.FileName=@"data\namespaces.xml";
-				dlg.Prompt=Strings.A42("NsImportDlg.Prompt");
+				dlg.Prompt=Strings.GetString("NsImportDlg.Prompt");
 
 				StringCollection result=dlg.EditEntries(
 					value as StringCollection);
@@ -70,7 +70,7 @@ namespace Workbench.Lab
 		{
 			using (FileListDialog frm=new FileListDialog())
 				return EditValueBase(frm, context, value,
-					Strings.A42("FileRefDlg.Title"),
+					Strings.GetString("FileRefDlg.Title"),
 					@"data\filefolders.dat");
 		}
 
@@ -134,7 +134,7 @@ namespace Workbench.Lab
 			// Same logic with the assembly dialog and its own folder list file.
 			using (AsmRefDialog frm=new AsmRefDialog())
 				return EditValueBase(frm, context, value,
-					Strings.A42("AsmRefDlg.Title"),
+					Strings.GetString("AsmRefDlg.Title"),
 					@"data\asmfolders.dat");
 		}
 	}

@@ -284,7 +284,7 @@ namespace App.Lab.PowerSystems
         return this.Name;
       }
 
-      return string.Format(PwrsStrings.A0("Dpf.AxisTitleFormat"), seriesName, unit);
+      return string.Format(PwrsStrings.GetString("Dpf.AxisTitleFormat"), seriesName, unit);
     }
 
     public override string ToString()

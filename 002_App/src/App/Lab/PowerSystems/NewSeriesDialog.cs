@@ -18,7 +18,7 @@ namespace App.Lab.PowerSystems
       this.lengthLabel = new Label();
       this.lengthLabel.Dock = DockStyle.Bottom;
       this.lengthLabel.FlatStyle = FlatStyle.System;
-      this.lengthLabel.Text = PwrsStrings.A0("NewSeriesDlg.Length");
+      this.lengthLabel.Text = PwrsStrings.GetString("NewSeriesDlg.Length");
 
       this.lengthUpDown = new NumericUpDown();
       this.lengthUpDown.Minimum = 1;
@@ -37,8 +37,8 @@ namespace App.Lab.PowerSystems
       // The spin box sits inside the bottom label, so its bounds are relative to the label.
       this.lengthLabel.Controls.Add(this.lengthUpDown);
 
-      this.Text = PwrsStrings.A0("NewSeriesDlg.Title");
-      this.Prompt = PwrsStrings.A0("NewSeriesDlg.Prompt");
+      this.Text = PwrsStrings.GetString("NewSeriesDlg.Title");
+      this.Prompt = PwrsStrings.GetString("NewSeriesDlg.Prompt");
 
       A6 = false;
 

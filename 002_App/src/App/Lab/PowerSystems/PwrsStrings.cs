@@ -4,15 +4,9 @@ namespace App.Lab.PowerSystems
 {
 	/// <summary>
 	/// The texts of the power-systems part, from the embedded table App.Lab.PowerSystems.PwrsStrings.txt.
-	/// A0 and GetString are two names for the same lookup.
 	/// </summary>
 	internal static class PwrsStrings
 	{
-		internal static string A0(string key)
-		{
-			return GetString(key);
-		}
-
 		internal static string GetString(string key)
 		{
 			return StringTable.Get("App.Lab.PowerSystems.PwrsStrings.txt", key);

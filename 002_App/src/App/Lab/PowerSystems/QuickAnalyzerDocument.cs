@@ -25,7 +25,7 @@ namespace App.Lab.PowerSystems
 
         public QuickAnalyzerDocument()
         {
-            Title = PwrsStrings.A0("Label.Analyzer");
+            Title = PwrsStrings.GetString("Label.Analyzer");
 
             CommandSets2 = "Qaz";
         }
@@ -128,14 +128,14 @@ namespace App.Lab.PowerSystems
                             }
                             else
                             {
-                                AppHost.ShowError(PwrsStrings.A0("Error.QazExport"));
+                                AppHost.ShowError(PwrsStrings.GetString("Error.QazExport"));
                             }
                         }
                     }
                 }
                 else
                 {
-                    AppHost.ShowError(PwrsStrings.A0("Error.InUse"));
+                    AppHost.ShowError(PwrsStrings.GetString("Error.InUse"));
                 }
             }
         }
@@ -157,8 +157,8 @@ namespace App.Lab.PowerSystems
 
             bool useIndex = this.builder.K23();
 
-            sbDesc.Append(PwrsStrings.A0("Label.AnalyzerArgs"));
-            sbVal.Append(PwrsStrings.A0("Label.AnalyzerMemberArgs"));
+            sbDesc.Append(PwrsStrings.GetString("Label.AnalyzerArgs"));
+            sbVal.Append(PwrsStrings.GetString("Label.AnalyzerMemberArgs"));
 
             if (useIndex)
             {

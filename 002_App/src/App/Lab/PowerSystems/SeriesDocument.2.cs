@@ -105,7 +105,7 @@ namespace App.Lab.PowerSystems
                 dlg.Text = title;
                 dlg.Prompt = prompt;
                 dlg.DisplayMember = "ShortFileName";
-                dlg.AcceptButtonText = Strings.A42("Label.OK");
+                dlg.AcceptButtonText = Strings.GetString("Label.OK");
                 choice = dlg.ChooseItem(items.ToArray(), null);
             }
             if (choice == null)

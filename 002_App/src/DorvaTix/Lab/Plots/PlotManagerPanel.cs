@@ -119,7 +119,7 @@ namespace DorvaTix.Lab.Plots
 			dockSite.Icon = new Icon(typeof(PlotManagerPanel), "plotmgr.ico");
 			dockSite.ShowHint = DockState.DockRight;
 			dockSite.HideOnClose = true;
-			dockSite.Text = PlotStrings.A33("Label.PlotMgr");
+			dockSite.Text = PlotStrings.GetString("Label.PlotMgr");
 		}
 
 		protected override void OnCreateControls(DockContent dockSite)

@@ -13,10 +13,5 @@ namespace DorvaTix.Lab.Plots
 		{
 			return StringTable.Get(TableName, key);
 		}
-
-		internal static string A33(string key)
-		{
-			return GetString(key);
-		}
 	}
 }

@@ -31,7 +31,7 @@ namespace DorvaTix.Lab.Plots
 			zoomIndex = -1;
 			options = new RenderOptions();
 
-			background.Title = PlotStrings.A33("Plot.Background");
+			background.Title = PlotStrings.GetString("Plot.Background");
 			background.Visible = false;
 			Q28();
 			xAxis.V26(xAxis.S26());

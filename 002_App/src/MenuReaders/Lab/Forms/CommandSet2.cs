@@ -978,7 +978,7 @@ namespace MenuReaders.Lab.Forms
             // the localized window label.
             if (isMainMenu && mi.Caption == "%MdiList%")
             {
-                base.Text = Strings.A42("Label.Window");
+                base.Text = Strings.GetString("Label.Window");
                 base.MdiList = true;
             }
             // Set merge type - unless no command is connected and it's not a separator

@@ -60,7 +60,7 @@ namespace Workbench.Lab.ToolPanes
 		{
 			base.OnCreateStub(dockSite);
 
-			dockSite.Text = Strings.GetResourceString("ErrList.Title");
+			dockSite.Text = Strings.GetString("ErrList.Title");
 			// The icon is loaded from an embedded resource that sits next to the ErrorListPane
 			// type.
 			dockSite.Icon = new Icon(typeof(ErrorListPane), "errlist.ico");
@@ -119,16 +119,16 @@ namespace Workbench.Lab.ToolPanes
 			columnIcon.Width = 20;
 			columnDescription.Text = null;
 			columnDescription.Width = 262;
-			columnFile.Text = Strings.GetResourceString("ErrList.lvcFile");
+			columnFile.Text = Strings.GetString("ErrList.lvcFile");
 			columnFile.Width = 138;
-			columnLocation.Text = Strings.GetResourceString("ErrList.lvcLoc");
+			columnLocation.Text = Strings.GetString("ErrList.lvcLoc");
 			columnLocation.Width = 73;
 
 			#endregion
 
 			dockSite.Controls.Add(errorView);
 
-			titleFormat = Strings.GetResourceString("ErrList.LongTitle");
+			titleFormat = Strings.GetString("ErrList.LongTitle");
 			// Loads the errors of whichever window is already active, because the activation event
 			// below only reports later changes.
 			Reset(AppHost.GetActiveWindow(), EventArgs.Empty);
@@ -264,7 +264,7 @@ namespace Workbench.Lab.ToolPanes
 					int count = 0;
 					string lastFile = null;
 					StringBuilder sb = new StringBuilder(4096);
-					sb.Append(Strings.GetResourceString("Error.Compile"));
+					sb.Append(Strings.GetString("Error.Compile"));
 					sb.Append("\n");
 					foreach (CompilerError ce in options.Errors)
 					{

@@ -44,7 +44,7 @@ namespace Workbench.Lab.ToolPanes
 
 			dockSite.ShowHint = DockState.DockRight;
 			dockSite.Icon = new Icon(typeof(PropertiesWindow), "prop2.ico");
-			dockSite.Text = Strings.GetResourceString("PropWin.Title");
+			dockSite.Text = Strings.GetString("PropWin.Title");
 		}
 
 		/// <summary>Called to create the actual VS.NET-style docking window.</summary>
