@@ -10,9 +10,9 @@ namespace DorvaTix.Lab.PowerSystems
     {
         private const double mToDegrees = 180 / Math.PI;
         double mSqrt2OverN;
-        double[] mCircArray1, mCircArray2;
-        double mX1, mX2;
-        int mCircArrayIndex;
+        double[] mCosProducts, mSinProducts;
+        double mCosSum, mSinSum;
+        int mWindowIndex;
         int mSamplesPerPeriod;
         float mFrequency;
 
@@ -34,8 +34,8 @@ namespace DorvaTix.Lab.PowerSystems
             // Scales the one-period sum to an RMS value. For example, 64 samples give √2/64 ≈
             // 0.0221.
             mSqrt2OverN = Math.Sqrt(2) / mSamplesPerPeriod;
-            mCircArray1 = new double[mSamplesPerPeriod];
-            mCircArray2 = new double[mSamplesPerPeriod];
+            mCosProducts = new double[mSamplesPerPeriod];
+            mSinProducts = new double[mSamplesPerPeriod];
         }
 
         /// <summary>
@@ -51,38 +51,38 @@ namespace DorvaTix.Lab.PowerSystems
             double sin = x * Math.Sin(theta);
 
             // Reads the product that leaves the window before it is overwritten.
-            double lastCos = mCircArray1[mCircArrayIndex];
-            double lastSin = mCircArray2[mCircArrayIndex];
+            double lastCos = mCosProducts[mWindowIndex];
+            double lastSin = mSinProducts[mWindowIndex];
 
-            mCircArray1[mCircArrayIndex] = cos;
-            mCircArray2[mCircArrayIndex] = sin;
+            mCosProducts[mWindowIndex] = cos;
+            mSinProducts[mWindowIndex] = sin;
 
             // The sums are updated incrementally and never recomputed. They start at zero, so
             // results are partial until the first full period.
-            mX1 = mX1 + cos - lastCos;
-            mX2 = mX2 + sin - lastSin;
+            mCosSum = mCosSum + cos - lastCos;
+            mSinSum = mSinSum + sin - lastSin;
 
-            mCircArrayIndex++;
-            if (mCircArrayIndex == mSamplesPerPeriod)
+            mWindowIndex++;
+            if (mWindowIndex == mSamplesPerPeriod)
             {
-                mCircArrayIndex = 0;
+                mWindowIndex = 0;
             }
         }
 
         /// <summary>
         /// The last calculated rms
         /// </summary>
-        public double LastRms { get { return Math.Sqrt(mX1 * mX1 + mX2 * mX2) * mSqrt2OverN; } }
+        public double LastRms { get { return Math.Sqrt(mCosSum * mCosSum + mSinSum * mSinSum) * mSqrt2OverN; } }
 
         /// <summary>
         /// The last calculated angle
         /// </summary>
 
-        public double LastAngle { get { return Math.Atan2(-mX2, mX1); } }
+        public double LastAngle { get { return Math.Atan2(-mSinSum, mCosSum); } }
 
         /// <summary>
         /// The last calculated phasor
         /// </summary>
-        public Complex LastPhasor { get { return Complex.FromRealImaginary(mX1 * mSqrt2OverN, -mX2 * mSqrt2OverN); } }
+        public Complex LastPhasor { get { return Complex.FromRealImaginary(mCosSum * mSqrt2OverN, -mSinSum * mSqrt2OverN); } }
     }
 }
