@@ -79,10 +79,10 @@ namespace DorvaTix.Lab.PowerSystems
 			// An empty time array throws here.
 			ReportEvent(time[0], "Phasor Extractor: Analysis started.");
 
-			double twoPiByFrequency = Math.PI * 2 * mFrequency;
+			double angularFrequency = Math.PI * 2 * mFrequency;
 
-			// Myltiple this by one cycle to get no. of samples per one cycle.
-			int updatesInOneCycle = (int)Math.Floor((double)mSamplingFrequency / (double)mFrequency);
+			// The number of samples in one cycle.
+			int updatesInOneCycle = (int)Math.Floor((double)mSamplingFrequency / mFrequency);
 
 			int length = time.Length;
 
@@ -108,7 +108,7 @@ namespace DorvaTix.Lab.PowerSystems
 			for (int j = 0; j < length; j++)
 			{
 				// Apply time-scaling factor to compute time in seconds.
-				double angle = twoPiByFrequency * time[j] * mTimeScaleToSeconds;
+				double angle = angularFrequency * time[j] * mTimeScaleToSeconds;
 
 				double vr = waveform[j] * Math.Cos(angle);
 				double vi = waveform[j] * Math.Sin(angle);
