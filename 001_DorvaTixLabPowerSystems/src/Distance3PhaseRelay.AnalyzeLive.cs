@@ -69,14 +69,14 @@ namespace DorvaTix.Lab.PowerSystems
                 if (loops[p].Modulus < loops[nearest].Modulus)
                     nearest = p;
 
-                if (IsImpedanceInCircle(loops[p], mZoneCenters[mZoneCount - 1], mZoneRadia[mZoneCount - 1]))
+                if (IsImpedanceInCircle(loops[p], mZoneCenters[mZoneCount - 1], mZoneRadii[mZoneCount - 1]))
                     timers[p] += dt;
                 else
                     timers[p] = 0;
 
                 for (int zone = 0; zone < mZoneCount; zone++)
                 {
-                    if (timers[p] == 0 || !IsImpedanceInCircle(loops[p], mZoneCenters[zone], mZoneRadia[zone]))
+                    if (timers[p] == 0 || !IsImpedanceInCircle(loops[p], mZoneCenters[zone], mZoneRadii[zone]))
                         continue;
                     if (timers[p] > zoneDelays[zone][mIndex])
                         zoneDelays[zone][mIndex] = timers[p];

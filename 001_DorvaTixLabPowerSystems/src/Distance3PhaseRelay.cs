@@ -7,7 +7,7 @@ namespace DorvaTix.Lab.PowerSystems
 	public partial class Distance3PhaseRelay : RelayBase
 	{
         /// <summary>
-        /// Also used as the divisor when converting zone delays to microseconds.
+        /// The last zone is the outer one, whose circle starts the loop timers.
         /// </summary>
         const int mZoneCount = 3;
 		PhasorExtractor mIAExtractor;
@@ -26,7 +26,7 @@ namespace DorvaTix.Lab.PowerSystems
         /// Zones are mho circles through the origin: centre at half the setting and radius of half
         /// its modulus.
         /// </summary>
-        double[] mZoneRadia;
+        double[] mZoneRadii;
         Complex[] mZoneCenters;
         int mPrevTime;
         int mIndex;
@@ -47,8 +47,7 @@ namespace DorvaTix.Lab.PowerSystems
         bool mLineFunctionTripped;
         Complex mCompensationFactor;
         /// <summary>
-        /// Defaults, in Ohms; each zone default is a fixed fraction of nothing shown here and is
-        /// used as entered.
+        /// Defaults, in Ohms; the zone impedances are used as entered.
         /// </summary>
         Complex mLinePositiveSequenceImpedance = Complex.FromRealImaginary(1.532, 10.469);
         Complex mLineZeroSequenceImpedance = Complex.FromRealImaginary(8.076, 35.131);
@@ -285,7 +284,7 @@ namespace DorvaTix.Lab.PowerSystems
 
             // A setting of 1.2 + 9.4j gives a circle of radius 4.738 centred on 0.6 + 4.7j, which
             // touches the origin.
-            mZoneRadia = new double[] { 
+            mZoneRadii = new double[] { 
                 mZone1Impedance.Modulus / 2, 
                 mZone2Impedance.Modulus / 2, 
                 mZone3Impedance.Modulus / 2
@@ -313,8 +312,8 @@ namespace DorvaTix.Lab.PowerSystems
             mLineFaultDelaysZ2 = new int[c];
             mLineFaultDelaysZ3 = new int[c];
 
-            mToCTSecondary = (double)CTSecondaryTap / (double)CTPrimaryTap;
-            mToPTSecondary = (double)PTSecondaryTap / (double)PTPrimaryTap;
+            mToCTSecondary = (double)CTSecondaryTap / CTPrimaryTap;
+            mToPTSecondary = (double)PTSecondaryTap / PTPrimaryTap;
             // Cleared on every run so a trip from an earlier run is not carried over.
             mGroundFunctionTripped = false;
             mLineFunctionTripped = false;
@@ -326,9 +325,7 @@ namespace DorvaTix.Lab.PowerSystems
         static bool IsImpedanceInCircle(Complex z, Complex center, double radius)
         {
             Complex dz = z - center;
-            double inCircle = dz.Modulus;
-
-            return inCircle <= radius;
+            return dz.Modulus <= radius;
         }
 
         /// <summary>
