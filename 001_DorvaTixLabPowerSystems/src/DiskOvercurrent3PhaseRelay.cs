@@ -77,8 +77,8 @@ namespace DorvaTix.Lab.PowerSystems
 				relay.Initialize(time, iTimeBegin);
             }
 
-            double toCTSecondary = (double)CTSecondaryTap / (double)CTPrimaryTap;
-            double toPTSecondary = (double)PTSecondaryTap / (double)PTPrimaryTap;
+            double toCTSecondary = (double)CTSecondaryTap / CTPrimaryTap;
+            double toPTSecondary = (double)PTSecondaryTap / PTPrimaryTap;
 
 			ReportEvent(time[iTimeBegin], "Disk 3-Phase Overcurrent Relay: Analysis started.");
 

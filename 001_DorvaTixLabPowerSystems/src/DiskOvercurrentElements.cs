@@ -183,7 +183,7 @@ namespace DorvaTix.Lab.PowerSystems
 			double prevAccel = 0;
 
 			// Compute the conversion factor for the current.
-			double toCTSecondary = (double)CTSecondaryTap / (double)CTPrimaryTap;
+			double toCTSecondary = (double)CTSecondaryTap / CTPrimaryTap;
 
 			// Loop through data.
 			for (int i = 1 + iTimeBegin; i <= iTimeEnd; i++)

@@ -37,7 +37,7 @@ namespace DorvaTix.Lab.PowerSystems
             mRotspeed = 0;
             mPrevRotSpeed = 0;
             mPrevAccel = 0;
-            mToCTSecondary = (double)CTSecondaryTap / (double)CTPrimaryTap;
+            mToCTSecondary = (double)CTSecondaryTap / CTPrimaryTap;
             mPhasorExtractor = new PhasorExtractor(Frequency, SamplingFrequency);
         }
 
