@@ -87,8 +87,8 @@ namespace Relayer.Tests
 		{
 			string path = CopyRecord(c => c.Take(8).Concat(new[] { "2", "1000,3", "500,6" }).Concat(c.Skip(10)).ToArray(), d => d);
 			CfgFile cfg = new CfgFile(path);
-			Assert.Equal(new[] { 1000, 1000, 1000, 2000, 2000, 2000 }, Enumerable.Range(0, 6).Select(cfg.W8));
-			Assert.Equal(6, cfg.U8()[cfg.R8() - 1]);
+			Assert.Equal(new[] { 1000, 1000, 1000, 2000, 2000, 2000 }, Enumerable.Range(0, 6).Select(cfg.GetSamplePeriod));
+			Assert.Equal(6, cfg.GetLastSamples()[cfg.GetRateCount() - 1]);
 		}
 
 		[Fact]

@@ -29,7 +29,7 @@ namespace App.Lab.PowerSystems
         /// <summary>
         /// Scales a raw sample: a * raw + b.
         /// </summary>
-        public double A7(int raw)
+        public double Scale(int raw)
         {
             return factor * raw + offset;
         }

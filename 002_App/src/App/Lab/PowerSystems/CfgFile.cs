@@ -109,7 +109,7 @@ namespace App.Lab.PowerSystems
         /// <summary>
         /// Gets the path of the configuration file.
         /// </summary>
-        public string A8()
+        public string GetPath()
         {
             return path;
         }
@@ -117,7 +117,7 @@ namespace App.Lab.PowerSystems
         /// <summary>
         /// Gets the number of sampling-rate entries.
         /// </summary>
-        public int R8()
+        public int GetRateCount()
         {
             return lastSamples.Length;
         }
@@ -125,7 +125,7 @@ namespace App.Lab.PowerSystems
         /// <summary>
         /// Gets the last sample number of each sampling rate; the last entry is the sample count.
         /// </summary>
-        public int[] U8()
+        public int[] GetLastSamples()
         {
             return lastSamples;
         }
@@ -134,7 +134,7 @@ namespace App.Lab.PowerSystems
         /// Gets the sample period, in microseconds, of the rate segment holding the sample with the
         /// given zero-based index. A rate of 0 (time stamps only) gives 0.
         /// </summary>
-        public int W8(int sampleIndex)
+        public int GetSamplePeriod(int sampleIndex)
         {
             int i = 0;
             while (i < lastSamples.Length - 1 && sampleIndex >= lastSamples[i])
@@ -171,7 +171,7 @@ namespace App.Lab.PowerSystems
         /// <summary>
         /// Gets the data file type.
         /// </summary>
-        public SeriesFormat b8()
+        public SeriesFormat GetFormat()
         {
             return format;
         }
@@ -179,7 +179,7 @@ namespace App.Lab.PowerSystems
         /// <summary>
         /// Gets the time multiplier applied to the data file time stamps.
         /// </summary>
-        public double d8()
+        public double GetTimeMultiplier()
         {
             return timeMultiplier;
         }

@@ -43,9 +43,9 @@ namespace App.Lab.PowerSystems
             }
             configuration = config;
 
-            // The total sample count is the last entry of U8 up to R8. Arrays are sized from it
+            // The total sample count is the last sample number of the last rate. Arrays are sized from it
             // before any data is read.
-            int cfSampleCount = config.U8()[config.R8() - 1];
+            int cfSampleCount = config.GetLastSamples()[config.GetRateCount() - 1];
             int analogChannelCount = config.GetAnalogCount();
             int digitalChannelCount = config.GetDigitalCount();
 
@@ -67,11 +67,11 @@ namespace App.Lab.PowerSystems
             }
 
             // The data file has the configuration file's path with the extension changed to .dat.
-            string dFileName = Path.ChangeExtension(config.A8(), ".dat");
+            string dFileName = Path.ChangeExtension(config.GetPath(), ".dat");
 
             //Read data from .dat file
 
-            if (config.b8() == SeriesFormat.Text)
+            if (config.GetFormat() == SeriesFormat.Text)
             {
                 using (var sr = new StreamReader(dFileName))
                 {
@@ -118,8 +118,8 @@ namespace App.Lab.PowerSystems
 
                                 else
                                 {
-                                    // Scaled by d8 before the comparison, as in the binary branch.
-                                    int sampleSum = (int)(int.Parse(lineFields[1]) * configuration.d8());
+                                    // Scaled by the time multiplier before the comparison, as in the binary branch.
+                                    int sampleSum = (int)(int.Parse(lineFields[1]) * configuration.GetTimeMultiplier());
                                     // A timestamp smaller than the running sum is replaced by that
                                     // sum, so the time never goes backwards.
                                     if (sampleSum < currentSampleSum)
@@ -133,14 +133,14 @@ namespace App.Lab.PowerSystems
                                 }
                                 // The running sum grows by the period of this sample. It only
                                 // serves later samples whose timestamp is empty or decreasing.
-                                currentSampleSum += configuration.W8(sampleNumber);
+                                currentSampleSum += configuration.GetSamplePeriod(sampleNumber);
                             }
 
                             for (int j = 0; j < analogValues.Length; j++)
                             {
-                                // The raw integer is scaled by the channel's A7. Analog channel j of
+                                // The raw integer is scaled by the channel's factor and offset. Analog channel j of
                                 // the configuration must match column 2 + j.
-                                double num = config.GetAnalogChannels()[j].A7(int.Parse(lineFields[2 + j]));
+                                double num = config.GetAnalogChannels()[j].Scale(int.Parse(lineFields[2 + j]));
                                 analogValues[j][sampleNumber] = num;
                             }
 
@@ -154,7 +154,7 @@ namespace App.Lab.PowerSystems
                 }
             }
 
-            else if (config.b8() == SeriesFormat.Binary)
+            else if (config.GetFormat() == SeriesFormat.Binary)
             {
                 /* 9.4.4.3.7
                  * data 的写入 共有以下几种数据类型：
@@ -202,9 +202,9 @@ namespace App.Lab.PowerSystems
 
                             if (sampleNumber >= 0 && sampleNumber < cfSampleCount)
                             {
-                                // The raw timestamp is scaled by d8 before it is compared with the
+                                // The raw timestamp is scaled by the time multiplier before it is compared with the
                                 // running sum.
-                                var sampleSum = (int)((int)reader.ReadUInt32() * configuration.d8());
+                                var sampleSum = (int)((int)reader.ReadUInt32() * configuration.GetTimeMultiplier());
                                 // A timestamp that goes backwards is replaced by the running sum
                                 // of sample periods, so the time stays non-decreasing.
                                 if (sampleSum < currentSampleSum)
@@ -215,7 +215,7 @@ namespace App.Lab.PowerSystems
                                 {
                                     time[sampleNumber] = sampleSum;
                                 }
-                                currentSampleSum += configuration.W8(sampleNumber);
+                                currentSampleSum += configuration.GetSamplePeriod(sampleNumber);
 
                                 for (int j = 0; j < analogValues.Length; j++)
                                 {
@@ -224,7 +224,7 @@ namespace App.Lab.PowerSystems
                                     // NaN instead of being scaled.
                                     if (num != -32768)
                                     {
-                                        double num2 = config.GetAnalogChannels()[j].A7((int)num);
+                                        double num2 = config.GetAnalogChannels()[j].Scale(num);
                                         analogValues[j][sampleNumber] = num2;
                                     }
                                     else
