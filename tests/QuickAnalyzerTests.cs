@@ -62,7 +62,7 @@ namespace Relayer.Tests
 			doc.BuildCode();
 			Assert.True(Builder(doc).BuildOptions.BuildSucceeded);
 
-			DataAnalyzer analyzer = Builder(doc).R23();
+			DataAnalyzer analyzer = Builder(doc).CreateAnalyzer();
 			analyzer.GetType().GetMethod("Analyze").Invoke(analyzer, new object[] {
 				new[] { 0, 100, 200, 300, 400, 500 }, new[] { 0.0, 2.0, 3.0, 0.5, 1.6, 1.0 } });
 			Assert.Equal(new[] { 100, 400 }, analyzer.Events.Cast<AnalysisEvent>().Select(e => e.Time));
@@ -85,7 +85,7 @@ namespace Relayer.Tests
 			CompilerError error = options.Errors.Cast<CompilerError>().First(e => !e.IsWarning);
 			Assert.Equal("Code", error.FileName);
 			Assert.Equal(3, error.Line);
-			Assert.Null(Builder(doc).R23());
+			Assert.Null(Builder(doc).CreateAnalyzer());
 			doc.CloseDockSite();
 		}
 
@@ -104,8 +104,8 @@ namespace Relayer.Tests
 			QuickAnalyzerBuilder b = Builder(reopened);
 			Assert.Equal(ThresholdCode, b.Code.Replace("\r", ""));
 			Assert.Equal("above = false;", b.AnalysisInitializer);
-			Assert.True(b.K23());
-			Assert.Equal(new[] { "time (Int32)", "value (Double)" }, b.M23().Select(p => p.HeaderName));
+			Assert.True(b.UseIndex);
+			Assert.Equal(new[] { "time (Int32)", "value (Double)" }, b.Arguments.Select(p => p.HeaderName));
 			Assert.Equal("levels", b.Outputs.Single().Value);
 			Assert.Equal(new[] { "System.Text" }, b.BuildOptions.Imports.Cast<string>());
 			reopened.CloseDockSite();
@@ -117,12 +117,12 @@ namespace Relayer.Tests
 			QuickAnalyzerDocument doc = OpenThresholdAnalyzer(ThresholdCode);
 			QuickAnalyzerBuilder b = Builder(doc);
 			b.Declarations += "\nStringBuilder log = new StringBuilder(); System.Data.DataTable table;";
-			b.S23();
+			b.Build();
 			Assert.Equal(2, b.BuildOptions.Errors.Cast<CompilerError>().Count(e => !e.IsWarning));
 
 			b.BuildOptions.Imports.Add("System.Text");
 			b.BuildOptions.References.Add("System.Data.dll");
-			b.S23();
+			b.Build();
 			Assert.True(b.BuildOptions.BuildSucceeded);
 			doc.CloseDockSite();
 		}
@@ -169,9 +169,9 @@ namespace Relayer.Tests
 				Assert.True(File.Exists(dll));
 
 				DataAnalyzerCollection col = DataAnalyzerCollection.Load();
-				DataAnalyzerInfo info = col.Analyzers.Single(a => a.Name == Builder(doc).I23());
+				DataAnalyzerInfo info = col.Analyzers.Single(a => a.Name == Builder(doc).Name);
 				Assert.Equal(dll, info.AssemblyFile);
-				Assert.Equal("QuickAnalyzers." + Builder(doc).I23().Replace(' ', '_'), info.TypeName);
+				Assert.Equal("QuickAnalyzers." + Builder(doc).Name.Replace(' ', '_'), info.TypeName);
 				// The analysis dialog creates it from the registry entry.
 				Assert.NotNull(info.Analyzer.GetType().GetMethod("Analyze"));
 				doc.CloseDockSite();

@@ -200,7 +200,7 @@ namespace Relayer.Tests
 				app.Ui(() =>
 				{
 					builder.Code = "int a = 1;\n  undefinedOne();\nundefinedTwo();";
-					builder.S23();
+					builder.Build();
 					WindowEvents.RaiseWindowActivated(doc, EventArgs.Empty);
 				});
 				Assert.False(doc.Document.BuildOptions.BuildSucceeded);

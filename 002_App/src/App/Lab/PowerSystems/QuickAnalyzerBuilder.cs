@@ -121,44 +121,20 @@ namespace App.Lab.PowerSystems
 
 		#endregion
 
-		#region Short accessors
+		#region Loading and building
 
 		/// <summary>
 		/// Loads a .qaz file.
 		/// </summary>
-		public static QuickAnalyzerBuilder U23(string file)
+		public static QuickAnalyzerBuilder Load(string file)
 		{
 			return ObjectStorage.ReadXmlFile(file, typeof(QuickAnalyzerBuilder)) as QuickAnalyzerBuilder;
 		}
 
 		/// <summary>
-		/// The analyzer name.
-		/// </summary>
-		public string I23()
-		{
-			return name;
-		}
-
-		/// <summary>
-		/// True when the code runs per sample.
-		/// </summary>
-		public bool K23()
-		{
-			return useIndex;
-		}
-
-		/// <summary>
-		/// The inputs.
-		/// </summary>
-		public ValueTypeParameter[] M23()
-		{
-			return arguments;
-		}
-
-		/// <summary>
 		/// Builds the analyzer in memory.
 		/// </summary>
-		public void S23()
+		public void Build()
 		{
 			assembly = BuildOptions.Compile(GenerateUnit());
 		}
@@ -166,7 +142,7 @@ namespace App.Lab.PowerSystems
 		/// <summary>
 		/// Builds the analyzer into a DLL.
 		/// </summary>
-		public void S23(string dllPath)
+		public void Build(string dllPath)
 		{
 			assembly = BuildOptions.Compile(GenerateUnit(), dllPath);
 		}
@@ -174,7 +150,7 @@ namespace App.Lab.PowerSystems
 		/// <summary>
 		/// A new instance of the last built analyzer, or null when the last build failed.
 		/// </summary>
-		public DataAnalyzer R23()
+		public DataAnalyzer CreateAnalyzer()
 		{
 			if (assembly == null)
 			{

@@ -55,7 +55,7 @@ namespace App.Lab.PowerSystems
         /// </summary>
         public void RegisterAnalyzer()
         {
-            string file = AppHost.ShowOpenOrSaveDialog(this.builder.I23(), TextUtil.F33("Text.DllFiles", "*.dll"), FileAccess.Write, true);
+            string file = AppHost.ShowOpenOrSaveDialog(this.builder.Name, TextUtil.F33("Text.DllFiles", "*.dll"), FileAccess.Write, true);
 
             if (file != null)
             {
@@ -74,13 +74,13 @@ namespace App.Lab.PowerSystems
 
                 if (!inUser)
                 {
-                    this.builder.S23(file);
+                    this.builder.Build(file);
 
                     // Registration only happens after a build with no errors; otherwise nothing is
                     // written to the list.
                     if (this.builder.BuildOptions.Errors.Count == 0)
                     {
-                        DataAnalyzer anlz = this.builder.R23();
+                        DataAnalyzer anlz = this.builder.CreateAnalyzer();
 
                         if (anlz != null)
                         {
@@ -101,7 +101,7 @@ namespace App.Lab.PowerSystems
                                     if (string.Compare(info.AssemblyFile, file, true, CultureInfo.InvariantCulture) == 0)
                                     {
                                         info.TypeName = anlz.GetType().FullName;
-                                        info.Name = this.builder.I23();
+                                        info.Name = this.builder.Name;
                                         exists = true;
                                         break;
                                     }
@@ -117,7 +117,7 @@ namespace App.Lab.PowerSystems
                                     DataAnalyzerInfo ai = new DataAnalyzerInfo();
                                     ai.AssemblyFile = file;
                                     ai.TypeName = anlz.GetType().FullName;
-                                    ai.Name = this.builder.I23();
+                                    ai.Name = this.builder.Name;
 
                                     newList[newList.Length - 1] = ai;
 
@@ -155,7 +155,7 @@ namespace App.Lab.PowerSystems
             StringBuilder sbVal = new StringBuilder();
             StringBuilder sbDesc = new StringBuilder();
 
-            bool useIndex = this.builder.K23();
+            bool useIndex = this.builder.UseIndex;
 
             sbDesc.Append(PwrsStrings.GetString("Label.AnalyzerArgs"));
             sbVal.Append(PwrsStrings.GetString("Label.AnalyzerMemberArgs"));
@@ -165,9 +165,9 @@ namespace App.Lab.PowerSystems
                 sbVal.Append("index (Int32), ");
             }
 
-            for (int i = 0; i < this.builder.M23().Length; i++)
+            for (int i = 0; i < this.builder.Arguments.Length; i++)
             {
-                ValueTypeParameter p = this.builder.M23()[i];
+                ValueTypeParameter p = this.builder.Arguments[i];
 
                 sbDesc.AppendFormat("{0} ({1}[]), ", p.C50(), Y0.B34(p.A50()).Name);
 
@@ -178,7 +178,7 @@ namespace App.Lab.PowerSystems
             }
 
             // Removes the trailing ", " after the last argument.
-            if (this.builder.M23().Length > 0)
+            if (this.builder.Arguments.Length > 0)
             {
                 sbDesc.Remove(sbDesc.Length - 2, 2);
             }
@@ -203,7 +203,7 @@ namespace App.Lab.PowerSystems
             // A missing file starts a new, empty builder, and the label is then left unchanged.
             if (System.IO.File.Exists(FileName))
             {
-                this.builder = QuickAnalyzerBuilder.U23(FileName);
+                this.builder = QuickAnalyzerBuilder.Load(FileName);
 
                 UpdateLabel();
             }
@@ -231,7 +231,7 @@ namespace App.Lab.PowerSystems
         {
             if (assembly == null)
             {
-                builder.S23();
+                builder.Build();
             }
         }
 
