@@ -434,7 +434,7 @@ namespace App.Lab.PowerSystems
 
                 // Offer only series whose backing array type matches the parameter type exactly;
                 // subclasses or other element types are excluded.
-                foreach(DataSeries d in editor.U35())
+                foreach(DataSeries d in editor.DataPool)
                 {
                     if(d.DataHolder.GetType() == analyzerParameters[item.Index].ParameterType)
                     {

@@ -67,22 +67,6 @@ namespace App.Lab.PowerSystems
         }
 
         /// <summary>
-        /// Gets the series pool, which offers the reference choices of a series.
-        /// </summary>
-        public SeriesCollection GetAnalyzer()
-        {
-            return dataPool;
-        }
-
-        /// <summary>
-        /// Gets the series of the pool.
-        /// </summary>
-        public SeriesCollection U35()
-        {
-            return dataPool;
-        }
-
-        /// <summary>
         /// Asks for the series document that receives series: one of the open, unlocked series
         /// documents or a new one. Returns null when cancelled.
         /// </summary>

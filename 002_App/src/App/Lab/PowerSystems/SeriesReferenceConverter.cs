@@ -9,8 +9,8 @@ using Workbench.Lab;
 namespace App.Lab.PowerSystems
 {
     /// <summary>
-    /// Offers the output names of the active document's analyzer as a fixed drop-down list for a
-    /// series property.
+    /// Offers the numerical series of the active document's pool that can serve as the reference
+    /// of a series, as a fixed drop-down list.
     /// </summary>
     internal class SeriesReferenceConverter : TypeConverter
     {
@@ -29,7 +29,7 @@ namespace App.Lab.PowerSystems
             SeriesDocument plot = AppHost.BestParent() as SeriesDocument;
             if(plot != null)
             {            
-                // The grid may edit one series or several; a single one is wrapped so the analyzer
+                // The grid may edit one series or several; a single one is wrapped so the pool
                 // always gets an array.
                 DataSeries dataSeries = context.Instance as DataSeries;
                 DataSeries[] dataSeries2 = context.Instance as DataSeries[];
@@ -37,7 +37,7 @@ namespace App.Lab.PowerSystems
                 {
                     dataSeries2 = new DataSeries[] { dataSeries };
                 }
-                ICollection values = plot.GetAnalyzer().GetNumericalExcept(dataSeries2); 
+                ICollection values = plot.DataPool.GetNumericalExcept(dataSeries2); 
                 return new StandardValuesCollection(values);
             }
             // Without an active SeriesDocument no choices are offered.
@@ -61,7 +61,7 @@ namespace App.Lab.PowerSystems
             }
             if(plot != null && baseSeriesName != null)
             {
-                return plot.GetAnalyzer().FindNumericalByName(baseSeriesName);
+                return plot.DataPool.FindNumericalByName(baseSeriesName);
             }
             throw new NotSupportedException();
         }
