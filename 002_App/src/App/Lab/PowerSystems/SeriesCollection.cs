@@ -10,7 +10,7 @@ namespace App.Lab.PowerSystems
 	/// </summary>
 	public class SeriesCollection : CollectionBase
 	{
-		private NumericalSeries numerator;
+		private NumericalSeries selected;
 		private bool removing;
 		private EventHandler dataChanged;
 
@@ -23,7 +23,7 @@ namespace App.Lab.PowerSystems
 		{
 			get
 			{
-				return this.numerator;
+				return this.selected;
 			}
 			set
 			{
@@ -31,11 +31,11 @@ namespace App.Lab.PowerSystems
 				// equals the old one, and its argument carries the previous selection.
 				if (value == null || base.InnerList.Contains(value))
 				{
-					NumericalSeries old = this.numerator;
-					this.numerator = value;
-					if (this.HelperNumeratorChanged != null)
+					NumericalSeries old = this.selected;
+					this.selected = value;
+					if (this.SelectedChanged != null)
 					{
-						this.HelperNumeratorChanged(this, new SeriesEventArgs(old));
+						this.SelectedChanged(this, new SeriesEventArgs(old));
 					}
 				}
 				else
@@ -67,7 +67,7 @@ namespace App.Lab.PowerSystems
 		/// Calls <c>List.Remove</c> internally to remove an item from the collection.
 		/// </summary>
 		/// <param name="value">The waveform object to be removed from the collection.</param>
-		public void Cleared(DataSeries value)
+		public void Remove(DataSeries value)
 		{
 			// The flag switches off the name checks in OnValidate, because a series being removed
 			// would otherwise match its own name.
@@ -231,7 +231,7 @@ namespace App.Lab.PowerSystems
 		/// <summary>
 		/// Occurs when the value of the <c>Selected</c> property changes.
 		/// </summary>
-		public event SeriesEventHandler HelperNumeratorChanged;
+		public event SeriesEventHandler SelectedChanged;
 		
 		/// <summary>
 		/// Overridden. See <c>CollectionBase</c>.
@@ -357,9 +357,9 @@ namespace App.Lab.PowerSystems
 				nseries.BaseTypeChanged -= new EventHandler(Series_RequiresUpdate);
 			}
 			
-			// Clearing through the property raises HelperNumeratorChanged. Null is allowed even
+			// Clearing through the property raises SelectedChanged. Null is allowed even
 			// though the series has already left the list.
-			if (value == this.numerator)
+			if (value == this.selected)
 			{
 				this.Selected = null;
 			}

@@ -108,7 +108,7 @@ namespace App.Lab.PowerSystems
             dataPool.SeriesInserted += this.OnSeriesAdded;
             dataPool.SeriesNameChanged += this.OnSeriesRenamed;
             dataPool.SeriesRemoved += this.OnSeriesRemoved;
-            dataPool.HelperNumeratorChanged += this.OnDefaultReferenceChanged;
+            dataPool.SelectedChanged += this.OnDefaultReferenceChanged;
             dataPool.SeriesModified += this.OnSeriesChanged;
             dataPool.AddChangedHandler(this.OnPoolChanged);
             Bitmap bitmap = new Bitmap(typeof(SeriesDocument), "ref.bmp");
@@ -644,7 +644,7 @@ namespace App.Lab.PowerSystems
                 DataSeries[] array = selectedSeries;
                 for (int i = 0; i < array.Length; i++)
                 {
-                    dataPool.Cleared(array[i]);
+                    dataPool.Remove(array[i]);
                 }
                 int count = seriesList.Items.Count;
                 if (num < count)
@@ -722,7 +722,7 @@ namespace App.Lab.PowerSystems
                     for (int j = 0; j < dataSeries.Length; j++)
                     {
                         DataSeries dataSeries2 = dataSeries[j];
-                        dataPool.Cleared(dataSeries2);
+                        dataPool.Remove(dataSeries2);
                         dataSeries2.Reference = array[j];
                     }
                 }
@@ -825,7 +825,7 @@ namespace App.Lab.PowerSystems
                     {
                         if (array[k] != null)
                         {
-                            dataPool.Cleared(array[k]);
+                            dataPool.Remove(array[k]);
                         }
                         dataPool.Add(series[k]);
                     }
