@@ -16,11 +16,11 @@ namespace App.Lab.PowerSystems
 		{
 			get
 			{
-				return type;
+				return label;
 			}
 			set
 			{
-				type = value;
+				label = value;
 			}
 		}
 		
@@ -53,10 +53,9 @@ namespace App.Lab.PowerSystems
 		{
 			// The cast yields null when the file does not hold a ProjectDocument, so callers must
 			// check the result for null.
-			ProjectDocument info = ObjectStorage.ReadXmlFile(fileName, typeof (ProjectDocument)) as ProjectDocument;
-			return info;
+			return ObjectStorage.ReadXmlFile(fileName, typeof (ProjectDocument)) as ProjectDocument;
 		}
 		
-		private string type = "";
+		private string label = "";
 	}
 }
