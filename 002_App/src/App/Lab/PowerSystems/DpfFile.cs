@@ -6,8 +6,8 @@ using Workbench.Lab;
 namespace App.Lab.PowerSystems
 {
 	/// <summary>
-	/// The private constructor blocks instances, which leaves the static Create as the only entry
-	/// point.
+	/// Reads and writes .dpf projects through static methods; the private constructor blocks
+	/// instances.
 	/// </summary>
 	internal sealed class DpfFile
 	{
