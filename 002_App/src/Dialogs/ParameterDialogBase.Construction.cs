@@ -113,22 +113,5 @@ namespace Dialogs
             OnParametersChanged(sender, e);
             ((Button)AcceptButton).Enabled = parameterList.Items.Count != 0 || this.AllowEmpty;
         }
-
-        /// <summary>
-        /// Gets or sets whether the struct size is shown; see <see cref="SizeLabelVisible"/>.
-        /// </summary>
-        public bool A6
-        {
-            get { return SizeLabelVisible; }
-            set { SizeLabelVisible = value; }
-        }
-
-        /// <summary>
-        /// Gets the parameters accepted with OK; see <see cref="GetParameters"/>.
-        /// </summary>
-        public ValueTypeParameter[] H6()
-        {
-            return GetParameters();
-        }
     }
 }

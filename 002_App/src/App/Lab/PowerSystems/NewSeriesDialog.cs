@@ -40,7 +40,7 @@ namespace App.Lab.PowerSystems
       this.Text = PwrsStrings.GetString("NewSeriesDlg.Title");
       this.Prompt = PwrsStrings.GetString("NewSeriesDlg.Prompt");
 
-      A6 = false;
+      SizeLabelVisible = false;
 
       if (parameters == null)
       {

@@ -24,11 +24,11 @@ namespace App.Lab.PowerSystems
       // Cancel returns the original parameters unchanged.
       using (ParameterDialogBase gd = new ParameterDialogBase(value))
       {
-        gd.A6 = false;
+        gd.SizeLabelVisible = false;
 
         if (gd.ShowDialog() == DialogResult.OK)
         {
-          return gd.H6();
+          return gd.GetParameters();
         }
       }
 
