@@ -27,8 +27,7 @@ namespace DocumentEditing {
         /// </summary>
         public void SaveAll() {
             foreach(DocumentForm doc in InnerList) {
-                // This calls AutoHide on each savable document rather than a save method.
-                if(doc.CanSave) doc.AutoHide();
+                if(doc.CanSave) doc.Save();
             }
         }
         /// <summary>

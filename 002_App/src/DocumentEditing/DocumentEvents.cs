@@ -27,18 +27,15 @@ namespace DocumentEditing
       ((Form)frm.DockSite).Closing += new CancelEventHandler(OnFormClosing);
       ((Form)frm.DockSite).Closed += new EventHandler(OnFormClosed);
 
-      ((ToolPane)frm).ContextChanged += new EventHandler(OnToolPaneContextChanged);
-      // DocumentForm raises FocusChanged when the file name changes, ModifiedChanged when Modified
-      // changes, ContextChanged when a file is opened, SelectionActivated before saving and
-      // ViewsUpdated after saving. They are mapped here to their meaning.
-      frm.FocusChanged += new EventHandler(OnDocumentFileNameChanged);
+      frm.ContextChanged += new EventHandler(OnToolPaneContextChanged);
+      frm.FileNameChanged += new EventHandler(OnDocumentFileNameChanged);
       frm.ModifiedChanged += new EventHandler(OnDocumentModifiedChanged);
-      frm.ContextChanged += new EventHandler(OnDocumentOpened);
-      frm.SelectionActivated += new EventHandler(OnDocumentSaving);
-      frm.ViewsUpdated += new EventHandler(OnDocumentSaved);
+      frm.Opened += new EventHandler(OnDocumentOpened);
+      frm.Saving += new EventHandler(OnDocumentSaving);
+      frm.Saved += new EventHandler(OnDocumentSaved);
 
-      ((ToolPane)frm).SelectionChanged += new EventHandler(OnToolPaneActivated);
-      ((ToolPane)frm).ViewsUpdated += new EventHandler(OnToolPaneDeactivated);
+      frm.SelectionChanged += new EventHandler(OnToolPaneActivated);
+      frm.ViewsUpdated += new EventHandler(OnToolPaneDeactivated);
 
       // Content attach and detach are forwarded only for CodeDocumentPane documents.
       CodeDocumentPane pane = frm as CodeDocumentPane;

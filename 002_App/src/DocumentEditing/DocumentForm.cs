@@ -32,11 +32,11 @@ namespace DocumentEditing
     LinkLabel reloadNotice;
     bool modified;
 
-    public new event EventHandler FocusChanged;
+    public event EventHandler FileNameChanged;
     public event EventHandler ModifiedChanged;
-    public new event EventHandler ContextChanged;
-    public new event EventHandler ViewsUpdated;
-    public new event EventHandler SelectionActivated;
+    public event EventHandler Opened;
+    public event EventHandler Saved;
+    public event EventHandler Saving;
 
     public DocumentForm()
     {
@@ -121,20 +121,20 @@ namespace DocumentEditing
 
     protected virtual void OnOpened(EventArgs e)
     {
-      if (ContextChanged != null)
-        ContextChanged(this, e);
+      if (Opened != null)
+        Opened(this, e);
     }
 
     protected virtual void OnSaving(EventArgs e)
     {
-      if (SelectionActivated != null)
-        SelectionActivated(this, e);
+      if (Saving != null)
+        Saving(this, e);
     }
 
     protected virtual void OnSaved(EventArgs e)
     {
-      if (ViewsUpdated != null)
-        ViewsUpdated(this, e);
+      if (Saved != null)
+        Saved(this, e);
     }
 
     /// <summary>
@@ -213,7 +213,7 @@ namespace DocumentEditing
             dlg.ItemSelectionMode = SelectionMode.None;
             DialogResult dres = dlg.ShowSavePrompt(new object[] { this });
             if (dres == DialogResult.Yes)
-              AutoHide();
+              Save();
             else if (dres == DialogResult.No)
               modified = false;
           }
@@ -236,7 +236,7 @@ namespace DocumentEditing
     /// Saves document changes to disk, with new filename
     /// if document is modified user-defined.
     /// </summary>
-    public new void AutoHide()
+    public void Save()
     {
       // Saves in place when possible; a dialog is shown only if the file is missing or
       // write-denied. A save the document refuses is told and leaves it modified, so a closing
@@ -331,7 +331,7 @@ namespace DocumentEditing
       get { return System.IO.Path.GetFileName(filePath); }
     }
 
-    public new void RecreateDockSite()
+    public void ShowInFolder()
     {
       // Opens Explorer with the document file selected; the path is quoted to allow spaces.
       System.Diagnostics.Process.Start("explorer.exe", "/select,\"" + filePath + "\"");
@@ -347,8 +347,8 @@ namespace DocumentEditing
 
     protected virtual void OnFileNameChanged(EventArgs e)
     {
-      if (FocusChanged != null)
-        FocusChanged(this, e);
+      if (FileNameChanged != null)
+        FileNameChanged(this, e);
     }
 
     #endregion

@@ -258,7 +258,7 @@ namespace Workbench.Lab
 							// A save that did not happen (dialog cancelled) leaves Modified set and
 							// stops the closing.
 							if (selected[i])
-								savable[i].AutoHide();
+								savable[i].Save();
 							if (selected[i] && savable[i].Modified)
 							{
 								e.Cancel = true;

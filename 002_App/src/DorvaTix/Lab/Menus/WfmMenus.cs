@@ -95,7 +95,7 @@ namespace DorvaTix.Lab.Menus
 					break;
 				case AppCommand.CmdFileSave:
 					if(doc != null && doc.CanSave)
-						Run(new MethodInvoker(doc.AutoHide));
+						Run(new MethodInvoker(doc.Save));
 					break;
 				case AppCommand.CmdFileSaveAs:
 					if(doc != null && doc.CanSave)
@@ -107,7 +107,7 @@ namespace DorvaTix.Lab.Menus
 					break;
 				case AppCommand.CmdFileShowFolder:
 					if(doc != null && File.Exists(doc.FileName))
-						Run(new MethodInvoker(doc.RecreateDockSite));
+						Run(new MethodInvoker(doc.ShowInFolder));
 					break;
 				case AppCommand.CmdFileExit:
 					AppHost.MainWindow.Close();
