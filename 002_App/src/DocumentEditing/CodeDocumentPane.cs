@@ -153,12 +153,12 @@ namespace DocumentEditing
 			documentPane = new Panel();
 
 			// 
-			// _splitter
+			// splitter
 			// 
 			this.splitter = new Splitter();
 
 			// 
-			// code
+			// documentPane
 			// 
 			documentPane.Dock = DockStyle.Fill;
 			documentPane.Location = new Point(0, 0);
@@ -167,7 +167,7 @@ namespace DocumentEditing
 			documentPane.Enter += OnPaneEnter;
 
 			// 
-			// _splitter
+			// splitter
 			// 
 			splitter.Width = 4;
 			splitter.Visible = false;
@@ -182,7 +182,7 @@ namespace DocumentEditing
 			}
 
 			CurrentViewMode = ViewMode.Document;
-			InitCommandSets(CommandSets2 + ",FragmCode,Split");
+			InitCommandSets(DocumentCommandSets + ",FragmCode,Split");
 		}
 
 		/// <summary>
@@ -727,7 +727,7 @@ namespace DocumentEditing
 		/// <summary>
 		/// Selects the build options of the document.
 		/// </summary>
-		public void RebuildDocument()
+		public void SelectBuildOptions()
 		{
 			SetSelection(BuildOptions);
 		}
@@ -772,7 +772,7 @@ namespace DocumentEditing
 		}
 
 		/// <summary>
-		/// Fragment view enabled.
+		/// Whether a successful build goes back from the fragments to the document view.
 		/// </summary>
 		[DefaultValue(true)]
 		public bool AutoBuild
@@ -788,9 +788,9 @@ namespace DocumentEditing
 		}
 
 		/// <summary>
-		/// Fragment view filter.
+		/// The command sets of the document view.
 		/// </summary>
-		public string CommandSets2
+		public string DocumentCommandSets
 		{
 			get
 			{
@@ -874,29 +874,29 @@ namespace DocumentEditing
 		private void CreateFragmentControls()
 		{
 			// 
-			// doc
+			// fragmentsPanel
 			// 
 			fragmentsPanel = new Panel();
 			codeEditor = new HighlightingEditor();
 			codeLabel = new Label();
 
 			// 
-			// _splitter_fragments
+			// fragmentsSplitter
 			// 
 			this.fragmentsSplitter = new Splitter();
 
 			// 
-			// _panel_fragments
+			// treePanel
 			// 
 			this.treePanel = new Panel();
 
 			// 
-			// _tree_fragments
+			// fragmentsTree
 			// 
 			fragmentsTree = new TreeView();
 
 			// 
-			// Label11
+			// fragmentsLabel
 			// 
 			this.fragmentsLabel = new Label();
 			this.treePanel.SuspendLayout();
@@ -910,26 +910,26 @@ namespace DocumentEditing
 			fragmentsPanel.Visible = false;
 
 			// 
-			// _code
+			// codeEditor
 			// 
 			codeEditor.Dock = DockStyle.Fill;
 			codeEditor.TextChanged += OnCodeTextChanged;
 			codeEditor.Enter += OnCodeEditorEnter;
 
 			// 
-			// _label1
+			// codeLabel
 			// 
 			codeLabel.AutoSize = true;
 			codeLabel.Dock = DockStyle.Top;
 			codeLabel.FlatStyle = FlatStyle.System;
 
 			// 
-			// _splitter_fragments
+			// fragmentsSplitter
 			// 
 			this.fragmentsSplitter.Size = new Size(4, 217);
 
 			// 
-			// _panel_fragments
+			// treePanel
 			// 
 			this.treePanel.Controls.Add(fragmentsTree);
 			this.treePanel.Controls.Add(this.fragmentsLabel);
@@ -937,7 +937,7 @@ namespace DocumentEditing
 			this.treePanel.Size = new Size(112, 217);
 
 			// 
-			// _tree_fragments
+			// fragmentsTree
 			// 
 			fragmentsTree.Dock = DockStyle.Fill;
 			fragmentsTree.HideSelection = false;
@@ -947,7 +947,7 @@ namespace DocumentEditing
 			fragmentsTree.Enter += OnTreeEnter;
 
 			// 
-			// Label11
+			// fragmentsLabel
 			// 
 			this.fragmentsLabel.AutoSize = true;
 			this.fragmentsLabel.Dock = DockStyle.Top;

@@ -27,7 +27,7 @@ namespace App.Lab.PowerSystems
         {
             Title = PwrsStrings.GetString("Label.Analyzer");
 
-            CommandSets2 = "Qaz";
+            DocumentCommandSets = "Qaz";
         }
 
         protected override void OnCreateControls(DockContent dockSite)

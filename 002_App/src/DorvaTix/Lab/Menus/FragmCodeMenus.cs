@@ -109,7 +109,7 @@ namespace DorvaTix.Lab.Menus
                     window.BuildCode();
                     break;
                 case FragmentCommand.ShowProperties:
-                    window.RebuildDocument();
+                    window.SelectBuildOptions();
                     AppHost.OpenToolWindow("Properties");
                     break;
             }

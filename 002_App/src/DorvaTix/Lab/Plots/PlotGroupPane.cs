@@ -104,7 +104,7 @@ namespace DorvaTix.Lab.Plots
 			// the first colour comes from palette 0.
 			paletteIndex = - 1;
 			Title = PlotStrings.GetString("Label.PlotGroup");
-			CommandSets2 = "Plot";
+			DocumentCommandSets = "Plot";
 		}
 
 		protected override void OnCreateControls(DockContent dockSite)
