@@ -39,7 +39,7 @@ namespace Dialogs
 			int count=filenames.Length;
 			for (int i=0; i<count; i++)
 			{
-				string fileName=(string) filenames[i];
+				string fileName=filenames[i];
 				if (PathHelper.B40(fileName, AppHost.DotNetDirectory))
 				{
 					// Only the file name is kept, e.g. "System.dll".

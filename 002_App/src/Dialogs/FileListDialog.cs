@@ -141,7 +141,7 @@ namespace Dialogs
 			// Add the pretty relative file names
 			for (int i=0; i<filenames.Length; i++)
 			{
-				string fileName=(string) filenames[i];
+				string fileName=filenames[i];
 				if (!listBox.Items.Contains(fileName))
 				{
 					listBox.Items.Add(fileName);
@@ -229,7 +229,7 @@ namespace Dialogs
 		{
 			for (int i=0; i<filenames.Length; i++)
 			{
-				string fileName=(string) filenames[i];
+				string fileName=filenames[i];
 				// The document folder is tested first, so a file that matches both folders gets
 				// the document-relative form.
 				if (!TextUtil.B33(DocumentDir) && PathHelper.B40(

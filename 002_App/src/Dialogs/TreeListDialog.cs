@@ -17,8 +17,7 @@ namespace Dialogs
     public class TreeListDialog : BaseDialog
     {
         /// <summary>
-        /// In right-to-left layout the tree panel docks on the right, so the tree stays on the
-        /// leading side.
+        /// The menu of the tree toolbar's New button: a new item or a new category.
         /// </summary>
         private System.Windows.Forms.ContextMenu treecontextmenu;
 
@@ -77,7 +76,7 @@ namespace Dialogs
 
             var selectionToolBar = new MenuReaders.Lab.Forms.ListManagerToolBar(selectionList, false, false, true, false);
             selectionToolBar.Dock = System.Windows.Forms.DockStyle.Top;
-            selectionToolBar.Deleted += new System.EventHandler(OnSelectionAdded);
+            selectionToolBar.Deleted += new System.EventHandler(OnSelectionDeleted);
             selectionToolBar.Deleting += new System.ComponentModel.CancelEventHandler(OnSelectionRemoving);
 
             treecontextmenu = new System.Windows.Forms.ContextMenu();
@@ -187,7 +186,7 @@ namespace Dialogs
             }
         }
 
-        private void OnSelectionAdded(object sender, EventArgs e)
+        private void OnSelectionDeleted(object sender, EventArgs e)
         {
             isDirty = true;
         }
