@@ -37,12 +37,12 @@ namespace DocumentEditing
       frm.SelectionChanged += new EventHandler(OnToolPaneActivated);
       frm.ViewsUpdated += new EventHandler(OnToolPaneDeactivated);
 
-      // Content attach and detach are forwarded only for CodeDocumentPane documents.
+      // Builds and code edits are forwarded only for CodeDocumentPane documents.
       CodeDocumentPane pane = frm as CodeDocumentPane;
       if (pane != null)
       {
-        pane.BuildCompleted += new EventHandler(OnContentAttached);
-        pane.CodeChanged += new EventHandler(OnContentDetached);
+        pane.BuildCompleted += new EventHandler(OnDocumentBuildCompleted);
+        pane.CodeChanged += new EventHandler(OnDocumentCodeChanged);
       }
     }
 
@@ -125,18 +125,18 @@ namespace DocumentEditing
         DocumentModifiedChanged(sender, e);
     }
 
-    public static event EventHandler ContentAttached = null;
-    private static void OnContentAttached(object sender, EventArgs e)
+    public static event EventHandler DocumentBuildCompleted = null;
+    private static void OnDocumentBuildCompleted(object sender, EventArgs e)
     {
-      if (ContentAttached != null)
-        ContentAttached(sender, e);
+      if (DocumentBuildCompleted != null)
+        DocumentBuildCompleted(sender, e);
     }
 
-    public static event EventHandler ContentDetached = null;
-    private static void OnContentDetached(object sender, EventArgs e)
+    public static event EventHandler DocumentCodeChanged = null;
+    private static void OnDocumentCodeChanged(object sender, EventArgs e)
     {
-      if (ContentDetached != null)
-        ContentDetached(sender, e);
+      if (DocumentCodeChanged != null)
+        DocumentCodeChanged(sender, e);
     }
 
   }

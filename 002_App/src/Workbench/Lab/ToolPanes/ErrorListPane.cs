@@ -133,7 +133,7 @@ namespace Workbench.Lab.ToolPanes
 			// below only reports later changes.
 			Reset(AppHost.GetActiveWindow(), EventArgs.Empty);
 
-			DocumentEvents.ContentAttached += new EventHandler(DocumentEvents_ContentAttached);
+			DocumentEvents.DocumentBuildCompleted += new EventHandler(DocumentEvents_ContentAttached);
 			// Subscribes to a static event, so this handler keeps the pane reachable until it is
 			// removed.
 			WindowEvents.WindowActivated += new EventHandler(Reset);
