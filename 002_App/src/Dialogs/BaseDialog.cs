@@ -119,13 +119,13 @@ namespace Dialogs
 
 		#region Button Setup
 
-		public void AskYesNoCancel(string prompt)
+		public void SetYesNoCancelButtons(string prompt)
 		{
-			AskYesNoCancel(prompt, Strings.GetString("Label.Yes"),
+			SetYesNoCancelButtons(prompt, Strings.GetString("Label.Yes"),
 				Strings.GetString("NoText"));
 		}
 
-		public void AskYesNoCancel(string prompt, string yesText, string noText)
+		public void SetYesNoCancelButtons(string prompt, string yesText, string noText)
 		{
 			Button yesButton=new Button();
 			yesButton.DialogResult=DialogResult.Yes;
@@ -140,16 +140,16 @@ namespace Dialogs
 			cancelButton.Text=Strings.GetString("Label.Cancel");
 
 			SetButtons(prompt, yesButton, noButton, cancelButton);
-			// No AcceptButton is set here, unlike ShowOkCancel.
+			// No AcceptButton is set here, unlike SetOkCancelButtons.
 			CancelButton=cancelButton;
 		}
 
-		public void ShowOkCancel(string prompt)
+		public void SetOkCancelButtons(string prompt)
 		{
-			ShowOkCancel(prompt, Strings.GetString("Label.OK"));
+			SetOkCancelButtons(prompt, Strings.GetString("Label.OK"));
 		}
 
-		public void ShowOkCancel(string prompt, string okText)
+		public void SetOkCancelButtons(string prompt, string okText)
 		{
 			Button okButton=new Button();
 			okButton.DialogResult=DialogResult.OK;

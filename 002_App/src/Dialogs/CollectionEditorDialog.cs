@@ -57,7 +57,7 @@ namespace Dialogs
 			toolBar.NewItem += new EventHandler(OnNewItem);
 			toolBar.TabIndex = 11;
 			SuspendLayout();
-			ShowOkCancel(string.Empty);
+			SetOkCancelButtons(string.Empty);
 			Controls.Add(toolBar);
 			toolBar.BringToFront();
 			Controls.Add(itemList);

@@ -44,7 +44,7 @@ namespace Dialogs
 			SuspendLayout();
 
 			// The prompt
-			ShowOkCancel(Strings.GetString("FileRefDlg.Prompt"));
+			SetOkCancelButtons(Strings.GetString("FileRefDlg.Prompt"));
 
 			// Add the file choosing dialog
 			openFileDialog=new OpenFileDialog();

@@ -22,7 +22,7 @@ namespace Dialogs {
             listBox.DoubleClick+=ListBoxDoubleClick;
             listBox.SelectedIndexChanged+=UpdateAcceptButton;
             SuspendLayout();
-            ShowOkCancel(string.Empty,Strings.GetString("Label.Open"));
+            SetOkCancelButtons(string.Empty,Strings.GetString("Label.Open"));
             Controls.Add(listBox);
             ContentSize=new Size(30,10);
             OnApplyLayout();

@@ -89,7 +89,7 @@ namespace Dialogs
             this.treePanel.SuspendLayout();
             this.SuspendLayout();
 
-            ShowOkCancel(string.Empty);
+            SetOkCancelButtons(string.Empty);
 
             // Docking follows z-order: a control behind the others docks first. The tree panel
             // takes its side edge first. Then the header, the list and the list toolbar stack down

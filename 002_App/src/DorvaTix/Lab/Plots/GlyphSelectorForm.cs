@@ -148,11 +148,11 @@ namespace DorvaTix.Lab.Plots
             ContentSize = new Size(40, 14);
             Text = PlotStrings.GetString("GlyphSelector.Title");
 
-            // ShowOkCancel and OnApplyLayout add and size controls, so layout is suspended until
+            // SetOkCancelButtons and OnApplyLayout add and size controls, so layout is suspended until
             // both are done.
             SuspendLayout();
             
-            ShowOkCancel(PlotStrings.GetString("GlyphSelector.Prompt"));
+            SetOkCancelButtons(PlotStrings.GetString("GlyphSelector.Prompt"));
             
             OnApplyLayout();
     
