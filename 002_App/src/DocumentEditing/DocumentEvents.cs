@@ -27,25 +27,22 @@ namespace DocumentEditing
       ((Form)frm.DockSite).Closing += new CancelEventHandler(OnFormClosing);
       ((Form)frm.DockSite).Closed += new EventHandler(OnFormClosed);
 
-      ((ToolPane)frm).ContextChanged += new EventHandler(OnToolPaneContextChanged);
-      // DocumentForm raises FocusChanged when the file name changes, ModifiedChanged when Modified
-      // changes, ContextChanged when a file is opened, SelectionActivated before saving and
-      // ViewsUpdated after saving. They are mapped here to their meaning.
-      frm.FocusChanged += new EventHandler(OnDocumentFileNameChanged);
+      frm.ContextChanged += new EventHandler(OnToolPaneContextChanged);
+      frm.FileNameChanged += new EventHandler(OnDocumentFileNameChanged);
       frm.ModifiedChanged += new EventHandler(OnDocumentModifiedChanged);
-      frm.ContextChanged += new EventHandler(OnDocumentOpened);
-      frm.SelectionActivated += new EventHandler(OnDocumentSaving);
-      frm.ViewsUpdated += new EventHandler(OnDocumentSaved);
+      frm.Opened += new EventHandler(OnDocumentOpened);
+      frm.Saving += new EventHandler(OnDocumentSaving);
+      frm.Saved += new EventHandler(OnDocumentSaved);
 
-      ((ToolPane)frm).SelectionChanged += new EventHandler(OnToolPaneActivated);
-      ((ToolPane)frm).ViewsUpdated += new EventHandler(OnToolPaneDeactivated);
+      frm.SelectionChanged += new EventHandler(OnToolPaneActivated);
+      frm.ViewsUpdated += new EventHandler(OnToolPaneDeactivated);
 
-      // Content attach and detach are forwarded only for CodeDocumentPane documents.
+      // Builds and code edits are forwarded only for CodeDocumentPane documents.
       CodeDocumentPane pane = frm as CodeDocumentPane;
       if (pane != null)
       {
-        pane.BuildCompleted += new EventHandler(OnContentAttached);
-        pane.CodeChanged += new EventHandler(OnContentDetached);
+        pane.BuildCompleted += new EventHandler(OnDocumentBuildCompleted);
+        pane.CodeChanged += new EventHandler(OnDocumentCodeChanged);
       }
     }
 
@@ -128,18 +125,18 @@ namespace DocumentEditing
         DocumentModifiedChanged(sender, e);
     }
 
-    public static event EventHandler ContentAttached = null;
-    private static void OnContentAttached(object sender, EventArgs e)
+    public static event EventHandler DocumentBuildCompleted = null;
+    private static void OnDocumentBuildCompleted(object sender, EventArgs e)
     {
-      if (ContentAttached != null)
-        ContentAttached(sender, e);
+      if (DocumentBuildCompleted != null)
+        DocumentBuildCompleted(sender, e);
     }
 
-    public static event EventHandler ContentDetached = null;
-    private static void OnContentDetached(object sender, EventArgs e)
+    public static event EventHandler DocumentCodeChanged = null;
+    private static void OnDocumentCodeChanged(object sender, EventArgs e)
     {
-      if (ContentDetached != null)
-        ContentDetached(sender, e);
+      if (DocumentCodeChanged != null)
+        DocumentCodeChanged(sender, e);
     }
 
   }
