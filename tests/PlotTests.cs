@@ -278,7 +278,7 @@ namespace Relayer.Tests
 			polar.Declarations = "public double A { get; set; }";
 			polar.Initializer = "A = 1;";
 			polar.Formula = "return A * t;";
-			pane.PlotGroup.XAxis.B26(-7);
+			pane.PlotGroup.XAxis.Minimum = -7;
 			pane.BuildCode();
 			polar.Parameters.GetType().GetProperty("A").SetValue(polar.Parameters, 3.0, null);
 			string file = Path.Combine(Path.GetTempPath(), "relayer-" + Guid.NewGuid().ToString("N") + ".plt");

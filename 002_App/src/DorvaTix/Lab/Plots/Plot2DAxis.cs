@@ -594,15 +594,6 @@ namespace DorvaTix.Lab.Plots
             get { return mMaximum - mMinimum; }
         }
 
-        // Short accessors used by the chart and the plots: A26/B26 Minimum, C26/D26 Maximum,
-        // a14b26 Span, S26 Name, V26 Title, SetTitle Title.
-        internal float A26() { return Minimum; }
-        internal void B26(float value) { Minimum = value; }
-        internal float C26() { return Maximum; }
-        internal void D26(float value) { Maximum = value; }
-        internal float a14b26() { return Span; }
-        internal string S26() { return Name; }
-        internal void V26(string value) { Title = value; }
         public void SetTitle(string value) { Title = value; }
 
         public void UpdateDivisions()

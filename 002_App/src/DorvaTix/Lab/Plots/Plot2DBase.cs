@@ -265,11 +265,11 @@ namespace DorvaTix.Lab.Plots
 				float scaleX = ViewportMetrics.L28();
 				float scaleY = ViewportMetrics.M28();
 				// The rectangle is 1% larger than the viewport extents.
-				RectangleF r = new RectangleF(ViewportMetrics.D28().A26(), ViewportMetrics.F28().A26(), 1.01f * ViewportMetrics.D28().a14b26(), 1.01f * ViewportMetrics.F28().a14b26());
+				RectangleF r = new RectangleF(ViewportMetrics.D28().Minimum, ViewportMetrics.F28().Minimum, 1.01f * ViewportMetrics.D28().Span, 1.01f * ViewportMetrics.F28().Span);
 				// Screen origin: world x maps to (x - viewport left + offset.X) * scaleX +
 				// padLeft. The world y axis points up, which is why y is negated at line 490.
-				float left = padLeft - (ViewportMetrics.D28().A26() - offset.X) * scaleX;
-				float top = padTop + (ViewportMetrics.F28().C26() - offset.Y) * scaleY;
+				float left = padLeft - (ViewportMetrics.D28().Minimum - offset.X) * scaleX;
+				float top = padTop + (ViewportMetrics.F28().Maximum - offset.Y) * scaleY;
 
 				// batch ?
 				bool batch = base.L9();

@@ -122,7 +122,7 @@ namespace DorvaTix.Lab.Plots
 			if(e.Button == MouseButtons.Left)
 			{
 				dragStart = e.Location;
-				dragRange = RectangleF.FromLTRB(plotGroup.XAxis.A26(), plotGroup.YAxis.A26(), plotGroup.XAxis.C26(), plotGroup.YAxis.C26());
+				dragRange = RectangleF.FromLTRB(plotGroup.XAxis.Minimum, plotGroup.YAxis.Minimum, plotGroup.XAxis.Maximum, plotGroup.YAxis.Maximum);
 				if(currentTool == PlotTool.SelectArea)
 				{
 					// A click without a drag zooms into the pixel under the pointer.

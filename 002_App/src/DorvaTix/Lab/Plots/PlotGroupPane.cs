@@ -918,12 +918,12 @@ namespace DorvaTix.Lab.Plots
 		{
 			Plot2DAxis xp = PlotGroup.XAxis;
 			xp.SetTitle(xTitle);
-			xp.B26(((float) xMin));
-			xp.D26(((float) xMax));
+			xp.Minimum = (float) xMin;
+			xp.Maximum = (float) xMax;
 			Plot2DAxis yp = PlotGroup.YAxis;
 			yp.SetTitle(yTitle);
-			yp.B26(((float) yMin));
-			yp.D26(((float) yMax));
+			yp.Minimum = (float) yMin;
+			yp.Maximum = (float) yMax;
 			if(isNew)
 			{
 				Modified = false;

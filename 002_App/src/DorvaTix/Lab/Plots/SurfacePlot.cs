@@ -34,8 +34,8 @@ namespace DorvaTix.Lab.Plots
 			background.Title = PlotStrings.GetString("Plot.Background");
 			background.Visible = false;
 			Q28();
-			xAxis.V26(xAxis.S26());
-			yAxis.V26(yAxis.S26());
+			xAxis.Title = xAxis.Name;
+			yAxis.Title = yAxis.Name;
 		}
 
 		/// <summary>
@@ -150,17 +150,17 @@ namespace DorvaTix.Lab.Plots
 
 		public PointF DataToScreen(PointF pt)
 		{
-			// Screen y grows downward, so y is measured down from the value C26 returns on the y
-			// axis. For example, with A26 returning 10 and scaleX 2, data x 15 maps to screen x
+			// Screen y grows downward, so y is measured down from the Maximum of the y
+			// axis. For example, with an x Minimum of 10 and scaleX 2, data x 15 maps to screen x
 			// 10.
-			return new PointF((pt.X - xAxis.A26()) * scaleX, (yAxis.C26() - pt.Y) * scaleY);
+			return new PointF((pt.X - xAxis.Minimum) * scaleX, (yAxis.Maximum - pt.Y) * scaleY);
 		}
 
 		public PointF ScreenToData(PointF pt)
 		{
 			// This is the inverse of DataToScreen, so any change to one must be mirrored in the
 			// other.
-			return new PointF(pt.X / scaleX + xAxis.A26(), -(pt.Y / scaleY - yAxis.C26()));
+			return new PointF(pt.X / scaleX + xAxis.Minimum, -(pt.Y / scaleY - yAxis.Maximum));
 		}
 
 		public SizeF ScreenToDataSize(SizeF sz)
@@ -180,14 +180,14 @@ namespace DorvaTix.Lab.Plots
 
 		public float ToItemX(float x, Plot2DBase p)
 		{
-			return (x / scaleX + xAxis.A26() - p.Offset.X) / p.ScaleFactor.Width;
+			return (x / scaleX + xAxis.Minimum - p.Offset.X) / p.ScaleFactor.Width;
 		}
 
 		public float ToItemY(float y, Plot2DBase p)
 		{
 			// Dividing by -scaleY undoes the downward flip of screen y before the plot's own
 			// offset and scale are removed.
-			return (y / -scaleY + yAxis.C26() - p.Offset.Y) / p.ScaleFactor.Height;
+			return (y / -scaleY + yAxis.Maximum - p.Offset.Y) / p.ScaleFactor.Height;
 		}
 
 		/// <summary>
@@ -197,8 +197,8 @@ namespace DorvaTix.Lab.Plots
 		public PointF ToItemPoint(PointF pt, Plot2DBase p)
 		{
 			return new PointF(
-				(pt.X * p.ScaleFactor.Width + p.Offset.X - xAxis.A26()) * scaleX,
-				(yAxis.C26() - pt.Y * p.ScaleFactor.Height - p.Offset.Y) * scaleY);
+				(pt.X * p.ScaleFactor.Width + p.Offset.X - xAxis.Minimum) * scaleX,
+				(yAxis.Maximum - pt.Y * p.ScaleFactor.Height - p.Offset.Y) * scaleY);
 		}
 
 		public void ZoomTo(float x1, float y1, float x2, float y2, bool record)
@@ -220,20 +220,20 @@ namespace DorvaTix.Lab.Plots
 				// entries and an index of 1.
 				if(zoomIndex < 0)
 				{
-					zoomHistory.Add(RectangleF.FromLTRB(xAxis.A26(), yAxis.A26(), xAxis.C26(), yAxis.C26()));
+					zoomHistory.Add(RectangleF.FromLTRB(xAxis.Minimum, yAxis.Minimum, xAxis.Maximum, yAxis.Maximum));
 				}
 				zoomHistory.Add(RectangleF.FromLTRB(minX, minY, maxX, maxY));
 				zoomIndex = zoomHistory.Count - 1;
 			}
-			xAxis.B26(minX);
-			xAxis.D26(maxX);
-			yAxis.B26(minY);
-			yAxis.D26(maxY);
+			xAxis.Minimum = minX;
+			xAxis.Maximum = maxX;
+			yAxis.Minimum = minY;
+			yAxis.Maximum = maxY;
 
-			// This is float division, so a zero span from a14b26 gives infinity or NaN rather than
+			// This is float division, so a zero Span gives infinity or NaN rather than
 			// an exception.
-			scaleX = plotRect.Width / xAxis.a14b26();
-			scaleY = plotRect.Height / yAxis.a14b26();
+			scaleX = plotRect.Width / xAxis.Span;
+			scaleY = plotRect.Height / yAxis.Span;
 		}
 
 		public void ZoomTo(RectangleF rc, bool record)
@@ -527,8 +527,8 @@ namespace DorvaTix.Lab.Plots
 			plotRect = plotAreaRect;
 			// Scales must be recomputed whenever the plot area changes, because both depend on its
 			// pixel size.
-			scaleX = plotAreaRect.Width / xAxis.a14b26();
-			scaleY = plotAreaRect.Height / yAxis.a14b26();
+			scaleX = plotAreaRect.Width / xAxis.Span;
+			scaleY = plotAreaRect.Height / yAxis.Span;
 
 			xAxis.SetPlotArea(plotAreaRect);
 			yAxis.SetPlotArea(plotAreaRect);
