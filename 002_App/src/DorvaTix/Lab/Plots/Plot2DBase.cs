@@ -262,27 +262,27 @@ namespace DorvaTix.Lab.Plots
 				strFmt.Alignment = StringAlignment.Center;
 				strFmt.LineAlignment = StringAlignment.Center;
 
-				float scaleX = ViewportMetrics.L28();
-				float scaleY = ViewportMetrics.M28();
+				float scaleX = ViewportMetrics.ScaleX;
+				float scaleY = ViewportMetrics.ScaleY;
 				// The rectangle is 1% larger than the viewport extents.
-				RectangleF r = new RectangleF(ViewportMetrics.D28().Minimum, ViewportMetrics.F28().Minimum, 1.01f * ViewportMetrics.D28().Span, 1.01f * ViewportMetrics.F28().Span);
+				RectangleF r = new RectangleF(ViewportMetrics.XAxis.Minimum, ViewportMetrics.YAxis.Minimum, 1.01f * ViewportMetrics.XAxis.Span, 1.01f * ViewportMetrics.YAxis.Span);
 				// Screen origin: world x maps to (x - viewport left + offset.X) * scaleX +
-				// padLeft. The world y axis points up, which is why y is negated at line 490.
-				float left = padLeft - (ViewportMetrics.D28().Minimum - offset.X) * scaleX;
-				float top = padTop + (ViewportMetrics.F28().Maximum - offset.Y) * scaleY;
+				// padLeft. The world y axis points up, which is why y is negated below.
+				float left = padLeft - (ViewportMetrics.XAxis.Minimum - offset.X) * scaleX;
+				float top = padTop + (ViewportMetrics.YAxis.Maximum - offset.Y) * scaleY;
 
 				// batch ?
-				bool batch = base.L9();
+				bool batch = BatchDrawing;
 				int startat = 0;
-				int nthatatATime = 0;
-				int variable = 0;
+				int finalStep = 0;
+				int increment = 0;
 
 				if(batch)
 				{
 					FunctionOwner.BatchInit();
-					startat = base.T9().A8();
-					nthatatATime = base.T9().C8();
-					variable = base.T9().E8();
+					startat = BatchSetup.InitialStep;
+					finalStep = BatchSetup.FinalStep;
+					increment = BatchSetup.Increment;
 				}
 
 				// Without batch mode this runs once, because startat and the limit are both 0.
@@ -320,11 +320,11 @@ namespace DorvaTix.Lab.Plots
 					if(batch)
 					{
 						// If the increment is zero or negative, the loop never ends.
-						startat += variable;
+						startat += increment;
 						FunctionOwner.BatchStep(startat);
 					}
 				}
-				while(startat < nthatatATime);
+				while(startat < finalStep);
 
 				if(batch)
 				{

@@ -18,20 +18,5 @@ namespace DorvaTix.Lab.Plots
 		{
 			get {return plotAxes;}
 		}
-
-		internal bool L9()
-		{
-			return BatchDrawing;
-		}
-
-		internal StepRange T9()
-		{
-			return BatchSetup;
-		}
-
-		internal void D9(string value)
-		{
-			Title = value;
-		}
 	}
 }

@@ -68,7 +68,7 @@ namespace DorvaTix.Lab.Plots
 			// Label is null when the user leaves the text unchanged or presses Escape, so the plot
 			// is renamed only on a real edit.
 			if(!e.CancelEdit && e.Label != null){
-				(plotList.Items[e.Item].Tag as Plot2DBase).D9(e.Label);
+				(plotList.Items[e.Item].Tag as Plot2DBase).Title = e.Label;
 			}
 			// Cleared after every edit, including cancelled ones, so IsEditing never stays true.
 			labelEditing = false;

@@ -40,11 +40,6 @@ namespace DorvaTix.Lab.Plots
             }
         }
 
-        // Short accessors used by Plot2DBase.DrawCurve.
-        internal int A8() { return mInitialStep; }
-        internal int C8() { return mFinalStep; }
-        internal int E8() { return mIncrement; }
-
         internal int StepCount
         {
             get

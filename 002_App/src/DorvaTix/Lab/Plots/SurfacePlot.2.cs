@@ -150,26 +150,5 @@ namespace DorvaTix.Lab.Plots
 				plot.LoadParameters();
 			}
 		}
-
-		// Short accessors used by the plots (ViewportMetrics): x and y scales and axes.
-		internal float L28()
-		{
-			return scaleX;
-		}
-
-		internal float M28()
-		{
-			return scaleY;
-		}
-
-		internal Plot2DAxis D28()
-		{
-			return xAxis;
-		}
-
-		internal Plot2DAxis F28()
-		{
-			return yAxis;
-		}
 	}
 }
