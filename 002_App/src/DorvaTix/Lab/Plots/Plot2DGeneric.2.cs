@@ -3,9 +3,9 @@ namespace DorvaTix.Lab.Plots
 	public abstract partial class Plot2DGeneric
 	{
 		/// <summary>
-		/// The chart the plot belongs to; SurfacePlot.AddPlot and Q28 set it.
+		/// The chart the plot belongs to; SurfacePlot.AddPlot and LinkAxesAndPlots set it.
 		/// </summary>
-		internal SurfacePlot A9
+		internal SurfacePlot Chart
 		{
 			get {return plotAxes;}
 			set {plotAxes = value;}

@@ -17,7 +17,7 @@ namespace DorvaTix.Lab.Plots
 		/// again after loading, when the deserialized plots have no chart yet and the axis limits
 		/// and window size are those of the file.
 		/// </summary>
-		internal void Q28()
+		internal void LinkAxesAndPlots()
 		{
 			xAxis.orientation = AxisOrientation.Vertical;
 			xAxis.SetName("X");
@@ -25,10 +25,10 @@ namespace DorvaTix.Lab.Plots
 			yAxis.orientation = AxisOrientation.Horizontal;
 			yAxis.SetName("Y");
 			yAxis.isInitialized = true;
-			background.A9 = this;
+			background.Chart = this;
 			foreach(Plot2DBase plot in Plots)
 			{
-				plot.A9 = this;
+				plot.Chart = this;
 			}
 			// Until the window lays the chart out, the plot area is the one of the saved window
 			// size, so the axes have marks and a render has a size.

@@ -33,7 +33,7 @@ namespace DorvaTix.Lab.Plots
 
 			background.Title = PlotStrings.GetString("Plot.Background");
 			background.Visible = false;
-			Q28();
+			LinkAxesAndPlots();
 			xAxis.Title = xAxis.Name;
 			yAxis.Title = yAxis.Name;
 		}
@@ -66,9 +66,9 @@ namespace DorvaTix.Lab.Plots
 		public static SurfacePlot Load(string fileName)
 		{
 			SurfacePlot chart2D = ObjectStorage.ReadXmlFile(fileName, typeof(SurfacePlot)) as SurfacePlot;
-			// Q28 runs again after loading, as it does in the constructor, so it also applies to
+			// LinkAxesAndPlots runs again after loading, as in the constructor, so it also applies to
 			// the deserialized state.
-			chart2D.Q28();
+			chart2D.LinkAxesAndPlots();
 			return chart2D;
 		}
 
@@ -540,11 +540,11 @@ namespace DorvaTix.Lab.Plots
 
 		public void AddPlot(Plot2DBase p)
 		{
-			// A null plot is ignored. Otherwise the plot's A9 is set to this chart.
+			// A null plot is ignored. Otherwise the plot's Chart is set to this chart.
 			if(p != null)
 			{
 				Plots.Add(p);
-				p.A9 = this;
+				p.Chart = this;
 			}
 		}
 
