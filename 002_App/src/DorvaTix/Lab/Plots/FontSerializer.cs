@@ -12,7 +12,7 @@ namespace DorvaTix.Lab.Plots
 	{
 		private static readonly FontConverter converter = new FontConverter();
 
-		internal static string A32(Font font)
+		internal static string ToText(Font font)
 		{
 			if(font == null)
 			{
@@ -21,7 +21,7 @@ namespace DorvaTix.Lab.Plots
 			return converter.ConvertToString(null, CultureInfo.InvariantCulture, font);
 		}
 
-		internal static Font B32(string text)
+		internal static Font FromText(string text)
 		{
 			if(text == null || text.Length == 0)
 			{

@@ -89,8 +89,8 @@ namespace DorvaTix.Lab.Plots
 		[Browsable(false)]
 		public string TitleFontDescription
 		{
-			get {return FontSerializer.A32(titleFont);}
-			set {titleFont = FontSerializer.B32(value);}
+			get {return FontSerializer.ToText(titleFont);}
+			set {titleFont = FontSerializer.FromText(value);}
 		}
 
 		[XmlIgnore]

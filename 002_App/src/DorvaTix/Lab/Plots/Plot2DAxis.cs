@@ -185,8 +185,8 @@ namespace DorvaTix.Lab.Plots
         {
             // The font is stored as text through FontSerializer, and reading it back replaces the
             // current font object, which is released.
-            get { return FontSerializer.A32(mFont); }
-            set { if (mFont != null) mFont.Dispose(); mFont = FontSerializer.B32(value); }
+            get { return FontSerializer.ToText(mFont); }
+            set { if (mFont != null) mFont.Dispose(); mFont = FontSerializer.FromText(value); }
         }
 
         //---> ForeColor

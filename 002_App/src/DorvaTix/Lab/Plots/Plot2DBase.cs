@@ -155,8 +155,8 @@ namespace DorvaTix.Lab.Plots
 		[Browsable(false)]
 		public string FontDescription
 		{
-			get {return FontSerializer.A32(font);}
-			set {if(font != null) font.Dispose(); font = FontSerializer.B32(value);}
+			get {return FontSerializer.ToText(font);}
+			set {if(font != null) font.Dispose(); font = FontSerializer.FromText(value);}
 		}
 		[DefaultValue(1.0f)]
 		public float LineWidth 

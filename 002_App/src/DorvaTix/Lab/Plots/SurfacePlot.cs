@@ -294,7 +294,7 @@ namespace DorvaTix.Lab.Plots
 				img = new Bitmap(ctl.ClientSize.Width, ctl.ClientSize.Height);
 			}
 			Graphics g = Graphics.FromImage(img);
-			options.A42(g);
+			options.ApplyTo(g);
 			Color color = area.BackColor;
 			// A metafile keeps transparency unless a colour is given. A bitmap is always cleared,
 			// with white standing in for Transparent.
@@ -330,7 +330,7 @@ namespace DorvaTix.Lab.Plots
 					// The background is rendered at plot-area size and then placed at the padding
 					// offset.
 					Bitmap bmp = new Bitmap(plotRect.Width, plotRect.Height);
-					background.A41(bmp);
+					background.Render(bmp);
 					g.DrawImageUnscaled(bmp, area.Padding.Left, area.Padding.Top);
 					bmp.Dispose();
 				}
@@ -370,7 +370,7 @@ namespace DorvaTix.Lab.Plots
 
 		public void DrawTitle(Graphics gph)
 		{
-			options.A42(gph);
+			options.ApplyTo(gph);
 			StringFormat fmt = new StringFormat();
 			fmt.Alignment = StringAlignment.Center;
 			using(SolidBrush brush = new SolidBrush(area.TitleForeColor))
@@ -386,7 +386,7 @@ namespace DorvaTix.Lab.Plots
 		{
 			Bitmap bmp = new Bitmap(plotRect.Width, plotRect.Height);
 			Graphics g = Graphics.FromImage(bmp);
-			options.A42(g);
+			options.ApplyTo(g);
 			// The fill falls back from the area colour to the back colour and then to the system
 			// window colour, so the bitmap is never left transparent.
 			Color color = area.AreaColor;
@@ -403,7 +403,7 @@ namespace DorvaTix.Lab.Plots
 			{
 				if(background != null && background.Visible)
 				{
-					background.A41(bmp);
+					background.Render(bmp);
 				}
 				// The grid is drawn in control coordinates, so the plot rectangle's corner is
 				// shifted to the bitmap origin. The transform is then undone, so curves are drawn

@@ -14,13 +14,13 @@ namespace DorvaTix.Lab.Plots
 		{
 		}
 
-		internal void A41(System.Drawing.Bitmap bmp)
+		internal void Render(System.Drawing.Bitmap bmp)
 		{
 		}
 	}
 
 	/// <summary>
-	/// How a plot group is drawn (Drawing Setup); every render hands its Graphics to A42.
+	/// How a plot group is drawn (Drawing Setup); every render hands its Graphics to ApplyTo.
 	/// </summary>
 	public sealed class RenderOptions
 	{
@@ -47,7 +47,7 @@ namespace DorvaTix.Lab.Plots
 			}
 		}
 
-		internal void A42(System.Drawing.Graphics gph)
+		internal void ApplyTo(System.Drawing.Graphics gph)
 		{
 			gph.SmoothingMode = smoothing;
 		}
