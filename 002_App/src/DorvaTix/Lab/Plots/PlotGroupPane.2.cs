@@ -75,11 +75,6 @@ namespace DorvaTix.Lab.Plots
 			return CurrentTool;
 		}
 
-		internal SelectionStatus L27()
-		{
-			return SelectionStatusMgr;
-		}
-
 		public override SelectionStatus SelectionStatus
 		{
 			get {return SelectionStatusMgr;}

@@ -10,7 +10,7 @@ namespace DorvaTix.Lab.Plots
 		/// <summary>
 		/// The check box is the plot's visibility.
 		/// </summary>
-		private void G29(object sender, ItemCheckEventArgs e)
+		private void PlotList_ItemCheck(object sender, ItemCheckEventArgs e)
 		{
 			if(selectionUpdating || plotPane == null)
 			{
@@ -38,7 +38,7 @@ namespace DorvaTix.Lab.Plots
 		/// <summary>
 		/// F2 renames the focused plot, Delete removes the selected ones.
 		/// </summary>
-		private void B29(object sender, KeyEventArgs e)
+		private void PlotList_KeyDown(object sender, KeyEventArgs e)
 		{
 			keyPressSuppressed = false;
 			if(plotPane == null)
@@ -61,7 +61,7 @@ namespace DorvaTix.Lab.Plots
 		/// <summary>
 		/// Follows the active plot group; other documents, or none, leave the list empty.
 		/// </summary>
-		private void H29(object sender, EventArgs e)
+		private void WindowEvents_WindowActivated(object sender, EventArgs e)
 		{
 			if(sender is PlotGroupPane || sender is DocumentForm || sender == null)
 			{

@@ -34,7 +34,7 @@ namespace DorvaTix.Lab.Plots
 				if(images != null)
 					images.Dispose();
 				HookDocumentEvents(false);
-				WindowEvents.WindowActivated -= new EventHandler(H29);
+				WindowEvents.WindowActivated -= new EventHandler(WindowEvents_WindowActivated);
 			}
 
 			base.Dispose (disposing);
@@ -135,10 +135,10 @@ namespace DorvaTix.Lab.Plots
 			plotList.View = View.Details;
 			plotList.AfterLabelEdit += new LabelEditEventHandler(PlotList_AfterLabelEdit);
 			plotList.BeforeLabelEdit += new LabelEditEventHandler(PlotList_BeforeLabelEdit);
-			plotList.ItemCheck += new ItemCheckEventHandler(G29);
+			plotList.ItemCheck += new ItemCheckEventHandler(PlotList_ItemCheck);
 			plotList.SelectedIndexChanged += new EventHandler(PlotList_SelectedIndexChanged);
 			plotList.SizeChanged += new EventHandler(PlotList_SizeChanged);
-			plotList.KeyDown += new KeyEventHandler(B29);
+			plotList.KeyDown += new KeyEventHandler(PlotList_KeyDown);
 			plotList.KeyPress += new KeyPressEventHandler(PlotList_KeyPress);
 			dockSite.Controls.Add(plotList);
 			// There is one column with no header text. Its width is set again on every resize.
@@ -147,7 +147,7 @@ namespace DorvaTix.Lab.Plots
 			images.ColorDepth = ColorDepth.Depth24Bit;
 			images.TransparentColor = Color.Transparent;
 			InitCommandSets("PlotMgr");
-			WindowEvents.WindowActivated += new EventHandler(H29);
+			WindowEvents.WindowActivated += new EventHandler(WindowEvents_WindowActivated);
 		}
 
 		protected override void OnDockStateChanged(EventArgs e)
@@ -198,7 +198,7 @@ namespace DorvaTix.Lab.Plots
 
 		public override SelectionStatus SelectionStatus 
 		{
-			get { return plotPane != null ? plotPane.L27() : SelectionStatus.B31;}
+			get { return plotPane != null ? plotPane.SelectionStatus : SelectionStatus.B31;}
 		}
 	}
 }
