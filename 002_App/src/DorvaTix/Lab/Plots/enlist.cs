@@ -20,7 +20,7 @@ namespace DorvaTix.Lab.Plots
 	}
 
 	/// <summary>
-	/// The values are powers of two, so Option1 | Option2 gives 3.
+	/// The values are powers of two, so SortedX | SortedY gives 3.
 	/// </summary>
 	[Flags]
 	public enum DataSortMode
