@@ -254,8 +254,8 @@ namespace DorvaTix.Lab.Menus
                     break;
                 case PlotCommand.CmdViewCrop:
                     // Switching drawing back on redraws what changed meanwhile.
-                    win.IsDrawing = !win.IsDrawing;
-                    if(!win.IsDrawing)
+                    win.IsDrawingPaused = !win.IsDrawingPaused;
+                    if(!win.IsDrawingPaused)
                         win.RedrawPlot();
                     break;
                 case PlotCommand.CmdViewClipBlock:

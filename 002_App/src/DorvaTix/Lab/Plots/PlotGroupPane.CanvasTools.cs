@@ -33,21 +33,21 @@ namespace DorvaTix.Lab.Plots
 		}
 
 		/// <summary>
-		/// "Crop" is the drawing switched off (IsDrawing).
+		/// "Crop" is the drawing switched off (IsDrawingPaused).
 		/// </summary>
 		internal bool IsCropEnabled()
 		{
-			return IsDrawing;
+			return IsDrawingPaused;
 		}
 
 		internal void AddCropChangedHandler(EventHandler handler)
 		{
-			IsDrawingChanged += handler;
+			IsDrawingPausedChanged += handler;
 		}
 
 		internal void RemoveCropChangedHandler(EventHandler handler)
 		{
-			IsDrawingChanged -= handler;
+			IsDrawingPausedChanged -= handler;
 		}
 
 		internal void AddBlockAddedHandler(EventHandler handler)

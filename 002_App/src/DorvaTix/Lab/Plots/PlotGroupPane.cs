@@ -20,19 +20,19 @@ namespace DorvaTix.Lab.Plots
 	public partial class PlotGroupPane : CodeDocumentPane
 	{
 		/// <summary>
-		/// Read and written only through IsDrawing; while true, StartDrawing launches no background
+		/// Read and written only through IsDrawingPaused; while true, StartDrawing launches no background
 		/// render.
 		/// </summary>
-		private bool isDrawing;
+		private bool isDrawingPaused;
 
-		public event EventHandler IsDrawingChanged
+		public event EventHandler IsDrawingPausedChanged
 		{
 			// Synchronized accessors lock on this instance, so handlers can be added or removed
 			// from any thread without losing an update.
-			[MethodImpl(MethodImplOptions.Synchronized)] add {isDrawingChanged += value;}
-			[MethodImpl(MethodImplOptions.Synchronized)] remove {isDrawingChanged -= value;}
+			[MethodImpl(MethodImplOptions.Synchronized)] add {isDrawingPausedChanged += value;}
+			[MethodImpl(MethodImplOptions.Synchronized)] remove {isDrawingPausedChanged -= value;}
 		}
-		private EventHandler isDrawingChanged;
+		private EventHandler isDrawingPausedChanged;
 
 		public event EventHandler CurrentToolChanged
 		{
@@ -281,7 +281,7 @@ namespace DorvaTix.Lab.Plots
 			this.plotPanel.Size = plotGroup.Area.Size;
 			// Skipped while drawing is switched off. Axis or area edits only need a repaint and
 			// relayout; any other edit except build options needs a full redraw.
-			if(! isDrawing)
+			if(! isDrawingPaused)
 			{
 				Plot2DAxis axis = Selection as Plot2DAxis;
 				Plot2DArea area = Selection as Plot2DArea;
@@ -302,11 +302,11 @@ namespace DorvaTix.Lab.Plots
 		{
 			base.Refresh();
 			SendUpdateViews();
-			// Setting IsDrawing to false re-enables drawing so the StartDrawing call below is not
+			// Setting IsDrawingPaused to false re-enables drawing so the StartDrawing call below is not
 			// skipped.
-			if(isDrawing)
+			if(isDrawingPaused)
 			{
-				IsDrawing = false;
+				IsDrawingPaused = false;
 			}
 			this.plotPanel.Size = plotGroup.Area.Size;
 			// Called directly so the canvas bounds and plot area follow the restored panel size,
@@ -317,9 +317,9 @@ namespace DorvaTix.Lab.Plots
 		internal void RedrawPlot()
 		{
 			SendUpdateViews();
-			if(isDrawing)
+			if(isDrawingPaused)
 			{
-				IsDrawing = false;
+				IsDrawingPaused = false;
 			}
 			StartDrawing(false);
 		}
@@ -765,7 +765,7 @@ namespace DorvaTix.Lab.Plots
 				{
 					DefineContext(GetContextObjects());
 					SetSelection(plot);
-					if(!isDrawing)
+					if(!isDrawingPaused)
 					{
 						RedrawPlot();
 					}
@@ -789,7 +789,7 @@ namespace DorvaTix.Lab.Plots
 				DefineContext(GetContextObjects());
 				// Selects the first plot, so leaving batch mode with an empty plot list throws.
 				SetSelection(plotGroup.Plots[0]);
-				if(!isDrawing)
+				if(!isDrawingPaused)
 				{
 					RedrawPlot();
 				}
@@ -812,24 +812,24 @@ namespace DorvaTix.Lab.Plots
 			}
 		}
 
-		public bool IsDrawing
+		public bool IsDrawingPaused
 		{
 			get
 			{
-				return isDrawing;
+				return isDrawingPaused;
 			}
 			set
 			{
-				if(value != isDrawing)
+				if(value != isDrawingPaused)
 				{
-					isDrawing = value;
-					if(isDrawingChanged != null)
+					isDrawingPaused = value;
+					if(isDrawingPausedChanged != null)
 					{
-						isDrawingChanged(this, EventArgs.Empty);
+						isDrawingPausedChanged(this, EventArgs.Empty);
 					}
 				}
 				// Turning drawing off also aborts any render already running.
-				if(isDrawing)
+				if(isDrawingPaused)
 				{
 					StopDrawing();
 				}
@@ -841,7 +841,7 @@ namespace DorvaTix.Lab.Plots
 			// Only one render thread exists at a time. Any earlier one is aborted before a new one
 			// starts.
 			StopDrawing();
-			if(!isDrawing)
+			if(!isDrawingPaused)
 			{
 				StatusText = PlotStrings.GetString("Text.DrawingProgress");
 				if(delay)
