@@ -33,21 +33,21 @@ namespace DorvaTix.Lab.Plots
 		}
 
 		/// <summary>
-		/// "Crop" is the drawing switched off (IsDrawing).
+		/// "Crop" is the drawing switched off (IsDrawingPaused).
 		/// </summary>
 		internal bool IsCropEnabled()
 		{
-			return IsDrawing;
+			return IsDrawingPaused;
 		}
 
 		internal void AddCropChangedHandler(EventHandler handler)
 		{
-			IsDrawingChanged += handler;
+			IsDrawingPausedChanged += handler;
 		}
 
 		internal void RemoveCropChangedHandler(EventHandler handler)
 		{
-			IsDrawingChanged -= handler;
+			IsDrawingPausedChanged -= handler;
 		}
 
 		internal void AddBlockAddedHandler(EventHandler handler)
@@ -73,11 +73,6 @@ namespace DorvaTix.Lab.Plots
 		internal PlotTool GetActiveTool()
 		{
 			return CurrentTool;
-		}
-
-		internal SelectionStatus L27()
-		{
-			return SelectionStatusMgr;
 		}
 
 		public override SelectionStatus SelectionStatus
@@ -122,7 +117,7 @@ namespace DorvaTix.Lab.Plots
 			if(e.Button == MouseButtons.Left)
 			{
 				dragStart = e.Location;
-				dragRange = RectangleF.FromLTRB(plotGroup.XAxis.A26(), plotGroup.YAxis.A26(), plotGroup.XAxis.C26(), plotGroup.YAxis.C26());
+				dragRange = RectangleF.FromLTRB(plotGroup.XAxis.Minimum, plotGroup.YAxis.Minimum, plotGroup.XAxis.Maximum, plotGroup.YAxis.Maximum);
 				if(currentTool == PlotTool.SelectArea)
 				{
 					// A click without a drag zooms into the pixel under the pointer.
