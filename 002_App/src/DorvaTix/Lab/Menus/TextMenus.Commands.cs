@@ -79,13 +79,13 @@ namespace DorvaTix.Lab.Menus
         /// </summary>
         private void PerformReplaceAll()
         {
-            string searchText = sEvProvider.GetUserText(widFindWhatCtrl);
+            string searchText = cueBanners.GetUserText(widFindWhatCtrl);
             if(searchText.Length == 0)
             {
                 widFindWhatCtrl.Focus();
                 return;
             }
-            string replaceText = sEvProvider.GetUserText(widReplaceWithCtrl);
+            string replaceText = cueBanners.GetUserText(widReplaceWithCtrl);
             RichTextBoxFinds verb = RichTextBoxFinds.None;
             if(GetCommand(TextCommand.CmdEditMatchCase).Checked)
                 verb |= RichTextBoxFinds.MatchCase;

@@ -97,7 +97,7 @@ namespace DorvaTix.Lab.Menus
         /// <summary>
         /// コントロール属性を保持するオブジェクト。
         /// </summary>
-        private CueBannerProvider sEvProvider;
+        private CueBannerProvider cueBanners;
 
         /// <summary>
         /// 印刷書類。
@@ -171,8 +171,8 @@ namespace DorvaTix.Lab.Menus
             pdlgPageSetup.Document = printDoc;
 
             // Set controls
-            sEvProvider = new CueBannerProvider();
-            // HostControl must be assigned before the captions are read for sEvProvider, since
+            cueBanners = new CueBannerProvider();
+            // HostControl must be assigned before the captions are read for cueBanners, since
             // both address the same command items.
             GetCommand(TextCommand.WidFindWhatCtrl).HostControl = widFindWhatCtrl;
             GetCommand(TextCommand.WidReplaceWithCtrl).HostControl = widReplaceWithCtrl;
@@ -180,9 +180,9 @@ namespace DorvaTix.Lab.Menus
 
             // The find box's prompt text comes from the Find command's caption with its mnemonic
             // ampersand stripped.
-            sEvProvider.SetCueBanner(widFindWhatCtrl,    TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditFind).Caption));
-            sEvProvider.SetCueBanner(widReplaceWithCtrl, TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditReplace).Caption));
-            sEvProvider.SetCueBanner(widGoToTextBox,     TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditGoTo).Caption));
+            cueBanners.SetCueBanner(widFindWhatCtrl,    TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditFind).Caption));
+            cueBanners.SetCueBanner(widReplaceWithCtrl, TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditReplace).Caption));
+            cueBanners.SetCueBanner(widGoToTextBox,     TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditGoTo).Caption));
 		}
 
 		#endregion
@@ -295,7 +295,7 @@ namespace DorvaTix.Lab.Menus
             // SelectionChanged; cleared at the end of the method.
             dontCacheEditText = true;
             // 検索文字列を取得
-            string searchText = sEvProvider.GetUserText(widFindWhatCtrl);
+            string searchText = cueBanners.GetUserText(widFindWhatCtrl);
             if(searchText.Length != 0)
             {
                 // 現在キャレット位置をキャッシュ化
@@ -377,10 +377,10 @@ namespace DorvaTix.Lab.Menus
         private void PerformReplace()
         {
             // 検索文字列を確認
-            if(sEvProvider.GetUserText(widFindWhatCtrl).Length != 0)
+            if(cueBanners.GetUserText(widFindWhatCtrl).Length != 0)
             {
                 // 置換文字列を取得
-                string replaceText = sEvProvider.GetUserText(widReplaceWithCtrl);
+                string replaceText = cueBanners.GetUserText(widReplaceWithCtrl);
                 // 現在の選択のキャッシュ化
                 int curPos = textBox.SelectionStart;
                 int curSelect = textBox.SelectionLength;
@@ -499,7 +499,7 @@ namespace DorvaTix.Lab.Menus
             // "Go to"文章ボックスを見つける
             int nLine;
             // Non-numeric input returns false, leaving the keypress unhandled.
-            if(!int.TryParse(sEvProvider.GetUserText(widGoToTextBox), out nLine))
+            if(!int.TryParse(cueBanners.GetUserText(widGoToTextBox), out nLine))
                 return false;
 
             ret = true;
