@@ -65,12 +65,12 @@ namespace DorvaTix.Lab.Menus
         /// <summary>
         /// 対象となる WFM プロット ビュー。
         /// </summary>
-        private PlotManagerPanel v;
+        private PlotManagerPanel plotManager;
 
         /// <summary>
         /// 既定のコマンドを有効化しないかどうか。
         /// </summary>
-        private bool dontSetStatusText;
+        private bool dontActivateDefaultCommand;
         #endregion
 
         /// <summary>
@@ -82,54 +82,53 @@ namespace DorvaTix.Lab.Menus
             base.OnAttachWindow(window);
 
             // イベント ハンドラを用意
-            EventHandler wfmfz = new EventHandler(OnWfmPlotViewBlockChanged);
+            EventHandler blockAdded = new EventHandler(OnBlockAdded);
             // All four delegates are recreated per call; removal from the old window relies on
             // delegate equality for the same method and target.
-            EventHandler wfmfs = new EventHandler(OnCropChanged);
-            EventHandler wfmfc = new EventHandler(OnCommandQueryStatus);
-            EventHandler wfmfe = new EventHandler(OnPlotToolChanged);
+            EventHandler cropChanged = new EventHandler(OnCropChanged);
+            EventHandler queryStatus = new EventHandler(OnCommandQueryStatus);
+            EventHandler toolChanged = new EventHandler(OnPlotToolChanged);
 
             // 新しいインターフェイスを列挙
-            PlotManagerPanel wV = window as PlotManagerPanel;
-            PlotGroupPane actw = window as PlotGroupPane;
-            if( wV != null )
+            PlotManagerPanel panel = window as PlotManagerPanel;
+            PlotGroupPane active = window as PlotGroupPane;
+            if( panel != null )
             {
                 // The first PlotManagerPanel seen is kept for the handler's lifetime; later panels
                 // are not stored and its context-menu handler is never removed.
-                if(this.v == null)
+                if(this.plotManager == null)
                 {
-                    this.v = wV;
-                    ((ToolPane)wV).SelectionChanged += wfmfc;
+                    this.plotManager = panel;
+                    panel.SelectionChanged += queryStatus;
                 }
                 // アクティブなウィンドウを見つける
-                actw = wV.GetActivePlotGroup();
+                active = panel.GetActivePlotGroup();
                 // Falls back to the active document when the panel reports no active plot group.
-                if(actw == null)
-                    actw = AppHost.GetActiveDocument() as PlotGroupPane;
+                if(active == null)
+                    active = AppHost.GetActiveDocument() as PlotGroupPane;
             }
 
             // ウィンドウラッパーをアップデート
-            if(win != actw)
+            if(win != active)
             {
                 #region アップデートウィンドウ ラッパー
                 if(win != null) 
                 {
                     // 古いウィンドウからハンドラを外す
-                    win.RemoveBlockAddedHandler(wfmfz);
-                    win.RemoveCropChangedHandler(wfmfs);
-                    ((ToolPane)win).SelectionChanged -= wfmfc;
-                    win.RemoveToolChangedHandler(wfmfe);
+                    win.RemoveBlockAddedHandler(blockAdded);
+                    win.RemoveCropChangedHandler(cropChanged);
+                    win.SelectionChanged -= queryStatus;
+                    win.RemoveToolChangedHandler(toolChanged);
                 }
 
                 // windowを更新
-                win = actw;
+                win = active;
                 // The old window's handlers are removed before win is replaced so events from it
                 // no longer update these commands.
-                bool c = win != null;
 
                 // 更新関連のコマンド
-                wfmfc(this, System.EventArgs.Empty);    // OnCommandQueryStatus
-                if ( c )
+                queryStatus(this, System.EventArgs.Empty);
+                if ( win != null )
                 {
                     // ズーム履歴状態の更新
                     GetCommand( PlotCommand.CmdViewUndoZoom ).Enabled   = win.GetCanvas().GetBlockIndex() > 0;
@@ -139,17 +138,17 @@ namespace DorvaTix.Lab.Menus
                     GetCommand( PlotCommand.CmdViewCrop ).Checked       = win.IsCropEnabled();
 
                     // 更新関連のコマンド
-                    wfmfe(this, EventArgs.Empty);// OnPlotToolChanged
+                    toolChanged(this, EventArgs.Empty);
 
                     // 対象となるウィンドウへハンドラを関連づける
-                    win.AddBlockAddedHandler(wfmfz);
-                    win.AddCropChangedHandler(wfmfs);
-                    ((ToolPane)win).SelectionChanged += wfmfc;
-                    win.AddToolChangedHandler(wfmfe);
+                    win.AddBlockAddedHandler(blockAdded);
+                    win.AddCropChangedHandler(cropChanged);
+                    win.SelectionChanged += queryStatus;
+                    win.AddToolChangedHandler(toolChanged);
                 }
 
                 // 既定のコマンドを有効化する
-                if(!dontSetStatusText)
+                if(!dontActivateDefaultCommand)
                     GetCommand(PlotCommand.CmdViewPointer).Activate();
                 #endregion
             }
@@ -162,7 +161,7 @@ namespace DorvaTix.Lab.Menus
         /// </summary>
         /// <param name="sender">イベントソース。</param>
         /// <param name="e">引数。</param>
-        private void OnWfmPlotViewBlockChanged(object sender, EventArgs e)
+        private void OnBlockAdded(object sender, EventArgs e)
         {
             // 取り消しのみ可能にする
             GetCommand(PlotCommand.CmdViewUndoZoom).Enabled = true;
@@ -188,7 +187,7 @@ namespace DorvaTix.Lab.Menus
         private void OnPlotToolChanged(object sender, EventArgs e)
         {
             // ツール選択用のメニュー コマンドを準備
-            PlotCommand[] mfis = new PlotCommand[6] { 
+            PlotCommand[] toolCommands = new PlotCommand[6] { 
                 PlotCommand.CmdEditSelectPlot2, 
                 PlotCommand.CmdViewRangeSetCH0, 
                 PlotCommand.CmdViewRangeSetCH1,
@@ -197,25 +196,25 @@ namespace DorvaTix.Lab.Menus
                 PlotCommand.CmdViewRangeSet40,
             };
             // すべてのチェックを解除
-            for(int i = 0; i < mfis.Length; i++)
+            for(int i = 0; i < toolCommands.Length; i++)
             {
                 // The array position must equal the PlotTool value, since win.GetActiveTool() cast
                 // to int indexes it below.
-                GetCommand(mfis[i]).Checked = false;
+                GetCommand(toolCommands[i]).Checked = false;
             }
 
             // 現在のツールのコマンドを更新
-            ActionItem ui = GetCommand(mfis[(int)win.GetActiveTool()]);
+            ActionItem ui = GetCommand(toolCommands[(int)win.GetActiveTool()]);
             ui.Checked = true;
 
             // ツール情報を反映
             if(win.GetActiveTool() == PlotTool.Select || win.GetActiveTool() == PlotTool.Pan)
             {
-                ((DocumentForm)win).StatusText = null;
+                win.StatusText = null;
             }
             else
             {
-                ((DocumentForm)win).StatusText = string.Format(PlotStrings.GetString("Text.ZoomPrompt"), ui.Caption.Replace("&", ""));
+                win.StatusText = string.Format(PlotStrings.GetString("Text.ZoomPrompt"), ui.Caption.Replace("&", ""));
             }
         }
         #endregion
@@ -291,12 +290,12 @@ namespace DorvaTix.Lab.Menus
                     win.SelectPlot(-1, true);
                     break;
                 case PlotCommand.CmdViewOverlayDown:
-                    if(v != null)
-                        v.MoveItems(-1);
+                    if(plotManager != null)
+                        plotManager.MoveItems(-1);
                     break;
                 case PlotCommand.CmdViewOverlayUp:
-                    if(v != null)
-                        v.MoveItems(1);
+                    if(plotManager != null)
+                        plotManager.MoveItems(1);
                     break;
                 case PlotCommand.CmdFormatSampling:
                     win.ShowProperties();
@@ -310,7 +309,7 @@ namespace DorvaTix.Lab.Menus
                     }
                     break;
                 case PlotCommand.CmdViewView2:
-                    Plot2DBase plot = ((ToolPane)win).Selection as Plot2DBase;
+                    Plot2DBase plot = win.Selection as Plot2DBase;
                     if(plot != null)
                     {
                         using(GlyphSelectorForm form = new GlyphSelectorForm(plot))
@@ -374,17 +373,17 @@ namespace DorvaTix.Lab.Menus
         {
             bool isWin   = win != null;
             GetCommand(PlotCommand.CmdEditCopy).Enabled = isWin;
-            if(v != null)
+            if(plotManager != null)
             {
                 // NavigateItems(1) and (-1) decide whether the overlay can move up or down.
-                GetCommand(PlotCommand.CmdViewOverlayUp).Enabled   = isWin && v.NavigateItems(1);
-                GetCommand(PlotCommand.CmdViewOverlayDown).Enabled = isWin && v.NavigateItems(-1);
+                GetCommand(PlotCommand.CmdViewOverlayUp).Enabled   = isWin && plotManager.NavigateItems(1);
+                GetCommand(PlotCommand.CmdViewOverlayDown).Enabled = isWin && plotManager.NavigateItems(-1);
             }
 
             // プロット コマンド
             object sel  = null;
             if(win != null)
-                sel = ((ToolPane)win).Selection;
+                sel = win.Selection;
             Plot2DBase plt = sel as Plot2DBase;
             DataPlot   dat = sel as DataPlot;
             bool pIsPlt = (plt != null);
