@@ -89,19 +89,19 @@ namespace DorvaTix.Lab.Menus
             switch((FragmentCommand)e.GetItem().Index)
             {
                 case FragmentCommand.SelectFirstMode:
-                    window.CurrentViewMode = ViewMode.Hexagram;
+                    window.CurrentViewMode = ViewMode.Document;
                     break;
                 case FragmentCommand.SelectSecondMode:
-                    window.CurrentViewMode = ViewMode.Numeric;
+                    window.CurrentViewMode = ViewMode.Fragments;
                     break;
                 case FragmentCommand.SelectThirdMode:
-                    window.CurrentViewMode = ViewMode.Ascii;
+                    window.CurrentViewMode = ViewMode.Split;
                     break;
                 case FragmentCommand.ToggleMode:
-                    // Cycles Hexagram, Numeric, Ascii; the formula (1 + v % 2) relies on the
-                    // ViewMode underlying values and maps Ascii explicitly back to Hexagram.
-                    if(window.CurrentViewMode == ViewMode.Ascii)
-                        window.CurrentViewMode = ViewMode.Hexagram;
+                    // Cycles Document, Fragments, Split; the formula (1 + v % 2) relies on the
+                    // ViewMode underlying values and maps Split explicitly back to Document.
+                    if(window.CurrentViewMode == ViewMode.Split)
+                        window.CurrentViewMode = ViewMode.Document;
                     else
                         window.CurrentViewMode = (ViewMode)(1 + (int)window.CurrentViewMode % 2);
                     break;
@@ -125,9 +125,9 @@ namespace DorvaTix.Lab.Menus
             if(this.window != null)
             {
                 // 各コマンドを取得する
-                ActionItem hex = GetCommand(FragmentCommand.SelectFirstMode);
-                ActionItem num = GetCommand(FragmentCommand.SelectSecondMode);
-                ActionItem asc = GetCommand(FragmentCommand.SelectThirdMode);
+                ActionItem document = GetCommand(FragmentCommand.SelectFirstMode);
+                ActionItem fragments = GetCommand(FragmentCommand.SelectSecondMode);
+                ActionItem split = GetCommand(FragmentCommand.SelectThirdMode);
                 ActionItem rel = GetCommand(FragmentCommand.Refresh);
                 ActionItem opt = GetCommand(FragmentCommand.ToggleMode);
                 ActionItem sel;
@@ -135,14 +135,14 @@ namespace DorvaTix.Lab.Menus
                 // 現在のモードに対応するコマンドを選ぶ
                 switch(this.window.CurrentViewMode)
                 {
-                    case ViewMode.Hexagram:
-                        sel = hex;
+                    case ViewMode.Document:
+                        sel = document;
                         break;
-                    case ViewMode.Numeric:
-                        sel = num;
+                    case ViewMode.Fragments:
+                        sel = fragments;
                         break;
-                    case ViewMode.Ascii:
-                        sel = asc;
+                    case ViewMode.Split:
+                        sel = split;
                         break;
                     default:
                         sel = null;
@@ -150,18 +150,18 @@ namespace DorvaTix.Lab.Menus
                 }
 
                 // 初期値を用いて各コマンドを置き換える
-                hex.Caption = String.Format(descriptionFormat, this.window.Title);
+                document.Caption = String.Format(descriptionFormat, this.window.Title);
                 // Both captions are built from the format strings cached in the constructor, so
                 // the placeholders must stay in the command captions.
                 rel.Caption = String.Format(fileNameFormat, this.window.ShortFileName);
 
                 // 初期値を用いて各コマンドを設定する
-                hex.Checked = this.window.CurrentViewMode == ViewMode.Hexagram;
-                num.Checked = this.window.CurrentViewMode == ViewMode.Numeric;
-                asc.Checked = this.window.CurrentViewMode == ViewMode.Ascii;
+                document.Checked = this.window.CurrentViewMode == ViewMode.Document;
+                fragments.Checked = this.window.CurrentViewMode == ViewMode.Fragments;
+                split.Checked = this.window.CurrentViewMode == ViewMode.Split;
 
                 // 更新コマンドの表示を切り替える
-                rel.Visible = !(this.window.CurrentViewMode == ViewMode.Hexagram);
+                rel.Visible = !(this.window.CurrentViewMode == ViewMode.Document);
 
                 // An unknown mode leaves the toggle command's caption and image unchanged.
                 if(sel != null)
