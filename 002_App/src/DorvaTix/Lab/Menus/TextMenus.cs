@@ -146,7 +146,7 @@ namespace DorvaTix.Lab.Menus
             widGoToTextBox.Leave    += new EventHandler(OnTextControlLeave);
             widGoToTextBox.Enter    += new EventHandler(OnTextControlGotFocus);
 
-            printDoc.BeginPrint     += new PrintEventHandler(OnBeginPrintPage);
+            printDoc.BeginPrint     += new PrintEventHandler(OnBeginPrint);
             printDoc.PrintPage      += new PrintPageEventHandler(OnPrintPage);
 
             // Print and page-setup dialogs share one PrintDocument, so page settings chosen in
@@ -536,7 +536,7 @@ namespace DorvaTix.Lab.Menus
 
         #region 印刷の処理
 
-        void OnBeginPrintPage(object sender, PrintEventArgs e)
+        void OnBeginPrint(object sender, PrintEventArgs e)
         {
             // 印刷が始まった時の処理
             printCharIndex  = 0;
@@ -578,7 +578,7 @@ namespace DorvaTix.Lab.Menus
             printCharIndex = textBox.PrintTo(printCharIndex, textBox.TextLength, e);
 
             // ページに印刷することがより多くのものがないかどうかをチェック
-            e.HasMorePages = (printCharIndex < textBox.TextLength) ? true : false;
+            e.HasMorePages = printCharIndex < textBox.TextLength;
 
             // ページ カウンタを進める
             printPageCount++;
