@@ -95,7 +95,7 @@ namespace DorvaTix.Lab.Menus
             if( panel != null )
             {
                 // The first PlotManagerPanel seen is kept for the handler's lifetime; later panels
-                // are not stored and its context-menu handler is never removed.
+                // are not stored and its SelectionChanged handler is never removed.
                 if(this.plotManager == null)
                 {
                     this.plotManager = panel;
