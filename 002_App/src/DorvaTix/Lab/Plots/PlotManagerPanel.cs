@@ -198,7 +198,7 @@ namespace DorvaTix.Lab.Plots
 
 		public override SelectionStatus SelectionStatus 
 		{
-			get { return plotPane != null ? plotPane.L27() : SelectionStatus.B31;}
+			get { return plotPane != null ? plotPane.L27() : SelectionStatus.None;}
 		}
 	}
 }

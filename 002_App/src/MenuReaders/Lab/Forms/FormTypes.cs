@@ -30,7 +30,6 @@ namespace MenuReaders.Lab.Forms
 		Option7 = 64,
 		Empty = None,
 		NotChanged = None,
-		B31 = None,
 		EditUndo = Option1,
 		EditRedo = Option2,
 		EditCut = Option3,
@@ -61,7 +60,6 @@ namespace MenuReaders.Lab.Forms
 		Normal = 0,
 		Opposite = 1,
 		Left = Normal,
-		Right = Opposite,
-		B49 = Normal
+		Right = Opposite
 	}
 }

@@ -28,11 +28,6 @@ namespace MenuReaders.Lab.Forms
 			get { return toolBarGroups != null; }
 		}
 
-		internal bool A21()
-		{
-			return HasToolBars;
-		}
-
 		internal MenuToolBarMerger(string names)
 			: this(names != null ? names.Split(new char[] { ',' }) : new string[0])
 		{

@@ -30,8 +30,8 @@ namespace MenuReaders.Lab.Forms {
         }
 
         /// <summary>
-        /// The DefaultValue is given as ToolBarSide.Normal, while the field starts at
-        /// ToolBarSide.B49 (the same value). Serialization leaves out only values equal to the DefaultValue.
+        /// The DefaultValue is ToolBarSide.Normal, the value the field starts at. Serialization
+        /// leaves out only values equal to the DefaultValue.
         /// </summary>
         [System.Xml.Serialization.XmlAttributeAttribute()]
         [System.ComponentModel.DefaultValueAttribute(ToolBarSide.Normal)]
@@ -53,7 +53,7 @@ namespace MenuReaders.Lab.Forms {
         /// elements are present.
         /// </summary>
         private ToolBandItem[] items = new ToolBandItem[0];
-        private ToolBarSide alignment = ToolBarSide.B49;
+        private ToolBarSide alignment = ToolBarSide.Normal;
     }
 
 }

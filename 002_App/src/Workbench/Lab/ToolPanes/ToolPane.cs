@@ -436,7 +436,7 @@ namespace Workbench.Lab.ToolPanes {
                 ContextMenu=menu;
                 // The toolbar is created only when the merger reports one, and never for panes
                 // that opt out through ExcludeToolBand.
-                if(!ExcludeToolBand && menuMerger.A21()) {
+                if(!ExcludeToolBand && menuMerger.HasToolBars) {
                     commandToolBar=new CommandToolBar();
                     commandToolBar.SuspendLayout();
                     MenuToolBarMerger.UpdateToolBar(this);
