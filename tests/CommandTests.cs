@@ -267,7 +267,7 @@ namespace Relayer.Tests
 		{
 			CommandSet2 set = Read("<CommandSet><Command Id='A' Text='&amp;Wrap'/>"
 				+ "<MainMenu Name='M'><Menu Text='&amp;Format' MergeOrder='5'><Menu Id='A'/></Menu></MainMenu></CommandSet>");
-			set.M16();
+			set.Initialize();
 			var merged = new MainMenu();
 			merged.MergeMenu(set.GetMainMenu("M"));
 			MenuItem format = merged.MenuItems[0];
@@ -295,7 +295,7 @@ namespace Relayer.Tests
 		{
 			CommandSet2 set = Read("<CommandSet><Command Id='A' Text='&amp;Go'/>"
 				+ "<ToolBand Name='X' Alignment='Opposite'><Item Id='A' Text='-'/><Item Id='A' Type='Control'/><Item Id='A' ShowText='true'/></ToolBand></CommandSet>");
-			set.M16();
+			set.Initialize();
 			ToolBarGroup band = set.FindToolBands("X").Cast<ToolBarGroup>().Single();
 			Assert.Equal(ToolBarSide.Right, band.Alignment);
 			Assert.Equal(ToolBarButtonStyle.Separator, band.Buttons[0].Style);
@@ -312,7 +312,7 @@ namespace Relayer.Tests
 		{
 			CommandSet2 set = Read("<CommandSet><Command Id='A' Text='&amp;Find'/>"
 				+ "<ToolBand Name='X'><Item Id='A' Type='Control'/></ToolBand></CommandSet>");
-			set.M16();
+			set.Initialize();
 			ActionItem find = set.GetItems()[0];
 			find.HostControl = new ComboBox();
 			find.Caption = "&Search";

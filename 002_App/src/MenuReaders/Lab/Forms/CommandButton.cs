@@ -83,7 +83,7 @@ namespace MenuReaders.Lab.Forms
 				if (itemInfo.Menus != null)
 				{
 					CommandContextMenu menu = new CommandContextMenu();
-					CommandMainMenu.B38(cs, menu, itemInfo.Menus, false);
+					CommandMainMenu.FillMenu(cs, menu, itemInfo.Menus, false);
 					DropDownMenu = menu;
 					Style = ToolBarButtonStyle.DropDownButton;
 				}

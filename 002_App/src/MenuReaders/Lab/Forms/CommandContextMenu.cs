@@ -10,7 +10,7 @@ namespace MenuReaders.Lab.Forms {
     internal sealed class CommandContextMenu : ContextMenu {
         public CommandContextMenu(MenuGroup menuSet, CommandSet2 cmdSet) {
             id = menuSet.Name;
-            CommandMainMenu.B38(cmdSet, this, menuSet.Menus, false);
+            CommandMainMenu.FillMenu(cmdSet, this, menuSet.Menus, false);
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace MenuReaders.Lab.Forms {
                 }
                 // Called after imageOffset is set, so the offset is in place before this step and
                 // before any command is invoked.
-                commandSet.M16();
+                commandSet.Initialize();
                 commandSet.CommandInvoked += OnCommandInvoked;
             }
         }

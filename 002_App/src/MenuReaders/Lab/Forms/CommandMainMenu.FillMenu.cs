@@ -7,7 +7,7 @@ namespace MenuReaders.Lab.Forms {
 		/// A definition with an Id is bound to that command; one without (a popup title or a
 		/// separator) gets no command.
 		/// </summary>
-		internal static void B38(CommandSet2 cmdSet, Menu menu, MenuItemConfig[] items, bool isMainMenu) {
+		internal static void FillMenu(CommandSet2 cmdSet, Menu menu, MenuItemConfig[] items, bool isMainMenu) {
 			if(items == null) {
 				return;
 			}
@@ -15,11 +15,11 @@ namespace MenuReaders.Lab.Forms {
 				MenuItemConfig mi = items[i];
 				ActionItem cmd = null;
 				if(!string.IsNullOrEmpty(mi.Name)) {
-					cmd = ResolveCommandSet(mi.Name, cmdSet);
+					cmd = ResolveCommand(mi.Name, cmdSet);
 				}
 				CommandMenuItem item = new CommandMenuItem(mi, cmd, isMainMenu);
 				menu.MenuItems.Add(item);
-				B38(cmdSet, item, mi.Menus, isMainMenu);
+				FillMenu(cmdSet, item, mi.Menus, isMainMenu);
 			}
 		}
 	}

@@ -6,7 +6,7 @@ namespace MenuReaders.Lab.Forms {
 
 		public CommandMainMenu(MenuGroup menuSet, CommandSet2 cmdSet) {
 			this.id = menuSet.Name;
-			B38(cmdSet, this, menuSet.Menus, true);
+			FillMenu(cmdSet, this, menuSet.Menus, true);
 		}
 
 		public string Id {
@@ -19,7 +19,7 @@ namespace MenuReaders.Lab.Forms {
 		/// Looks in the given command set first and falls back to the global lookup; null when
 		/// neither has the id.
 		/// </summary>
-		internal static ActionItem ResolveCommandSet(string id, CommandSet2 defaultSet) {
+		internal static ActionItem ResolveCommand(string id, CommandSet2 defaultSet) {
 			ActionItem a = defaultSet.GetCommandByName(id);
 			if(a == null) {
 				a = ActionItem.FindItem(id);

@@ -179,7 +179,7 @@ namespace MenuReaders.Lab.Forms
         /// Builds the runtime tables from the definitions read from XML: the name lookup, the
         /// owner and position of each command, and the menus and tool bars. Runs once.
         /// </summary>
-        internal void M16()
+        internal void Initialize()
         {
             if (initialized)
             {
@@ -1304,7 +1304,7 @@ namespace MenuReaders.Lab.Forms
             // set.
             if (!loaded)
             {
-                B27(relativePath, appRoot, userRoot);
+                LoadSets(relativePath, appRoot, userRoot);
             }
         }
         public static HighlightConfiguration FindByLanguage(string lang)
@@ -1472,7 +1472,7 @@ namespace MenuReaders.Lab.Forms
             {
                 // The first span format whose start token opens the match wins, so the order of
                 // SpanFormats decides ties between overlapping start tokens.
-                if (m.Value.StartsWith(SpanFormats[i].J30()))
+                if (m.Value.StartsWith(SpanFormats[i].StartToken()))
                 {
                     return SpanFormats[i].WrapToken(m.Value);
                 }
@@ -1539,16 +1539,16 @@ namespace MenuReaders.Lab.Forms
             foreach (SyntaxStyle k in KeywordFormats)
             {
                 sb.AppendFormat(@"\red{0}\green{1}\blue{2};",
-                    k.C30().R,
-                    k.C30().G,
-                    k.C30().B);
+                    k.Color.R,
+                    k.Color.G,
+                    k.Color.B);
             }
             foreach (SyntaxStyle k in SpanFormats)
             {
                 sb.AppendFormat(@"\red{0}\green{1}\blue{2};",
-                    k.C30().R,
-                    k.C30().G,
-                    k.C30().B);
+                    k.Color.R,
+                    k.Color.G,
+                    k.Color.B);
             }
             sb.Append("}");
             return sb.ToString();

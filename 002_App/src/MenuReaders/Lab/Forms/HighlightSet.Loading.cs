@@ -11,7 +11,7 @@ namespace MenuReaders.Lab.Forms
         /// so the user's configurations win over the shipped ones. A missing file leaves its set
         /// empty.
         /// </summary>
-        static void B27(string relativePath, string appRoot, string userRoot)
+        static void LoadSets(string relativePath, string appRoot, string userRoot)
         {
             primarySet = ReadSet(userRoot, relativePath);
             fallbackSet = ReadSet(appRoot, relativePath);

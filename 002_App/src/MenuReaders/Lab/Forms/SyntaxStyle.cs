@@ -40,9 +40,7 @@ namespace MenuReaders.Lab.Forms
         /// <summary>
         /// The start token of a span format: the first of its Symbols (set by RegisterKeywords).
         /// </summary>
-        internal String J30() { return keywordList[0]; }
-
-        internal Color C30() { return color; }
+        internal String StartToken() { return keywordList[0]; }
 
 
         [XmlIgnore]

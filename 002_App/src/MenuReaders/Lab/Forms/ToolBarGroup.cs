@@ -20,7 +20,7 @@ namespace MenuReaders.Lab.Forms {
                 ToolBandItem btn = toolSet.Items[i];
                 // A command that cannot be resolved is still passed to CommandButton as is. The
                 // button is created either way.
-                ActionItem cmd = CommandMainMenu.ResolveCommandSet(btn.Name, cmdSet);
+                ActionItem cmd = CommandMainMenu.ResolveCommand(btn.Name, cmdSet);
                 CommandButton cfgBtn = new CommandButton(btn, cmd, cmdSet);
                 this.Buttons[i] = cfgBtn;
             }
