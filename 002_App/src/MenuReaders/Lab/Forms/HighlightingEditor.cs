@@ -118,10 +118,10 @@ namespace MenuReaders.Lab.Forms
         const Int32 CP_UNICODE = 1200;
 
         /// <summary>
-        /// Despite its name, this value is used as the code page for EM_GETTEXTEX and
-        /// EM_GETTEXTLENGTHEX: 1200 (Unicode), or 0 (ANSI) on Win32Windows platforms.
+        /// The code page for EM_GETTEXTEX and EM_GETTEXTLENGTHEX: Unicode, or ANSI on
+        /// Win32Windows platforms.
         /// </summary>
-        static Int32 RICHEDIT_TAB_STOP = 1200;
+        static Int32 mCodePage = CP_UNICODE;
         /// <summary>
         /// False under Mono, where the control is not a RichEdit window and user32 answers 0.
         /// </summary>
@@ -146,7 +146,7 @@ namespace MenuReaders.Lab.Forms
             switch (x)
             {
                 case PlatformID.Win32Windows:
-                    RICHEDIT_TAB_STOP = 0;
+                    mCodePage = CP_ACP;
                     break;
                 default:
                     break;
@@ -187,13 +187,13 @@ namespace MenuReaders.Lab.Forms
                 // GTL_CLOSE asks for an approximate length that is never too small, so the buffer
                 // below is large enough.
                 r.Flags = GTL_CLOSE;
-                r.CodePage = RICHEDIT_TAB_STOP;
+                r.CodePage = mCodePage;
                 Int32 count = SendMessage(this.Handle, EM_GETTEXTLENGTHEX, ref r, 0);
                 GetTextExStruct t = new GetTextExStruct();
                 // Two bytes a character, with room for the terminator beyond the reported length.
                 t.ByteCount = (count + 1) * 2;
                 t.Flags = GT_DEFAULT;
-                t.CodePage = RICHEDIT_TAB_STOP;
+                t.CodePage = mCodePage;
                 StringBuilder b = new StringBuilder(t.ByteCount);
                 SendMessage(this.Handle, EM_GETTEXTEX, ref t, b);
                 return b.ToString();
@@ -214,7 +214,7 @@ namespace MenuReaders.Lab.Forms
                     return base.TextLength;
                 GetTextLengthExStruct lengthInfo = new GetTextLengthExStruct();
                 lengthInfo.Flags = GTL_DEFAULT;
-                lengthInfo.CodePage = RICHEDIT_TAB_STOP;
+                lengthInfo.CodePage = mCodePage;
                 return SendMessage(this.Handle, EM_GETTEXTLENGTHEX, ref lengthInfo, 0);
             }
         }
