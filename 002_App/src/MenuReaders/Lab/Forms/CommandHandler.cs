@@ -43,7 +43,7 @@ namespace MenuReaders.Lab.Forms {
         private void OnCommandInvoked(object sender, CommandEventArgs e) {
             this.CommandExecute(e);
         }
-        #region Ovverides
+        #region Overrides
 
         protected virtual void CommandExecute(CommandEventArgs e) {
         }

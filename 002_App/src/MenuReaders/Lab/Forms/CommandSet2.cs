@@ -1045,7 +1045,7 @@ namespace MenuReaders.Lab.Forms
                 int x = e.Bounds.Left;
                 // The 16 pixel image is centered vertically in the item. For example, a 20 pixel
                 // tall item puts it 2 pixels below the top.
-                int y = e.Bounds.Top + ((e.Bounds.Height - 16) / 2);
+                int y = e.Bounds.Top + ((e.Bounds.Height - ImageSize) / 2);
                 // Draw hot border
                 if (base.Checked)
                 {

@@ -112,7 +112,7 @@ namespace MenuReaders.Lab.Forms
 
         internal void UpdateHeight()
         {
-            this.Height = ((int)(toolBar.ButtonSize.Height)) + 2;
+            this.Height = toolBar.ButtonSize.Height + 2;
         }
 
         private void ToolBar_Enter(object sender, System.EventArgs e)

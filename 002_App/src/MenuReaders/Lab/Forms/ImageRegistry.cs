@@ -218,8 +218,8 @@ namespace MenuReaders.Lab.Forms  {
                     if (ctl != null) {
                         // The tooltip and enabled state are set only on the first re-parent.
                         // Visibility is refreshed on every pass.
-                        if (ctl.Parent != (Control)(this)) {
-                            ctl.Parent = (Control)(this);
+                        if (ctl.Parent != this) {
+                            ctl.Parent = this;
                             if (cmd != null) {
                                 if (btn.Type == ItemKind.DropDown) {
                                     ctl.Enabled = cmd.Enabled;
