@@ -21,14 +21,14 @@ namespace MenuReaders.Lab.Forms
         {
             get
             {
-                return mText;
+                return mName;
             }
             set
             {
-                mText = value;
+                mName = value;
             }
         }
-        string mText;
+        string mName;
         public event EventHandler CaptionChanged;
 
         [XmlAttribute]
@@ -36,18 +36,18 @@ namespace MenuReaders.Lab.Forms
         {
             get
             {
-                return mTag;
+                return mCaption;
             }
             set
             {
                 // Raised even when the new caption equals the old one, so listeners may be called
                 // repeatedly with the same text.
-                mTag = value;
+                mCaption = value;
                 if (CaptionChanged != null)
                     CaptionChanged(this, EventArgs.Empty);
             }
         }
-        string mTag = "";
+        string mCaption = "";
         public event EventHandler ImageIndexChanged;
 
         [XmlAttribute]
@@ -156,15 +156,15 @@ namespace MenuReaders.Lab.Forms
         [DefaultValue(null)]
         public string Tag
         {
-            get { return mComment; }
-            set { mComment = value; }
+            get { return mTag; }
+            set { mTag = value; }
         }
-        string mComment;
+        string mTag;
 
 
         public override string ToString()
         {
-            return mText;
+            return mName;
         }
 
         internal CommandSet2 Group
