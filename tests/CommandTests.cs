@@ -32,10 +32,10 @@ namespace Relayer.Tests
 			public DockStyle OrientationSelect { get; set; }
 		}
 
-		static CommandSet2 Read(string xml)
+		static CommandSet Read(string xml)
 		{
 			using (Stream s = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
-				return (CommandSet2)ObjectStorage.ReadXmlStream(s, new CommandSetSerializer());
+				return (CommandSet)ObjectStorage.ReadXmlStream(s, new CommandSetSerializer());
 		}
 
 		static MenuItem Find(Menu menu, string text)
@@ -265,7 +265,7 @@ namespace Relayer.Tests
 		[Fact]
 		public void MergedItemsTakeTheCommandStateWhenTheirMenuOpens()
 		{
-			CommandSet2 set = Read("<CommandSet><Command Id='A' Text='&amp;Wrap'/>"
+			CommandSet set = Read("<CommandSet><Command Id='A' Text='&amp;Wrap'/>"
 				+ "<MainMenu Name='M'><Menu Text='&amp;Format' MergeOrder='5'><Menu Id='A'/></Menu></MainMenu></CommandSet>");
 			set.Initialize();
 			var merged = new MainMenu();
@@ -282,7 +282,7 @@ namespace Relayer.Tests
 		[Fact]
 		public void KeysNamesParseAndUnknownNamesAreRejected()
 		{
-			CommandSet2 set = Read("<CommandSet><Command Id='A' Keys='CtrlShiftF3'/><Command Id='B' Keys='AltBksp'/></CommandSet>");
+			CommandSet set = Read("<CommandSet><Command Id='A' Keys='CtrlShiftF3'/><Command Id='B' Keys='AltBksp'/></CommandSet>");
 			Assert.Equal(Shortcut.CtrlShiftF3, set.GetItems()[0].Shortcut);
 			Assert.Equal(Shortcut.AltBksp, set.GetItems()[1].Shortcut);
 			// Only the listed names pass; numbers and other spellings do not reach Enum.Parse.
@@ -293,7 +293,7 @@ namespace Relayer.Tests
 		[Fact]
 		public void ToolBandItemsTakeTheirKindFromType()
 		{
-			CommandSet2 set = Read("<CommandSet><Command Id='A' Text='&amp;Go'/>"
+			CommandSet set = Read("<CommandSet><Command Id='A' Text='&amp;Go'/>"
 				+ "<ToolBand Name='X' Alignment='Opposite'><Item Id='A' Text='-'/><Item Id='A' Type='Control'/><Item Id='A' ShowText='true'/></ToolBand></CommandSet>");
 			set.Initialize();
 			ToolBarGroup band = set.FindToolBands("X").Cast<ToolBarGroup>().Single();
@@ -310,7 +310,7 @@ namespace Relayer.Tests
 		[Fact]
 		public void CaptionOfAHostedControlCommandFollowsBeforeItsButtonIsOnAToolBar()
 		{
-			CommandSet2 set = Read("<CommandSet><Command Id='A' Text='&amp;Find'/>"
+			CommandSet set = Read("<CommandSet><Command Id='A' Text='&amp;Find'/>"
 				+ "<ToolBand Name='X'><Item Id='A' Type='Control'/></ToolBand></CommandSet>");
 			set.Initialize();
 			ActionItem find = set.GetItems()[0];

@@ -167,7 +167,7 @@ namespace MenuReaders.Lab.Forms
             return mName;
         }
 
-        internal CommandSet2 Group
+        internal CommandSet Group
         {
             get
             {
@@ -224,7 +224,7 @@ namespace MenuReaders.Lab.Forms
                 }
             }
         }
-        CommandSet2 mMenuContainer;
+        CommandSet mMenuContainer;
 
         internal static KeysConverter KeyConverter = new KeysConverter();
 

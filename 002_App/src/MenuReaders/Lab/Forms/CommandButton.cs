@@ -40,7 +40,7 @@ namespace MenuReaders.Lab.Forms
 		{
 		}
 
-		public CommandButton(ToolBandItem itemInfo, ActionItem cmd, CommandSet2 cs)
+		public CommandButton(ToolBandItem itemInfo, ActionItem cmd, CommandSet cs)
 		{
 			command = cmd;
 			showText = itemInfo.IsPrimary;

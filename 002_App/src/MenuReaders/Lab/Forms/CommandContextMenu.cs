@@ -8,7 +8,7 @@ namespace MenuReaders.Lab.Forms {
     /// time it opens.
     /// </summary>
     internal sealed class CommandContextMenu : ContextMenu {
-        public CommandContextMenu(MenuGroup menuSet, CommandSet2 cmdSet) {
+        public CommandContextMenu(MenuGroup menuSet, CommandSet cmdSet) {
             id = menuSet.Name;
             CommandMainMenu.FillMenu(cmdSet, this, menuSet.Menus, false);
         }

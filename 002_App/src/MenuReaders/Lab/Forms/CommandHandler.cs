@@ -19,7 +19,7 @@ namespace MenuReaders.Lab.Forms {
             // under its own namespace.
             using (Stream cmdStream = ObjectStorage.GetResourceStream(type, type.FullName + @".xml")) {
                 if ((cmdStream != null)) {
-                    commandSet = ObjectStorage.ReadXmlStream(cmdStream, new CommandSetSerializer()) as CommandSet2;
+                    commandSet = ObjectStorage.ReadXmlStream(cmdStream, new CommandSetSerializer()) as CommandSet;
                 }
             }
             // Without a command set the bitmap is never loaded. The commandSet field then stays
@@ -59,7 +59,7 @@ namespace MenuReaders.Lab.Forms {
             return commandSet.GetCommandByName(name);
         }
 
-        public CommandSet2 CommandSet {
+        public CommandSet CommandSet {
             get {
                 return commandSet;
             }
@@ -77,7 +77,7 @@ namespace MenuReaders.Lab.Forms {
         #endregion
 
         #region Fields
-        private CommandSet2 commandSet;
+        private CommandSet commandSet;
         #endregion
     }
 

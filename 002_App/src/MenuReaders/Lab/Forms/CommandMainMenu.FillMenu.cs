@@ -7,7 +7,7 @@ namespace MenuReaders.Lab.Forms {
 		/// A definition with an Id is bound to that command; one without (a popup title or a
 		/// separator) gets no command.
 		/// </summary>
-		internal static void FillMenu(CommandSet2 cmdSet, Menu menu, MenuItemConfig[] items, bool isMainMenu) {
+		internal static void FillMenu(CommandSet cmdSet, Menu menu, MenuItemConfig[] items, bool isMainMenu) {
 			if(items == null) {
 				return;
 			}

@@ -4,7 +4,7 @@ namespace MenuReaders.Lab.Forms {
 	internal sealed partial class CommandMainMenu : MainMenu {
 		private string id;
 
-		public CommandMainMenu(MenuGroup menuSet, CommandSet2 cmdSet) {
+		public CommandMainMenu(MenuGroup menuSet, CommandSet cmdSet) {
 			this.id = menuSet.Name;
 			FillMenu(cmdSet, this, menuSet.Menus, true);
 		}
@@ -19,7 +19,7 @@ namespace MenuReaders.Lab.Forms {
 		/// Looks in the given command set first and falls back to the global lookup; null when
 		/// neither has the id.
 		/// </summary>
-		internal static ActionItem ResolveCommand(string id, CommandSet2 defaultSet) {
+		internal static ActionItem ResolveCommand(string id, CommandSet defaultSet) {
 			ActionItem a = defaultSet.GetCommandByName(id);
 			if(a == null) {
 				a = ActionItem.FindItem(id);

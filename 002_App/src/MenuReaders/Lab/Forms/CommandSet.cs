@@ -16,7 +16,7 @@ namespace MenuReaders.Lab.Forms
 	/// <summary>
 	/// Provides a container for registered commands and menus.
 	/// </summary>
-	public sealed class CommandSet2 : IDisposable
+	public sealed class CommandSet : IDisposable
 	{
 		/// <summary>
 		/// Gets or sets an array of registered menu commands.
@@ -426,7 +426,7 @@ namespace MenuReaders.Lab.Forms
         Hashtable providers = new Hashtable();
     }
     /// <summary>
-	/// Provides a tool band item definition as a member of <see cref="CommandSet2"/>.
+	/// Provides a tool band item definition as a member of <see cref="CommandSet"/>.
 	/// </summary>
 	public class ToolBandItem
     {

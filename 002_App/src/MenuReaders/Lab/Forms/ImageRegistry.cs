@@ -26,10 +26,10 @@ namespace MenuReaders.Lab.Forms  {
                 SetStyle(ControlStyles.Selectable, false);
             }
             ImageList = ImageRegistry.SharedImageList;
-            // These are static events, so every instance stays referenced by CommandSet2 until the
+            // These are static events, so every instance stays referenced by CommandSet until the
             // handlers are removed.
-            CommandSet2.CommandDispatching += CommandSet_CommandsChanged;
-            CommandSet2.GlobalCommandDispatched += CommandSet_GlobalCommandDispatched;
+            CommandSet.CommandDispatching += CommandSet_CommandsChanged;
+            CommandSet.GlobalCommandDispatched += CommandSet_GlobalCommandDispatched;
         }
         #region Events
 
@@ -80,8 +80,8 @@ namespace MenuReaders.Lab.Forms  {
             try {
                 if (disposing) {
                     mToolTip.Dispose();
-                    CommandSet2.CommandDispatching -= CommandSet_CommandsChanged;
-                    CommandSet2.GlobalCommandDispatched -= CommandSet_GlobalCommandDispatched;
+                    CommandSet.CommandDispatching -= CommandSet_CommandsChanged;
+                    CommandSet.GlobalCommandDispatched -= CommandSet_GlobalCommandDispatched;
                 }
             } finally {
                 base.Dispose(disposing);

@@ -55,7 +55,7 @@ namespace MenuReaders.Lab.Forms
 						continue;
 
 					handlerList.Add(handler);
-					CommandSet2 commandSet = handler.CommandSet;
+					CommandSet commandSet = handler.CommandSet;
 
 					MainMenu mainMenu = commandSet.GetMainMenu(name);
 					if (mainMenu != null)

@@ -85,11 +85,11 @@ namespace MenuReaders.Lab.Forms
         }
 
         /// <summary>
-        /// Builds a CommandSet2 from a CommandSet element. Command, MainMenu, ContextMenu and
+        /// Builds a CommandSet from a CommandSet element. Command, MainMenu, ContextMenu and
         /// ToolBand children may appear in any order and be interleaved. Each kind is collected
         /// separately and assigned only after the whole element is read.
         /// </summary>
-        private MenuReaders.Lab.Forms.CommandSet2 ReadCommandSet(bool isNullable, bool checkType)
+        private MenuReaders.Lab.Forms.CommandSet ReadCommandSet(bool isNullable, bool checkType)
         {
             // An xsi:type other than CommandSet in no namespace throws. A missing xsi:type is
             // accepted.
@@ -105,7 +105,7 @@ namespace MenuReaders.Lab.Forms
             }
             // With xsi:nil, no object is built and the element's content is not read here.
             if (isNull) return null;
-            global::MenuReaders.Lab.Forms.CommandSet2 result = new global::MenuReaders.Lab.Forms.CommandSet2();
+            global::MenuReaders.Lab.Forms.CommandSet result = new global::MenuReaders.Lab.Forms.CommandSet();
             System.Collections.ArrayList commands = null;
             int commandCount = 0;
             System.Collections.ArrayList mainMenus = null;

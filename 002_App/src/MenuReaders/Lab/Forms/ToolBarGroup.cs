@@ -12,7 +12,7 @@ namespace MenuReaders.Lab.Forms {
         internal readonly CommandButton[] Buttons;
         internal readonly ToolBarSide Alignment;
 
-        internal ToolBarGroup(ToolBandInfo toolSet, CommandSet2 cmdSet) {
+        internal ToolBarGroup(ToolBandInfo toolSet, CommandSet cmdSet) {
             this.Name = toolSet.Name;
             this.Buttons = new CommandButton[toolSet.Items.Length];
             this.Alignment = toolSet.Alignment;
