@@ -1366,13 +1366,13 @@ namespace MenuReaders.Lab.Forms
     {
         #region Public Properties
         /// <summary>
-        /// Gets or sets the <see cref="HighlightFormat"/> for key words.
+        /// Gets or sets the <see cref="SyntaxStyle"/> for key words.
         /// </summary>
         [XmlElement("KeywordFormat",
             typeof(SyntaxStyle))]
         public SyntaxStyle[] KeywordFormats = new SyntaxStyle[0];
         /// <summary>
-        /// Gets or sets the <see cref="HighlightFormat"/> for attached span pairs.
+        /// Gets or sets the <see cref="SyntaxStyle"/> for attached span pairs.
         /// </summary>
         [XmlElement("SpanFormat",
             typeof(SyntaxStyle))]
