@@ -930,13 +930,13 @@ namespace MenuReaders.Lab.Forms
             {
                 throw new ArgumentNullException("MenuInfo");
             }
-            base.MergeOrder = mi.Level;
-            base.DefaultItem = mi.Enabled;
+            base.MergeOrder = mi.MergeOrder;
+            base.DefaultItem = mi.DefaultItem;
             if (cmd != null)
             {
                 actionItem = cmd;
                 base.Checked = actionItem.Checked;
-                base.RadioCheck = mi.Checked;
+                base.RadioCheck = mi.RadioCheck;
                 base.Enabled = actionItem.Enabled;
                 base.Visible = actionItem.Visible;
                 if (isMainMenu)

@@ -5,9 +5,9 @@ namespace MenuReaders.Lab.Forms {
 	/// XML-serialisable menu node; nested items are written as repeated "Menu" elements.
 	/// </summary>
 	public class MenuItemConfig {
-		private int level;
-		private bool enabled;
-		private bool isChecked;
+		private int mergeOrder;
+		private bool defaultItem;
+		private bool radioCheck;
 		/// <summary>
 		/// Starts empty rather than null, but the serialiser setter may still assign null, which
 		/// HasMenus allows for.
@@ -59,32 +59,32 @@ namespace MenuReaders.Lab.Forms {
 		}
 
 		[XmlAttribute, System.ComponentModel.DefaultValue(0)]
-		public int Level {
+		public int MergeOrder {
 			get {
-				return this.level;
+				return this.mergeOrder;
 			}
 			set {
-				this.level = value;
+				this.mergeOrder = value;
 			}
 		}
 
 		[XmlAttribute, System.ComponentModel.DefaultValue(false)]
-		public bool Enabled {
+		public bool DefaultItem {
 			get {
-				return this.enabled;
+				return this.defaultItem;
 			}
 			set {
-				this.enabled = value;
+				this.defaultItem = value;
 			}
 		}
 
 		[XmlAttribute, System.ComponentModel.DefaultValue(false)]
-		public bool Checked {
+		public bool RadioCheck {
 			get {
-				return this.isChecked;
+				return this.radioCheck;
 			}
 			set {
-				this.isChecked = value;
+				this.radioCheck = value;
 			}
 		}
 	}

@@ -622,20 +622,17 @@ namespace MenuReaders.Lab.Forms
                 }
                 else if (!seen[3] && (object)Reader.LocalName == (object)this.mergeOrderId && (object)Reader.NamespaceURI == (object)this.emptyNamespaceId)
                 {
-                    // The MergeOrder attribute is stored in Level.
-                    result.Level = System.Xml.XmlConvert.ToInt32(Reader.Value);
+                    result.MergeOrder = System.Xml.XmlConvert.ToInt32(Reader.Value);
                     seen[3] = true;
                 }
                 else if (!seen[4] && (object)Reader.LocalName == (object)this.defaultId && (object)Reader.NamespaceURI == (object)this.emptyNamespaceId)
                 {
-                    // The Default attribute is stored in Enabled.
-                    result.Enabled = System.Xml.XmlConvert.ToBoolean(Reader.Value);
+                    result.DefaultItem = System.Xml.XmlConvert.ToBoolean(Reader.Value);
                     seen[4] = true;
                 }
                 else if (!seen[5] && (object)Reader.LocalName == (object)this.radioCheckId && (object)Reader.NamespaceURI == (object)this.emptyNamespaceId)
                 {
-                    // The RadioCheck attribute is stored in Checked.
-                    result.Checked = System.Xml.XmlConvert.ToBoolean(Reader.Value);
+                    result.RadioCheck = System.Xml.XmlConvert.ToBoolean(Reader.Value);
                     seen[5] = true;
                 }
                 else if (IsXmlnsAttribute(Reader.Name))
