@@ -280,7 +280,7 @@ namespace DocumentEditing
 
 				if (property != null)
 				{
-					codeEditor.SetHighlightSet(HighlightSet.FindByLanguage(BuildOptions.Language));
+					codeEditor.SetHighlighter(HighlightSet.FindByLanguage(BuildOptions.Language));
 					codeEditor.Text = Convert.ToString(property.GetValue(obj, null));
 					codeEditor.RefreshHighlight();
 					codeEditor.BackColor = SystemColors.Window;
@@ -853,7 +853,7 @@ namespace DocumentEditing
 			{
 				if (codeEditor != null)
 				{
-					codeEditor.SetHighlightSet(HighlightSet.FindByLanguage(BuildOptions.Language));
+					codeEditor.SetHighlighter(HighlightSet.FindByLanguage(BuildOptions.Language));
 					// Setting the text again after switching the highlight set makes the editor
 					// recolour existing text in the new language; it is no edit.
 					string text = codeEditor.Text;

@@ -270,7 +270,7 @@ namespace MenuReaders.Lab.Forms
                         // added
                         if (cursor < mPostEditLine)
                             mPostEditLine += mDragLength;
-                        SetRedrawState(mPostEditLine, mDragLength, cursor, mDragLength);
+                        SelectCoveringLines(mPostEditLine, mDragLength, cursor, mDragLength);
                         mPostEditLine = -1;
                         ApplyHighlighter();
                         Select(cursor, mDragLength);
@@ -278,7 +278,7 @@ namespace MenuReaders.Lab.Forms
                     else
                     {
                         // removed
-                        SetRedrawState(cursor - mDragLength, mDragLength, cursor - mDragLength, mDragLength);
+                        SelectCoveringLines(cursor - mDragLength, mDragLength, cursor - mDragLength, mDragLength);
                         ApplyHighlighter();
                         Select(cursor, 0);
                     }
@@ -555,7 +555,7 @@ namespace MenuReaders.Lab.Forms
         /// <summary>
         /// Selects the whole lines that cover both character ranges [i1, i1+n1] and [i2, i2+n2].
         /// </summary>
-        private void SetRedrawState(Int32 i1, Int32 n1, Int32 i2, Int32 n2)
+        private void SelectCoveringLines(Int32 i1, Int32 n1, Int32 i2, Int32 n2)
         {
             Int32 sl = SendMessage(base.Handle, EM_LINEFROMCHAR, Math.Min(i1, i2), 0);
             Int32 sl2 = SendMessage(base.Handle, EM_LINEFROMCHAR, Math.Max(i1 + n1, i2 + n2), 0);
@@ -613,13 +613,13 @@ namespace MenuReaders.Lab.Forms
         public void ApplyHighlighter(HighlightConfiguration highlighter)
         {
             // Highlighting always runs in the shared buffer, never on this control directly.
-            mHighlightBuffer.changeHighlighter(this, highlighter);
+            mHighlightBuffer.HighlightSelection(this, highlighter);
         }
         /// <summary>
         /// Runs on the buffer: it copies the caller's selected text, highlights it, and writes the
         /// RTF back over the caller's selection. A null highlighter leaves the text unchanged.
         /// </summary>
-        private void changeHighlighter(HighlightingEditor ctl, HighlightConfiguration highlighter)
+        private void HighlightSelection(HighlightingEditor ctl, HighlightConfiguration highlighter)
         {
             if (highlighter != null && !mNativeEdit)
             {
@@ -712,7 +712,7 @@ namespace MenuReaders.Lab.Forms
         public void UndoEdit()
         {
             mMoving = true;
-            // Under Mono highlighting adds no undo step (see changeHighlighter), so the pending
+            // Under Mono highlighting adds no undo step (see HighlightSelection), so the pending
             // line is not flushed and one undo reverts the edit.
             if (mNativeEdit)
                 FlushPendingLine();
@@ -911,7 +911,7 @@ namespace MenuReaders.Lab.Forms
             }
         }
 
-        public void SetHighlightSet(HighlightConfiguration highlighter) { Highlighter = highlighter; }
+        public void SetHighlighter(HighlightConfiguration highlighter) { Highlighter = highlighter; }
 
         /// <summary>
         /// Prints the characters from charFrom to charTo that fit in the margin bounds of the page
