@@ -81,7 +81,7 @@ namespace MenuReaders.Lab.Forms {
                     control.Leave -= new EventHandler(Control_Leave);
                     control.KeyDown -= new KeyEventHandler(Control_KeyDown);
                     control.MouseDown -= new MouseEventHandler(Control_MouseDown);
-                    control.MouseEnter -= new EventHandler(Control_Move);
+                    control.MouseEnter -= new EventHandler(Control_MouseEnter);
                     if (textBox != null) {
                         textBox.TextChanged -= new EventHandler(Control_TextModified);
                     }
@@ -95,7 +95,7 @@ namespace MenuReaders.Lab.Forms {
                         control.Leave += new EventHandler(Control_Leave);
                         control.KeyDown += new KeyEventHandler(Control_KeyDown);
                         control.MouseDown += new MouseEventHandler(Control_MouseDown);
-                        control.MouseEnter += new EventHandler(Control_Move);
+                        control.MouseEnter += new EventHandler(Control_MouseEnter);
                         if (textBox != null) {
                             textBox.TextChanged += new EventHandler(Control_TextModified);
                         }
@@ -107,7 +107,7 @@ namespace MenuReaders.Lab.Forms {
                 }
             }
 
-            private void Control_Move(object sender, EventArgs e) {
+            private void Control_MouseEnter(object sender, EventArgs e) {
                 Control_CheckSelect(sender);
             }
 

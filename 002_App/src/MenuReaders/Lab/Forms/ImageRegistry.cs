@@ -28,7 +28,7 @@ namespace MenuReaders.Lab.Forms  {
             ImageList = ImageRegistry.SharedImageList;
             // These are static events, so every instance stays referenced by CommandSet until the
             // handlers are removed.
-            CommandSet.CommandDispatching += CommandSet_CommandsChanged;
+            CommandSet.CommandDispatching += CommandSet_CommandDispatching;
             CommandSet.GlobalCommandDispatched += CommandSet_GlobalCommandDispatched;
         }
         #region Events
@@ -72,7 +72,7 @@ namespace MenuReaders.Lab.Forms  {
             this.ButtonsVisible = false;
         }
 
-        private void CommandSet_CommandsChanged(object sender, CommandEventArgs e) {
+        private void CommandSet_CommandDispatching(object sender, CommandEventArgs e) {
             this.ButtonsVisible = true;
         }
 
@@ -80,7 +80,7 @@ namespace MenuReaders.Lab.Forms  {
             try {
                 if (disposing) {
                     mToolTip.Dispose();
-                    CommandSet.CommandDispatching -= CommandSet_CommandsChanged;
+                    CommandSet.CommandDispatching -= CommandSet_CommandDispatching;
                     CommandSet.GlobalCommandDispatched -= CommandSet_GlobalCommandDispatched;
                 }
             } finally {
@@ -138,7 +138,7 @@ namespace MenuReaders.Lab.Forms  {
         internal bool ButtonsVisible {
             set {
                 // The flag is set to the value given, and only false triggers a layout.
-                // CommandSet_CommandsChanged sets true, which blocks later resizes until the flag
+                // CommandSet_CommandDispatching sets true, which blocks later resizes until the flag
                 // is cleared again.
                 mHidden = value;
                 if (!value) {
