@@ -198,7 +198,7 @@ namespace DorvaTix.Lab.Plots
 
 		public override SelectionStatus SelectionStatus 
 		{
-			get { return plotPane != null ? plotPane.SelectionStatus : SelectionStatus.B31;}
+			get { return plotPane != null ? plotPane.SelectionStatus : SelectionStatus.None;}
 		}
 	}
 }

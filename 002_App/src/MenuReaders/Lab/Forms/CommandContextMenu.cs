@@ -8,9 +8,9 @@ namespace MenuReaders.Lab.Forms {
     /// time it opens.
     /// </summary>
     internal sealed class CommandContextMenu : ContextMenu {
-        public CommandContextMenu(MenuGroup menuSet, CommandSet2 cmdSet) {
+        public CommandContextMenu(MenuGroup menuSet, CommandSet cmdSet) {
             id = menuSet.Name;
-            CommandMainMenu.B38(cmdSet, this, menuSet.Menus, false);
+            CommandMainMenu.FillMenu(cmdSet, this, menuSet.Menus, false);
         }
 
         /// <summary>

@@ -118,10 +118,10 @@ namespace MenuReaders.Lab.Forms
         const Int32 CP_UNICODE = 1200;
 
         /// <summary>
-        /// Despite its name, this value is used as the code page for EM_GETTEXTEX and
-        /// EM_GETTEXTLENGTHEX: 1200 (Unicode), or 0 (ANSI) on Win32Windows platforms.
+        /// The code page for EM_GETTEXTEX and EM_GETTEXTLENGTHEX: Unicode, or ANSI on
+        /// Win32Windows platforms.
         /// </summary>
-        static Int32 RICHEDIT_TAB_STOP = 1200;
+        static Int32 mCodePage = CP_UNICODE;
         /// <summary>
         /// False under Mono, where the control is not a RichEdit window and user32 answers 0.
         /// </summary>
@@ -146,7 +146,7 @@ namespace MenuReaders.Lab.Forms
             switch (x)
             {
                 case PlatformID.Win32Windows:
-                    RICHEDIT_TAB_STOP = 0;
+                    mCodePage = CP_ACP;
                     break;
                 default:
                     break;
@@ -187,13 +187,13 @@ namespace MenuReaders.Lab.Forms
                 // GTL_CLOSE asks for an approximate length that is never too small, so the buffer
                 // below is large enough.
                 r.Flags = GTL_CLOSE;
-                r.CodePage = RICHEDIT_TAB_STOP;
+                r.CodePage = mCodePage;
                 Int32 count = SendMessage(this.Handle, EM_GETTEXTLENGTHEX, ref r, 0);
                 GetTextExStruct t = new GetTextExStruct();
                 // Two bytes a character, with room for the terminator beyond the reported length.
                 t.ByteCount = (count + 1) * 2;
                 t.Flags = GT_DEFAULT;
-                t.CodePage = RICHEDIT_TAB_STOP;
+                t.CodePage = mCodePage;
                 StringBuilder b = new StringBuilder(t.ByteCount);
                 SendMessage(this.Handle, EM_GETTEXTEX, ref t, b);
                 return b.ToString();
@@ -214,7 +214,7 @@ namespace MenuReaders.Lab.Forms
                     return base.TextLength;
                 GetTextLengthExStruct lengthInfo = new GetTextLengthExStruct();
                 lengthInfo.Flags = GTL_DEFAULT;
-                lengthInfo.CodePage = RICHEDIT_TAB_STOP;
+                lengthInfo.CodePage = mCodePage;
                 return SendMessage(this.Handle, EM_GETTEXTLENGTHEX, ref lengthInfo, 0);
             }
         }
@@ -270,7 +270,7 @@ namespace MenuReaders.Lab.Forms
                         // added
                         if (cursor < mPostEditLine)
                             mPostEditLine += mDragLength;
-                        SetRedrawState(mPostEditLine, mDragLength, cursor, mDragLength);
+                        SelectCoveringLines(mPostEditLine, mDragLength, cursor, mDragLength);
                         mPostEditLine = -1;
                         ApplyHighlighter();
                         Select(cursor, mDragLength);
@@ -278,7 +278,7 @@ namespace MenuReaders.Lab.Forms
                     else
                     {
                         // removed
-                        SetRedrawState(cursor - mDragLength, mDragLength, cursor - mDragLength, mDragLength);
+                        SelectCoveringLines(cursor - mDragLength, mDragLength, cursor - mDragLength, mDragLength);
                         ApplyHighlighter();
                         Select(cursor, 0);
                     }
@@ -555,7 +555,7 @@ namespace MenuReaders.Lab.Forms
         /// <summary>
         /// Selects the whole lines that cover both character ranges [i1, i1+n1] and [i2, i2+n2].
         /// </summary>
-        private void SetRedrawState(Int32 i1, Int32 n1, Int32 i2, Int32 n2)
+        private void SelectCoveringLines(Int32 i1, Int32 n1, Int32 i2, Int32 n2)
         {
             Int32 sl = SendMessage(base.Handle, EM_LINEFROMCHAR, Math.Min(i1, i2), 0);
             Int32 sl2 = SendMessage(base.Handle, EM_LINEFROMCHAR, Math.Max(i1 + n1, i2 + n2), 0);
@@ -613,13 +613,13 @@ namespace MenuReaders.Lab.Forms
         public void ApplyHighlighter(HighlightConfiguration highlighter)
         {
             // Highlighting always runs in the shared buffer, never on this control directly.
-            mHighlightBuffer.changeHighlighter(this, highlighter);
+            mHighlightBuffer.HighlightSelection(this, highlighter);
         }
         /// <summary>
         /// Runs on the buffer: it copies the caller's selected text, highlights it, and writes the
         /// RTF back over the caller's selection. A null highlighter leaves the text unchanged.
         /// </summary>
-        private void changeHighlighter(HighlightingEditor ctl, HighlightConfiguration highlighter)
+        private void HighlightSelection(HighlightingEditor ctl, HighlightConfiguration highlighter)
         {
             if (highlighter != null && !mNativeEdit)
             {
@@ -712,7 +712,7 @@ namespace MenuReaders.Lab.Forms
         public void UndoEdit()
         {
             mMoving = true;
-            // Under Mono highlighting adds no undo step (see changeHighlighter), so the pending
+            // Under Mono highlighting adds no undo step (see HighlightSelection), so the pending
             // line is not flushed and one undo reverts the edit.
             if (mNativeEdit)
                 FlushPendingLine();
@@ -911,7 +911,7 @@ namespace MenuReaders.Lab.Forms
             }
         }
 
-        public void SetHighlightSet(HighlightConfiguration highlighter) { Highlighter = highlighter; }
+        public void SetHighlighter(HighlightConfiguration highlighter) { Highlighter = highlighter; }
 
         /// <summary>
         /// Prints the characters from charFrom to charTo that fit in the margin bounds of the page

@@ -26,10 +26,10 @@ namespace MenuReaders.Lab.Forms  {
                 SetStyle(ControlStyles.Selectable, false);
             }
             ImageList = ImageRegistry.SharedImageList;
-            // These are static events, so every instance stays referenced by CommandSet2 until the
+            // These are static events, so every instance stays referenced by CommandSet until the
             // handlers are removed.
-            CommandSet2.CommandDispatching += CommandSet_CommandsChanged;
-            CommandSet2.GlobalCommandDispatched += CommandSet_GlobalCommandDispatched;
+            CommandSet.CommandDispatching += CommandSet_CommandDispatching;
+            CommandSet.GlobalCommandDispatched += CommandSet_GlobalCommandDispatched;
         }
         #region Events
 
@@ -72,7 +72,7 @@ namespace MenuReaders.Lab.Forms  {
             this.ButtonsVisible = false;
         }
 
-        private void CommandSet_CommandsChanged(object sender, CommandEventArgs e) {
+        private void CommandSet_CommandDispatching(object sender, CommandEventArgs e) {
             this.ButtonsVisible = true;
         }
 
@@ -80,8 +80,8 @@ namespace MenuReaders.Lab.Forms  {
             try {
                 if (disposing) {
                     mToolTip.Dispose();
-                    CommandSet2.CommandDispatching -= CommandSet_CommandsChanged;
-                    CommandSet2.GlobalCommandDispatched -= CommandSet_GlobalCommandDispatched;
+                    CommandSet.CommandDispatching -= CommandSet_CommandDispatching;
+                    CommandSet.GlobalCommandDispatched -= CommandSet_GlobalCommandDispatched;
                 }
             } finally {
                 base.Dispose(disposing);
@@ -138,7 +138,7 @@ namespace MenuReaders.Lab.Forms  {
         internal bool ButtonsVisible {
             set {
                 // The flag is set to the value given, and only false triggers a layout.
-                // CommandSet_CommandsChanged sets true, which blocks later resizes until the flag
+                // CommandSet_CommandDispatching sets true, which blocks later resizes until the flag
                 // is cleared again.
                 mHidden = value;
                 if (!value) {
@@ -218,8 +218,8 @@ namespace MenuReaders.Lab.Forms  {
                     if (ctl != null) {
                         // The tooltip and enabled state are set only on the first re-parent.
                         // Visibility is refreshed on every pass.
-                        if (ctl.Parent != (Control)(this)) {
-                            ctl.Parent = (Control)(this);
+                        if (ctl.Parent != this) {
+                            ctl.Parent = this;
                             if (cmd != null) {
                                 if (btn.Type == ItemKind.DropDown) {
                                     ctl.Enabled = cmd.Enabled;

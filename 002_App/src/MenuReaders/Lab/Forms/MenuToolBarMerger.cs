@@ -28,11 +28,6 @@ namespace MenuReaders.Lab.Forms
 			get { return toolBarGroups != null; }
 		}
 
-		internal bool A21()
-		{
-			return HasToolBars;
-		}
-
 		internal MenuToolBarMerger(string names)
 			: this(names != null ? names.Split(new char[] { ',' }) : new string[0])
 		{
@@ -60,7 +55,7 @@ namespace MenuReaders.Lab.Forms
 						continue;
 
 					handlerList.Add(handler);
-					CommandSet2 commandSet = handler.CommandSet;
+					CommandSet commandSet = handler.CommandSet;
 
 					MainMenu mainMenu = commandSet.GetMainMenu(name);
 					if (mainMenu != null)

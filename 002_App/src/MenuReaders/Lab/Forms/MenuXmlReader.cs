@@ -85,11 +85,11 @@ namespace MenuReaders.Lab.Forms
         }
 
         /// <summary>
-        /// Builds a CommandSet2 from a CommandSet element. Command, MainMenu, ContextMenu and
+        /// Builds a CommandSet from a CommandSet element. Command, MainMenu, ContextMenu and
         /// ToolBand children may appear in any order and be interleaved. Each kind is collected
         /// separately and assigned only after the whole element is read.
         /// </summary>
-        private MenuReaders.Lab.Forms.CommandSet2 ReadCommandSet(bool isNullable, bool checkType)
+        private MenuReaders.Lab.Forms.CommandSet ReadCommandSet(bool isNullable, bool checkType)
         {
             // An xsi:type other than CommandSet in no namespace throws. A missing xsi:type is
             // accepted.
@@ -105,7 +105,7 @@ namespace MenuReaders.Lab.Forms
             }
             // With xsi:nil, no object is built and the element's content is not read here.
             if (isNull) return null;
-            global::MenuReaders.Lab.Forms.CommandSet2 result = new global::MenuReaders.Lab.Forms.CommandSet2();
+            global::MenuReaders.Lab.Forms.CommandSet result = new global::MenuReaders.Lab.Forms.CommandSet();
             System.Collections.ArrayList commands = null;
             int commandCount = 0;
             System.Collections.ArrayList mainMenus = null;
@@ -622,20 +622,17 @@ namespace MenuReaders.Lab.Forms
                 }
                 else if (!seen[3] && (object)Reader.LocalName == (object)this.mergeOrderId && (object)Reader.NamespaceURI == (object)this.emptyNamespaceId)
                 {
-                    // The MergeOrder attribute is stored in Level.
-                    result.Level = System.Xml.XmlConvert.ToInt32(Reader.Value);
+                    result.MergeOrder = System.Xml.XmlConvert.ToInt32(Reader.Value);
                     seen[3] = true;
                 }
                 else if (!seen[4] && (object)Reader.LocalName == (object)this.defaultId && (object)Reader.NamespaceURI == (object)this.emptyNamespaceId)
                 {
-                    // The Default attribute is stored in Enabled.
-                    result.Enabled = System.Xml.XmlConvert.ToBoolean(Reader.Value);
+                    result.DefaultItem = System.Xml.XmlConvert.ToBoolean(Reader.Value);
                     seen[4] = true;
                 }
                 else if (!seen[5] && (object)Reader.LocalName == (object)this.radioCheckId && (object)Reader.NamespaceURI == (object)this.emptyNamespaceId)
                 {
-                    // The RadioCheck attribute is stored in Checked.
-                    result.Checked = System.Xml.XmlConvert.ToBoolean(Reader.Value);
+                    result.RadioCheck = System.Xml.XmlConvert.ToBoolean(Reader.Value);
                     seen[5] = true;
                 }
                 else if (IsXmlnsAttribute(Reader.Name))

@@ -16,7 +16,7 @@ namespace MenuReaders.Lab.Forms
 	/// <summary>
 	/// Provides a container for registered commands and menus.
 	/// </summary>
-	public sealed class CommandSet2 : IDisposable
+	public sealed class CommandSet : IDisposable
 	{
 		/// <summary>
 		/// Gets or sets an array of registered menu commands.
@@ -179,7 +179,7 @@ namespace MenuReaders.Lab.Forms
         /// Builds the runtime tables from the definitions read from XML: the name lookup, the
         /// owner and position of each command, and the menus and tool bars. Runs once.
         /// </summary>
-        internal void M16()
+        internal void Initialize()
         {
             if (initialized)
             {
@@ -426,7 +426,7 @@ namespace MenuReaders.Lab.Forms
         Hashtable providers = new Hashtable();
     }
     /// <summary>
-	/// Provides a tool band item definition as a member of <see cref="CommandSet2"/>.
+	/// Provides a tool band item definition as a member of <see cref="CommandSet"/>.
 	/// </summary>
 	public class ToolBandItem
     {
@@ -930,13 +930,13 @@ namespace MenuReaders.Lab.Forms
             {
                 throw new ArgumentNullException("MenuInfo");
             }
-            base.MergeOrder = mi.Level;
-            base.DefaultItem = mi.Enabled;
+            base.MergeOrder = mi.MergeOrder;
+            base.DefaultItem = mi.DefaultItem;
             if (cmd != null)
             {
                 actionItem = cmd;
                 base.Checked = actionItem.Checked;
-                base.RadioCheck = mi.Checked;
+                base.RadioCheck = mi.RadioCheck;
                 base.Enabled = actionItem.Enabled;
                 base.Visible = actionItem.Visible;
                 if (isMainMenu)
@@ -1045,7 +1045,7 @@ namespace MenuReaders.Lab.Forms
                 int x = e.Bounds.Left;
                 // The 16 pixel image is centered vertically in the item. For example, a 20 pixel
                 // tall item puts it 2 pixels below the top.
-                int y = e.Bounds.Top + ((e.Bounds.Height - 16) / 2);
+                int y = e.Bounds.Top + ((e.Bounds.Height - ImageSize) / 2);
                 // Draw hot border
                 if (base.Checked)
                 {
@@ -1304,7 +1304,7 @@ namespace MenuReaders.Lab.Forms
             // set.
             if (!loaded)
             {
-                B27(relativePath, appRoot, userRoot);
+                LoadSets(relativePath, appRoot, userRoot);
             }
         }
         public static HighlightConfiguration FindByLanguage(string lang)
@@ -1366,13 +1366,13 @@ namespace MenuReaders.Lab.Forms
     {
         #region Public Properties
         /// <summary>
-        /// Gets or sets the <see cref="HighlightFormat"/> for key words.
+        /// Gets or sets the <see cref="SyntaxStyle"/> for key words.
         /// </summary>
         [XmlElement("KeywordFormat",
             typeof(SyntaxStyle))]
         public SyntaxStyle[] KeywordFormats = new SyntaxStyle[0];
         /// <summary>
-        /// Gets or sets the <see cref="HighlightFormat"/> for attached span pairs.
+        /// Gets or sets the <see cref="SyntaxStyle"/> for attached span pairs.
         /// </summary>
         [XmlElement("SpanFormat",
             typeof(SyntaxStyle))]
@@ -1472,7 +1472,7 @@ namespace MenuReaders.Lab.Forms
             {
                 // The first span format whose start token opens the match wins, so the order of
                 // SpanFormats decides ties between overlapping start tokens.
-                if (m.Value.StartsWith(SpanFormats[i].J30()))
+                if (m.Value.StartsWith(SpanFormats[i].StartToken()))
                 {
                     return SpanFormats[i].WrapToken(m.Value);
                 }
@@ -1539,16 +1539,16 @@ namespace MenuReaders.Lab.Forms
             foreach (SyntaxStyle k in KeywordFormats)
             {
                 sb.AppendFormat(@"\red{0}\green{1}\blue{2};",
-                    k.C30().R,
-                    k.C30().G,
-                    k.C30().B);
+                    k.Color.R,
+                    k.Color.G,
+                    k.Color.B);
             }
             foreach (SyntaxStyle k in SpanFormats)
             {
                 sb.AppendFormat(@"\red{0}\green{1}\blue{2};",
-                    k.C30().R,
-                    k.C30().G,
-                    k.C30().B);
+                    k.Color.R,
+                    k.Color.G,
+                    k.Color.B);
             }
             sb.Append("}");
             return sb.ToString();
