@@ -76,7 +76,7 @@ namespace Relayer.Tests
 			editor.SelectedText = "gamma";
 			Assert.True(doc.Modified);
 			Assert.Equal("notes.txt*", doc.DockSite.Text);
-			Assert.Contains(doc, AppHost.P0().GetSavableItems());
+			Assert.Contains(doc, AppHost.OpenEditors.GetSavableItems());
 
 			doc.Save(false);
 			byte[] bytes = File.ReadAllBytes(doc.FileName);
@@ -85,7 +85,7 @@ namespace Relayer.Tests
 			Assert.Equal("alpha gamma\nsecond line\n", Encoding.UTF8.GetString(bytes, 3, bytes.Length - 3));
 			Assert.False(doc.Modified);
 			Assert.Equal("notes.txt", doc.DockSite.Text);
-			Assert.DoesNotContain(doc, AppHost.P0().GetSavableItems());
+			Assert.DoesNotContain(doc, AppHost.OpenEditors.GetSavableItems());
 		}
 
 		[Fact]
@@ -105,7 +105,7 @@ namespace Relayer.Tests
 			using (TestHost.CloseModals(DialogResult.No))
 				doc.CloseDockSite();
 			Assert.False(doc.Visible);
-			Assert.DoesNotContain(doc, AppHost.P0().Cast<DocumentForm>());
+			Assert.DoesNotContain(doc, AppHost.OpenEditors.Cast<DocumentForm>());
 			Assert.Equal("keep\n", File.ReadAllText(doc.FileName));
 		}
 

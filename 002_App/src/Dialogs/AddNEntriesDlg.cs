@@ -516,7 +516,7 @@ namespace Dialogs
 
         private void OnTreeAfterLabelEdit(object sender, System.Windows.Forms.NodeLabelEditEventArgs e)
         {
-            if (!Workbench.Lab.TextUtil.B33(e.Label) && !e.CancelEdit)
+            if (!Workbench.Lab.TextUtil.IsEmpty(e.Label) && !e.CancelEdit)
             {
                 // If this item is the "Enter New Item" item then add a new
                 // checked item and keep the "Enter New Item" item.
@@ -542,7 +542,7 @@ namespace Dialogs
                     }
                 }
             }
-            else if (Workbench.Lab.TextUtil.B33(e.Label))
+            else if (Workbench.Lab.TextUtil.IsEmpty(e.Label))
             {
                 e.CancelEdit = true;
             }

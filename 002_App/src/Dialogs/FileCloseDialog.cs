@@ -102,7 +102,7 @@ namespace Dialogs
 				}
 			}
 
-			if (TextUtil.B33(yesLabel))
+			if (TextUtil.IsEmpty(yesLabel))
 			{
 				yesButton.Text=Strings.GetString("Label.Yes");
 			}
@@ -110,7 +110,7 @@ namespace Dialogs
 			{
 				yesButton.Text=yesLabel;
 			}
-			if (TextUtil.B33(noLabel))
+			if (TextUtil.IsEmpty(noLabel))
 			{
 				noButton.Text=Strings.GetString("Label.No");
 			}

@@ -100,7 +100,7 @@ namespace Dialogs
 			openFileDialog.RestoreDirectory=true;
 			// Menu items are added in the same order as folders in OnLoad, so the item index
 			// selects the matching entry.
-			openFileDialog.InitialDirectory=((FolderEntry) folders[mi.Index]).C31().ToString();
+			openFileDialog.InitialDirectory=((FolderEntry) folders[mi.Index]).Value.ToString();
 
 			if (openFileDialog.ShowDialog(this)==DialogResult.OK)
 			{
@@ -211,7 +211,7 @@ namespace Dialogs
 			EventHandler eh=new EventHandler(OnFolderSelected);
 			foreach (FolderEntry pair in folders)
 			{
-				folderMenu.MenuItems.Add(pair.A31(), eh);
+				folderMenu.MenuItems.Add(pair.Name, eh);
 			}
 		}
 
@@ -232,7 +232,7 @@ namespace Dialogs
 				string fileName=(string) filenames[i];
 				// The document folder is tested first, so a file that matches both folders gets
 				// the document-relative form.
-				if (!TextUtil.B33(DocumentDir) && PathHelper.B40(
+				if (!TextUtil.IsEmpty(DocumentDir) && PathHelper.B40(
 					fileName, DocumentDir))
 				{
 					// The +1 also drops the separator: with DocumentDir "C:\Proj",
@@ -270,7 +270,7 @@ namespace Dialogs
 			}
 			AddFolder(new FolderEntry(Strings.GetString("Text.ProgramDir"),
 				programDir));
-			if (TextUtil.B33(folderListPath))
+			if (TextUtil.IsEmpty(folderListPath))
 				return;
 
 			// Additional folders

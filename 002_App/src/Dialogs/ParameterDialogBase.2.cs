@@ -78,7 +78,7 @@ namespace Dialogs
 
         private ListViewItem AddItem(ValueTypeParameter parameter)
         {
-            ListViewItem item = new ListViewItem(new string[] { parameter.C50(), parameter.A50().ToString() });
+            ListViewItem item = new ListViewItem(new string[] { parameter.Name, parameter.TypeCode.ToString() });
             item.Tag = parameter;
             parameterList.Items.Add(item);
             return item;

@@ -57,9 +57,9 @@ namespace Dialogs
         private void OnParameterAfterLabelEdit(object sender, LabelEditEventArgs e)
         {
             ListViewItem t = parameterList.Items[e.Item];
-            // Any other outcome, a cancelled edit or a label for which TextUtil.B33 is true,
+            // Any other outcome, a cancelled edit or a label for which TextUtil.IsEmpty is true,
             // rejects the edit, so the old name stays.
-            if (t != null && !e.CancelEdit && !TextUtil.B33(e.Label))
+            if (t != null && !e.CancelEdit && !TextUtil.IsEmpty(e.Label))
             {
                 if (FindItem(e.Label, t) != null)
                 {
@@ -72,7 +72,7 @@ namespace Dialogs
                     ValueTypeParameter parameter = t.Tag as ValueTypeParameter;
                     if (parameter != null)
                     {
-                        parameter.D50(e.Label);
+                        parameter.Name = e.Label;
                     }
                 }
             }
@@ -92,7 +92,7 @@ namespace Dialogs
                 ValueTypeParameter parameter = t.Tag as ValueTypeParameter;
                 if (parameter != null)
                 {
-                    parameter.B50((TypeCode)typeComboBox.SelectedItem);
+                    parameter.TypeCode = (TypeCode)typeComboBox.SelectedItem;
                 }
                 // Column 1 shows the type name.
                 t.SubItems[1].Text = typeComboBox.SelectedItem.ToString();
@@ -105,12 +105,12 @@ namespace Dialogs
             if (parameterList.SelectedItems.Count == 1)
             {
                 ListViewItem t = parameterList.SelectedItems[0];
-                // The name column gets null and the type column gets the parameter's A50(). Any
+                // The name column gets null and the type column gets the parameter's TypeCode. Any
                 // other count of selected rows hides the type box.
                 columnEditor.SetValues(new object[]
                 {
                     null,
-                    (t.Tag as ValueTypeParameter).A50()
+                    (t.Tag as ValueTypeParameter).TypeCode
                 });
             }
             else
@@ -134,7 +134,7 @@ namespace Dialogs
                 {
                     // Rows without a ValueTypeParameter add nothing. The total shows in decimal
                     // and hex: 4 + 8 + 2 gives 14 and "E".
-                    totalSize += Y0.A34(parameter.A50());
+                    totalSize += TypeCodeInfo.SizeOf(parameter.TypeCode);
                 }
             }
             sizeLabel.Text = String.Format(Strings.GetString("StructDlg.StructSize"), totalSize, totalSize.ToString("X"));

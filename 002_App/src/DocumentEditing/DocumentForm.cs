@@ -206,7 +206,7 @@ namespace DocumentEditing
       if (modified)
       {
         string ff = AppHost.FileFilters.BuildEditorFilter(this);
-        if (!TextUtil.B33(ff))
+        if (!TextUtil.IsEmpty(ff))
         {
           using (FileCloseDialog dlg = new FileCloseDialog())
           {
@@ -224,7 +224,7 @@ namespace DocumentEditing
     protected override void OnClosed(EventArgs e)
     {
       // remove itself from Documents collection on close:
-      AppHost.P0().ArrayList.Remove(this);
+      AppHost.OpenEditors.ArrayList.Remove(this);
       base.OnClosed(e);
     }
 
@@ -265,7 +265,7 @@ namespace DocumentEditing
           string newFileName = null;
           newFileName = AppHost.ShowOpenOrSaveDialog(filePath, supFormats, 
             FileAccess.Write, false);
-          if (!TextUtil.B33(newFileName))
+          if (!TextUtil.IsEmpty(newFileName))
           {
             filePath = newFileName;
             saveFile = true;
@@ -487,7 +487,7 @@ namespace DocumentEditing
         if (!saveFormatsChecked)
         {
           string ff = AppHost.FileFilters.BuildEditorFilter(this);
-          hasSaveFormats = !TextUtil.B33(ff);
+          hasSaveFormats = !TextUtil.IsEmpty(ff);
           saveFormatsChecked = true;
         }
         // A copy is blocked only when its path is also locked. Saving is always disabled while a
@@ -507,7 +507,7 @@ namespace DocumentEditing
         statusText = value;
         // The text reaches the status bar only while this document is the active one; otherwise it
         // is just stored.
-        if (AppHost.R0() == this)
+        if (AppHost.ActiveEditor == this)
           AppHost.MainWindow.F28(value);
       }
     }
@@ -519,7 +519,7 @@ namespace DocumentEditing
       set
       {
         hintText = value;
-        if (AppHost.R0() == this)
+        if (AppHost.ActiveEditor == this)
           AppHost.MainWindow.J28(value);
       }
     }
@@ -530,7 +530,7 @@ namespace DocumentEditing
       dockSite.DockAreas = WeifenLuo.WinFormsUI.Docking.DockAreas.Document;
       dockSite.ShowHint = WeifenLuo.WinFormsUI.Docking.DockState.Document;
       // adding itself into open-documents list:
-      AppHost.P0().ArrayList.Add(this);
+      AppHost.OpenEditors.ArrayList.Add(this);
       // notify manager to attach events
       DocumentEvents.Attach(this);
     }
@@ -597,7 +597,7 @@ namespace DocumentEditing
     {
       base.RequestCommandSets(names);
       // Menus and toolbars are merged only for the active document, and only when the host exists.
-      if ((AppHost.Instance != null) && (this == AppHost.R0()))
+      if ((AppHost.Instance != null) && (this == AppHost.ActiveEditor))
       {
         MenuToolBarMerger.UpdateMainMenu(AppHost.MainWindow, this);
         MenuToolBarMerger.UpdateToolBar(this);

@@ -231,24 +231,6 @@ namespace Workbench.Lab
 			return activeEditor;
 		}
 
-		/// <summary>Gets the active document.</summary>
-		public static DocumentForm R0()
-		{
-			return activeEditor;
-		}
-
-		/// <summary>Gets the open documents.</summary>
-		public static DocumentCollection P0()
-		{
-			return openEditors;
-		}
-
-		/// <summary>Gets the registered command sets.</summary>
-		internal static ProviderCollection N0()
-		{
-			return commandSets;
-		}
-
 		#endregion
 	}
 }

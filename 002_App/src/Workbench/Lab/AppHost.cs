@@ -650,7 +650,7 @@ namespace Workbench.Lab
 		/// if not, or if the window could not be spawned.</returns>
 		public static ToolPane OpenToolWindow(string name)
 		{
-			ToolPane wnd = ToolWindows.C5(name);
+			ToolPane wnd = ToolWindows[name];
 			if (wnd != null) {
 				wnd.Show2();
 			}

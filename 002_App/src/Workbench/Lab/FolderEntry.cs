@@ -45,21 +45,5 @@ namespace Workbench.Lab
 		{
 			return value;
 		}
-
-		/// <summary>
-		/// The text of the entry's menu item.
-		/// </summary>
-		public string A31()
-		{
-			return name;
-		}
-
-		/// <summary>
-		/// The value; for a folder shortcut its ToString() is the folder path.
-		/// </summary>
-		public object C31()
-		{
-			return value;
-		}
 	}
 }

@@ -19,12 +19,6 @@ namespace Workbench.Lab
 			return s == null || s.Length == 0;
 		}
 
-		/// <summary>True for a null or empty string.</summary>
-		internal static bool B33(string s)
-		{
-			return IsEmpty(s);
-		}
-
 		/// <summary>Builds one "description (pattern)|pattern" entry of a file dialog filter.</summary>
 		internal static string BuildFileFilter(string description, string extensions)
 		{
@@ -90,11 +84,6 @@ namespace Workbench.Lab
 	internal sealed class TextChecks
 	{
 		private TextChecks() {}
-
-		internal static bool B33(string s)
-		{
-			return TextUtil.IsEmpty(s);
-		}
 
 		/// <summary>True when the text is not empty and holds digits only.</summary>
 		internal static bool IsDigit(string s)

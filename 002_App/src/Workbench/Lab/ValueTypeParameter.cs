@@ -93,30 +93,6 @@ namespace Workbench.Lab
 			}
 		}
 
-		/// <summary>Gets the type code; see <see cref="TypeCode"/>.</summary>
-		public TypeCode A50()
-		{
-			return TypeCode;
-		}
-
-		/// <summary>Sets the type code; see <see cref="TypeCode"/>.</summary>
-		public void B50(TypeCode value)
-		{
-			TypeCode = value;
-		}
-
-		/// <summary>Gets the parameter name.</summary>
-		public string C50()
-		{
-			return Name;
-		}
-
-		/// <summary>Sets the parameter name.</summary>
-		public void D50(string value)
-		{
-			Name = value;
-		}
-
 		#endregion
 
 		#region Methods

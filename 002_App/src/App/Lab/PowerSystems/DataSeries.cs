@@ -68,7 +68,7 @@ namespace App.Lab.PowerSystems
 
         if (changed)
         {
-          if (TextChecks.B33(value))
+          if (TextUtil.IsEmpty(value))
           {
             throw new ArgumentException("The name cannot be an empty string.");
           }
@@ -279,7 +279,7 @@ namespace App.Lab.PowerSystems
     internal string GetAxisTitle()
     {
       // When the unit is empty, only the name is used, with no format wrapper.
-      if (TextChecks.B33(this.unit))
+      if (TextUtil.IsEmpty(this.unit))
       {
         return this.Name;
       }

@@ -223,7 +223,7 @@ namespace App.Lab.PowerSystems
 
 		static CodeTypeReference ArgType(ValueTypeParameter p, bool array)
 		{
-			Type t = Y0.B34(p.TypeCode);
+			Type t = TypeCodeInfo.SystemType(p.TypeCode);
 			return array ? new CodeTypeReference(t.MakeArrayType()) : new CodeTypeReference(t);
 		}
 

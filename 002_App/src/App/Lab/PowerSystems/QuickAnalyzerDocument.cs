@@ -169,11 +169,11 @@ namespace App.Lab.PowerSystems
             {
                 ValueTypeParameter p = this.builder.M23()[i];
 
-                sbDesc.AppendFormat("{0} ({1}[]), ", p.C50(), Y0.B34(p.A50()).Name);
+                sbDesc.AppendFormat("{0} ({1}[]), ", p.Name, TypeCodeInfo.SystemType(p.TypeCode).Name);
 
                 if (useIndex)
                 {
-                    sbVal.AppendFormat("{0} ({1}), ", p.C50(), Y0.B34(p.A50()).Name);
+                    sbVal.AppendFormat("{0} ({1}), ", p.Name, TypeCodeInfo.SystemType(p.TypeCode).Name);
                 }
             }
 

@@ -64,7 +64,7 @@ namespace App.Lab.PowerSystems
       {
         get
         {
-          if (!Workbench.Lab.TextChecks.B33(series.Unit))
+          if (!Workbench.Lab.TextUtil.IsEmpty(series.Unit))
           {
             return string.Format("{0} ({1})", series.Name, series.Unit);
           }

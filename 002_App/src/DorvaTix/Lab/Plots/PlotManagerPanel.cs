@@ -106,7 +106,7 @@ namespace DorvaTix.Lab.Plots
 			// The plot pane is looked up again each time the panel is shown, because the active
 			// pane may have changed while it was hidden.
 			if(Visible){
-				plotPane = AppHost.R0() as PlotGroupPane;
+				plotPane = AppHost.ActiveEditor as PlotGroupPane;
 				HookDocumentEvents(true);
 				Refresh();
 			}else

@@ -258,7 +258,7 @@ namespace MenuReaders.Lab.Forms
         internal static ActionItem FindItem(string id)
         {
             string[] ids = id.Split('.');
-            ProviderTypeInfo reg = AppHost.N0().InnerList[ids[0]] as ProviderTypeInfo;
+            ProviderTypeInfo reg = AppHost.CommandSets.InnerList[ids[0]] as ProviderTypeInfo;
             if (reg != null)
                 return reg.Provider.CommandSet.GetCommandByName(ids[1]);
             return null;

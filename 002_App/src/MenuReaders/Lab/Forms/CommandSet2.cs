@@ -364,7 +364,7 @@ namespace MenuReaders.Lab.Forms
         /// <returns><b>True</b> if successful.</returns>
         public bool MatchesContext(string context)
         {
-            if (!TextUtil.B33(context))
+            if (!TextUtil.IsEmpty(context))
             {
                 // The search is a plain substring test on the wrapped list, so a context name that
                 // is part of a listed name also matches unless the caller adds the commas.
@@ -947,7 +947,7 @@ namespace MenuReaders.Lab.Forms
                 actionItem.EnabledChanged += OnEnabledChanged;
                 actionItem.VisibleChanged += OnVisibleChanged;
             }
-            if (!TextUtil.B33(mi.Caption))
+            if (!TextUtil.IsEmpty(mi.Caption))
             {
                 base.Text = mi.Caption;
             }

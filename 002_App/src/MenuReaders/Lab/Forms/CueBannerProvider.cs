@@ -66,7 +66,7 @@ namespace MenuReaders.Lab.Forms {
             internal ObjectExtender(Control control, string label) {
                 this.label = label;
                 // Text the control already holds counts as its own text, not as the hint.
-                modified = !TextUtil.B33(control.Text);
+                modified = !TextUtil.IsEmpty(control.Text);
                 // An unfocused control shows the hint straight away, by running the same code as
                 // losing focus.
                 if (!control.Focused) {
@@ -76,7 +76,7 @@ namespace MenuReaders.Lab.Forms {
                 ComboBox comboBox = control as ComboBox;
                 // An empty label removes every handler. The -= calls have no effect if nothing was
                 // attached.
-                if (TextUtil.B33(label)) {
+                if (TextUtil.IsEmpty(label)) {
                     control.Enter -= new EventHandler(Control_Enter);
                     control.Leave -= new EventHandler(Control_Leave);
                     control.KeyDown -= new KeyEventHandler(Control_KeyDown);
@@ -163,7 +163,7 @@ namespace MenuReaders.Lab.Forms {
                 if (control != null) {
                     // A control that was never edited counts as empty even if it has text, so the
                     // hint comes back.
-                    isEmpty = (TextUtil.B33(control.Text) || (modified == false));
+                    isEmpty = (TextUtil.IsEmpty(control.Text) || (modified == false));
                     if (isEmpty) {
                         control.Text = label;
                         control.ForeColor = SystemColors.GrayText;

@@ -57,10 +57,10 @@ namespace MenuReaders.Lab.Forms {
             if (x != null && y != null) {
                 int result;
 
-                // When both column-0 texts satisfy TextUtil.B33, the items are ordered by
+                // When both column-0 texts satisfy TextUtil.IsEmpty, the items are ordered by
                 // ImageIndex. For example, indexes 3 and 1 give 2, and that becomes -2 when the
                 // order is reversed.
-                if ((mColumn == 0) && TextUtil.B33(item1.Text) && TextUtil.B33(item2.Text)) {
+                if ((mColumn == 0) && TextUtil.IsEmpty(item1.Text) && TextUtil.IsEmpty(item2.Text)) {
                     result = item1.ImageIndex - item2.ImageIndex;
                 } else {
                     result = OnCompare(item1, item2);

@@ -192,7 +192,7 @@ namespace MenuReaders.Lab.Forms {
 			// itself a document form.
 			if(e.KeyCode == Keys.Escape) {
 				DocumentForm a = this.creator as DocumentForm;
-				DocumentForm b = AppHost.R0();
+				DocumentForm b = AppHost.ActiveEditor;
 				if(a == null && b != null) {
 					b.ShowAndActivate();
 				}

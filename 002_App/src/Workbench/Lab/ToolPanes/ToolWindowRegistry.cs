@@ -146,12 +146,6 @@ namespace Workbench.Lab.ToolPanes
 			storage.Add(name, entry);
 		}
 
-		/// <summary>Gets the named tool pane, created and shown; null for an unknown name.</summary>
-		public ToolPane C5(string name)
-		{
-			return this[name];
-		}
-
 		#endregion
 
 		#region Properties

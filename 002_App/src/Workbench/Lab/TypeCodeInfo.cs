@@ -5,16 +5,16 @@ namespace Workbench.Lab
 	/// <summary>
 	/// Element sizes and types of the value-type codes a <see cref="ValueTypeParameter"/> accepts.
 	/// </summary>
-	public sealed class Y0
+	public sealed class TypeCodeInfo
 	{
-		private Y0()
+		private TypeCodeInfo()
 		{
 		}
 
 		/// <summary>
 		/// Gets the size in bytes of one element of the type; 0 for codes that are not value types.
 		/// </summary>
-		public static int A34(TypeCode typeCode)
+		public static int SizeOf(TypeCode typeCode)
 		{
 			switch (typeCode)
 			{
@@ -44,7 +44,7 @@ namespace Workbench.Lab
 		/// <summary>
 		/// Gets the system type of the type code.
 		/// </summary>
-		public static Type B34(TypeCode typeCode)
+		public static Type SystemType(TypeCode typeCode)
 		{
 			return ArrayUtil.CreateArray(typeCode, 0).GetType().GetElementType();
 		}
