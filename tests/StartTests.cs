@@ -64,7 +64,7 @@ namespace Relayer.Tests
 					MainForm main = AppHost.MainWindow;
 					seen.Add("visible=" + main.Visible);
 					seen.Add("menus=" + main.Menu.MenuItems.Count);
-					seen.Add("theme=" + main.L28.Theme.GetType().Name);
+					seen.Add("theme=" + main.DockPanel.Theme.GetType().Name);
 					seen.Add("size=" + main.Size.Width + "x" + main.Size.Height);
 					seen.Add("recent=" + string.Join("|", new List<string>(ToArray(AppHost.UserSettings.RecentFiles))));
 					if (file == null)

@@ -106,7 +106,7 @@ namespace Relayer.Tests
 			ToolPane pane = app.Ui(() => AppHost.OpenToolWindow("Properties"));
 			Assert.IsType<PropertiesWindow>(pane);
 			Assert.True(app.Ui(() => pane.Visible));
-			Assert.Same(AppHost.MainWindow.L28, pane.DockSite.DockPanel);
+			Assert.Same(AppHost.MainWindow.DockPanel, pane.DockSite.DockPanel);
 			Assert.Equal(DockState.DockRight, app.Ui(() => pane.DockSite.DockState));
 			Assert.NotNull(Find<PropertyGrid>(pane.DockSite));
 

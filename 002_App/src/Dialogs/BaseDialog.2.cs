@@ -24,7 +24,7 @@ namespace Dialogs
 			StartPosition = FormStartPosition.CenterParent;
 
 			graphics = CreateGraphics();
-			baseFontWidth = AppHost.MainWindow != null ? AppHost.MainWindow.i28()
+			baseFontWidth = AppHost.MainWindow != null ? AppHost.MainWindow.AverageCharWidth()
 				: (int) Math.Ceiling(graphics.MeasureString("x", Font).Width);
 		}
 	}

@@ -102,7 +102,7 @@ namespace Dialogs
 
 			// Refreshed before the relayout, because margins and button widths are derived from
 			// it.
-			baseFontWidth=AppHost.MainWindow.i28();
+			baseFontWidth=AppHost.MainWindow.AverageCharWidth();
 
 			SuspendLayout();
 			ResetFont();

@@ -118,7 +118,7 @@ namespace Dialogs
 		protected override void OnApplyLayout() {
 			// The sizes scale with font-derived units, so the layout follows the system font.
 			itemList.Width = BaseFontWidth * 20;
-			ComputeLayout(new Size(AppHost.MainWindow.h28() * 60, 15 * Font.Height));
+			ComputeLayout(new Size(AppHost.MainWindow.AverageCharWidth() * 60, 15 * Font.Height));
 		}
 
 		#endregion

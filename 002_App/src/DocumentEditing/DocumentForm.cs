@@ -111,7 +111,7 @@ namespace DocumentEditing
       {
         // On any failure the error is shown in the status bar, the half-built window is disposed,
         // the pending recent-list entry is dropped and the caller gets a DocumentException.
-        AppHost.MainWindow.F28(ex.Message);
+        AppHost.MainWindow.SetStatusText(ex.Message);
         RecentListPending = false;
         DockSite.Dispose();
         Dispose(); 
@@ -189,7 +189,7 @@ namespace DocumentEditing
       base.OnClosing(e);
       // While the main window is shutting down this window does not prompt, so unsaved changes are
       // not asked about here.
-      if (!AppHost.MainWindow.E28) // if main window is not closing, save changes if any
+      if (!AppHost.MainWindow.IsClosing) // if main window is not closing, save changes if any
       {
         PromptSaveChanges(); // ask/save if modified
         if (modified)
@@ -508,7 +508,7 @@ namespace DocumentEditing
         // The text reaches the status bar only while this document is the active one; otherwise it
         // is just stored.
         if (AppHost.ActiveEditor == this)
-          AppHost.MainWindow.F28(value);
+          AppHost.MainWindow.SetStatusText(value);
       }
     }
 
@@ -520,7 +520,7 @@ namespace DocumentEditing
       {
         hintText = value;
         if (AppHost.ActiveEditor == this)
-          AppHost.MainWindow.J28(value);
+          AppHost.MainWindow.SetHintText(value);
       }
     }
 

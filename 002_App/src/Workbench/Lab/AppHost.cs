@@ -616,7 +616,7 @@ namespace Workbench.Lab
 				MessageBoxButtons.OK, MessageBoxIcon.Error);
 			// Besides the message box, each of these helpers also passes the text to the main
 			// window. MainWindow must be set before they are called.
-			MainWindow.F28(message);
+			MainWindow.SetStatusText(message);
 		}
 
 
@@ -627,7 +627,7 @@ namespace Workbench.Lab
 		{
 			MessageBox.Show(message, Application.ProductName,
 				MessageBoxButtons.OK, MessageBoxIcon.Warning);
-			MainWindow.F28(message);
+			MainWindow.SetStatusText(message);
 		}
 
 
@@ -638,7 +638,7 @@ namespace Workbench.Lab
 		{
 			MessageBox.Show(message, Application.ProductName,
 				MessageBoxButtons.OK, MessageBoxIcon.Information);
-			MainWindow.F28(message);
+			MainWindow.SetStatusText(message);
 		}
 
 
@@ -833,7 +833,7 @@ namespace Workbench.Lab
 						}
 						// The array that is formatted still holds null entries for files that were
 						// already open.
-						MainWindow.F28(String.Format(Strings.GetString("Text.Loading"), (object[]) fileNames));
+						MainWindow.SetStatusText(String.Format(Strings.GetString("Text.Loading"), (object[]) fileNames));
 						
 						// Load it
 						editor.OpenFiles(files);
@@ -874,7 +874,7 @@ namespace Workbench.Lab
 				}
 			}
 
-			MainWindow.F28(String.Format(Strings.GetString("Text.Loading"), fileName));
+			MainWindow.SetStatusText(String.Format(Strings.GetString("Text.Loading"), fileName));
 			
 			FileEditor editor = null;
 			if (fh != null) {

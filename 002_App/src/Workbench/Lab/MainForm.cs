@@ -97,43 +97,37 @@ namespace Workbench.Lab
 		}
 
 		/// <summary>Gets whether the main window is closing.</summary>
-		public bool E28
+		public bool IsClosing
 		{
 			get { return closing; }
 		}
 
 		/// <summary>Shows a text in the status bar.</summary>
-		public void F28(string text)
+		public void SetStatusText(string text)
 		{
 			textPanel.Text = text;
 		}
 
-		/// <summary>Shows a text in the status bar.</summary>
-		public void SetStatusText(string text)
-		{
-			F28(text);
-		}
-
 		/// <summary>Shows a hint in the status bar.</summary>
-		public void J28(string text)
+		public void SetHintText(string text)
 		{
 			hintPanel.Text = text;
 		}
 
 		/// <summary>Gets the dock panel.</summary>
-		public DockPanel L28
+		public DockPanel DockPanel
 		{
 			get { return dockPanel; }
 		}
 
 		/// <summary>Gets whether child windows open maximized.</summary>
-		public bool N28()
+		public bool IsMdiChildMaximized()
 		{
 			return AppHost.UserSettings.MdiChildState == FormWindowState.Maximized;
 		}
 
 		/// <summary>Sets whether child windows open maximized.</summary>
-		public void O28(bool maximized)
+		public void SetMdiChildMaximized(bool maximized)
 		{
 			AppHost.UserSettings.MdiChildState = maximized ? FormWindowState.Maximized : FormWindowState.Normal;
 		}
@@ -142,23 +136,17 @@ namespace Workbench.Lab
 		/// Called when a pane's dock state changes: a pane that leaves the view stops being the
 		/// active one.
 		/// </summary>
-		public void P28(ToolPane pane, EventArgs e)
+		public void OnPaneDockStateChanged(ToolPane pane, EventArgs e)
 		{
 			if (!pane.Visible && pane == AppHost.activeWindow)
 				SetActiveWindow(null);
 		}
 
 		/// <summary>Gets the average character width of the window font.</summary>
-		public int i28()
+		public int AverageCharWidth()
 		{
 			const string sample = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
 			return (TextRenderer.MeasureText(sample, Font).Width + sample.Length / 2) / sample.Length;
-		}
-
-		/// <summary>Gets the width unit of dialog contents.</summary>
-		public int h28()
-		{
-			return i28();
 		}
 
 		#endregion
@@ -214,8 +202,8 @@ namespace Workbench.Lab
 			AppHost.activeEditor = editor;
 			MenuToolBarMerger.UpdateMainMenu(this, editor);
 			MenuToolBarMerger.UpdateToolBar(editor);
-			F28(editor != null ? editor.StatusText : null);
-			J28(editor != null ? editor.HintText : null);
+			SetStatusText(editor != null ? editor.StatusText : null);
+			SetHintText(editor != null ? editor.HintText : null);
 		}
 
 		#endregion
@@ -238,7 +226,7 @@ namespace Workbench.Lab
 			if (e.Cancel)
 				return;
 			// Unsaved documents are asked about once here; the documents then close without
-			// asking again because E28 is set.
+			// asking again because IsClosing is set.
 			DocumentForm[] savable = AppHost.OpenEditors.GetSavableItems();
 			if (savable.Length != 0)
 			{

@@ -60,7 +60,7 @@ namespace MenuReaders.Lab.Forms {
 		}
 
 		internal void ShowDocked() {
-			DockPanel a = AppHost.MainWindow.L28;
+			DockPanel a = AppHost.MainWindow.DockPanel;
 			// With system child-window document style, document windows (or new ones hinted as
 			// documents) are shown as child windows rather than dock panel content.
 			if(a.DocumentStyle == DocumentStyle.SystemMdi &&
@@ -95,7 +95,7 @@ namespace MenuReaders.Lab.Forms {
 				if(filter == null) {
 					filter = new MonoActivation();
 					Application.AddMessageFilter(filter);
-					AppHost.MainWindow.L28.ContentRemoved += ContentRemoved;
+					AppHost.MainWindow.DockPanel.ContentRemoved += ContentRemoved;
 				}
 				if(window.creator != null && AppHost.MainWindow != null) {
 					// A document window is also the active document (the dock panel's
@@ -150,8 +150,8 @@ namespace MenuReaders.Lab.Forms {
 
 		private void ShowAsMdiChild() {
 			MainForm a = AppHost.MainWindow;
-			bool b = a.N28();
-			a.O28(b);
+			bool b = a.IsMdiChildMaximized();
+			a.SetMdiChildMaximized(b);
 			// The maximised state is shared across child windows, so the new one follows it.
 			base.WindowState = b ? FormWindowState.Maximized : FormWindowState.Normal;
 			base.MdiParent = a;
@@ -207,10 +207,10 @@ namespace MenuReaders.Lab.Forms {
 				// 61488 is SC_MAXIMIZE; 61728 (SC_RESTORE) and 61472 (SC_MINIMIZE) clear the
 				// shared maximised state.
 				if(a == 61488) {
-					AppHost.MainWindow.O28(true);
+					AppHost.MainWindow.SetMdiChildMaximized(true);
 				}
 				else if(a == 61728 || a == 61472) {
-					AppHost.MainWindow.O28(false);
+					AppHost.MainWindow.SetMdiChildMaximized(false);
 				}
 			}
 			base.WndProc(ref m);

@@ -148,7 +148,7 @@ namespace Workbench.Lab.ToolPanes {
                 dockForm.ResetFont();
             }
             OnDockStateChanged(e);
-            AppHost.MainWindow.P28(this,e);
+            AppHost.MainWindow.OnPaneDockStateChanged(this,e);
         }
         protected virtual void OnCreateControls(DockContent dockSite) {
         }
@@ -232,7 +232,7 @@ namespace Workbench.Lab.ToolPanes {
             // An MDI child must be re-shown in the main dock panel; otherwise setting VisibleState
             // is enough.
             if(dockForm.IsMdiChild) {
-                dockForm.ShowInDockPanel(AppHost.MainWindow.L28,state);
+                dockForm.ShowInDockPanel(AppHost.MainWindow.DockPanel,state);
             } else {
                 dockForm.VisibleState=state;
             }
