@@ -170,7 +170,7 @@ namespace Dialogs
         {
             base.OnLoad(e);
 
-            NativeMethods.C35(tree);
+            NativeMethods.SetExplorerTheme(tree);
         }
 
         private void OnSelectionRemoving(object sender, System.ComponentModel.CancelEventArgs e)
@@ -437,7 +437,7 @@ namespace Dialogs
 
             // A missing file is skipped but still advances the index, so the position in the path
             // list decides how its categories are treated.
-            foreach (var path in Workbench.Lab.PathHelper.A40(fileName))
+            foreach (var path in Workbench.Lab.PathHelper.GetListFilePaths(fileName))
             {
                 if (File.Exists(path))
                 {

@@ -13,8 +13,8 @@ namespace Dialogs
 		public AsmRefDialog()
 		{
 			// File filters
-			FileFilter=TextUtil.F33("Text.DllFiles", "*.dll")+
-				"|"+TextUtil.F33("Text.ExeFiles", "*.exe");
+			FileFilter=TextUtil.BuildFileFilterFromKey("Text.DllFiles", "*.dll")+
+				"|"+TextUtil.BuildFileFilterFromKey("Text.ExeFiles", "*.exe");
 
 			// The prompt
 			Prompt=Strings.GetString("AsmRefDlg.Prompt");
@@ -40,7 +40,7 @@ namespace Dialogs
 			for (int i=0; i<count; i++)
 			{
 				string fileName=(string) filenames[i];
-				if (PathHelper.B40(fileName, AppHost.DotNetDirectory))
+				if (PathHelper.IsInDirectory(fileName, AppHost.DotNetDirectory))
 				{
 					// Only the file name is kept, e.g. "System.dll".
 					filenames[i]=Path.GetFileName(fileName);

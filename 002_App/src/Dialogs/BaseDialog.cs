@@ -268,7 +268,7 @@ namespace Dialogs
 				x+=step;
 			}
 
-			int lineCount=TextUtil.G33(promptLabel.Text);
+			int lineCount=TextUtil.CountLines(promptLabel.Text);
 			// Overrides the height set by Prompt: lineCount lines plus half a line.
 			promptLabel.Height=lineCount*lineHeight+lineHeight/2;
 

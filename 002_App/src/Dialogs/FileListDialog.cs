@@ -48,7 +48,7 @@ namespace Dialogs
 
 			// Add the file choosing dialog
 			openFileDialog=new OpenFileDialog();
-			openFileDialog.Filter=TextUtil.F33("Text.AllFiles", "*.*");
+			openFileDialog.Filter=TextUtil.BuildFileFilterFromKey("Text.AllFiles", "*.*");
 			openFileDialog.Multiselect=true;
 			openFileDialog.RestoreDirectory=true;
 
@@ -232,7 +232,7 @@ namespace Dialogs
 				string fileName=(string) filenames[i];
 				// The document folder is tested first, so a file that matches both folders gets
 				// the document-relative form.
-				if (!TextUtil.IsEmpty(DocumentDir) && PathHelper.B40(
+				if (!TextUtil.IsEmpty(DocumentDir) && PathHelper.IsInDirectory(
 					fileName, DocumentDir))
 				{
 					// The +1 also drops the separator: with DocumentDir "C:\Proj",
@@ -240,7 +240,7 @@ namespace Dialogs
 					filenames[i]=fileName.Substring(
 						DocumentDir.Length+1);
 				}
-				else if (PathHelper.B40(fileName, programDir))
+				else if (PathHelper.IsInDirectory(fileName, programDir))
 				{
 					// The separator is kept, e.g. "$(ProgramDir)\x.dll".
 					filenames[i]="$(ProgramDir)"+
@@ -274,7 +274,7 @@ namespace Dialogs
 				return;
 
 			// Additional folders
-			foreach (string listFile in PathHelper.A40(folderListPath))
+			foreach (string listFile in PathHelper.GetListFilePaths(folderListPath))
 			{
 				// Missing list files are skipped without notice.
 				if (!File.Exists(listFile))

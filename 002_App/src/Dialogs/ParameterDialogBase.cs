@@ -19,7 +19,7 @@ namespace Dialogs
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            NativeMethods.C35(parameterList);
+            NativeMethods.SetExplorerTheme(parameterList);
         }
 
         protected override void OnVisibleChanged(EventArgs e)

@@ -194,7 +194,7 @@ namespace DocumentEditing
 		protected override void OnDockStateChanged(EventArgs e)
 		{
 			base.OnDockStateChanged(e);
-			NativeMethods.ApplyTreeViewStyle(fragmentsTree);
+			NativeMethods.SetExplorerTheme(fragmentsTree);
 		}
 
 		#region DocumentForm overrides

@@ -470,7 +470,7 @@ namespace Workbench.Lab
 		/// Packs a bit array into bytes, 8 bits per byte with the lowest bit first, as
 		/// <see cref="ReadBitArray"/> reads them.
 		/// </summary>
-		public static byte[] I4(BitArray bits)
+		public static byte[] BitArrayToBytes(BitArray bits)
 		{
 			byte[] bytes = new byte[(bits.Length + 7) / 8];
 			bits.CopyTo(bytes, 0);

@@ -17,49 +17,49 @@ namespace Workbench.Lab
 
 		/// <summary>MENUITEMINFO.</summary>
 		[StructLayout(LayoutKind.Sequential)]
-		internal struct a0
+		internal struct MENUITEMINFO
 		{
-			public uint A37;		// cbSize
-			public uint B37;		// fMask
-			public uint C37;		// fType
-			public uint D37;		// fState
-			public uint E37;		// wID
-			public IntPtr F37;		// hSubMenu
-			public IntPtr G37;		// hbmpChecked
-			public IntPtr H37;		// hbmpUnchecked
-			public IntPtr I37;		// dwItemData
-			public IntPtr J37;		// dwTypeData
-			public uint K37;		// cch
-			public int L37;			// hbmpItem
+			public uint cbSize;
+			public uint fMask;
+			public uint fType;
+			public uint fState;
+			public uint wID;
+			public IntPtr hSubMenu;
+			public IntPtr hbmpChecked;
+			public IntPtr hbmpUnchecked;
+			public IntPtr dwItemData;
+			public IntPtr dwTypeData;
+			public uint cch;
+			public int hbmpItem;
 		}
 
 		/// <summary>MENUINFO.</summary>
 		[StructLayout(LayoutKind.Sequential)]
-		internal struct b0
+		internal struct MENUINFO
 		{
-			public int A38;			// cbSize
-			public int B38;			// fMask
-			public int C38;			// dwStyle
-			public int D38;			// cyMax
-			public IntPtr E38;		// hbrBack
-			public int F38;			// dwContextHelpID
-			public IntPtr G38;		// dwMenuData
+			public int cbSize;
+			public int fMask;
+			public int dwStyle;
+			public int cyMax;
+			public IntPtr hbrBack;
+			public int dwContextHelpID;
+			public IntPtr dwMenuData;
 		}
 
 		/// <summary>TBBUTTONINFO.</summary>
 		[StructLayout(LayoutKind.Sequential)]
-		internal struct Z0
+		internal struct TBBUTTONINFO
 		{
-			public int A36;			// cbSize
-			public int B36;			// dwMask
-			public int C36;			// idCommand
-			public int D36;			// iImage
-			public byte E36;		// fsState
-			public byte F36;		// fsStyle
-			public short G36;		// cx
-			public IntPtr H36;		// lParam
-			public IntPtr I36;		// pszText
-			public int J36;			// cchText
+			public int cbSize;
+			public int dwMask;
+			public int idCommand;
+			public int iImage;
+			public byte fsState;
+			public byte fsStyle;
+			public short cx;
+			public IntPtr lParam;
+			public IntPtr pszText;
+			public int cchText;
 		}
 
 		[DllImport("user32.dll", EntryPoint = "FindWindow", CharSet = CharSet.Auto)]
@@ -69,13 +69,13 @@ namespace Workbench.Lab
 		[DllImport("user32.dll", EntryPoint = "ShowWindow")]
 		static extern bool ShowWindowW(IntPtr hWnd, int cmd);
 		[DllImport("user32.dll", EntryPoint = "SetMenuItemInfo")]
-		static extern bool SetMenuItemInfoW(IntPtr hMenu, uint pos, bool byPosition, ref a0 info);
+		static extern bool SetMenuItemInfoW(IntPtr hMenu, uint pos, bool byPosition, ref MENUITEMINFO info);
 		[DllImport("user32.dll", EntryPoint = "SetMenuInfo")]
-		static extern bool SetMenuInfoW(IntPtr hMenu, ref b0 info);
+		static extern bool SetMenuInfoW(IntPtr hMenu, ref MENUINFO info);
 		[DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
 		static extern bool DeleteObjectW(IntPtr hObject);
 		[DllImport("user32.dll", EntryPoint = "SendMessage")]
-		static extern IntPtr SendMessageW(IntPtr hWnd, int msg, int wParam, ref Z0 lParam);
+		static extern IntPtr SendMessageW(IntPtr hWnd, int msg, int wParam, ref TBBUTTONINFO lParam);
 		[DllImport("uxtheme.dll", EntryPoint = "SetWindowTheme", CharSet = CharSet.Unicode)]
 		static extern int SetWindowThemeW(IntPtr hWnd, string appName, string idList);
 
@@ -94,12 +94,12 @@ namespace Workbench.Lab
 			return isWindows && ShowWindowW(hWnd, cmd);
 		}
 
-		internal static bool SetMenuItemInfo(IntPtr hMenu, uint pos, bool byPosition, ref a0 info)
+		internal static bool SetMenuItemInfo(IntPtr hMenu, uint pos, bool byPosition, ref MENUITEMINFO info)
 		{
 			return isWindows && SetMenuItemInfoW(hMenu, pos, byPosition, ref info);
 		}
 
-		internal static bool SetMenuInfo(IntPtr hMenu, ref b0 info)
+		internal static bool SetMenuInfo(IntPtr hMenu, ref MENUINFO info)
 		{
 			return isWindows && SetMenuInfoW(hMenu, ref info);
 		}
@@ -111,7 +111,7 @@ namespace Workbench.Lab
 			return isWindows && DeleteObjectW(hObject);
 		}
 
-		internal static IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, ref Z0 lParam)
+		internal static IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, ref TBBUTTONINFO lParam)
 		{
 			return isWindows ? SendMessageW(hWnd, msg, wParam, ref lParam) : IntPtr.Zero;
 		}
@@ -129,20 +129,10 @@ namespace Workbench.Lab
 		/// <summary>
 		/// Gives a list or tree control the system's explorer look (Windows Vista and later).
 		/// </summary>
-		internal static void C35(Control control)
+		internal static void SetExplorerTheme(Control control)
 		{
 			if (isWindows && Environment.OSVersion.Version.Major >= 6)
 				SetWindowThemeW(control.Handle, "explorer", null);
-		}
-
-		internal static void ApplyTreeViewStyle(TreeView treeView)
-		{
-			C35(treeView);
-		}
-
-		internal static void RefreshListView(ReorderableListView listView)
-		{
-			C35(listView);
 		}
 	}
 }

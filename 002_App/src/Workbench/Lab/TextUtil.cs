@@ -26,13 +26,13 @@ namespace Workbench.Lab
 		}
 
 		/// <summary>Builds a filter entry whose description is a string table key.</summary>
-		internal static string F33(string key, string pattern)
+		internal static string BuildFileFilterFromKey(string key, string pattern)
 		{
 			return BuildFileFilter(Strings.GetString(key), pattern);
 		}
 
 		/// <summary>Gets a tool tip from a caption: without mnemonic and trailing ellipsis.</summary>
-		internal static string C33(string text)
+		internal static string ToolTipFromCaption(string text)
 		{
 			text = RemoveMnemonic(text);
 			if (text != null && text.EndsWith("..."))
@@ -41,7 +41,7 @@ namespace Workbench.Lab
 		}
 
 		/// <summary>Counts the lines of a text; an empty text has none.</summary>
-		internal static int G33(string text)
+		internal static int CountLines(string text)
 		{
 			if (IsEmpty(text))
 				return 0;
@@ -105,7 +105,7 @@ namespace Workbench.Lab
 		private PathHelper() {}
 
 		/// <summary>True when the file lies in (or below) the directory; case is ignored.</summary>
-		internal static bool B40(string file, string dir)
+		internal static bool IsInDirectory(string file, string dir)
 		{
 			if (TextUtil.IsEmpty(file) || TextUtil.IsEmpty(dir))
 				return false;
@@ -118,14 +118,14 @@ namespace Workbench.Lab
 		/// <summary>True when the file lies below the "plugins" folder of the base directory.</summary>
 		internal static bool IsUnderPluginsDir(string file, string baseDir)
 		{
-			return B40(file, Path.Combine(baseDir, "plugins"));
+			return IsInDirectory(file, Path.Combine(baseDir, "plugins"));
 		}
 
 		/// <summary>
 		/// Expands a list file name: a rooted name as it is, a relative one first under the
 		/// application folder and then under the user's application data folder.
 		/// </summary>
-		internal static string[] A40(string listFile)
+		internal static string[] GetListFilePaths(string listFile)
 		{
 			ArrayList paths = new ArrayList();
 			string name = listFile.Replace('\\', Path.DirectorySeparatorChar);

@@ -92,7 +92,7 @@ namespace App.Lab.PowerSystems
         /// <param name="writer">The stream to which to write the data.</param>
         public override void WriteData(BinaryWriter writer)
         {
-            writer.Write(ArrayUtil.I4(bits));
+            writer.Write(ArrayUtil.BitArrayToBytes(bits));
         }
     }
 }

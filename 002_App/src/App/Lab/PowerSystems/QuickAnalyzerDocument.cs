@@ -55,7 +55,7 @@ namespace App.Lab.PowerSystems
         /// </summary>
         public void RegisterAnalyzer()
         {
-            string file = AppHost.ShowOpenOrSaveDialog(this.builder.I23(), TextUtil.F33("Text.DllFiles", "*.dll"), FileAccess.Write, true);
+            string file = AppHost.ShowOpenOrSaveDialog(this.builder.I23(), TextUtil.BuildFileFilterFromKey("Text.DllFiles", "*.dll"), FileAccess.Write, true);
 
             if (file != null)
             {

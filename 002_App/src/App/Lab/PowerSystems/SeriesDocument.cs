@@ -118,7 +118,7 @@ namespace App.Lab.PowerSystems
         protected override void OnDockStateChanged(EventArgs e)
         {
             base.OnDockStateChanged(e);
-            NativeMethods.RefreshListView(seriesList);
+            NativeMethods.SetExplorerTheme(seriesList);
         }
 
         /// <summary>

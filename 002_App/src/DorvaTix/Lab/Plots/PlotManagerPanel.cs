@@ -153,7 +153,7 @@ namespace DorvaTix.Lab.Plots
 		protected override void OnDockStateChanged(EventArgs e)
 		{
 			base.OnDockStateChanged (e);
-			NativeMethods.C35(plotList);
+			NativeMethods.SetExplorerTheme(plotList);
 		}
 
 		/// <summary>

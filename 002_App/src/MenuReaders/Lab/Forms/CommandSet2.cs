@@ -1153,9 +1153,9 @@ namespace MenuReaders.Lab.Forms
         }
         internal static void UpdateNativeMenu(Menu owner, bool propagate)
         {
-            NativeMethods.a0 miinfo = new NativeMethods.a0();
-            miinfo.A37 = (uint)Marshal.SizeOf(typeof(NativeMethods.a0));
-            miinfo.B37 = MIIM_BITMAP;
+            NativeMethods.MENUITEMINFO miinfo = new NativeMethods.MENUITEMINFO();
+            miinfo.cbSize = (uint)Marshal.SizeOf(typeof(NativeMethods.MENUITEMINFO));
+            miinfo.fMask = MIIM_BITMAP;
             // Major version above 5 is treated as the newer menu style, where per-item bitmaps are
             // used without forcing the menu style change made at the end.
             bool isXp = (Environment.OSVersion.Version.Major > 5);
@@ -1188,22 +1188,22 @@ namespace MenuReaders.Lab.Forms
                         {
                             if (isXp == false)
                             {
-                                miinfo.L37 = -1;
+                                miinfo.hbmpItem = -1;
                             }
                             else if (hasCommand)
                             {
-                                miinfo.L37 = (int)mi.actionItem.bitmapHandle;
+                                miinfo.hbmpItem = (int)mi.actionItem.bitmapHandle;
                             }
                             count++;
                         }
                         else if (hasCommand && mi.actionItem.Checked != null)
                         {
-                            miinfo.L37 = (int)mi.actionItem.bitmapHandle;
+                            miinfo.hbmpItem = (int)mi.actionItem.bitmapHandle;
                             count++;
                         }
                         else
                         {
-                            miinfo.L37 = 0;
+                            miinfo.hbmpItem = 0;
                         }
                         NativeMethods.SetMenuItemInfo(owner.Handle, pos, true, ref miinfo);
                     }
@@ -1221,12 +1221,12 @@ namespace MenuReaders.Lab.Forms
             // style, so menus without images keep their normal check column.
             if (isXp == false && count > 0)
             {
-                NativeMethods.b0 lpcmi = new NativeMethods.b0();
-                lpcmi.A38 = Marshal.SizeOf(typeof(NativeMethods.b0));
-                lpcmi.B38 = MIM_STYLE;
+                NativeMethods.MENUINFO lpcmi = new NativeMethods.MENUINFO();
+                lpcmi.cbSize = Marshal.SizeOf(typeof(NativeMethods.MENUINFO));
+                lpcmi.fMask = MIM_STYLE;
                 // The check column is dropped and check marks and bitmaps share one column, which
                 // is what the owner-drawn image and check rendering relies on.
-                lpcmi.C38 |= MNS_NOCHECK | MNS_CHECKORBMP;
+                lpcmi.dwStyle |= MNS_NOCHECK | MNS_CHECKORBMP;
                 NativeMethods.SetMenuInfo(owner.Handle, ref lpcmi);
             }
         }

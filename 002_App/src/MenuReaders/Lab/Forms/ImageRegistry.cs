@@ -199,10 +199,10 @@ namespace MenuReaders.Lab.Forms  {
         /// the native button width to the control's width, so the button reserves room for it.
         /// </summary>
         internal void ResizeChildControlsImpl() {
-            Workbench.Lab.NativeMethods.Z0 tbbi;
-            tbbi = new Workbench.Lab.NativeMethods.Z0();
-            tbbi.A36 = Marshal.SizeOf(tbbi);
-            tbbi.B36 = -2147483584;
+            Workbench.Lab.NativeMethods.TBBUTTONINFO tbbi;
+            tbbi = new Workbench.Lab.NativeMethods.TBBUTTONINFO();
+            tbbi.cbSize = Marshal.SizeOf(tbbi);
+            tbbi.dwMask = -2147483584;
             int i = 0;
             // The foreach casts each button to CommandButton, so a plain ToolBarButton in Buttons
             // throws InvalidCastException.
@@ -224,7 +224,7 @@ namespace MenuReaders.Lab.Forms  {
                                 if (btn.Type == ItemKind.DropDown) {
                                     ctl.Enabled = cmd.Enabled;
                                 }
-                                mToolTip.SetToolTip(ctl, Workbench.Lab.TextUtil.C33(btn.ToolTipText));
+                                mToolTip.SetToolTip(ctl, Workbench.Lab.TextUtil.ToolTipFromCaption(btn.ToolTipText));
                             }
                         }
                         if (cmd != null) {
@@ -233,7 +233,7 @@ namespace MenuReaders.Lab.Forms  {
                             ctl.Visible = true;
                         }
                         // The width is cast to short, so widths above 32767 pixels wrap around.
-                        tbbi.G36 = ((short)(ctl.Width));
+                        tbbi.cx = ((short)(ctl.Width));
                         if (Workbench.Lab.NativeMethods.SendMessage(Handle, TB_SETBUTTONINFO, i, ref tbbi) == IntPtr.Zero) {
                             // Without a native toolbar (Mono) a button is as wide as its text.
                             ReserveWidth(btn, ctl.Width);
