@@ -474,7 +474,7 @@ namespace Relayer.Tests
 			pane.CurrentViewMode = ViewMode.Split;
 
 			PlotManagerPanel manager = new PlotManagerPanel();
-			manager.Show2();
+			manager.Show();
 			WindowEvents.RaiseWindowActivated(pane, EventArgs.Empty);
 			Assert.Same(pane, manager.GetActivePlotGroup());
 			ListView list = manager.GetDockSite().Controls.OfType<ListView>().Single();

@@ -105,7 +105,7 @@ namespace DocumentEditing
         // freshly loaded document starts unmodified.
         Modified = false;
         OnOpened(EventArgs.Empty);
-        Show2();
+        Show();
       }
       catch (Exception ex)
       {

@@ -207,12 +207,6 @@ namespace Workbench.Lab
 			return activeWindow;
 		}
 
-		/// <summary>Gets the main window, which tells the active tool window.</summary>
-		public static MainForm GetCommands()
-		{
-			return mainWindow;
-		}
-
 		/// <summary>Gets the active document.</summary>
 		public static DocumentForm GetActiveDocument()
 		{

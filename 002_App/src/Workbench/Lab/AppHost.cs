@@ -652,7 +652,7 @@ namespace Workbench.Lab
 		{
 			ToolPane wnd = ToolWindows[name];
 			if (wnd != null) {
-				wnd.Show2();
+				wnd.Show();
 			}
 			return wnd;
 		}
@@ -798,7 +798,7 @@ namespace Workbench.Lab
 			// The result is null when no handler is given or the list is empty. The caller's array
 			// is changed: entries already open are set to null.
 			if (fh != null && numFiles != 0) {
-				BatchFileOpener editor = (fh.CreateInstance2() as BatchFileOpener);
+				BatchFileOpener editor = (fh.CreateInstance() as BatchFileOpener);
 
 				if (editor != null) {
 					for (int i = 0; i < fileNames.Length; i++) {
@@ -809,9 +809,9 @@ namespace Workbench.Lab
 								// the editor's type is exactly the handler's type, not a subclass.
 								if (string.Compare(ed.FileName, fileName, true, 
 									CultureInfo.InvariantCulture) == 0 &&
-									fh.Type == ((object) ed).GetType()) {
+									fh.Type == ed.GetType()) {
 									// Found the file open, make it active instead
-									((ToolPane) ed).Show2();
+									ed.Show();
 									fileNames[i] = null;
 									// The first matching editor is enough, so an entry is
 									// counted once even when two editors hold the file.
@@ -861,12 +861,12 @@ namespace Workbench.Lab
 				foreach (DocumentForm ed in OpenEditors) {
 					if (string.Compare(ed.FileName, fileName, true, 
 						CultureInfo.InvariantCulture) == 0) {
-						if (fh == null || fh.Type == ((object) ed).GetType()) {
+						if (fh == null || fh.Type == ed.GetType()) {
 							/* The file is already open: activate its editor
 							 * unless the no-activate flag is set.
 							 **/
 							if ((flags & DocumentAccess.NoActivate) == 0) {
-								((ToolPane) ed).Show2();
+								ed.Show();
 							}
 							return ed;
 						}
@@ -878,7 +878,7 @@ namespace Workbench.Lab
 			
 			FileEditor editor = null;
 			if (fh != null) {
-				editor = (fh.CreateInstance2() as FileEditor);
+				editor = (fh.CreateInstance() as FileEditor);
 			}
 			// The editor is resolved in this order: the given handler, then a filter matched by
 			// file name, then a plain text document. A handler whose instance is not a FileEditor
@@ -890,7 +890,7 @@ namespace Workbench.Lab
 				 */
 				EditorTypeInfo fi = FileFilters.FindFilterForFile(fileName);
 				if (fi != null) {
-					editor = (fi.CreateInstance2() as FileEditor);
+					editor = (fi.CreateInstance() as FileEditor);
 				}
 			}
 			if (editor == null) {
@@ -919,7 +919,7 @@ namespace Workbench.Lab
 
 			if (activeEditor != null && ((flags & DocumentAccess.NoActivate) != 0)) {
 				// Reactivate previous editor
-				((ToolPane) activeEditor).Show2();
+				activeEditor.Show();
 			}
 			
 			return openedEditor;

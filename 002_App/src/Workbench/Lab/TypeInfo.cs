@@ -106,7 +106,7 @@ namespace Workbench.Lab
         /// <summary>
         /// Creates an instance of the specified type.
         /// </summary>
-        public object CreateInstance2()
+        public object CreateInstance()
         {
             // Type is not specified, search for assemblyFile and typeName.
             if (systemType == null)

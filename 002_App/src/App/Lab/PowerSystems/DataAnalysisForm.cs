@@ -588,7 +588,7 @@ namespace App.Lab.PowerSystems
             doc.OpenFile("Analysis Report");
             doc.TextControl.Text=sb.ToString();
 
-            doc.Show2();
+            doc.Show();
         }
         #region Layout
         protected override void OnSystemColorsChanged(EventArgs e)

@@ -18,7 +18,7 @@ namespace App.Lab.PowerSystems
         {
           // If the created object is not a DataAnalyzer, the result is null and creation is tried
           // again on the next access.
-          this.dataAnalyzer = CreateInstance2() as DataAnalyzer;
+          this.dataAnalyzer = CreateInstance() as DataAnalyzer;
         }
 
         return this.dataAnalyzer;

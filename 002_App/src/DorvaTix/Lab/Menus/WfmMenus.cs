@@ -205,7 +205,7 @@ namespace DorvaTix.Lab.Menus
 				return;
 			try
 			{
-				DocumentForm doc = t.CreateInstance2() as DocumentForm;
+				DocumentForm doc = t.CreateInstance() as DocumentForm;
 				if(doc != null)
 					doc.OpenFile("#X", true);
 			}

@@ -387,7 +387,7 @@ namespace DorvaTix.Lab.Plots
 								traceWindow.GetDockSite().HideOnClose = true;
 								traceWindow.GetDockSite().Text = PlotStrings.GetString("TraceWindow.Title");
 							}
-							traceWindow.Show2();
+							traceWindow.Show();
 							break;
 
 						case PlotTool.MoveSelection:
@@ -928,7 +928,7 @@ namespace DorvaTix.Lab.Plots
 			{
 				Modified = false;
 			}
-			Show2();
+			Show();
 			Refresh();
 		}
 

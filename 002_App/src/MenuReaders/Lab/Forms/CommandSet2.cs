@@ -350,7 +350,7 @@ namespace MenuReaders.Lab.Forms
                 {
                     // A failed or non-CommandHandler creation leaves provider null, so creation is
                     // tried again on the next access.
-                    provider = CreateInstance2() as CommandHandler;
+                    provider = CreateInstance() as CommandHandler;
                 }
                 return provider;
             }

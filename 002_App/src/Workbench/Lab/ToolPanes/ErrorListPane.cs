@@ -216,7 +216,7 @@ namespace Workbench.Lab.ToolPanes
 						if (bShowWindow)
 						{
 							// Focus this error list window only if new errors are discovered
-							Show2();
+							Show();
 							errorView.Focus();
 						}
 					}

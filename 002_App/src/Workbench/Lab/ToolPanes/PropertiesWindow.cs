@@ -547,8 +547,8 @@ namespace Workbench.Lab.ToolPanes
 				}
 				// The list is loaded before the handlers are wired, so the pane shows current
 				// state as soon as it becomes visible.
-				Window_SelectionChanged(AppHost.GetCommands().ActiveWindow, EventArgs.Empty);
-				Window_PropertyValueChanged(AppHost.GetCommands().ActiveWindow, EventArgs.Empty);
+				Window_SelectionChanged(AppHost.MainWindow.ActiveWindow, EventArgs.Empty);
+				Window_PropertyValueChanged(AppHost.MainWindow.ActiveWindow, EventArgs.Empty);
 				// The handlers still attached from the last show are taken off first, so each is
 				// attached once.
 				WireUpUIObjectEventHandlers(false, true);

@@ -188,12 +188,12 @@ namespace Workbench.Lab.ToolPanes {
         /// <summary>
         /// Shows the tool with a minimum of disturbance to the keyboard focus.
         /// </summary>
-        public void Show2() {
+        public void Show() {
             EnsureLoaded();
             dockForm.ShowDocked();
         }
         public void ShowAndActivate() {
-            if(!Visible) Show2();
+            if(!Visible) Show();
             dockForm.Activate();
         }
         /// <summary>

@@ -71,7 +71,7 @@ namespace Workbench.Lab.ToolPanes
 			{
 				// The pane is loaded as soon as it is created, so callers always receive a loaded
 				// pane; a type that is no pane gives null.
-				toolWindow = CreateInstance2() as ToolPane;
+				toolWindow = CreateInstance() as ToolPane;
 				if (toolWindow != null)
 				{
 					toolWindow.EnsureLoaded();
@@ -162,7 +162,7 @@ namespace Workbench.Lab.ToolPanes
 					if (tool != null)
 					{
 						// Looking a pane up through this indexer also shows it.
-						tool.Show2();
+						tool.Show();
 					}
 					return tool;
 				}
