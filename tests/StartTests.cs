@@ -241,7 +241,7 @@ namespace Relayer.Tests
 		[Fact]
 		public void RecentFilesMoveToTopOnlyWhenSortedAndKeepThirtyTwo()
 		{
-			UserSettings2 settings = new UserSettings2();
+			UserSettings settings = new UserSettings();
 			for (int i = 0; i < 40; i++)
 				settings.AddRecentFile("f" + i, false);
 			Assert.Equal(32, settings.RecentFiles.Count);
@@ -261,7 +261,7 @@ namespace Relayer.Tests
 			Directory.CreateDirectory(dir);
 			string file = Path.Combine(dir, "UserSettings.xml");
 			File.WriteAllText(file, "<UserSettings><WindowState>Huge</WindowState></UserSettings>");
-			UserSettings2 settings = AppHost.LoadUserSettings(file);
+			UserSettings settings = AppHost.LoadUserSettings(file);
 			Assert.Equal(Size.Empty, settings.WindowSize);
 			Assert.Equal(FormWindowState.Normal, settings.WindowState);
 		}

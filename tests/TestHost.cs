@@ -42,7 +42,7 @@ namespace Relayer.Tests
 				return AppHost.GetMainWindow();
 			object app = Activator.CreateInstance(Host.Assembly.GetType("Workbench.Lab.RelayerApp"), true);
 			Set("instance", app);
-			Set("userSettings", new UserSettings2());
+			Set("userSettings", new UserSettings());
 			Set("components", Activator.CreateInstance(Host.Assembly.GetType("Workbench.Lab.ServiceHostContainer"), true));
 			Set("openEditors", new DocumentCollection());
 			var commandSets = new ProviderCollection();

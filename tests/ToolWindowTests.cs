@@ -282,7 +282,7 @@ namespace Relayer.Tests
 			try
 			{
 				Environment.CurrentDirectory = dir;
-				ObjectStorage.WriteXmlFile(new UserSettings2 { StatusBarVisible = false }, new UserSettingsSerializer(), "UserSettings.xml");
+				ObjectStorage.WriteXmlFile(new UserSettings { StatusBarVisible = false }, new UserSettingsSerializer(), "UserSettings.xml");
 				// Another instance saving its settings holds the file open for writing.
 				using (new FileStream("UserSettings.xml", FileMode.Open, FileAccess.Write, FileShare.Read))
 					Assert.False(AppHost.LoadUserSettings("UserSettings.xml").StatusBarVisible);

@@ -112,17 +112,17 @@ namespace Workbench.Lab
 		/// <summary>
 		/// Loads the user settings; a missing or unreadable file gives the defaults.
 		/// </summary>
-		internal static UserSettings2 LoadUserSettings(string fileName)
+		internal static UserSettings LoadUserSettings(string fileName)
 		{
-			UserSettings2 settings = null;
+			UserSettings settings = null;
 			if (File.Exists(fileName)) {
 				try {
-					settings = ObjectStorage.ReadXmlFile(fileName, new UserSettingsSerializer()) as UserSettings2;
+					settings = ObjectStorage.ReadXmlFile(fileName, new UserSettingsSerializer()) as UserSettings;
 				} catch (InvalidOperationException) {
 				} catch (IOException) {
 				}
 			}
-			return settings != null ? settings : new UserSettings2();
+			return settings != null ? settings : new UserSettings();
 		}
 
 		/// <summary>

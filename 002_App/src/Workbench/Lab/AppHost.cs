@@ -334,10 +334,10 @@ namespace Workbench.Lab
 		/// <value>
 		/// A persistent key/value set of application-user settings.
 		/// </value>
-		internal static UserSettings2 UserSettings {
+		internal static UserSettings UserSettings {
 			get { return userSettings; }
 		}
-		private static UserSettings2 userSettings;
+		private static UserSettings userSettings;
 
 
 		/// <summary>

@@ -27,7 +27,7 @@ namespace Workbench.Lab
 
 		public MainForm()
 		{
-			UserSettings2 settings = AppHost.UserSettings;
+			UserSettings settings = AppHost.UserSettings;
 
 			SuspendLayout();
 			Text = AppHost.AppTitle;
@@ -267,7 +267,7 @@ namespace Workbench.Lab
 		/// </summary>
 		void StoreSettings()
 		{
-			UserSettings2 settings = AppHost.UserSettings;
+			UserSettings settings = AppHost.UserSettings;
 			Rectangle bounds = WindowState == FormWindowState.Normal ? Bounds : RestoreBounds;
 			settings.WindowLocation = bounds.Location;
 			settings.WindowSize = bounds.Size;

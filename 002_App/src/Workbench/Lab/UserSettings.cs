@@ -9,10 +9,10 @@ using System.Windows.Forms;
 
 namespace Workbench.Lab
 {
-	#region UserSettings2 Class
+	#region UserSettings Class
 
 	/// <summary>Represents a persistable type that stores user and application settings.</summary>
-	public class UserSettings2
+	public class UserSettings
 	{
 		#region Fields
 
@@ -227,7 +227,7 @@ namespace Workbench.Lab
 
 	#region XmlSerializer Derivatives
 
-	// This set of XML serializer classes allows for serialization of the UserSettings2
+	// This set of XML serializer classes allows for serialization of the UserSettings
 	// class including WinForms types, such as Size and Point
 
 	internal class UserSettingsWriter : XmlSerializationWriter 
@@ -237,16 +237,16 @@ namespace Workbench.Lab
 		/// <summary>
 		/// Writes the settings element by hand; enum values that equal their defaults are left out.
 		/// </summary>
-		void Write2_UserSettings(string n, string ns, UserSettings2 o, bool isNullable, bool needType) {
+		void Write2_UserSettings(string n, string ns, UserSettings o, bool isNullable, bool needType) {
 			if ((object)o == null) {
 				if (isNullable) WriteNullTagLiteral(n, ns);
 				return;
 			}
-			// Only the exact UserSettings2 type may be written without an xsi:type; any subclass
+			// Only the exact UserSettings type may be written without an xsi:type; any subclass
 			// throws.
 			if (!needType) {
 				System.Type type = o.GetType();
-				if (type != typeof(UserSettings2)) throw CreateUnknownTypeException(o);
+				if (type != typeof(UserSettings)) throw CreateUnknownTypeException(o);
 			}
 			
 			WriteStartElement(n, ns, o, false, null);
@@ -359,8 +359,8 @@ namespace Workbench.Lab
 				return;
 			}
 			TopLevelElement();
-			// The cast throws InvalidCastException for any object that is not a UserSettings2.
-			Write2_UserSettings("UserSettings", "", (UserSettings2)o, true, false);
+			// The cast throws InvalidCastException for any object that is not a UserSettings.
+			Write2_UserSettings("UserSettings", "", (UserSettings)o, true, false);
 		}
 
 		#endregion

@@ -7,7 +7,7 @@ using System.Drawing;
 namespace Workbench.Lab
 {
 	/// <summary>
-	/// Reads the UserSettings XML document into a UserSettings2, comparing names against strings
+	/// Reads the UserSettings XML document into a UserSettings, comparing names against strings
 	/// atomized in InitIDs.
 	/// </summary>
 	internal class UserSettingsReader : XmlSerializationReader
@@ -35,7 +35,7 @@ namespace Workbench.Lab
 		/// When isNullable is set, an xsi:nil element yields null. A self-closing element returns
 		/// the constructor defaults unchanged.
 		/// </summary>
-		private UserSettings2 Read43_UserSettings(bool isNullable, bool checkType)
+		private UserSettings Read43_UserSettings(bool isNullable, bool checkType)
 		{
 			if (isNullable && ReadNull()) return null;
 			System.Xml.XmlQualifiedName xsiType = checkType ? GetXsiType() : null;
@@ -46,7 +46,7 @@ namespace Workbench.Lab
 				if ((object)xsiType.Name != (object)id19_UserSettings || (object)xsiType.Namespace != (object)id4_Item)
 					throw CreateUnknownTypeException(xsiType);
 			}
-			UserSettings2 o = new UserSettings2();
+			UserSettings o = new UserSettings();
 			// There is one flag per scalar element, so a repeated element falls through to
 			// UnknownNode instead of overwriting. Slot 0 stays unused because RecentFiles may
 			// repeat.

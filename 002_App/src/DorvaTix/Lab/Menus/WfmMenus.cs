@@ -247,7 +247,7 @@ namespace DorvaTix.Lab.Menus
 		{
 			if(CommandSet == null)
 				return;
-			UserSettings2 settings = AppHost.UserSettings;
+			UserSettings settings = AppHost.UserSettings;
 			int count = (settings != null) ? settings.RecentFiles.Count : 0;
 			for(int i = 0; i < RecentCount; i++)
 			{
