@@ -690,7 +690,7 @@ namespace Workbench.Lab
 		/// </summary>
 		public static DialogResult ShowStartupDialog()
 		{
-			return ShowStartupDialog((string) null);
+			return ShowStartupDialog(null);
 		}
 
 		/// <summary>
@@ -958,7 +958,7 @@ namespace Workbench.Lab
 		///	</returns>
 		public static DocumentForm OpenFileWithFlags(string fileName, DocumentAccess access)
 		{
-			return OpenFileWithFilter(fileName, (string) null, access);
+			return OpenFileWithFilter(fileName, null, access);
 		}
 
 
