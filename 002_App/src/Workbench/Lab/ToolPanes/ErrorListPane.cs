@@ -249,12 +249,12 @@ namespace Workbench.Lab.ToolPanes
 			if (w != null)
 			{
 				// The summary pop-up is shown before the list is rebuilt and the pane is focused.
-				BeepOnError(w.Document);
+				ShowErrorSummary(w.Document);
 				Build(w, true);
 			}
 		}
 
-		private static void BeepOnError(BuildFileWriter dwc)
+		private static void ShowErrorSummary(BuildFileWriter dwc)
 		{
 			if (dwc != null)
 			{
