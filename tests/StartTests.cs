@@ -64,7 +64,7 @@ namespace Relayer.Tests
 					MainForm main = AppHost.MainWindow;
 					seen.Add("visible=" + main.Visible);
 					seen.Add("menus=" + main.Menu.MenuItems.Count);
-					seen.Add("theme=" + main.L28.Theme.GetType().Name);
+					seen.Add("theme=" + main.DockPanel.Theme.GetType().Name);
 					seen.Add("size=" + main.Size.Width + "x" + main.Size.Height);
 					seen.Add("recent=" + string.Join("|", new List<string>(ToArray(AppHost.UserSettings.RecentFiles))));
 					if (file == null)
@@ -241,7 +241,7 @@ namespace Relayer.Tests
 		[Fact]
 		public void RecentFilesMoveToTopOnlyWhenSortedAndKeepThirtyTwo()
 		{
-			UserSettings2 settings = new UserSettings2();
+			UserSettings settings = new UserSettings();
 			for (int i = 0; i < 40; i++)
 				settings.AddRecentFile("f" + i, false);
 			Assert.Equal(32, settings.RecentFiles.Count);
@@ -261,7 +261,7 @@ namespace Relayer.Tests
 			Directory.CreateDirectory(dir);
 			string file = Path.Combine(dir, "UserSettings.xml");
 			File.WriteAllText(file, "<UserSettings><WindowState>Huge</WindowState></UserSettings>");
-			UserSettings2 settings = AppHost.LoadUserSettings(file);
+			UserSettings settings = AppHost.LoadUserSettings(file);
 			Assert.Equal(Size.Empty, settings.WindowSize);
 			Assert.Equal(FormWindowState.Normal, settings.WindowState);
 		}

@@ -106,7 +106,7 @@ namespace Relayer.Tests
 			ToolPane pane = app.Ui(() => AppHost.OpenToolWindow("Properties"));
 			Assert.IsType<PropertiesWindow>(pane);
 			Assert.True(app.Ui(() => pane.Visible));
-			Assert.Same(AppHost.MainWindow.L28, pane.DockSite.DockPanel);
+			Assert.Same(AppHost.MainWindow.DockPanel, pane.DockSite.DockPanel);
 			Assert.Equal(DockState.DockRight, app.Ui(() => pane.DockSite.DockState));
 			Assert.NotNull(Find<PropertyGrid>(pane.DockSite));
 
@@ -282,7 +282,7 @@ namespace Relayer.Tests
 			try
 			{
 				Environment.CurrentDirectory = dir;
-				ObjectStorage.WriteXmlFile(new UserSettings2 { StatusBarVisible = false }, new UserSettingsSerializer(), "UserSettings.xml");
+				ObjectStorage.WriteXmlFile(new UserSettings { StatusBarVisible = false }, new UserSettingsSerializer(), "UserSettings.xml");
 				// Another instance saving its settings holds the file open for writing.
 				using (new FileStream("UserSettings.xml", FileMode.Open, FileAccess.Write, FileShare.Read))
 					Assert.False(AppHost.LoadUserSettings("UserSettings.xml").StatusBarVisible);

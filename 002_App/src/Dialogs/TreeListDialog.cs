@@ -169,7 +169,7 @@ namespace Dialogs
         {
             base.OnLoad(e);
 
-            NativeMethods.C35(tree);
+            NativeMethods.SetExplorerTheme(tree);
         }
 
         private void OnSelectionRemoving(object sender, System.ComponentModel.CancelEventArgs e)
@@ -436,7 +436,7 @@ namespace Dialogs
 
             // A missing file is skipped but still advances the index, so the position in the path
             // list decides how its categories are treated.
-            foreach (var path in Workbench.Lab.PathHelper.A40(fileName))
+            foreach (var path in Workbench.Lab.PathHelper.GetListFilePaths(fileName))
             {
                 if (File.Exists(path))
                 {
@@ -515,7 +515,7 @@ namespace Dialogs
 
         private void OnTreeAfterLabelEdit(object sender, System.Windows.Forms.NodeLabelEditEventArgs e)
         {
-            if (!Workbench.Lab.TextUtil.B33(e.Label) && !e.CancelEdit)
+            if (!Workbench.Lab.TextUtil.IsEmpty(e.Label) && !e.CancelEdit)
             {
                 // If this item is the "Enter New Item" item then add a new
                 // checked item and keep the "Enter New Item" item.
@@ -541,7 +541,7 @@ namespace Dialogs
                     }
                 }
             }
-            else if (Workbench.Lab.TextUtil.B33(e.Label))
+            else if (Workbench.Lab.TextUtil.IsEmpty(e.Label))
             {
                 e.CancelEdit = true;
             }

@@ -105,13 +105,13 @@ namespace DocumentEditing
         // freshly loaded document starts unmodified.
         Modified = false;
         OnOpened(EventArgs.Empty);
-        Show2();
+        Show();
       }
       catch (Exception ex)
       {
         // On any failure the error is shown in the status bar, the half-built window is disposed,
         // the pending recent-list entry is dropped and the caller gets a DocumentException.
-        AppHost.MainWindow.F28(ex.Message);
+        AppHost.MainWindow.SetStatusText(ex.Message);
         RecentListPending = false;
         DockSite.Dispose();
         Dispose(); 
@@ -189,7 +189,7 @@ namespace DocumentEditing
       base.OnClosing(e);
       // While the main window is shutting down this window does not prompt, so unsaved changes are
       // not asked about here.
-      if (!AppHost.MainWindow.E28) // if main window is not closing, save changes if any
+      if (!AppHost.MainWindow.IsClosing) // if main window is not closing, save changes if any
       {
         PromptSaveChanges(); // ask/save if modified
         if (modified)
@@ -206,7 +206,7 @@ namespace DocumentEditing
       if (modified)
       {
         string ff = AppHost.FileFilters.BuildEditorFilter(this);
-        if (!TextUtil.B33(ff))
+        if (!TextUtil.IsEmpty(ff))
         {
           using (FileCloseDialog dlg = new FileCloseDialog())
           {
@@ -224,7 +224,7 @@ namespace DocumentEditing
     protected override void OnClosed(EventArgs e)
     {
       // remove itself from Documents collection on close:
-      AppHost.P0().ArrayList.Remove(this);
+      AppHost.OpenEditors.ArrayList.Remove(this);
       base.OnClosed(e);
     }
 
@@ -265,7 +265,7 @@ namespace DocumentEditing
           string newFileName = null;
           newFileName = AppHost.ShowOpenOrSaveDialog(filePath, supFormats, 
             FileAccess.Write, false);
-          if (!TextUtil.B33(newFileName))
+          if (!TextUtil.IsEmpty(newFileName))
           {
             filePath = newFileName;
             saveFile = true;
@@ -487,7 +487,7 @@ namespace DocumentEditing
         if (!saveFormatsChecked)
         {
           string ff = AppHost.FileFilters.BuildEditorFilter(this);
-          hasSaveFormats = !TextUtil.B33(ff);
+          hasSaveFormats = !TextUtil.IsEmpty(ff);
           saveFormatsChecked = true;
         }
         // A copy is blocked only when its path is also locked. Saving is always disabled while a
@@ -507,8 +507,8 @@ namespace DocumentEditing
         statusText = value;
         // The text reaches the status bar only while this document is the active one; otherwise it
         // is just stored.
-        if (AppHost.R0() == this)
-          AppHost.MainWindow.F28(value);
+        if (AppHost.ActiveEditor == this)
+          AppHost.MainWindow.SetStatusText(value);
       }
     }
 
@@ -519,8 +519,8 @@ namespace DocumentEditing
       set
       {
         hintText = value;
-        if (AppHost.R0() == this)
-          AppHost.MainWindow.J28(value);
+        if (AppHost.ActiveEditor == this)
+          AppHost.MainWindow.SetHintText(value);
       }
     }
 
@@ -530,7 +530,7 @@ namespace DocumentEditing
       dockSite.DockAreas = WeifenLuo.WinFormsUI.Docking.DockAreas.Document;
       dockSite.ShowHint = WeifenLuo.WinFormsUI.Docking.DockState.Document;
       // adding itself into open-documents list:
-      AppHost.P0().ArrayList.Add(this);
+      AppHost.OpenEditors.ArrayList.Add(this);
       // notify manager to attach events
       DocumentEvents.Attach(this);
     }
@@ -597,7 +597,7 @@ namespace DocumentEditing
     {
       base.RequestCommandSets(names);
       // Menus and toolbars are merged only for the active document, and only when the host exists.
-      if ((AppHost.Instance != null) && (this == AppHost.R0()))
+      if ((AppHost.Instance != null) && (this == AppHost.ActiveEditor))
       {
         MenuToolBarMerger.UpdateMainMenu(AppHost.MainWindow, this);
         MenuToolBarMerger.UpdateToolBar(this);

@@ -55,7 +55,7 @@ namespace App.Lab.PowerSystems
         /// </summary>
         public void RegisterAnalyzer()
         {
-            string file = AppHost.ShowOpenOrSaveDialog(this.builder.Name, TextUtil.F33("Text.DllFiles", "*.dll"), FileAccess.Write, true);
+            string file = AppHost.ShowOpenOrSaveDialog(this.builder.Name, TextUtil.BuildFileFilterFromKey("Text.DllFiles", "*.dll"), FileAccess.Write, true);
 
             if (file != null)
             {
@@ -169,11 +169,11 @@ namespace App.Lab.PowerSystems
             {
                 ValueTypeParameter p = this.builder.Arguments[i];
 
-                sbDesc.AppendFormat("{0} ({1}[]), ", p.C50(), Y0.B34(p.A50()).Name);
+                sbDesc.AppendFormat("{0} ({1}[]), ", p.Name, TypeCodeInfo.SystemType(p.TypeCode).Name);
 
                 if (useIndex)
                 {
-                    sbVal.AppendFormat("{0} ({1}), ", p.C50(), Y0.B34(p.A50()).Name);
+                    sbVal.AppendFormat("{0} ({1}), ", p.Name, TypeCodeInfo.SystemType(p.TypeCode).Name);
                 }
             }
 

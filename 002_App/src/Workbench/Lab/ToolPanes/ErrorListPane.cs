@@ -216,7 +216,7 @@ namespace Workbench.Lab.ToolPanes
 						if (bShowWindow)
 						{
 							// Focus this error list window only if new errors are discovered
-							Show2();
+							Show();
 							errorView.Focus();
 						}
 					}
@@ -249,12 +249,12 @@ namespace Workbench.Lab.ToolPanes
 			if (w != null)
 			{
 				// The summary pop-up is shown before the list is rebuilt and the pane is focused.
-				BeepOnError(w.Document);
+				ShowErrorSummary(w.Document);
 				Build(w, true);
 			}
 		}
 
-		private static void BeepOnError(BuildFileWriter dwc)
+		private static void ShowErrorSummary(BuildFileWriter dwc)
 		{
 			if (dwc != null)
 			{

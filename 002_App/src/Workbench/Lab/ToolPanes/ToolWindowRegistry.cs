@@ -71,7 +71,7 @@ namespace Workbench.Lab.ToolPanes
 			{
 				// The pane is loaded as soon as it is created, so callers always receive a loaded
 				// pane; a type that is no pane gives null.
-				toolWindow = CreateInstance2() as ToolPane;
+				toolWindow = CreateInstance() as ToolPane;
 				if (toolWindow != null)
 				{
 					toolWindow.EnsureLoaded();
@@ -146,12 +146,6 @@ namespace Workbench.Lab.ToolPanes
 			storage.Add(name, entry);
 		}
 
-		/// <summary>Gets the named tool pane, created and shown; null for an unknown name.</summary>
-		public ToolPane C5(string name)
-		{
-			return this[name];
-		}
-
 		#endregion
 
 		#region Properties
@@ -168,7 +162,7 @@ namespace Workbench.Lab.ToolPanes
 					if (tool != null)
 					{
 						// Looking a pane up through this indexer also shows it.
-						tool.Show2();
+						tool.Show();
 					}
 					return tool;
 				}

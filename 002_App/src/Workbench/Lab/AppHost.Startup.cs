@@ -112,17 +112,17 @@ namespace Workbench.Lab
 		/// <summary>
 		/// Loads the user settings; a missing or unreadable file gives the defaults.
 		/// </summary>
-		internal static UserSettings2 LoadUserSettings(string fileName)
+		internal static UserSettings LoadUserSettings(string fileName)
 		{
-			UserSettings2 settings = null;
+			UserSettings settings = null;
 			if (File.Exists(fileName)) {
 				try {
-					settings = ObjectStorage.ReadXmlFile(fileName, new UserSettingsSerializer()) as UserSettings2;
+					settings = ObjectStorage.ReadXmlFile(fileName, new UserSettingsSerializer()) as UserSettings;
 				} catch (InvalidOperationException) {
 				} catch (IOException) {
 				}
 			}
-			return settings != null ? settings : new UserSettings2();
+			return settings != null ? settings : new UserSettings();
 		}
 
 		/// <summary>
@@ -207,12 +207,6 @@ namespace Workbench.Lab
 			return activeWindow;
 		}
 
-		/// <summary>Gets the main window, which tells the active tool window.</summary>
-		public static MainForm GetCommands()
-		{
-			return mainWindow;
-		}
-
 		/// <summary>Gets the active document.</summary>
 		public static DocumentForm GetActiveDocument()
 		{
@@ -229,24 +223,6 @@ namespace Workbench.Lab
 		public static DocumentForm BestParent()
 		{
 			return activeEditor;
-		}
-
-		/// <summary>Gets the active document.</summary>
-		public static DocumentForm R0()
-		{
-			return activeEditor;
-		}
-
-		/// <summary>Gets the open documents.</summary>
-		public static DocumentCollection P0()
-		{
-			return openEditors;
-		}
-
-		/// <summary>Gets the registered command sets.</summary>
-		internal static ProviderCollection N0()
-		{
-			return commandSets;
 		}
 
 		#endregion
