@@ -1,8 +1,7 @@
 namespace DocumentEditing
 {
 	/// <summary>
-	/// The views of a code document. The menus name the same three views after their commands:
-	/// the first mode, the second and the third (Hexagram, Numeric, Ascii).
+	/// The views of a code document.
 	/// </summary>
 	public enum ViewMode
 	{
@@ -12,8 +11,5 @@ namespace DocumentEditing
 		Fragments = 1,
 		/// <summary>The document and the fragments side by side.</summary>
 		Split = 2,
-		Hexagram = Document,
-		Numeric = Fragments,
-		Ascii = Split,
 	}
 }
