@@ -232,7 +232,7 @@ namespace DorvaTix.Lab.Menus
             EventHandler eh = new EventHandler(OnWindowActivated);
             if(this.window != null)
             {
-                ((ToolPane)this.window).FocusChanged -= eh;
+                this.window.FocusChanged -= eh;
             }
 
             // ドキュメント名を設定
@@ -244,7 +244,7 @@ namespace DorvaTix.Lab.Menus
                 // Called once right away so the command states reflect the new window before any
                 // FocusChanged event arrives.
                 OnWindowActivated(this.window, EventArgs.Empty);
-                ((ToolPane)this.window).FocusChanged += eh;
+                this.window.FocusChanged += eh;
             }
         }
 
