@@ -133,7 +133,7 @@ namespace Workbench.Lab.ToolPanes
 			// below only reports later changes.
 			Reset(AppHost.GetActiveWindow(), EventArgs.Empty);
 
-			DocumentEvents.DocumentBuildCompleted += new EventHandler(DocumentEvents_ContentAttached);
+			DocumentEvents.DocumentBuildCompleted += new EventHandler(DocumentEvents_DocumentBuildCompleted);
 			// Subscribes to a static event, so this handler keeps the pane reachable until it is
 			// removed.
 			WindowEvents.WindowActivated += new EventHandler(Reset);
@@ -243,7 +243,7 @@ namespace Workbench.Lab.ToolPanes
 			errorView.Sort();
 		}
 
-		private void DocumentEvents_ContentAttached(object sender, EventArgs e)
+		private void DocumentEvents_DocumentBuildCompleted(object sender, EventArgs e)
 		{
 			CodeDocumentPane w = sender as CodeDocumentPane;
 			if (w != null)
