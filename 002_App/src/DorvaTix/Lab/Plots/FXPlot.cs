@@ -101,8 +101,8 @@ namespace DorvaTix.Lab.Plots
 			// Clips the drawn range to the axes background, so f is only evaluated over the
 			// visible x range. For example, a plot from -100 to 100 on axes from -5 to 5 is drawn
 			// from -5 to 5.
-			lastVar = mVarStep > 0 ? Math.Min(plotAxes.XAxis.Maximum, mVarLast) : Math.Max(plotAxes.XAxis.Minimum, mVarLast);
-			mCurrentVar = mVarStep > 0 ? Math.Max(plotAxes.XAxis.Minimum, mVarFirst) : Math.Min(plotAxes.XAxis.Maximum, mVarFirst);
+			lastVar = mVarStep > 0 ? Math.Min(chart.XAxis.Maximum, mVarLast) : Math.Max(chart.XAxis.Minimum, mVarLast);
+			mCurrentVar = mVarStep > 0 ? Math.Max(chart.XAxis.Minimum, mVarFirst) : Math.Min(chart.XAxis.Maximum, mVarFirst);
 		}
 
 		protected override PointF GetCurrentPoint() 

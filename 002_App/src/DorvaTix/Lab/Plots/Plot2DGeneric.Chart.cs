@@ -7,8 +7,8 @@ namespace DorvaTix.Lab.Plots
 		/// </summary>
 		internal SurfacePlot Chart
 		{
-			get {return plotAxes;}
-			set {plotAxes = value;}
+			get {return chart;}
+			set {chart = value;}
 		}
 
 		/// <summary>
@@ -16,7 +16,7 @@ namespace DorvaTix.Lab.Plots
 		/// </summary>
 		internal SurfacePlot ViewportMetrics
 		{
-			get {return plotAxes;}
+			get {return chart;}
 		}
 	}
 }

@@ -15,7 +15,7 @@ namespace DorvaTix.Lab.Plots
 		protected internal const string mCategory = "[Plot]";
 		private const string paramsCategory = "[ Params. ]";
 		private const string batchCategory = "Batch";
-		internal SurfacePlot plotAxes;
+		internal SurfacePlot chart;
 		private string title;
 		private bool visible;
 		private bool showCursor;
