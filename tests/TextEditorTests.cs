@@ -156,7 +156,7 @@ namespace Relayer.Tests
 		/// <summary>The shipped data\hilite.xml, found from this source file's folder.</summary>
 		static string ShippedHiliteFile([CallerFilePath] string source = null)
 		{
-			return Path.Combine(Path.GetDirectoryName(source), "..", "002_App", "data", "hilite.xml");
+			return Path.Combine(Path.GetDirectoryName(source), "..", "Relayer", "data", "hilite.xml");
 		}
 
 		[Fact]
