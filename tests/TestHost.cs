@@ -38,8 +38,8 @@ namespace Relayer.Tests
 		{
 			// The resource lookup needs a culture with a two-letter name, as Main sets.
 			Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-us", false);
-			if (AppHost.GetMainWindow() != null)
-				return AppHost.GetMainWindow();
+			if (AppHost.MainWindow != null)
+				return AppHost.MainWindow;
 			object app = Activator.CreateInstance(Host.Assembly.GetType("Workbench.Lab.RelayerApp"), true);
 			Set("instance", app);
 			Set("userSettings", new UserSettings());

@@ -197,34 +197,5 @@ namespace Workbench.Lab
 			SaveUserSettings();
 			components.Dispose();
 		}
-
-
-		#region Short accessors
-
-		/// <summary>Gets the active tool window.</summary>
-		public static ToolPane GetActiveWindow()
-		{
-			return activeWindow;
-		}
-
-		/// <summary>Gets the active document.</summary>
-		public static DocumentForm GetActiveDocument()
-		{
-			return activeEditor;
-		}
-
-		/// <summary>Gets the main window.</summary>
-		public static MainForm GetMainWindow()
-		{
-			return mainWindow;
-		}
-
-		/// <summary>Gets the document that owns what is being edited: the active document.</summary>
-		public static DocumentForm BestParent()
-		{
-			return activeEditor;
-		}
-
-		#endregion
 	}
 }

@@ -26,7 +26,7 @@ namespace App.Lab.PowerSystems
 
         public override TypeConverter.StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
         {
-            SeriesDocument plot = AppHost.BestParent() as SeriesDocument;
+            SeriesDocument plot = AppHost.ActiveEditor as SeriesDocument;
             if(plot != null)
             {            
                 // The grid may edit one series or several; a single one is wrapped so the pool
@@ -51,7 +51,7 @@ namespace App.Lab.PowerSystems
 
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) 
         {
-            SeriesDocument plot = AppHost.BestParent() as SeriesDocument;
+            SeriesDocument plot = AppHost.ActiveEditor as SeriesDocument;
             string baseSeriesName = value as string;
             // The localized "none" text maps to a null reference, matching ConvertTo's output for
             // null.

@@ -105,7 +105,7 @@ namespace DorvaTix.Lab.Menus
                 active = panel.GetActivePlotGroup();
                 // Falls back to the active document when the panel reports no active plot group.
                 if(active == null)
-                    active = AppHost.GetActiveDocument() as PlotGroupPane;
+                    active = AppHost.ActiveEditor as PlotGroupPane;
             }
 
             // ウィンドウラッパーをアップデート
@@ -421,7 +421,7 @@ namespace DorvaTix.Lab.Menus
         /// </summary>
         private void CopyCanvasToClipboard()
         {
-            Graphics graph = AppHost.GetMainWindow().CreateGraphics();
+            Graphics graph = AppHost.MainWindow.CreateGraphics();
             IntPtr hdc = graph.GetHdc();
             // The metafile takes its reference device context from the main window; the HDC is
             // released only after drawing into the metafile finishes.
@@ -431,7 +431,7 @@ namespace DorvaTix.Lab.Menus
             gm.Dispose();
             graph.ReleaseHdc(hdc);
             graph.Dispose();
-            ClipboardHelper.PutEnhMetafile(AppHost.GetMainWindow().Handle, meta);
+            ClipboardHelper.PutEnhMetafile(AppHost.MainWindow.Handle, meta);
         }
 
         /// <summary>

@@ -131,7 +131,7 @@ namespace Workbench.Lab.ToolPanes
 			titleFormat = Strings.GetString("ErrList.LongTitle");
 			// Loads the errors of whichever window is already active, because the activation event
 			// below only reports later changes.
-			Reset(AppHost.GetActiveWindow(), EventArgs.Empty);
+			Reset(AppHost.ActiveWindow, EventArgs.Empty);
 
 			DocumentEvents.DocumentBuildCompleted += new EventHandler(DocumentEvents_DocumentBuildCompleted);
 			// Subscribes to a static event, so this handler keeps the pane reachable until it is
@@ -162,7 +162,7 @@ namespace Workbench.Lab.ToolPanes
 		public override void Refresh()
 		{
 			base.Refresh();
-			Reset(AppHost.GetActiveWindow(), EventArgs.Empty);
+			Reset(AppHost.ActiveWindow, EventArgs.Empty);
 		}
 
 		/// <summary>Resets this error list pane using the given document window.</summary>
