@@ -71,11 +71,6 @@ namespace Workbench.Lab
 			}
 			return sb.ToString();
 		}
-
-		internal static string StripMnemonic(string text)
-		{
-			return RemoveMnemonic(text);
-		}
 	}
 
 	/// <summary>

@@ -180,9 +180,9 @@ namespace DorvaTix.Lab.Menus
 
             // The find box's prompt text comes from the Find command's caption with its mnemonic
             // ampersand stripped.
-            cueBanners.SetCueBanner(widFindWhatCtrl,    TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditFind).Caption));
-            cueBanners.SetCueBanner(widReplaceWithCtrl, TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditReplace).Caption));
-            cueBanners.SetCueBanner(widGoToTextBox,     TextUtil.StripMnemonic(GetCommand(TextCommand.CmdEditGoTo).Caption));
+            cueBanners.SetCueBanner(widFindWhatCtrl,    TextUtil.RemoveMnemonic(GetCommand(TextCommand.CmdEditFind).Caption));
+            cueBanners.SetCueBanner(widReplaceWithCtrl, TextUtil.RemoveMnemonic(GetCommand(TextCommand.CmdEditReplace).Caption));
+            cueBanners.SetCueBanner(widGoToTextBox,     TextUtil.RemoveMnemonic(GetCommand(TextCommand.CmdEditGoTo).Caption));
 		}
 
 		#endregion

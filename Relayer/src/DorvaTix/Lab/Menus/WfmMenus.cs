@@ -127,7 +127,7 @@ namespace DorvaTix.Lab.Menus
 				case AppCommand.CmdHelpAbout:
 					using(AboutDialog dlg = new AboutDialog())
 					{
-						dlg.BuildAboutLayout(TextUtil.StripMnemonic(e.GetItem().Caption).Replace("...", ""));
+						dlg.BuildAboutLayout(TextUtil.RemoveMnemonic(e.GetItem().Caption).Replace("...", ""));
 					}
 					break;
 				default:
@@ -198,7 +198,7 @@ namespace DorvaTix.Lab.Menus
 			using(ListPickerDialog dlg = new ListPickerDialog())
 			{
 				dlg.DisplayMember = "EditorName";
-				dlg.Text = TextUtil.StripMnemonic(title).Replace("...", "");
+				dlg.Text = TextUtil.RemoveMnemonic(title).Replace("...", "");
 				t = dlg.ChooseItem(items, null) as EditorTypeInfo;
 			}
 			if(t == null)
