@@ -169,10 +169,10 @@ namespace Relayer.Tests
 				Assert.Equal(fx.DrawFont.Size, label.Font.Size);
 				// A pasted symbol is added to the user's symbols and picked the same way.
 				Clipboard.SetText("Q");
-				int count = PlotSettings.UserSettings.GetFonts().Length;
+				int count = PlotSettings.UserSettings.Symbols.Length;
 				Exception error = Record.Exception(() => typeof(GlyphSelectorForm).GetMethod("paste_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty }));
-				Assert.Equal(count + 1, PlotSettings.UserSettings.GetFonts().Length);
-				PlotSettings.UserSettings.RemoveFontAt(count);
+				Assert.Equal(count + 1, PlotSettings.UserSettings.Symbols.Length);
+				PlotSettings.UserSettings.RemoveSymbolAt(count);
 				Assert.Null(error);
 				Assert.Equal("Q", label.Text);
 				Assert.Equal(fx.DrawFont.Size, label.Font.Size);

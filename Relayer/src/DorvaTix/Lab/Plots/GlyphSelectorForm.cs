@@ -255,7 +255,7 @@ namespace DorvaTix.Lab.Plots
             {
                 textBox.Select(oldLimiterPos, 1);
                 string fontName = textBox.SelectionFont.Name;
-                PlotSettings.UserSettings.AddFont(fontName, textBox.SelectionFont.Style, textBox.SelectedText[0]);
+                PlotSettings.UserSettings.AddSymbol(fontName, textBox.SelectionFont.Style, textBox.SelectedText[0]);
                 Font font = new Font(fontName, FONT_SIZE, textBox.SelectionFont.Style);
                 {
                     textBox.SelectionFont = font;
@@ -303,12 +303,12 @@ namespace DorvaTix.Lab.Plots
                 // symbols come first, so subtracting their count gives the user-font index,
                 // negative for defaults, which stay undeletable.
                 int itemIndex =  
-                    textBox.SelectionStart/2 - PlotSettings.DefaultSettings.GetFonts().Length;
+                    textBox.SelectionStart/2 - PlotSettings.DefaultSettings.Symbols.Length;
 
-                if(itemIndex >= 0 && itemIndex < PlotSettings.UserSettings.GetFonts().Length)
+                if(itemIndex >= 0 && itemIndex < PlotSettings.UserSettings.Symbols.Length)
                 {
                     textBox.ReadOnly = false;
-                    PlotSettings.UserSettings.RemoveFontAt(itemIndex);
+                    PlotSettings.UserSettings.RemoveSymbolAt(itemIndex);
                     lockSelectionChanged = true;
                     // Removes the glyph and its separator together to keep the pair layout intact.
                     textBox.SelectionLength = 2;

@@ -18,7 +18,7 @@ namespace DorvaTix.Lab.Plots
 		private const string FileName = "PlotSymbols.xml";
 		private static PlotSettings defaultSettings;
 		private static PlotSettings userSettings;
-		private ArrayList fonts = new ArrayList();
+		private ArrayList symbols = new ArrayList();
 		private bool persistent;
 
 		public PlotSettings()
@@ -30,13 +30,13 @@ namespace DorvaTix.Lab.Plots
 		/// </summary>
 		public Symbol[] Symbols
 		{
-			get {return GetFonts();}
+			get {return (Symbol[])symbols.ToArray(typeof(Symbol));}
 			set
 			{
-				fonts.Clear();
+				symbols.Clear();
 				if(value != null)
 				{
-					fonts.AddRange(value);
+					symbols.AddRange(value);
 				}
 			}
 		}
@@ -50,11 +50,11 @@ namespace DorvaTix.Lab.Plots
 					PlotSettings s = new PlotSettings();
 					foreach(char c in "+x*o.#")
 					{
-						s.fonts.Add(new Symbol("Arial", FontStyle.Regular, c));
+						s.symbols.Add(new Symbol("Arial", FontStyle.Regular, c));
 					}
 					foreach(char c in "\u25CF\u25CB\u25A0\u25A1\u25B2\u25B3\u25C6\u25C7\u2022")
 					{
-						s.fonts.Add(new Symbol("DejaVu Sans", FontStyle.Regular, c));
+						s.symbols.Add(new Symbol("DejaVu Sans", FontStyle.Regular, c));
 					}
 					defaultSettings = s;
 				}
@@ -92,25 +92,20 @@ namespace DorvaTix.Lab.Plots
 		/// </summary>
 		public static Symbol[] GetSymbols()
 		{
-			ArrayList all = new ArrayList(DefaultSettings.fonts);
-			all.AddRange(UserSettings.fonts);
+			ArrayList all = new ArrayList(DefaultSettings.symbols);
+			all.AddRange(UserSettings.symbols);
 			return (Symbol[])all.ToArray(typeof(Symbol));
 		}
 
-		public Symbol[] GetFonts()
+		public void AddSymbol(string fontName, FontStyle style, char charCode)
 		{
-			return (Symbol[])fonts.ToArray(typeof(Symbol));
-		}
-
-		public void AddFont(string fontName, FontStyle style, char charCode)
-		{
-			fonts.Add(new Symbol(fontName, style, charCode));
+			symbols.Add(new Symbol(fontName, style, charCode));
 			Save();
 		}
 
-		public void RemoveFontAt(int index)
+		public void RemoveSymbolAt(int index)
 		{
-			fonts.RemoveAt(index);
+			symbols.RemoveAt(index);
 			Save();
 		}
 
