@@ -59,7 +59,7 @@ namespace App.Lab.PowerSystems
 
             if (file != null)
             {
-                bool inUser = false;
+                bool inUse = false;
 
                 // A DLL already loaded into this process cannot be overwritten, so a path match
                 // against any loaded assembly (case-insensitive) refuses the export.
@@ -67,12 +67,12 @@ namespace App.Lab.PowerSystems
                 {
                     if (!asm.IsDynamic && string.Compare(asm.Location, file, true, CultureInfo.InvariantCulture) == 0)
                     {
-                        inUser = true;
+                        inUse = true;
                         break;
                     }
                 }
 
-                if (!inUser)
+                if (!inUse)
                 {
                     this.builder.Build(file);
 

@@ -384,20 +384,20 @@ namespace App.Lab.PowerSystems
                 {
                     return;
                 }
-                CfgFile e = new CfgFile(FileName);
-                ProfileLoader f = new ProfileLoader(e);
-                NumericalSeries numericalSeries = new NumericalSeries(PwrsStrings.GetString("Dpf.CfgTimeLabel"), f.Time);
+                CfgFile config = new CfgFile(FileName);
+                ProfileLoader loader = new ProfileLoader(config);
+                NumericalSeries numericalSeries = new NumericalSeries(PwrsStrings.GetString("Dpf.CfgTimeLabel"), loader.Time);
                 numericalSeries.Unit = "µs";
                 dataPool.Add(numericalSeries);
                 dataPool.Selected = numericalSeries;
                 SetUpdating(true);
-                int num = e.GetAnalogCount();
+                int num = config.GetAnalogCount();
                 for (int i = 0; i < num; i++)
                 {
-                    AnalogChannelInfo d = e.GetAnalogChannels()[i];
-                    NumericalSeries numericalSeries2 = new NumericalSeries(d.GetName(), f.GetValues(i));
+                    AnalogChannelInfo channel = config.GetAnalogChannels()[i];
+                    NumericalSeries numericalSeries2 = new NumericalSeries(channel.GetName(), loader.GetValues(i));
                     numericalSeries2.Reference = numericalSeries;
-                    numericalSeries2.Unit = d.GetUnit();
+                    numericalSeries2.Unit = channel.GetUnit();
                     // The pool throws ArgumentException on a duplicate name. The duplicate is
                     // retried once with a suffix built from its kind and index, for example "_A3"
                     // for analog channel 3. A second clash is not caught.
@@ -411,11 +411,11 @@ namespace App.Lab.PowerSystems
                         dataPool.Add(numericalSeries2);
                     }
                 }
-                int num2 = e.GetDigitalCount();
+                int num2 = config.GetDigitalCount();
                 for (int j = 0; j < num2; j++)
                 {
-                    CsvEntry g = e.GetDigitalChannels()[j];
-                    BitSeries bitSeries = new BitSeries(g.Label, f.GetFlags(j));
+                    CsvEntry digitalChannel = config.GetDigitalChannels()[j];
+                    BitSeries bitSeries = new BitSeries(digitalChannel.Label, loader.GetFlags(j));
                     bitSeries.Reference = numericalSeries;
                     try
                     {
