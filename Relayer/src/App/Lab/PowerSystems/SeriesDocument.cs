@@ -689,41 +689,41 @@ namespace App.Lab.PowerSystems
             {
                 // The selection is copied because removing series from the pool raises removal
                 // events that can change selectedSeries.
-                DataSeries[] dataSeries = selectedSeries.Clone() as DataSeries[];
-                NumericalSeries[] array = new NumericalSeries[this.selectedSeries.Length];
-                NumericalSeries numericalSeries = null;
+                DataSeries[] moved = selectedSeries.Clone() as DataSeries[];
+                NumericalSeries[] keptReferences = new NumericalSeries[this.selectedSeries.Length];
+                NumericalSeries lastReference = null;
                 // Records for each series the reference it should keep after the move. Only a
                 // reference that is itself in the moved set is kept, because OnSeriesRemoved
-                // clears references to series leaving this pool. numericalSeries caches the last
+                // clears references to series leaving this pool. lastReference caches the last
                 // matching reference to avoid repeated searches.
-                for (int i = 0; i < dataSeries.Length; i++)
+                for (int i = 0; i < moved.Length; i++)
                 {
-                    NumericalSeries reference = dataSeries[i].Reference;
+                    NumericalSeries reference = moved[i].Reference;
                     if (reference != null)
                     {
-                        if (reference == numericalSeries)
+                        if (reference == lastReference)
                         {
-                            array[i] = numericalSeries;
+                            keptReferences[i] = lastReference;
                         }
                         else
                         {
-                            bool flag = Array.IndexOf(dataSeries, reference) >= 0;
-                            if (flag)
+                            bool inMovedSet = Array.IndexOf(moved, reference) >= 0;
+                            if (inMovedSet)
                             {
-                                array[i] = (numericalSeries = reference);
+                                keptReferences[i] = (lastReference = reference);
                             }
                         }
                     }
                 }
                 // Series are added to destination first. Only when that is not cancelled are they
                 // removed here, and their saved references restored.
-                if (destination.ResolveNameConflicts(dataSeries) != DialogResult.Cancel)
+                if (destination.ResolveNameConflicts(moved) != DialogResult.Cancel)
                 {
-                    for (int j = 0; j < dataSeries.Length; j++)
+                    for (int j = 0; j < moved.Length; j++)
                     {
-                        DataSeries dataSeries2 = dataSeries[j];
-                        dataPool.Remove(dataSeries2);
-                        dataSeries2.Reference = array[j];
+                        DataSeries series = moved[j];
+                        dataPool.Remove(series);
+                        series.Reference = keptReferences[j];
                     }
                 }
             }
@@ -733,46 +733,46 @@ namespace App.Lab.PowerSystems
                 // referenced series when that series is copied too. In a duplicate within the same
                 // document an outside reference is kept as is. For a different document an outside
                 // reference is left as the clone has it.
-                DataSeries[] array2 = new DataSeries[this.selectedSeries.Length];
-                for (int k = 0; k < array2.Length; k++)
+                DataSeries[] copies = new DataSeries[this.selectedSeries.Length];
+                for (int k = 0; k < copies.Length; k++)
                 {
-                    DataSeries dataSeries3 = selectedSeries[k].Clone();
+                    DataSeries copy = selectedSeries[k].Clone();
                     if (autoRename)
                     {
-                        dataSeries3.Name = dataSeries3.Name + " (1)";
+                        copy.Name = copy.Name + " (1)";
                     }
-                    array2[k] = dataSeries3;
+                    copies[k] = copy;
                 }
-                NumericalSeries numericalSeries2 = null;
-                NumericalSeries reference2 = null;
-                for (int l = 0; l < array2.Length; l++)
+                NumericalSeries lastOriginal = null;
+                NumericalSeries lastClone = null;
+                for (int l = 0; l < copies.Length; l++)
                 {
-                    NumericalSeries reference3 = this.selectedSeries[l].Reference;
-                    if (reference3 != null)
+                    NumericalSeries reference = this.selectedSeries[l].Reference;
+                    if (reference != null)
                     {
-                        if (reference3 == numericalSeries2)
+                        if (reference == lastOriginal)
                         {
-                            array2[l].Reference = reference2;
+                            copies[l].Reference = lastClone;
                         }
                         else
                         {
-                            int num = Array.IndexOf(this.selectedSeries, reference3);
-                            if (num >= 0)
+                            int referenceIndex = Array.IndexOf(this.selectedSeries, reference);
+                            if (referenceIndex >= 0)
                             {
-                                numericalSeries2 = reference3;
-                                // numericalSeries2 and reference2 cache the last original
+                                lastOriginal = reference;
+                                // lastOriginal and lastClone cache the last original
                                 // reference and its clone, so later series sharing that reference
                                 // reuse the clone.
-                                reference2 = (array2[l].Reference = (array2[num] as NumericalSeries));
+                                lastClone = (copies[l].Reference = (copies[referenceIndex] as NumericalSeries));
                             }
                             else if (destination == this)
                             {
-                                array2[l].Reference = reference3;
+                                copies[l].Reference = reference;
                             }
                         }
                     }
                 }
-                destination.ResolveNameConflicts(array2);
+                destination.ResolveNameConflicts(copies);
             }
             if (move)
             {
