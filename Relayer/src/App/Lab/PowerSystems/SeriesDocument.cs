@@ -792,21 +792,21 @@ namespace App.Lab.PowerSystems
             {
                 return DialogResult.Cancel;
             }
-            ArrayList arrayList = new ArrayList();
-            DataSeries[] array = new DataSeries[series.Length];
+            ArrayList conflictList = new ArrayList();
+            DataSeries[] oldSeries = new DataSeries[series.Length];
             for (int i = 0; i < series.Length; i++)
             {
-                // array keeps the existing conflicting series at the same index as the incoming
+                // oldSeries keeps the existing conflicting series at the same index as the incoming
                 // one, so Replace removes exactly the matching old series.
-                DataSeries dataSeries = dataPool.FindOtherByName(series[i].Name, null);
-                if (dataSeries != null)
+                DataSeries sameName = dataPool.FindOtherByName(series[i].Name, null);
+                if (sameName != null)
                 {
-                    arrayList.Add(dataSeries);
-                    array[i] = dataSeries;
+                    conflictList.Add(sameName);
+                    oldSeries[i] = sameName;
                 }
             }
-            DataSeries[] array2 = arrayList.ToArray(typeof(DataSeries)) as DataSeries[];
-            if (array2.Length == 0)
+            DataSeries[] conflicts = conflictList.ToArray(typeof(DataSeries)) as DataSeries[];
+            if (conflicts.Length == 0)
             {
                 for (int j = 0; j < series.Length; j++)
                 {
@@ -815,17 +815,17 @@ namespace App.Lab.PowerSystems
                 return DialogResult.Yes;
             }
             DialogResult result;
-            using (FileCloseDialog e = new FileCloseDialog())
+            using (FileCloseDialog dialog = new FileCloseDialog())
             {
-                e.ItemSelectionMode = SelectionMode.None;
-                DialogResult dialogResult = e.ShowItemsPrompt(array2, "Name", string.Format(PwrsStrings.GetString("Dpf.ReplacePrompt"), this.ShortFileName), PwrsStrings.GetString("Label.Replace"), PwrsStrings.GetString("Label.Keep"));
+                dialog.ItemSelectionMode = SelectionMode.None;
+                DialogResult dialogResult = dialog.ShowItemsPrompt(conflicts, "Name", string.Format(PwrsStrings.GetString("Dpf.ReplacePrompt"), this.ShortFileName), PwrsStrings.GetString("Label.Replace"), PwrsStrings.GetString("Label.Keep"));
                 if (dialogResult == DialogResult.Yes)
                 {
                     for (int k = 0; k < series.Length; k++)
                     {
-                        if (array[k] != null)
+                        if (oldSeries[k] != null)
                         {
-                            dataPool.Remove(array[k]);
+                            dataPool.Remove(oldSeries[k]);
                         }
                         dataPool.Add(series[k]);
                     }
@@ -847,12 +847,12 @@ namespace App.Lab.PowerSystems
 
         public void MoveOrCopySeries(bool deleteSelection)
         {
-            string str = PwrsStrings.GetString(deleteSelection ? "SeriesXfDlg.TitleMove" : "SeriesXfDlg.TitleCopy");
-            SeriesDocument x = SelectDestination(str, PwrsStrings.GetString("SeriesXfDlg.Prompt"));
-            if (x != null)
+            string title = PwrsStrings.GetString(deleteSelection ? "SeriesXfDlg.TitleMove" : "SeriesXfDlg.TitleCopy");
+            SeriesDocument destination = SelectDestination(title, PwrsStrings.GetString("SeriesXfDlg.Prompt"));
+            if (destination != null)
             {
-                TransferSelection(x, deleteSelection, false);
-                x.ShowAndActivate();
+                TransferSelection(destination, deleteSelection, false);
+                destination.ShowAndActivate();
             }
         }
 
@@ -871,28 +871,28 @@ namespace App.Lab.PowerSystems
             {
                 SetUpdating(true);
             }
-            NumericalSeries[] array = new NumericalSeries[members.Length];
+            NumericalSeries[] created = new NumericalSeries[members.Length];
             for (int i = 0; i < members.Length; i++)
             {
-                Array array2 = ArrayUtil.CreateArray(members[i].TypeCode, length);
-                NumericalSeries numericalSeries = new NumericalSeries(members[i].Name, array2);
+                Array values = ArrayUtil.CreateArray(members[i].TypeCode, length);
+                NumericalSeries numericalSeries = new NumericalSeries(members[i].Name, values);
                 if (i != 0)
                 {
-                    numericalSeries.Reference = array[0];
+                    numericalSeries.Reference = created[0];
                 }
-                array[i] = numericalSeries;
+                created[i] = numericalSeries;
             }
             DialogResult dialogResult = DialogResult.Yes;
             if (!temporary)
             {
-                dialogResult = ResolveNameConflicts(array);
+                dialogResult = ResolveNameConflicts(created);
                 SetUpdating(false);
             }
             if (dialogResult == DialogResult.Cancel)
             {
                 return null;
             }
-            return array;
+            return created;
         }
 
         /// <summary>
