@@ -1123,25 +1123,25 @@ namespace App.Lab.PowerSystems
 
         public void ExtractRows()
         {
-            DataSeries[] array = CollectSelectedRows();
-            if (!ArrayUtil.IsNullOrEmpty(array))
+            DataSeries[] extracted = CollectSelectedRows();
+            if (!ArrayUtil.IsNullOrEmpty(extracted))
             {
-                SeriesDocument x = SelectDestination(PwrsStrings.GetString("ExtractRowsDlg.Title"), PwrsStrings.GetString("ExtractRowsDlg.Prompt"));
-                if (x != null)
+                SeriesDocument destination = SelectDestination(PwrsStrings.GetString("ExtractRowsDlg.Title"), PwrsStrings.GetString("ExtractRowsDlg.Prompt"));
+                if (destination != null)
                 {
                     Exception ex = null;
                     try
                     {
-                        x.ResolveNameConflicts(array);
-                        x.ShowAndActivate();
+                        destination.ResolveNameConflicts(extracted);
+                        destination.ShowAndActivate();
                     }
-                    catch (InvalidCastException ex2)
+                    catch (InvalidCastException invalidCast)
                     {
-                        ex = ex2;
+                        ex = invalidCast;
                     }
-                    catch (InvalidOperationException ex3)
+                    catch (InvalidOperationException invalidOperation)
                     {
-                        ex = ex3;
+                        ex = invalidOperation;
                     }
                     if (ex != null)
                     {
@@ -1165,90 +1165,90 @@ namespace App.Lab.PowerSystems
         /// </summary>
         private DataSeries[] CollectSelectedRows()
         {
-            SeriesRowCollection k = this.dataGrid.DataSource as SeriesRowCollection;
-            int[] array = new int[k != null ? k.Count : 0];
-            int num = 0;
-            if (k != null)
+            SeriesRowCollection rows = this.dataGrid.DataSource as SeriesRowCollection;
+            int[] found = new int[rows != null ? rows.Count : 0];
+            int selectedCount = 0;
+            if (rows != null)
             {
-                for (int i = 0; i < k.Count; i++)
+                for (int i = 0; i < rows.Count; i++)
                 {
                     if (this.dataGrid.IsSelected(i))
                     {
-                        array[num] = i;
-                        num++;
+                        found[selectedCount] = i;
+                        selectedCount++;
                     }
                 }
             }
-            if (num == 0)
+            if (selectedCount == 0)
             {
                 return null;
             }
-            int[] array2 = new int[num];
-            Array.Copy(array, array2, num);
-            DataSeries[] dataSeries = k.DefaultRow.GetColumns();
-            if (dataSeries == null)
+            int[] rowIndices = new int[selectedCount];
+            Array.Copy(found, rowIndices, selectedCount);
+            DataSeries[] columns = rows.DefaultRow.GetColumns();
+            if (columns == null)
             {
                 return null;
             }
-            DataSeries[] array3 = new DataSeries[dataSeries.Length];
-            NumericalSeries numericalSeries = null;
+            DataSeries[] extracted = new DataSeries[columns.Length];
+            NumericalSeries reference = null;
             // Only BitSeries and NumericalSeries are copied; any other series type leaves its slot
             // null.
-            for (int j = 0; j < array3.Length; j++)
+            for (int j = 0; j < extracted.Length; j++)
             {
-                BitSeries bitSeries = dataSeries[j] as BitSeries;
-                NumericalSeries numericalSeries2 = dataSeries[j] as NumericalSeries;
-                int num2 = 0;
+                BitSeries bitSeries = columns[j] as BitSeries;
+                NumericalSeries numerical = columns[j] as NumericalSeries;
+                int position = 0;
                 if (bitSeries != null)
                 {
-                    BitSeries bitSeries2 = new BitSeries(bitSeries.Name, new BitArray(num));
-                    bitSeries2.CopyMetadataFrom(bitSeries);
-                    for (int k2 = 0; k2 < num; k2++)
+                    BitSeries bitCopy = new BitSeries(bitSeries.Name, new BitArray(selectedCount));
+                    bitCopy.CopyMetadataFrom(bitSeries);
+                    for (int k = 0; k < selectedCount; k++)
                     {
-                        bitSeries2.Bits.Set(num2, bitSeries.Bits.Get(array2[k2]));
-                        num2++;
+                        bitCopy.Bits.Set(position, bitSeries.Bits.Get(rowIndices[k]));
+                        position++;
                     }
-                    array3[j] = bitSeries2;
+                    extracted[j] = bitCopy;
                 }
-                else if (numericalSeries2 != null)
+                else if (numerical != null)
                 {
-                    NumericalSeries numericalSeries3 = new NumericalSeries(numericalSeries2.Name, ArrayUtil.CreateArray(numericalSeries2.BaseType, num));
-                    numericalSeries3.CopyMetadataFrom(numericalSeries2);
+                    NumericalSeries numericalCopy = new NumericalSeries(numerical.Name, ArrayUtil.CreateArray(numerical.BaseType, selectedCount));
+                    numericalCopy.CopyMetadataFrom(numerical);
                     // Element 0 is used as the shared reference only when it is numerical.
-                    // Otherwise numericalSeries stays null and later elements get a null
+                    // Otherwise reference stays null and later elements get a null
                     // reference.
                     if (j == 0)
                     {
-                        numericalSeries = numericalSeries3;
+                        reference = numericalCopy;
                     }
-                    for (int k3 = 0; k3 < num; k3++)
+                    for (int k = 0; k < selectedCount; k++)
                     {
-                        numericalSeries3.Data.SetValue(numericalSeries2.Data.GetValue(array2[k3]), num2);
-                        num2++;
+                        numericalCopy.Data.SetValue(numerical.Data.GetValue(rowIndices[k]), position);
+                        position++;
                     }
-                    numericalSeries3.ComputeStatistics();
-                    array3[j] = numericalSeries3;
+                    numericalCopy.ComputeStatistics();
+                    extracted[j] = numericalCopy;
                 }
                 // Element 0 keeps no reference, since it is the reference for the others.
                 if (j > 0)
                 {
-                    array3[j].Reference = numericalSeries;
+                    extracted[j].Reference = reference;
                 }
             }
-            return array3;
+            return extracted;
         }
 
         public void PlotExtracted(PlotGroupPane editor)
         {
-            DataSeries[] array = CollectSelectedRows();
-            if (!ArrayUtil.IsNullOrEmpty(array))
+            DataSeries[] extracted = CollectSelectedRows();
+            if (!ArrayUtil.IsNullOrEmpty(extracted))
             {
                 // Element 0 is dropped because it is the reference column of the extracted set.
                 // Only the dependent series are plotted against it. With a single element the
                 // array is empty.
-                DataSeries[] array2 = new DataSeries[array.Length - 1];
-                Array.Copy(array, 1, array2, 0, array2.Length);
-                PlotSeries(array2, editor);
+                DataSeries[] dependents = new DataSeries[extracted.Length - 1];
+                Array.Copy(extracted, 1, dependents, 0, dependents.Length);
+                PlotSeries(dependents, editor);
                 return;
             }
             AppHost.ShowWarning(PwrsStrings.GetString("Dpf.ErrorExtracting"));
