@@ -201,22 +201,22 @@ namespace App.Lab.PowerSystems
         /// </summary>
         private void OnSeriesRemoved(object sender, SeriesEventArgs e)
         {
-            ListViewItem listViewItem = null;
-            foreach (ListViewItem listViewItem2 in seriesList.Items)
+            ListViewItem removedItem = null;
+            foreach (ListViewItem item in seriesList.Items)
             {
-                DataSeries dataSeries = listViewItem2.Tag as DataSeries;
+                DataSeries dataSeries = item.Tag as DataSeries;
                 if (dataSeries == e.Value)
                 {
-                    listViewItem = listViewItem2;
+                    removedItem = item;
                 }
                 else if (dataSeries != null && dataSeries.Reference == e.Value)
                 {
                     dataSeries.Reference = null;
                 }
             }
-            if (listViewItem != null)
+            if (removedItem != null)
             {
-                seriesList.Items.Remove(listViewItem);
+                seriesList.Items.Remove(removedItem);
             }
             // During batch changes SetUpdating(false) renumbers the order column and rebuilds the
             // context once.
@@ -238,8 +238,8 @@ namespace App.Lab.PowerSystems
         {
             foreach (ListViewItem listViewItem in seriesList.Items)
             {
-                int num = dataPool.IndexOf(listViewItem.Tag as DataSeries);
-                listViewItem.SubItems[orderColumn.Index].Text = num.ToString();
+                int order = dataPool.IndexOf(listViewItem.Tag as DataSeries);
+                listViewItem.SubItems[orderColumn.Index].Text = order.ToString();
             }
         }
 
@@ -374,49 +374,49 @@ namespace App.Lab.PowerSystems
         {
             if (File.Exists(base.FileName))
             {
-                string text = Path.GetExtension(base.FileName).ToLower(CultureInfo.InvariantCulture);
-                if (text == ".dpf")
+                string extension = Path.GetExtension(base.FileName).ToLower(CultureInfo.InvariantCulture);
+                if (extension == ".dpf")
                 {
                     DpfFile.Read(this.FileName, this);
                     return;
                 }
-                if (text != ".cfg")
+                if (extension != ".cfg")
                 {
                     return;
                 }
                 CfgFile config = new CfgFile(FileName);
                 ProfileLoader loader = new ProfileLoader(config);
-                NumericalSeries numericalSeries = new NumericalSeries(PwrsStrings.GetString("Dpf.CfgTimeLabel"), loader.Time);
-                numericalSeries.Unit = "µs";
-                dataPool.Add(numericalSeries);
-                dataPool.Selected = numericalSeries;
+                NumericalSeries timeSeries = new NumericalSeries(PwrsStrings.GetString("Dpf.CfgTimeLabel"), loader.Time);
+                timeSeries.Unit = "µs";
+                dataPool.Add(timeSeries);
+                dataPool.Selected = timeSeries;
                 SetUpdating(true);
-                int num = config.GetAnalogCount();
-                for (int i = 0; i < num; i++)
+                int analogCount = config.GetAnalogCount();
+                for (int i = 0; i < analogCount; i++)
                 {
                     AnalogChannelInfo channel = config.GetAnalogChannels()[i];
-                    NumericalSeries numericalSeries2 = new NumericalSeries(channel.GetName(), loader.GetValues(i));
-                    numericalSeries2.Reference = numericalSeries;
-                    numericalSeries2.Unit = channel.GetUnit();
+                    NumericalSeries analogSeries = new NumericalSeries(channel.GetName(), loader.GetValues(i));
+                    analogSeries.Reference = timeSeries;
+                    analogSeries.Unit = channel.GetUnit();
                     // The pool throws ArgumentException on a duplicate name. The duplicate is
                     // retried once with a suffix built from its kind and index, for example "_A3"
                     // for analog channel 3. A second clash is not caught.
                     try
                     {
-                        dataPool.Add(numericalSeries2);
+                        dataPool.Add(analogSeries);
                     }
                     catch (ArgumentException)
                     {
-                        numericalSeries2.Name = numericalSeries2.Name + "_A" + i.ToString();
-                        dataPool.Add(numericalSeries2);
+                        analogSeries.Name = analogSeries.Name + "_A" + i.ToString();
+                        dataPool.Add(analogSeries);
                     }
                 }
-                int num2 = config.GetDigitalCount();
-                for (int j = 0; j < num2; j++)
+                int digitalCount = config.GetDigitalCount();
+                for (int j = 0; j < digitalCount; j++)
                 {
                     CsvEntry digitalChannel = config.GetDigitalChannels()[j];
                     BitSeries bitSeries = new BitSeries(digitalChannel.Label, loader.GetFlags(j));
-                    bitSeries.Reference = numericalSeries;
+                    bitSeries.Reference = timeSeries;
                     try
                     {
                         dataPool.Add(bitSeries);
@@ -449,8 +449,8 @@ namespace App.Lab.PowerSystems
         /// </summary>
         private void UpdateAccess()
         {
-            string text = Path.GetExtension(base.FileName).ToLower(CultureInfo.InvariantCulture);
-            if (text == ".cfg")
+            string extension = Path.GetExtension(base.FileName).ToLower(CultureInfo.InvariantCulture);
+            if (extension == ".cfg")
             {
                 Access |= DocumentAccess.SaveAsOnly;
             }
@@ -474,21 +474,21 @@ namespace App.Lab.PowerSystems
         {
             if (!seriesList.Focused)
             {
-                DataSeries dataSeries = Selection as DataSeries;
+                DataSeries singleSeries = Selection as DataSeries;
                 selectedSeries = (Selection as DataSeries[]);
-                if (selectedSeries == null && dataSeries != null)
+                if (selectedSeries == null && singleSeries != null)
                 {
-                    selectedSeries = new DataSeries[] { dataSeries };
+                    selectedSeries = new DataSeries[] { singleSeries };
                 }
                 seriesList.BeginUpdate();
                 seriesList.SelectedItems.Clear();
                 if (selectedSeries != null)
                 {
-                    foreach (object obj in seriesList.Items)
+                    foreach (object item in seriesList.Items)
                     {
-                        ListViewItem listViewItem = (ListViewItem)obj;
-                        DataSeries dataSeries2 = listViewItem.Tag as DataSeries;
-                        if (dataSeries2 != null && Array.IndexOf(selectedSeries, dataSeries2) >= 0)
+                        ListViewItem listViewItem = (ListViewItem)item;
+                        DataSeries itemSeries = listViewItem.Tag as DataSeries;
+                        if (itemSeries != null && Array.IndexOf(selectedSeries, itemSeries) >= 0)
                         {
                             listViewItem.Selected = true;
                         }
@@ -518,38 +518,38 @@ namespace App.Lab.PowerSystems
                 dataGrid.SetDataBinding(new object[0], null);
                 return;
             }
-            bool flag = false;
-            NumericalSeries numericalSeries = null;
-            DataSeries[] array = selectedSeries;
-            foreach (DataSeries dataSeries in array)
+            bool mixed = false;
+            NumericalSeries reference = null;
+            DataSeries[] selected = selectedSeries;
+            foreach (DataSeries dataSeries in selected)
             {
                 // The first series sets the reference and is not length-checked. Later series
                 // without a reference are checked only by length.
-                if (numericalSeries == null)
+                if (reference == null)
                 {
-                    numericalSeries = dataSeries.Reference;
+                    reference = dataSeries.Reference;
                     continue;
                 }
-                if (dataSeries.Reference != null && numericalSeries != dataSeries.Reference)
+                if (dataSeries.Reference != null && reference != dataSeries.Reference)
                 {
-                    flag = true;
+                    mixed = true;
                     break;
                 }
-                if (numericalSeries.Length != dataSeries.Length)
+                if (reference.Length != dataSeries.Length)
                 {
-                    flag = true;
+                    mixed = true;
                 }
             }
-            if (flag)
+            if (mixed)
             {
                 dataGrid.SetDataBinding(new object[0], null);
                 return;
             }
-            if (numericalSeries == null)
+            if (reference == null)
             {
-                numericalSeries = dataPool.Selected;
+                reference = dataPool.Selected;
             }
-            SeriesRowCollection dataSource = new SeriesRowCollection(selectedSeries, numericalSeries, showRows, showColumns);
+            SeriesRowCollection dataSource = new SeriesRowCollection(selectedSeries, reference, showRows, showColumns);
             dataGrid.SetDataBinding(dataSource, null);
         }
 
@@ -610,14 +610,14 @@ namespace App.Lab.PowerSystems
         private static DataPlot CreatePlot(NumericalSeries wfmX, NumericalSeries wfmY)
         {
             DataPlot dataPlot = new DataPlot();
-            DataSortMode k = DataSortMode.Default;
+            DataSortMode sortMode = DataSortMode.Default;
             if (!wfmX.SortedDetermined)
             {
                 wfmX.ComputeStatistics();
             }
             if (wfmX.Sorted)
             {
-                k |= DataSortMode.SortedX;
+                sortMode |= DataSortMode.SortedX;
             }
             if (!wfmY.SortedDetermined)
             {
@@ -625,9 +625,9 @@ namespace App.Lab.PowerSystems
             }
             if (wfmY.Sorted)
             {
-                k |= DataSortMode.SortedY;
+                sortMode |= DataSortMode.SortedY;
             }
-            dataPlot.SetData(wfmX.Data, wfmY.Data, k);
+            dataPlot.SetData(wfmX.Data, wfmY.Data, sortMode);
             return dataPlot;
         }
         /// <summary>
@@ -640,16 +640,16 @@ namespace App.Lab.PowerSystems
             if (!EditorLocked && seriesList.Focused && seriesList.SelectedItems.Count != 0)
             {
                 SetUpdating(true);
-                int num = seriesList.SelectedIndices[0];
-                DataSeries[] array = selectedSeries;
-                for (int i = 0; i < array.Length; i++)
+                int firstIndex = seriesList.SelectedIndices[0];
+                DataSeries[] removed = selectedSeries;
+                for (int i = 0; i < removed.Length; i++)
                 {
-                    dataPool.Remove(array[i]);
+                    dataPool.Remove(removed[i]);
                 }
                 int count = seriesList.Items.Count;
-                if (num < count)
+                if (firstIndex < count)
                 {
-                    seriesList.Items[num].Selected = true;
+                    seriesList.Items[firstIndex].Selected = true;
                 }
                 else if (count != 0)
                 {
@@ -1108,16 +1108,16 @@ namespace App.Lab.PowerSystems
         {
             get
             {
-                SelectionStatus f = SelectionStatus.None;
+                SelectionStatus status = SelectionStatus.None;
                 if (this.dataGrid.ContainsFocus)
                 {
-                    f |= SelectionStatus.CellSelection;
+                    status |= SelectionStatus.CellSelection;
                 }
                 if (this.seriesList.Focused && this.seriesList.SelectedItems.Count != 0)
                 {
-                    f |= SelectionStatus.ItemSelection;
+                    status |= SelectionStatus.ItemSelection;
                 }
-                return f;
+                return status;
             }
         }
 
