@@ -1051,14 +1051,14 @@ namespace App.Lab.PowerSystems
         {
             if (seriesList.SelectedItems.Count == 2)
             {
-                NumericalSeries numericalSeries = seriesList.SelectedItems[0].Tag as NumericalSeries;
-                NumericalSeries numericalSeries2 = seriesList.SelectedItems[1].Tag as NumericalSeries;
-                if (numericalSeries != null && numericalSeries2 != null)
+                NumericalSeries first = seriesList.SelectedItems[0].Tag as NumericalSeries;
+                NumericalSeries second = seriesList.SelectedItems[1].Tag as NumericalSeries;
+                if (first != null && second != null)
                 {
                     return new NumericalSeries[]
                     {
-                        numericalSeries,
-                        numericalSeries2
+                        first,
+                        second
                     };
                 }
             }
