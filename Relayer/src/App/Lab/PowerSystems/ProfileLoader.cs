@@ -140,8 +140,8 @@ namespace App.Lab.PowerSystems
                             {
                                 // The raw integer is scaled by the channel's factor and offset. Analog channel j of
                                 // the configuration must match column 2 + j.
-                                double num = config.GetAnalogChannels()[j].Scale(int.Parse(lineFields[2 + j]));
-                                analogValues[j][sampleNumber] = num;
+                                double scaledValue = config.GetAnalogChannels()[j].Scale(int.Parse(lineFields[2 + j]));
+                                analogValues[j][sampleNumber] = scaledValue;
                             }
 
                             for (int k = 0; k < digitalValues.Length; k++)
@@ -177,12 +177,12 @@ namespace App.Lab.PowerSystems
                         var i16Count = aSpaceCount / 16;
 
                         //4 次样本 + 4 次时间戳 + 每个 short 2 个字节 * analogChannelCount 个模拟量 + i16 数量 * 2
-                        var v = 4 + 4 + analogChannelCount * 2 + i16Count * 2;
+                        var recordSize = 4 + 4 + analogChannelCount * 2 + i16Count * 2;
 
                         // Loop only while a whole record is left, so a short tail at the end of
                         // the file is ignored. For example, 3 analog and 20 digital channels give
                         // 4 + 4 + 3*2 + 2*2 = 18 bytes per record.
-                        while (reader.BaseStream.Position + v <= reader.BaseStream.Length)
+                        while (reader.BaseStream.Position + recordSize <= reader.BaseStream.Length)
                         {
                             int sampleNumber = (int)reader.ReadUInt32();
 
@@ -219,13 +219,13 @@ namespace App.Lab.PowerSystems
 
                                 for (int j = 0; j < analogValues.Length; j++)
                                 {
-                                    var num = reader.ReadInt16();
+                                    var rawValue = reader.ReadInt16();
                                     // -32768 marks an undefined or invalid sample. It is stored as
                                     // NaN instead of being scaled.
-                                    if (num != -32768)
+                                    if (rawValue != -32768)
                                     {
-                                        double num2 = config.GetAnalogChannels()[j].Scale(num);
-                                        analogValues[j][sampleNumber] = num2;
+                                        double scaledValue = config.GetAnalogChannels()[j].Scale(rawValue);
+                                        analogValues[j][sampleNumber] = scaledValue;
                                     }
                                     else
                                     {
@@ -250,7 +250,7 @@ namespace App.Lab.PowerSystems
                             {
                                 // A record outside the sample range is skipped whole, so the next
                                 // one is read from its start.
-                                reader.ReadBytes(v - 4);
+                                reader.ReadBytes(recordSize - 4);
                             }
                         }
                     }
