@@ -32,12 +32,12 @@ namespace App.Lab.PowerSystems
                 // The grid may edit one series or several; a single one is wrapped so the pool
                 // always gets an array.
                 DataSeries dataSeries = context.Instance as DataSeries;
-                DataSeries[] dataSeries2 = context.Instance as DataSeries[];
-                if(dataSeries2 == null && dataSeries !=null)
+                DataSeries[] editedSeries = context.Instance as DataSeries[];
+                if(editedSeries == null && dataSeries !=null)
                 {
-                    dataSeries2 = new DataSeries[] { dataSeries };
+                    editedSeries = new DataSeries[] { dataSeries };
                 }
-                ICollection values = plot.DataPool.GetNumericalExcept(dataSeries2); 
+                ICollection values = plot.DataPool.GetNumericalExcept(editedSeries); 
                 return new StandardValuesCollection(values);
             }
             // Without an active SeriesDocument no choices are offered.
