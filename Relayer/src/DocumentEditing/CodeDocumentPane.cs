@@ -275,13 +275,13 @@ namespace DocumentEditing
 			// Only child nodes name a property; selecting a top-level object node does nothing.
 			if (e.Node.Parent != null)
 			{
-				object obj = e.Node.Parent.Tag;
-				PropertyInfo property = obj.GetType().GetProperty(e.Node.Text);
+				object propertyOwner = e.Node.Parent.Tag;
+				PropertyInfo property = propertyOwner.GetType().GetProperty(e.Node.Text);
 
 				if (property != null)
 				{
 					codeEditor.SetHighlighter(HighlightSet.FindByLanguage(BuildOptions.Language));
-					codeEditor.Text = Convert.ToString(property.GetValue(obj, null));
+					codeEditor.Text = Convert.ToString(property.GetValue(propertyOwner, null));
 					codeEditor.RefreshHighlight();
 					codeEditor.BackColor = SystemColors.Window;
 					codeEditor.ReadOnly = EditorLocked;
@@ -290,7 +290,7 @@ namespace DocumentEditing
 					suppressTextChanged = false;
 					editedNode = e.Node;
 					codeLabel.Text = e.Node.FullPath + ": ";
-					selectedObject = obj;
+					selectedObject = propertyOwner;
 					selectedPropertyName = e.Node.Text;
 				}
 				else
@@ -381,11 +381,11 @@ namespace DocumentEditing
 					{
 						firstPropertyNode = propNode;
 					}
-					object obj = mainNode.Tag;
+					object propertyOwner = mainNode.Tag;
 					// Reads every property by name through reflection. A name with no matching
 					// property throws here; a non-string value is treated as empty.
-					string value = obj.GetType().InvokeMember(
-						propNode.Text, BindingFlags.GetProperty, null, obj,
+					string value = propertyOwner.GetType().InvokeMember(
+						propNode.Text, BindingFlags.GetProperty, null, propertyOwner,
 						null, CultureInfo.InvariantCulture) as string;
 					int length = value != null ? value.Length : 0;
 					propNode.ForeColor = length > 0 ?
@@ -396,7 +396,7 @@ namespace DocumentEditing
 					}
 					// Matches by object reference and property name, so the selection survives a
 					// rebuild only while the same object is listed again.
-					if ((obj == selectedObject) && (propNode.Text == selectedPropertyName))
+					if ((propertyOwner == selectedObject) && (propNode.Text == selectedPropertyName))
 					{
 						keepSelectedNode = propNode;
 					}
@@ -436,11 +436,11 @@ namespace DocumentEditing
 			// nothing is written, so an edit is never applied twice.
 			if ((editedNode != null) && (editedNode.Parent != null) && codeModified)
 			{
-				object obj = editedNode.Parent.Tag;
-				PropertyInfo property = obj.GetType().GetProperty(editedNode.Text);
+				object propertyOwner = editedNode.Parent.Tag;
+				PropertyInfo property = propertyOwner.GetType().GetProperty(editedNode.Text);
 				if (property != null)
 				{
-					property.SetValue(obj, codeEditor.Text, null);
+					property.SetValue(propertyOwner, codeEditor.Text, null);
 					// The cached build no longer stands for the code, so the saved document is
 					// built again on opening.
 					BuildOptions.CacheKey = null;
@@ -617,7 +617,7 @@ namespace DocumentEditing
 					else
 					{
 						Control ctrl;
-						string temp = "";
+						string viewCommandSets = "";
 						if (value == ViewMode.Document)
 						{
 							ctrl = documentPane;
@@ -640,13 +640,13 @@ namespace DocumentEditing
 								ClearTree();
 							}
 							activeEditor = null;
-							temp = commandSets;
+							viewCommandSets = commandSets;
 						}
 						else
 						{
 							PopulateTree();
 							activeEditor = codeEditor;
-							temp = "Text,Zoom";
+							viewCommandSets = "Text,Zoom";
 						}
 
 						splitter.Visible = false;
@@ -663,7 +663,7 @@ namespace DocumentEditing
 						viewMode = value;
 						// The fixed sets always stay available; the rest follows the shown view,
 						// either the document's command sets or text and zoom for the editor.
-						RequestCommandSets("FragmCode,Split," + temp);
+						RequestCommandSets("FragmCode,Split," + viewCommandSets);
 					}
 
 					if (viewModeChanged != null)
