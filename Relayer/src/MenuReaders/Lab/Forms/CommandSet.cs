@@ -953,23 +953,23 @@ namespace MenuReaders.Lab.Forms
             }
             else if (cmd != null)
             {
-                string s = cmd.Caption;
+                string caption = cmd.Caption;
                 if (!isMainMenu)
                 {
                     // Strip shortcut description from text
-                    int t = s.IndexOf('\t');
-                    if (t > 0)
+                    int tabPosition = caption.IndexOf('\t');
+                    if (tabPosition > 0)
                     {
-                        base.Text = s.Substring(0, t);
+                        base.Text = caption.Substring(0, tabPosition);
                     }
                     else
                     {
-                        base.Text = s;
+                        base.Text = caption;
                     }
                 }
                 else
                 {
-                    base.Text = s;
+                    base.Text = caption;
                 }
                 actionItem.CaptionChanged += OnNameChanged;
                 followsCaption = true;
@@ -1122,10 +1122,10 @@ namespace MenuReaders.Lab.Forms
             // Earlier brushes and fonts are released first, so this method can run again when
             // system colors or metrics change.
             DisposeGraphics();
-            Color c1 = ControlPaint.LightLight(ControlPaint.LightLight(SystemColors.Highlight));
-            Color c2 = ControlPaint.LightLight(c1);
-            selectedBrush = new SolidBrush(c1);
-            checkedBrush = new SolidBrush(c2);
+            Color selectedColor = ControlPaint.LightLight(ControlPaint.LightLight(SystemColors.Highlight));
+            Color checkedColor = ControlPaint.LightLight(selectedColor);
+            selectedBrush = new SolidBrush(selectedColor);
+            checkedBrush = new SolidBrush(checkedColor);
             checkSize = SystemInformation.MenuCheckSize;
             checkSize.Width = Math.Max(ImageSize, checkSize.Width);
             checkSize.Height = Math.Max(ImageSize, checkSize.Height);
@@ -1458,13 +1458,13 @@ namespace MenuReaders.Lab.Forms
         {
             // A word that is not a registered keyword is returned unchanged, so the replacement
             // never loses text.
-            object obj = replacements[word];
-            if (obj == null)
+            object replacement = replacements[word];
+            if (replacement == null)
             {
                 // This is also reached when no replacement is registered for the word.
                 return word;
             }
-            return obj.ToString();
+            return replacement.ToString();
         }
         internal string EvaluateMatch(Match m)
         {
