@@ -545,11 +545,11 @@ namespace MenuReaders.Lab.Forms
         {
             Int32 min = Math.Min(lineFrom, lineTo);
             Int32 max = Math.Max(lineFrom, lineTo);
-            Int32 index = SendMessage(base.Handle, EM_LINEINDEX, min, 0);
-            Int32 index2 = SendMessage(base.Handle, EM_LINEINDEX, max, 0);
+            Int32 startIndex = SendMessage(base.Handle, EM_LINEINDEX, min, 0);
+            Int32 endIndex = SendMessage(base.Handle, EM_LINEINDEX, max, 0);
             // Extends the selection to the end of the last line, without its line break.
-            index2 += SendMessage(base.Handle, EM_LINELENGTH, index2, 0);
-            base.Select(index, index2 - index);
+            endIndex += SendMessage(base.Handle, EM_LINELENGTH, endIndex, 0);
+            base.Select(startIndex, endIndex - startIndex);
         }
 
         /// <summary>
@@ -557,9 +557,9 @@ namespace MenuReaders.Lab.Forms
         /// </summary>
         private void SelectCoveringLines(Int32 i1, Int32 n1, Int32 i2, Int32 n2)
         {
-            Int32 sl = SendMessage(base.Handle, EM_LINEFROMCHAR, Math.Min(i1, i2), 0);
-            Int32 sl2 = SendMessage(base.Handle, EM_LINEFROMCHAR, Math.Max(i1 + n1, i2 + n2), 0);
-            SelectLineRange(sl, sl2);
+            Int32 firstLine = SendMessage(base.Handle, EM_LINEFROMCHAR, Math.Min(i1, i2), 0);
+            Int32 lastLine = SendMessage(base.Handle, EM_LINEFROMCHAR, Math.Max(i1 + n1, i2 + n2), 0);
+            SelectLineRange(firstLine, lastLine);
         }
 
         protected override void WndProc(ref Message m)
@@ -662,13 +662,13 @@ namespace MenuReaders.Lab.Forms
             mModifying = true;
             // Records the caret line before and after pasting so that every pasted line is
             // re-highlighted.
-            Int32 currSelection = SendMessage(base.Handle, EM_LINEFROMCHAR, -1, 0);
+            Int32 lineBefore = SendMessage(base.Handle, EM_LINEFROMCHAR, -1, 0);
             base.Paste(DataFormats.GetFormat(DataFormats.Text));
             Int32 cursor = base.SelectionStart;
-            Int32 currSelection2 = SendMessage(base.Handle, EM_LINEFROMCHAR, -1, 0);
+            Int32 lineAfter = SendMessage(base.Handle, EM_LINEFROMCHAR, -1, 0);
             if (mHighlighter != null)
             {
-                SelectLineRange(currSelection, currSelection2);
+                SelectLineRange(lineBefore, lineAfter);
                 ApplyHighlighter();
                 base.Select(cursor, 0);
             }
@@ -679,13 +679,13 @@ namespace MenuReaders.Lab.Forms
         public void InsertText(String text)
         {
             mModifying = true;
-            Int32 currSelection = SendMessage(base.Handle, EM_LINEFROMCHAR, -1, 0);
+            Int32 lineBefore = SendMessage(base.Handle, EM_LINEFROMCHAR, -1, 0);
             this.SelectedText = text;
             Int32 cursor = base.SelectionStart;
-            Int32 currSelection2 = SendMessage(base.Handle, EM_LINEFROMCHAR, -1, 0);
+            Int32 lineAfter = SendMessage(base.Handle, EM_LINEFROMCHAR, -1, 0);
             if (mHighlighter != null)
             {
-                SelectLineRange(currSelection, currSelection2);
+                SelectLineRange(lineBefore, lineAfter);
                 ApplyHighlighter();
             }
             mModifying = false;
@@ -696,11 +696,11 @@ namespace MenuReaders.Lab.Forms
         public void InsertTextAs(String text, String language)
         {
             mModifying = true;
-            Int32 currSelection = SendMessage(base.Handle, EM_LINEFROMCHAR, -1, 0);
+            Int32 lineBefore = SendMessage(base.Handle, EM_LINEFROMCHAR, -1, 0);
             this.SelectedText = text;
             Int32 cursor = base.SelectionStart;
-            Int32 currSelection2 = SendMessage(base.Handle, EM_LINEFROMCHAR, -1, 0);
-            SelectLineRange(currSelection, currSelection2);
+            Int32 lineAfter = SendMessage(base.Handle, EM_LINEFROMCHAR, -1, 0);
+            SelectLineRange(lineBefore, lineAfter);
             // A language name that matches nothing gives a null highlighter, and the text is then
             // left as inserted.
             ApplyHighlighter(HighlightSet.FindByLanguage(language));
