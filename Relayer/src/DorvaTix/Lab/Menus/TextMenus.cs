@@ -256,15 +256,15 @@ namespace DorvaTix.Lab.Menus
         private void OnWindowActivated(object sender, EventArgs eventArgs)
         {
             // 古いイベントを前処理
-            EventHandler eh1 = new EventHandler(OnWindowTextSelected);
-            EventHandler eh2 = new EventHandler(OnWindowTextReadOnlyChanged);
+            EventHandler selectionHandler = new EventHandler(OnWindowTextSelected);
+            EventHandler stateHandler = new EventHandler(OnWindowTextReadOnlyChanged);
 
             if(textBox != null)
             {
-                textBox.SelectionChanged    -= eh1;
-                textBox.Enter               -= eh1;
-                textBox.EnabledChanged      -= eh2;
-                textBox.ReadOnlyChanged     -= eh2;
+                textBox.SelectionChanged    -= selectionHandler;
+                textBox.Enter               -= selectionHandler;
+                textBox.EnabledChanged      -= stateHandler;
+                textBox.ReadOnlyChanged     -= stateHandler;
             }
 
             // 編集コントロールを取得
@@ -277,10 +277,10 @@ namespace DorvaTix.Lab.Menus
             {
                 // 後処理とイベントの連結
                 OnWindowTextReadOnlyChanged(null, EventArgs.Empty);
-                textBox.SelectionChanged    += eh1;
-                textBox.Enter               += eh1;
-                textBox.EnabledChanged      += eh2;
-                textBox.ReadOnlyChanged     += eh2;
+                textBox.SelectionChanged    += selectionHandler;
+                textBox.Enter               += selectionHandler;
+                textBox.EnabledChanged      += stateHandler;
+                textBox.ReadOnlyChanged     += stateHandler;
                 printDoc.DocumentName       = window.FileName;
             }
         }
@@ -494,7 +494,7 @@ namespace DorvaTix.Lab.Menus
         /// <returns>結果</returns>
         private bool PerformGoTo()
         {
-            bool ret;
+            bool accepted;
 
             // "Go to"文章ボックスを見つける
             int nLine;
@@ -502,7 +502,7 @@ namespace DorvaTix.Lab.Menus
             if(!int.TryParse(cueBanners.GetUserText(widGoToTextBox), out nLine))
                 return false;
 
-            ret = true;
+            accepted = true;
             if(nLine == 1) 
             {
                 // 最初の行に移動
@@ -520,7 +520,7 @@ namespace DorvaTix.Lab.Menus
             {
                 // Zero or negative line numbers are rejected but still recorded in the history
                 // list below.
-                ret = false;
+                accepted = false;
             }
            
             // 値を検証
@@ -529,7 +529,7 @@ namespace DorvaTix.Lab.Menus
 
             // コントロールにフォーカスを返す
             textBox.Focus();
-            return ret;
+            return accepted;
         }
 
         #endregion
