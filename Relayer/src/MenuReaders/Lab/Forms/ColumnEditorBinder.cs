@@ -24,15 +24,15 @@ namespace MenuReaders.Lab.Forms {
 			}
 			this.listView = owner;
 			this.editors = controls;
-			int a = 0;
+			int editorHeight = 0;
 			for(int i = 0;i < controls.Length;i++) {
 				Control c = controls[i];
 				if(c != null) {
 					c.Parent = owner;
 					c.Visible = false;
 					if(c is TextBoxBase || c is ComboBox || c is UpDownBase) {
-						if(a < c.Height) {
-							a = c.Height;
+						if(editorHeight < c.Height) {
+							editorHeight = c.Height;
 						}
 					}
 				}
@@ -43,7 +43,7 @@ namespace MenuReaders.Lab.Forms {
 			this.listView.SmallImageList = new ImageList();
 			// A 1-pixel-wide image list sets the row height to about the tallest text, combo or
 			// up-down editor, so editors fit over a row. With no such editor it is 1 pixel high.
-			this.listView.SmallImageList.ImageSize = new Size(1,Math.Max(a - 1,1));
+			this.listView.SmallImageList.ImageSize = new Size(1,Math.Max(editorHeight - 1,1));
 			this.listView.BeforeLabelEdit += new LabelEditEventHandler(this.OnBeforeLabelEdit);
 			this.listView.Click += new EventHandler(this.OnSelectionChanged);
 			this.listView.SelectedIndexChanged += new EventHandler(this.OnSelectionChanged);
@@ -61,19 +61,19 @@ namespace MenuReaders.Lab.Forms {
 
 		private void OnSelectionChanged(object sender,EventArgs e) {
 			// With several items selected the editors are left as they are.
-			int a = this.listView.SelectedItems.Count;
-			if(a == 1) {
+			int selectedCount = this.listView.SelectedItems.Count;
+			if(selectedCount == 1) {
 				this.PositionEditors(this.listView.SelectedItems[0]);
 				this.SetEditorsVisible(true);
 			}
-			else if(a == 0) {
+			else if(selectedCount == 0) {
 				this.SetEditorsVisible(false);
 			}
 		}
 		private void OnBeforeLabelEdit(object sender,LabelEditEventArgs e) {
-			ListViewItem a = this.listView.Items[e.Item];
-			if(a.Selected) {
-				this.PositionEditors(a);
+			ListViewItem item = this.listView.Items[e.Item];
+			if(item.Selected) {
+				this.PositionEditors(item);
 			}
 		}
 
@@ -85,25 +85,25 @@ namespace MenuReaders.Lab.Forms {
 		private void PositionEditors(ListViewItem itm) {
 			// Editors are placed from 2 pixels right of the row's left edge, each taking its
 			// column width minus 2, and are centred vertically on the row.
-			int a = 2 + itm.Bounds.Left;
+			int left = 2 + itm.Bounds.Left;
 			for(int i = 0;i < this.editors.Length;i++) {
 				Control c = this.editors[i];
 				if(c != null) {
-					int b = this.listView.Columns[i].Width - 2;
-					int d = itm.Bounds.Top - (c.Height - itm.Bounds.Height) / 2;
+					int width = this.listView.Columns[i].Width - 2;
+					int top = itm.Bounds.Top - (c.Height - itm.Bounds.Height) / 2;
 					// Mono draws the rows in a child control of the list, which would cover the
 					// editors, so there they sit on the list's parent, in front of the list.
 					if(WeifenLuo.WinFormsUI.Docking.Win32Helper.IsRunningOnMono)
 						c.Parent = this.listView.Parent;
-					Point p = c.Parent == this.listView ? new Point(a,d) : c.Parent.PointToClient(this.listView.PointToScreen(new Point(a,d)));
-					c.SetBounds(p.X,p.Y,b,c.Height);
+					Point p = c.Parent == this.listView ? new Point(left,top) : c.Parent.PointToClient(this.listView.PointToScreen(new Point(left,top)));
+					c.SetBounds(p.X,p.Y,width,c.Height);
 					// Sent behind the list's other children.
 					if(c.Parent == this.listView)
 						c.SendToBack();
 					else
 						c.BringToFront();
 				}
-				a += this.listView.Columns[i].Width;
+				left += this.listView.Columns[i].Width;
 			}
 		}
 
@@ -118,25 +118,25 @@ namespace MenuReaders.Lab.Forms {
 			// Values are applied only when exactly one row is selected; otherwise the editors stay
 			// hidden.
 			if(this.listView.SelectedItems.Count == 1) {
-				ListViewItem a = this.listView.SelectedItems[0];
-				a.EnsureVisible();
-				this.PositionEditors(a);
+				ListViewItem item = this.listView.SelectedItems[0];
+				item.EnsureVisible();
+				this.PositionEditors(item);
 				for(int i = 0;i < this.editors.Length;i++) {
 					Control c = this.editors[i];
 					if(c != null) {
-						TextBoxBase b = c as TextBoxBase;
-						if(b != null) {
+						TextBoxBase textBox = c as TextBoxBase;
+						if(textBox != null) {
 							// Null values throw here; combo boxes get the value object itself
 							// rather than its text.
-							b.Text = values[i].ToString();
+							textBox.Text = values[i].ToString();
 						}
-						ComboBox d = c as ComboBox;
-						if(d != null) {
-							d.SelectedItem = values[i];
+						ComboBox comboBox = c as ComboBox;
+						if(comboBox != null) {
+							comboBox.SelectedItem = values[i];
 						}
-						UpDownBase e = c as UpDownBase;
-						if(e != null) {
-							e.Text = values[i].ToString();
+						UpDownBase upDown = c as UpDownBase;
+						if(upDown != null) {
+							upDown.Text = values[i].ToString();
 						}
 						c.Visible = true;
 					}
