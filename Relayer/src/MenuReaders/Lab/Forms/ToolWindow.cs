@@ -60,10 +60,10 @@ namespace MenuReaders.Lab.Forms {
 		}
 
 		internal void ShowDocked() {
-			DockPanel a = AppHost.MainWindow.DockPanel;
+			DockPanel dockPanel = AppHost.MainWindow.DockPanel;
 			// With system child-window document style, document windows (or new ones hinted as
 			// documents) are shown as child windows rather than dock panel content.
-			if(a.DocumentStyle == DocumentStyle.SystemMdi &&
+			if(dockPanel.DocumentStyle == DocumentStyle.SystemMdi &&
 			   (base.DockState == DockState.Document ||
 				base.DockState == DockState.Unknown && base.ShowHint == DockState.Document)) {
 				this.ShowAsMdiChild();
@@ -74,7 +74,7 @@ namespace MenuReaders.Lab.Forms {
 				if(Win32Helper.IsRunningOnMono && DockHelper.IsDockStateAutoHide(base.ShowHint)) {
 					base.ShowHint = DockHelper.ToggleAutoHideState(base.ShowHint);
 				}
-				base.Show(a);
+				base.Show(dockPanel);
 			}
 			base.Select();
 			if(Win32Helper.IsRunningOnMono) {
@@ -149,12 +149,12 @@ namespace MenuReaders.Lab.Forms {
 		}
 
 		private void ShowAsMdiChild() {
-			MainForm a = AppHost.MainWindow;
-			bool b = a.IsMdiChildMaximized();
-			a.SetMdiChildMaximized(b);
+			MainForm mainForm = AppHost.MainWindow;
+			bool maximized = mainForm.IsMdiChildMaximized();
+			mainForm.SetMdiChildMaximized(maximized);
 			// The maximised state is shared across child windows, so the new one follows it.
-			base.WindowState = b ? FormWindowState.Maximized : FormWindowState.Normal;
-			base.MdiParent = a;
+			base.WindowState = maximized ? FormWindowState.Maximized : FormWindowState.Normal;
+			base.MdiParent = mainForm;
 			base.Show();
 			// Raised by hand because showing as a child window does not go through the dock panel.
 			this.OnDockStateChanged(EventArgs.Empty);
@@ -169,8 +169,8 @@ namespace MenuReaders.Lab.Forms {
 			base.DockState = DockState.Unknown;
 			base.DockPanel = null;
 			base.TopLevel = true;
-			ToolWindow a = this.Creator.RecreateDockSite();
-			a.ShowAsMdiChild();
+			ToolWindow newWindow = this.Creator.RecreateDockSite();
+			newWindow.ShowAsMdiChild();
 		}
 
 		internal void ShowInDockPanel(DockPanel dk, DockState ds) {
@@ -191,10 +191,10 @@ namespace MenuReaders.Lab.Forms {
 			// Escape moves focus back to the current document, unless this window's creator is
 			// itself a document form.
 			if(e.KeyCode == Keys.Escape) {
-				DocumentForm a = this.creator as DocumentForm;
-				DocumentForm b = AppHost.ActiveEditor;
-				if(a == null && b != null) {
-					b.ShowAndActivate();
+				DocumentForm creatorForm = this.creator as DocumentForm;
+				DocumentForm activeEditor = AppHost.ActiveEditor;
+				if(creatorForm == null && activeEditor != null) {
+					activeEditor.ShowAndActivate();
 				}
 			}
 		}
@@ -203,13 +203,13 @@ namespace MenuReaders.Lab.Forms {
 			// 274 is WM_SYSCOMMAND; the low four bits of WParam are masked off as the system
 			// command codes require.
 			if(m.Msg == 274 && base.IsMdiChild) {
-				int a = (int)(m.WParam) & 65520;
+				int command = (int)(m.WParam) & 65520;
 				// 61488 is SC_MAXIMIZE; 61728 (SC_RESTORE) and 61472 (SC_MINIMIZE) clear the
 				// shared maximised state.
-				if(a == 61488) {
+				if(command == 61488) {
 					AppHost.MainWindow.SetMdiChildMaximized(true);
 				}
-				else if(a == 61728 || a == 61472) {
+				else if(command == 61728 || command == 61472) {
 					AppHost.MainWindow.SetMdiChildMaximized(false);
 				}
 			}
