@@ -35,15 +35,15 @@ namespace MenuReaders.Lab.Forms {
 			set {
 				// A new delegate with the same target and method compares equal, so the
 				// unsubscribe still matches.
-				EventHandler a = new EventHandler(this.OnTargetBoundsChanged);
+				EventHandler boundsHandler = new EventHandler(this.OnTargetBoundsChanged);
 				if(this.target != null) {
-					this.target.SizeChanged -= a;
-					this.target.LocationChanged -= a;
+					this.target.SizeChanged -= boundsHandler;
+					this.target.LocationChanged -= boundsHandler;
 				}
 				this.target = value;
 				if(this.target != null) {
-					this.target.SizeChanged += a;
-					this.target.LocationChanged += a;
+					this.target.SizeChanged += boundsHandler;
+					this.target.LocationChanged += boundsHandler;
 				}
 				// Wraps the new target right away; with no target or a docked target the bounds
 				// stay as they are.
@@ -59,13 +59,13 @@ namespace MenuReaders.Lab.Forms {
 					// applied.
 					ControlPaint.DrawReversibleFrame(this.dragFrame, Color.Transparent, FrameStyle.Thick);
 					base.Size = this.dragFrame.Size;
-					ScrollableControl a = base.Parent as ScrollableControl;
-					if(a != null) {
+					ScrollableControl scrollParent = base.Parent as ScrollableControl;
+					if(scrollParent != null) {
 						// Placed at the bottom-right corner so the parent scrolls to show the
 						// whole resized frame.
 						scrollMarker.SetBounds(base.Width, base.Height, 1, 1);
 						base.Controls.Add(scrollMarker);
-						a.ScrollControlIntoView(scrollMarker);
+						scrollParent.ScrollControlIntoView(scrollMarker);
 						base.Controls.Remove(scrollMarker);
 					}
 				}
