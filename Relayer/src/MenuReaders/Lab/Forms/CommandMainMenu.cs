@@ -20,11 +20,11 @@ namespace MenuReaders.Lab.Forms {
 		/// neither has the id.
 		/// </summary>
 		internal static ActionItem ResolveCommand(string id, CommandSet defaultSet) {
-			ActionItem a = defaultSet.GetCommandByName(id);
-			if(a == null) {
-				a = ActionItem.FindItem(id);
+			ActionItem command = defaultSet.GetCommandByName(id);
+			if(command == null) {
+				command = ActionItem.FindItem(id);
 			}
-			return a;
+			return command;
 		}
 	}
 }
