@@ -139,8 +139,8 @@ namespace Dialogs
             // e.g. 180 of 400.
             int mh = this.Font.Height;
             int mw = this.BaseFontWidth;
-            var d = ComputeLayout(new Size(mw * 64, mh * 24));
-            treePanel.Width = d.Width * 45 / 100;
+            var area = ComputeLayout(new Size(mw * 64, mh * 24));
+            treePanel.Width = area.Width * 45 / 100;
             if (this.RightToLeft == RightToLeft.Yes)
             {
                 // The two-character gap goes on the side that faces the selection list.
@@ -158,10 +158,10 @@ namespace Dialogs
             // The check box sits at the bottom edge of the computed area, three fifths of its
             // width wide and two lines tall.
             this.noWarningsCheckBox.Location = new Point(
-                (this.RightToLeft == RightToLeft.Yes ? d.Right - d.Width * 3 / 5 : d.Left),
-                d.Bottom);
+                (this.RightToLeft == RightToLeft.Yes ? area.Right - area.Width * 3 / 5 : area.Left),
+                area.Bottom);
             this.noWarningsCheckBox.Size = new Size(
-                d.Width * 3 / 5,
+                area.Width * 3 / 5,
                 mh * 2);
         }
 
@@ -196,10 +196,10 @@ namespace Dialogs
             // Index 0 of a CategoryNode is always its placeholder, because the constructor adds it
             // first and later items are appended. Editing it creates a new checked item in the
             // recent category.
-            var t = recentNode.Nodes[0];
-            t.EnsureVisible();
-            tree.SelectedNode = t;
-            t.BeginEdit();
+            var placeholder = recentNode.Nodes[0];
+            placeholder.EnsureVisible();
+            tree.SelectedNode = placeholder;
+            placeholder.BeginEdit();
         }
 
         private void OnTreeRemoving(object sender, System.ComponentModel.CancelEventArgs e)
@@ -523,8 +523,8 @@ namespace Dialogs
                 {
                     // Setting Checked raises AfterCheck, which adds the new text to the selection
                     // list. Cancelling the edit leaves the placeholder's text as it was.
-                    var t = e.Node.Parent.Nodes.Add(e.Label);
-                    t.Checked = true;
+                    var newItem = e.Node.Parent.Nodes.Add(e.Label);
+                    newItem.Checked = true;
                     // Save the tree on close.
                     treeChanged = true;
                     e.CancelEdit = true;
@@ -561,22 +561,22 @@ namespace Dialogs
         private void OnNewItemClicked(object sender, EventArgs e)
         {
             // As with the toolbar add, new items always start in the recent category.
-            var t = recentNode.Nodes[0];
-            t.EnsureVisible();
-            tree.SelectedNode = t;
-            t.BeginEdit();
+            var placeholder = recentNode.Nodes[0];
+            placeholder.EnsureVisible();
+            tree.SelectedNode = placeholder;
+            placeholder.BeginEdit();
         }
 
         private void OnTreeAfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)
         {
-            var t = tree.SelectedNode;
+            var selected = tree.SelectedNode;
             // The first flag is true only for CategoryNodes and their real items, never for the
             // recent category or a placeholder. The second follows CanEdit.
             treeToolBar.DeleteButtonEnabled =
-                ((t is CategoryNode) || (t.Parent is CategoryNode)) &&
-                !(t is NewItemNode) &&
-                t != recentNode;
-            treeToolBar.EditButtonEnabled = CanEdit(t);
+                ((selected is CategoryNode) || (selected.Parent is CategoryNode)) &&
+                !(selected is NewItemNode) &&
+                selected != recentNode;
+            treeToolBar.EditButtonEnabled = CanEdit(selected);
         }
 
         protected override void OnClosed(EventArgs e)
