@@ -387,13 +387,13 @@ namespace DocumentEditing
       {
         // A document that cannot be saved is never marked modified, so it never gets an asterisk
         // or a save prompt.
-        bool b = value && CanSave;
-        if (b != modified)
+        bool markModified = value && CanSave;
+        if (markModified != modified)
         {
           // The tab shows an asterisk after the file name while there are unsaved changes; the
           // event is raised only when the value really changes.
-          DockSite.Text = ShortFileName + (b ? "*" : null);
-          modified = b;
+          DockSite.Text = ShortFileName + (markModified ? "*" : null);
+          modified = markModified;
           OnModifiedChanged(EventArgs.Empty);
         }
       }
@@ -559,10 +559,10 @@ namespace DocumentEditing
           using (Bitmap infoIco = SystemIcons.Information.ToBitmap())
             reloadNotice.Image = new Bitmap(infoIco, logoSize, logoSize);
           // The format places the message and link in reading order for right-to-left layouts.
-          string t1 = (DockSite.RightToLeft == RightToLeft.Yes) ? "{1}{0} " : " {0}{1}";
+          string noticeFormat = (DockSite.RightToLeft == RightToLeft.Yes) ? "{1}{0} " : " {0}{1}";
           string msg = Strings.GetString("Text.ReopenMsg");
           string lnk = Strings.GetString("Text.ReopenLink");
-          reloadNotice.Text = string.Format(t1, msg, lnk);
+          reloadNotice.Text = string.Format(noticeFormat, msg, lnk);
           // The link follows the leading space and the message, or comes first right-to-left.
           reloadNotice.LinkArea = new LinkArea((DockSite.RightToLeft == RightToLeft.Yes) ? 0 : msg.Length + 1, lnk.Length);
           reloadNotice.Height = logoSize;

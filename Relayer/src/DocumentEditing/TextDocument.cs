@@ -116,9 +116,9 @@ namespace DocumentEditing {
             set {
                 // The change check happens before assigning, so ZoomChanged fires only on a real
                 // change.
-                bool b=value!=text.ZoomFactor;
+                bool changed=value!=text.ZoomFactor;
                 text.ZoomFactor=value;
-                if(b && zoomChanged!=null) zoomChanged(this,EventArgs.Empty);
+                if(changed && zoomChanged!=null) zoomChanged(this,EventArgs.Empty);
             }
         }
     }
