@@ -32,18 +32,18 @@ namespace Workbench.Lab
         /// <returns>新しく作成されたオブジェクト。DLL ファイルに定義されてないオブジェクトの場合、null。</returns>
         public static object LoadFromAssembly(string path, string typeName)
         {
-            object ret = null;
-            AssemblyName frag = new AssemblyName();
+            object instance = null;
+            AssemblyName assemblyName = new AssemblyName();
             // The simple name comes from the file name and CodeBase from the path. Load failures
             // show an error and return null; other exceptions, including those from the type's
             // constructor, propagate.
-            frag.Name = Path.GetFileNameWithoutExtension(path);
-            frag.CodeBase = path;
+            assemblyName.Name = Path.GetFileNameWithoutExtension(path);
+            assemblyName.CodeBase = path;
             try
             {
-                Assembly as0 = Assembly.Load(frag);
+                Assembly assembly = Assembly.Load(assemblyName);
                 // Returns null when the assembly has no type with that name.
-                ret = as0.CreateInstance(typeName);
+                instance = assembly.CreateInstance(typeName);
             }
             catch( FileNotFoundException e )
             {
@@ -57,7 +57,7 @@ namespace Workbench.Lab
             {
                 AppHost.ShowError(e.Message);
             }
-            return ret;
+            return instance;
         }
 
         /// <summary>
