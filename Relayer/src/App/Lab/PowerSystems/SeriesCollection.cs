@@ -466,16 +466,16 @@ namespace App.Lab.PowerSystems
 			int ext = 1;
 			if (rename[rename.Length - 1] == ')')
 			{
-				int p = rename.LastIndexOf(" (");
+				int openParen = rename.LastIndexOf(" (");
 				// This requires at least one character between " (" and the closing parenthesis.
-				if (p >= 0 && p < rename.Length - 3)
+				if (openParen >= 0 && openParen < rename.Length - 3)
 				{
-					// For "Va (12)": Length 7, p 2, so Substring(4, 2) gives "12".
-					string s = rename.Substring(p + 2, rename.Length - 3 - p);
+					// For "Va (12)": Length 7, openParen 2, so Substring(4, 2) gives "12".
+					string digits = rename.Substring(openParen + 2, rename.Length - 3 - openParen);
 					bool isInt = true;
-					for (int i = 0; i < s.Length; i++)
+					for (int i = 0; i < digits.Length; i++)
 					{
-						if (s[i] < '0' || s[i] > '9')
+						if (digits[i] < '0' || digits[i] > '9')
 						{
 							isInt = false;
 							break;
@@ -484,8 +484,8 @@ namespace App.Lab.PowerSystems
 
 					if (isInt)
 					{
-						ext = int.Parse(s);
-						baseName = rename.Substring(0, p);
+						ext = int.Parse(digits);
+						baseName = rename.Substring(0, openParen);
 					}
 				}
 			}
