@@ -431,8 +431,8 @@ namespace DorvaTix.Lab.Plots
 				// Each legend row is the font height plus 4 pixels. The first row is centred at
 				// half a row, the line sample spans 0 to 44, the point marker is centred at 22 and
 				// the title starts at 48.
-				int n = fnt.Height + 4;
-				int x = n / 2;
+				int rowHeight = fnt.Height + 4;
+				int rowY = rowHeight / 2;
 
 				int count = 0;
 				foreach(Plot2DBase plot in Plots)
@@ -448,7 +448,7 @@ namespace DorvaTix.Lab.Plots
 				{
 					using (SolidBrush brush = new SolidBrush(area.AreaColor))
 					{
-						gph.FillRectangle(brush, 0, 0, 44, n * count);
+						gph.FillRectangle(brush, 0, 0, 44, rowHeight * count);
 					}
 				}
 				
@@ -464,12 +464,12 @@ namespace DorvaTix.Lab.Plots
 						gph.DrawString(
 							plot.Title, fnt, 
 							SystemBrushes.ControlText, 
-							48, x, fmt0);
+							48, rowY, fmt0);
 						if (plot.LineVisible)
 						{
 							using (Pen pen = plot.CreateLinePen())
 							{
-								gph.DrawLine(pen, 0, x, 44, x);
+								gph.DrawLine(pen, 0, rowY, 44, rowY);
 							}
 						}
 						if(plot.PointCharacter != 0)
@@ -478,10 +478,10 @@ namespace DorvaTix.Lab.Plots
 							{
 								gph.DrawString(
 									plot.PointCharacter.ToString(),
-									plot.DrawFont, brush, 22, x, fmt1);
+									plot.DrawFont, brush, 22, rowY, fmt1);
 							}
 						}
-						x += n;
+						rowY += rowHeight;
 					}
 				}
 				fmt0.Dispose();
