@@ -354,9 +354,9 @@ namespace DorvaTix.Lab.Menus
                 // The picture is scaled to the printable area, keeping its proportions.
                 doc.PrintPage += delegate(object sender, PrintPageEventArgs pe)
                 {
-                    Rectangle m = pe.MarginBounds;
-                    float f = Math.Min((float)m.Width / image.Width, (float)m.Height / image.Height);
-                    pe.Graphics.DrawImage(image, m.Left, m.Top, image.Width * f, image.Height * f);
+                    Rectangle margins = pe.MarginBounds;
+                    float scale = Math.Min((float)margins.Width / image.Width, (float)margins.Height / image.Height);
+                    pe.Graphics.DrawImage(image, margins.Left, margins.Top, image.Width * scale, image.Height * scale);
                 };
                 dlg.Document = doc;
                 if(dlg.ShowDialog() == DialogResult.OK)

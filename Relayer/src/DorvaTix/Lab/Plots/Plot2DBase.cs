@@ -246,8 +246,8 @@ namespace DorvaTix.Lab.Plots
 		{
 			// The value and the bounds are mirrored when the step is negative before the range
 			// check.
-			float a = Math.Sign(mVarStep)*value;
-			return a >= Math.Sign(mVarStep)*mVarFirst && a <= Math.Sign(mVarStep)*mVarLast;
+			float mirrored = Math.Sign(mVarStep)*value;
+			return mirrored >= Math.Sign(mVarStep)*mVarFirst && mirrored <= Math.Sign(mVarStep)*mVarLast;
 		}
 
 		public void DrawCurve(Graphics gph, int padLeft, int padTop) 

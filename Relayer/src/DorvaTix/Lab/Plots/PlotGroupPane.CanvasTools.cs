@@ -149,9 +149,9 @@ namespace DorvaTix.Lab.Plots
 			{
 				case PlotTool.SelectArea:
 					ClearSelectionFrame();
-					Point a = this.plotCanvas.PointToScreen(dragStart);
-					Point b = this.plotCanvas.PointToScreen(e.Location);
-					selectionFrame = Rectangle.FromLTRB(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Max(a.X, b.X) + 1, Math.Max(a.Y, b.Y) + 1);
+					Point frameStart = this.plotCanvas.PointToScreen(dragStart);
+					Point frameEnd = this.plotCanvas.PointToScreen(e.Location);
+					selectionFrame = Rectangle.FromLTRB(Math.Min(frameStart.X, frameEnd.X), Math.Min(frameStart.Y, frameEnd.Y), Math.Max(frameStart.X, frameEnd.X) + 1, Math.Max(frameStart.Y, frameEnd.Y) + 1);
 					ControlPaint.DrawReversibleFrame(selectionFrame, Color.Transparent, FrameStyle.Thick);
 					break;
 				case PlotTool.MoveSelection:
