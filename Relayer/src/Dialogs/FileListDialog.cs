@@ -282,11 +282,11 @@ namespace Dialogs
 
 				using (StreamReader sr=new StreamReader(listFile))
 				{
-					string l; string[] parts;
-					while ((l=sr.ReadLine())
+					string line; string[] parts;
+					while ((line=sr.ReadLine())
 						!=null)
 					{
-						parts=l.Split(new char[] { '|' });
+						parts=line.Split(new char[] { '|' });
 						// Lines are "text|folder"; lines with no '|' or more than one are ignored.
 						if (parts.Length==2)
 						{

@@ -368,11 +368,11 @@ namespace Workbench.Lab.ToolPanes {
             OnClosing(e);
         }
         private void OnDockSiteVisibleChanged(object sender,EventArgs e) {
-            bool b=dockForm.Visible;
+            bool nowVisible=dockForm.Visible;
             // VisibleChanged can fire without a real change, so OnVisibleChanged runs only on an
             // actual flip.
-            if(b!=visible) {
-                visible=b;
+            if(nowVisible!=visible) {
+                visible=nowVisible;
                 OnVisibleChanged(e);
             }
         }
@@ -497,12 +497,12 @@ namespace Workbench.Lab.ToolPanes {
         public void SetSelection(object value) {
             // One-element arrays are unwrapped and empty arrays become null, so each selection has
             // a single form.
-            Array a=value as Array;
-            if(a!=null) {
-                if(a.Length==1) {
-                    value=a.GetValue(0);
+            Array items=value as Array;
+            if(items!=null) {
+                if(items.Length==1) {
+                    value=items.GetValue(0);
                 }
-                else if(a.Length==0) {
+                else if(items.Length==0) {
                     value=null;
                 }
             }
