@@ -92,20 +92,20 @@ namespace MenuReaders.Lab.Forms {
 
 		protected override void OnPaint(PaintEventArgs e) {
 			base.OnPaint(e);
-			Color a = SystemColors.ControlDark;
-			int b = this.handleSize;
-			ButtonBorderStyle c = ButtonBorderStyle.Dotted;
+			Color borderColor = SystemColors.ControlDark;
+			int gripSize = this.handleSize;
+			ButtonBorderStyle borderStyle = ButtonBorderStyle.Dotted;
 			// Dotted border handleSize wide; handles on the top and left edges are blanked, and
 			// only the right, bottom and corner handles are drawn as grab handles.
-			ControlPaint.DrawBorder(e.Graphics, base.ClientRectangle, a, b, c, a, b, c, a, b, c, a, b, c);
-			e.Graphics.FillRectangle(SystemBrushes.Control, 0, 0, b, b);
-			e.Graphics.FillRectangle(SystemBrushes.Control, 0, (base.Height - b) / 2, b, b);
-			e.Graphics.FillRectangle(SystemBrushes.Control, 0, base.Height - b, b, b);
-			e.Graphics.FillRectangle(SystemBrushes.Control, (base.Width - b) / 2, 0, b, b);
-			e.Graphics.FillRectangle(SystemBrushes.Control, base.Width - b, 0, b, b);
-			ControlPaint.DrawGrabHandle(e.Graphics, new Rectangle(base.Width - b, (base.Height - b) / 2, b, b), true, true);
-			ControlPaint.DrawGrabHandle(e.Graphics, new Rectangle((base.Width - b) / 2, base.Height - b, b, b), true, true);
-			ControlPaint.DrawGrabHandle(e.Graphics, new Rectangle(base.Width - b, base.Height - b, b, b), true, true);
+			ControlPaint.DrawBorder(e.Graphics, base.ClientRectangle, borderColor, gripSize, borderStyle, borderColor, gripSize, borderStyle, borderColor, gripSize, borderStyle, borderColor, gripSize, borderStyle);
+			e.Graphics.FillRectangle(SystemBrushes.Control, 0, 0, gripSize, gripSize);
+			e.Graphics.FillRectangle(SystemBrushes.Control, 0, (base.Height - gripSize) / 2, gripSize, gripSize);
+			e.Graphics.FillRectangle(SystemBrushes.Control, 0, base.Height - gripSize, gripSize, gripSize);
+			e.Graphics.FillRectangle(SystemBrushes.Control, (base.Width - gripSize) / 2, 0, gripSize, gripSize);
+			e.Graphics.FillRectangle(SystemBrushes.Control, base.Width - gripSize, 0, gripSize, gripSize);
+			ControlPaint.DrawGrabHandle(e.Graphics, new Rectangle(base.Width - gripSize, (base.Height - gripSize) / 2, gripSize, gripSize), true, true);
+			ControlPaint.DrawGrabHandle(e.Graphics, new Rectangle((base.Width - gripSize) / 2, base.Height - gripSize, gripSize, gripSize), true, true);
+			ControlPaint.DrawGrabHandle(e.Graphics, new Rectangle(base.Width - gripSize, base.Height - gripSize, gripSize, gripSize), true, true);
 		}
 
 		protected override void OnSizeChanged(EventArgs e) {
